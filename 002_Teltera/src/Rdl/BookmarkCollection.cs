@@ -1,0 +1,42 @@
+using System;
+using System.ComponentModel; // needed for EditorBrowseable attribute
+using System.Collections;
+
+namespace Rdl
+{
+	/// <summary>
+	/// ArrayList of String.
+	/// </summary>
+	[Serializable,
+	EditorBrowsable(EditorBrowsableState.Advanced)]
+	public class BookmarkCollection : System.Collections.ArrayList 
+	{
+		/// <summary>
+		/// Returns the string rather than its index. Null is accepted, and there is no default
+		/// Add().
+		/// </summary>
+		new public string Add(string obj)
+		{
+			base.Add(obj);
+			return obj;
+		}
+
+		new public void Insert(int index, string obj)
+		{
+			base.Insert(index, obj);
+		}
+
+		new public void Remove(string obj)
+		{
+			// Only the first matching string is removed.
+			base.Remove(obj);
+		}
+
+		new public string this[int index]
+		{
+			// Non-string elements cause InvalidCastException.
+			get {return (string) base[index];}
+			set {base[index] = value;}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Teltera.AdHoc.Database
+{
+    /// <summary>
+    /// Table is 0, the default.
+    /// </summary>
+    public enum TableType { Table, View, StoredProcedure, Synonym }
+}

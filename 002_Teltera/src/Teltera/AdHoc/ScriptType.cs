@@ -1,0 +1,12 @@
+namespace Teltera.AdHoc
+{
+    /// <summary>
+    /// Says how a script is supplied to the page.
+    /// </summary>
+    internal enum ScriptType
+    {
+        Internal,
+        External,
+        Embedded
+    }
+}

@@ -1,0 +1,26 @@
+namespace Teltera.AdHoc
+{
+	using System;
+	using System.Web;
+	using System.Web.UI;
+    
+	[Serializable]
+	public class TextboxChartProperty : ChartProperty
+	{
+		public override object GetValue(string strValue)
+		{
+			return strValue;
+		}
+
+        public override Control Render(string id, object value)
+		{
+			return new LiteralControl(string.Format(
+                "<input type=text name={0} value='{1}'/>", id, HttpUtility.HtmlAttributeEncode(Convert.ToString(value))));
+		}
+
+		public TextboxChartProperty(string value, string label)
+			: base(value, label)
+		{
+		}
+	}
+}

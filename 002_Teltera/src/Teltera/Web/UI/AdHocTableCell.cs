@@ -1,0 +1,23 @@
+namespace Teltera.Web.UI
+{
+    internal class AdHocTableCell : System.Web.UI.WebControls.TableCell
+    {
+	/// <summary>
+	/// One static bag backs every cell, so view state values are shared by all instances.
+	/// </summary>
+	private static System.Web.UI.StateBag vs = new System.Web.UI.StateBag();
+	protected override System.Web.UI.StateBag ViewState { get { return vs; } }
+
+	internal string RealText;
+	public override string Text
+	{
+	    // Reads the field rather than base.Text, so the shared bag never supplies the value.
+	    get { return RealText; }
+	    set
+	    {
+		base.Text = value;
+		RealText = value;
+	    }
+	}
+    }
+}

@@ -1,0 +1,7 @@
+namespace Teltera.Web.UI.HighCharts.Enums
+{
+    /// <summary>
+    /// Linear is 0.
+    /// </summary>
+    public enum EasingTypes { Linear, Swing, EaseOutBounce }
+}

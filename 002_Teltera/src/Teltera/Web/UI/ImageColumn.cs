@@ -1,0 +1,104 @@
+namespace Teltera.Web.UI
+{
+	using Teltera.AdHoc;
+	using Teltera.Controls;
+	using System;
+	using System.Drawing;
+	using System.Drawing.Imaging;
+	using System.IO;
+	using System.Web;
+	using System.Web.UI;
+	using System.Web.UI.WebControls;
+
+	/// <summary>
+	/// Shows byte array or Image values as PNG img tags served through ResponseServer; other values
+	/// render empty.
+	/// </summary>
+	internal class ImageColumn : BoundColumn
+	{
+		private int lastHeight;
+
+		private int lastWidth;
+
+		public ImageColumn() : base()
+		{
+		}
+
+		/// <summary>
+		/// Sizes each cell to the last formatted image plus both borders, e.g. 100 high with border
+		/// 1 gives 102.
+		/// </summary>
+		private void cell_DataBinding(object sender, EventArgs e)
+		{
+			TableCell tableCell = (TableCell)sender;
+			tableCell.Height = Unit.Pixel(this.lastHeight + (int)AdHocSettings.GridItemStyle.BorderWidth.Value * 2);
+			tableCell.Width = Unit.Pixel(this.lastWidth + (int)AdHocSettings.GridItemStyle.BorderWidth.Value * 2);
+		}
+
+		protected override string FormatDataValue(object dataValue)
+		{
+			string str;
+			if (dataValue is byte[] || dataValue is System.Drawing.Image)
+			{
+				try
+				{
+					System.Drawing.Image image = dataValue as System.Drawing.Image;
+					if (image == null)
+					{
+						byte[] numArray = (byte[])dataValue;
+						// The first 78 bytes of a byte array are skipped before decoding; arrays
+						// shorter than 78 throw and render empty.
+						image = System.Drawing.Image.FromStream(new MemoryStream(numArray, 78, (int)numArray.Length - 78));
+					}
+					if (image.Width > AdHocSettings.MaxImageSize.Width || image.Height > AdHocSettings.MaxImageSize.Height)
+					{
+						try
+						{
+							Graphics graphic = Graphics.FromImage(image);
+							// Integer division, so a 1500 by 900 image against a 500 by 500 limit
+							// gives 3 and 1, and a scale of 1.
+							int width = image.Width / AdHocSettings.MaxImageSize.Width;
+							int height = image.Height / AdHocSettings.MaxImageSize.Height;
+							float single = Math.Min(width, height);
+							graphic.ScaleTransform(single, single);
+						}
+						catch
+						{
+						}
+					}
+					// Stored for cell_DataBinding; these reflect whichever image was formatted
+					// last, not necessarily this cell's.
+					this.lastHeight = image.Height;
+					this.lastWidth = image.Width;
+					MemoryStream memoryStream = new MemoryStream();
+					image.Save(memoryStream, ImageFormat.Png);
+					Guid guid = Guid.NewGuid();
+					FileContentGenerator fileContentGenerator = new FileContentGenerator(guid.ToString(), memoryStream.ToArray(), "image_column.png", "image/png");
+					string str1 = ResponseServer.Add(fileContentGenerator);
+					str = string.Format("<img width={2} height={3} src=\"{0}fid={1}\"></img>", AdHocSettings.ResponseServerWithDelimiterFull, str1, image.Width, image.Height);
+				}
+				catch (Exception)
+				{
+					// Any decoding or saving failure leaves the cell empty instead of failing the
+					// grid.
+					str = "";
+				}
+			}
+			else
+			{
+				return "";
+			}
+			return str;
+		}
+
+		public override void InitializeCell(TableCell cell, int columnIndex, ListItemType itemType)
+		{
+			base.InitializeCell(cell, columnIndex, itemType);
+			// Only data and footer cells get the size handler; the header keeps its default size.
+			if (itemType == ListItemType.Item || itemType == ListItemType.AlternatingItem || itemType == ListItemType.Footer)
+			{
+				cell.DataBinding += new EventHandler(this.cell_DataBinding);
+			}
+		}
+	}
+}

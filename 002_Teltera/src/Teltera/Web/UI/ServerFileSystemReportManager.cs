@@ -1,0 +1,190 @@
+namespace Teltera.Web.UI
+{
+	using Teltera.AdHoc;
+	using System;
+	using System.Collections;
+	using System.Collections.Specialized;
+	using System.ComponentModel;
+	using System.IO;
+	using System.Security;
+	using System.Threading;
+	using System.Web;
+
+	[Serializable]
+	[ToolboxItem(false)]
+	public class ServerFileSystemReportManager : Teltera.AdHoc.ReportManager
+	{
+		private string reportPath;
+
+		/// <summary>
+		/// Falls back to AdHocSettings.ReportsPath while no path is set; setting null restores the
+		/// fallback.
+		/// </summary>
+		public string ReportPath
+		{
+			get
+			{
+				if (this.reportPath != null)
+				{
+					return this.reportPath;
+				}
+				return AdHocSettings.ReportsPath;
+			}
+			set
+			{
+				this.reportPath = value;
+			}
+		}
+
+		public ServerFileSystemReportManager()
+		{
+		}
+
+		public override void DeleteReport(string reportName)
+		{
+			string str = this.GetFileName(reportName);
+			if (str == null)
+			{
+				return;
+			}
+			File.Delete(str);
+		}
+
+		/// <summary>
+		/// Recurses into every subfolder, so reports in nested folders are listed too.
+		/// </summary>
+		private void GetAllXmlFiles(DirectoryInfo dir, ArrayList files)
+		{
+			files.AddRange(dir.GetFiles("*.xml"));
+			DirectoryInfo[] directories = dir.GetDirectories();
+			for (int i = 0; i < (int)directories.Length; i++)
+			{
+				this.GetAllXmlFiles(directories[i], files);
+			}
+		}
+
+		public override string[] GetArchivedReports()
+		{
+			StringCollection stringCollection = new StringCollection();
+			if (this.ReportPath != null)
+			{
+				DirectoryInfo directoryInfo = new DirectoryInfo(this.ReportPath);
+				if (directoryInfo.Exists)
+				{
+					string fullPath = Path.GetFullPath(directoryInfo.FullName);
+					ArrayList arrayLists = new ArrayList();
+					this.GetAllXmlFiles(directoryInfo, arrayLists);
+					FileInfo[] fileInfoArray = (FileInfo[])arrayLists.ToArray(typeof(FileInfo));
+					for (int i = 0; i < (int)fileInfoArray.Length; i++)
+					{
+						FileInfo fileInfo = fileInfoArray[i];
+						// GetFiles with *.xml can also match longer extensions, so the extension
+						// is checked exactly.
+						if (fileInfo.Extension == ".xml")
+						{
+							string fullPath1 = Path.GetFullPath(fileInfo.FullName);
+							// The name is the path relative to the root without .xml, e.g.
+							// root\sales\q1.xml gives sales\q1; it may contain separators.
+							string str = fullPath1.Substring(fullPath.Length + 1);
+							str = StringHelper.TrimEnd(str, ".xml");
+							stringCollection.Add(str);
+						}
+					}
+				}
+			}
+			string[] strArrays = new string[stringCollection.Count];
+			stringCollection.CopyTo(strArrays, 0);
+			return strArrays;
+		}
+
+		/// <summary>
+		/// Maps a report name to root\name.xml, returning null if the full path leaves the root or
+		/// is invalid.
+		/// </summary>
+		private string GetFileName(string reportName)
+		{
+			string str;
+			try
+			{
+				string reportPath = this.ReportPath;
+				// An empty path means the current directory.
+				string basePath = Path.GetFullPath(reportPath.Length == 0 ? "." : reportPath);
+				str = Path.GetFullPath(Path.Combine(basePath, string.Concat(reportName, ".xml")));
+				// The trailing separator stops a sibling folder like reports2 from matching root
+				// reports.
+				string baseWithSeparator = string.Concat(basePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), Path.DirectorySeparatorChar.ToString());
+				if (!str.StartsWith(baseWithSeparator, StringComparison.OrdinalIgnoreCase))
+				{
+					return null;
+				}
+			}
+			catch
+			{
+				return null;
+			}
+			return str;
+		}
+
+		/// <summary>
+		/// Returns null both for names that resolve outside the root and for missing files.
+		/// </summary>
+		public override ReportSet LoadReport(string reportName)
+		{
+			ReportSet reportSet;
+			string str = this.GetFileName(reportName);
+			if (str == null)
+			{
+				return null;
+			}
+			FileInfo fileInfo = new FileInfo(str);
+			if (!fileInfo.Exists)
+			{
+				return null;
+			}
+			StreamReader streamReader = fileInfo.OpenText();
+			string end = streamReader.ReadToEnd();
+			streamReader.Close();
+			ReportSet reportSet1 = new ReportSet();
+			reportSet1.ReadXml(end);
+			reportSet = reportSet1;
+			return reportSet;
+		}
+
+		public override void SaveReport(string reportName, ReportSet reportSet)
+		{
+			base.SaveReport(reportName, reportSet);
+			// The folder must exist; it is never created here, and the message names the folder
+			// and the current identity.
+			DirectoryInfo directoryInfo = new DirectoryInfo(this.ReportPath);
+			string str = string.Format(Resources.DoesNotExistSetTelteraAdHocAdHocSettingsReportsPathToTheProperPathAndGiveFullPermissionToTheForThatFolder, directoryInfo.FullName, Thread.CurrentPrincipal.Identity.Name);
+			if (!directoryInfo.Exists)
+			{
+				throw new DirectoryNotFoundException(str);
+			}
+			string fileName = this.GetFileName(reportName);
+			// A name resolving outside the root is skipped without error.
+			if (fileName == null)
+			{
+				return;
+			}
+			try
+			{
+				FileInfo fileInfo = new FileInfo(fileName);
+				StreamWriter streamWriter = fileInfo.CreateText();
+				string str1 = reportSet.WriteXml();
+				streamWriter.Write(str1);
+				streamWriter.Close();
+			}
+			catch (UnauthorizedAccessException unauthorizedAccessException)
+			{
+				// Access failures are rewrapped with a hint about folder permissions, keeping the
+				// original message.
+				throw new Exception(string.Concat(Resources.MakeMakeSureNETWORKSERVICEOrASPNETHasFullPermissionToTheReportsFoldern, "\n", unauthorizedAccessException.Message));
+			}
+			catch (SecurityException securityException)
+			{
+				throw new Exception(string.Concat(Resources.MakeMakeSureNETWORKSERVICEOrASPNETHasFullPermissionToTheReportsFoldern, "\n", securityException.Message));
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace Aras.DerivedRelationships.Synchronization.Entities
+{
+    /// <summary>
+    /// Identifies a changed item by its id and its item type id.
+    /// </summary>
+    class ItemInfo
+    {
+        internal string ItemId { get; set; }
+        internal string ItemTypeId { get; set; }
+    }
+}

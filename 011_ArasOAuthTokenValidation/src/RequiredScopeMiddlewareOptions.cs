@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Aras.OAuth.TokenValidation
+{
+    internal class RequiredScopeMiddlewareOptions
+    {
+        internal IEnumerable<RequiredScope> RequiredScopes { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Aras.QueryBuilder
+{
+    /// <summary>
+    /// Base of all condition nodes. Each concrete subclass needs a matching case in the traversal
+    /// switch.
+    /// </summary>
+    internal abstract class Expression
+    { }
+}

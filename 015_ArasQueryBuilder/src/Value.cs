@@ -1,0 +1,9 @@
+namespace Aras.QueryBuilder
+{
+    /// <summary>
+    /// Base of all operands. Traversal accepts only the Constant, Count, Property and Variable
+    /// subclasses.
+    /// </summary>
+    internal abstract class Value
+    { }
+}

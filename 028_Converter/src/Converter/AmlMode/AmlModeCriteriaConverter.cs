@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Aras.Client.Controls;
+
+namespace Converter.AmlMode
+{
+    internal class AmlModeCriteriaConverter
+    {
+        private static ISyntaxAnalyzerFactory factory = new BaseSyntaxAnalyzerFactory();
+        private ISyntaxAnalyzer bison_convertToAdvenced;
+        private ISyntaxAnalyzer bison_convertToSimple;
+
+        public AmlModeCriteriaConverter()
+        {
+            // A single lexer instance is shared by both parsers.
+            XmlParser lex_convertToAdvenced = new XmlParser();
+            Assembly executingAssembly = Assembly.GetExecutingAssembly();
+            using (System.IO.Stream grammar_toAdvanced = executingAssembly.GetManifestResourceStream("Converter.Grammars.AmlMode.grammar_toAdvanced.xml"))
+            {
+                bison_convertToAdvenced = factory.CreateInstance(lex_convertToAdvenced, grammar_toAdvanced, typeof(AmlToAdvanced), false);
+            }
+
+            using (System.IO.Stream grammar_toSimple = executingAssembly.GetManifestResourceStream("Converter.Grammars.AmlMode.grammar_toSimple.xml"))
+            {
+                bison_convertToSimple = factory.CreateInstance(lex_convertToAdvenced, grammar_toSimple, typeof(AmlToSimple), false);
+            }
+        }
+
+        /// <summary>
+        /// Convert from aml string data in advanced search criteria.
+        /// </summary>
+        /// <param name="data">String in aml format</param>
+        /// <returns>String Advanced search criteria</returns>
+        public string ToAdvancedMode(string data)
+        {
+            AmlToAdvanced каonvertor = new AmlToAdvanced();
+
+            if (!bison_convertToAdvenced.Parse(каonvertor, data))
+            {
+                return null;
+            }
+
+            List<string[]> result = (List<string[]>)каonvertor.Parse();
+
+            // No conditions yields null instead of "[]", which Serialize could not produce anyway.
+            if (result.Count == 0)
+            {
+                return null;
+            }
+            return Json.Serialize(result);
+        }
+
+        /// <summary>
+        /// Convert from aml string data in simple search criteria.
+        /// </summary>
+        /// <param name="data">String in aml format</param>
+        /// <returns>String Simple search criteria</returns>
+        public string ToSimpleMode(string data)
+        {
+            AmlToSimple каonvertor = new AmlToSimple();
+
+            if (!bison_convertToSimple.Parse(каonvertor, data))
+            {
+                return null;
+            }
+
+            List<string[]> result = (List<string[]>)каonvertor.Parse();
+
+            if (result.Count == 0)
+            {
+                return null;
+            }
+            return Json.Serialize(result);
+        }
+    }
+}

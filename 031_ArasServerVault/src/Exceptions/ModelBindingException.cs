@@ -1,0 +1,11 @@
+using System;
+
+namespace Aras.Server.Vault.Exceptions
+{
+    public class ModelBindingException : Exception
+    {
+        public ModelBindingException(string message) : base(message)
+        {
+        }
+    }
+}
