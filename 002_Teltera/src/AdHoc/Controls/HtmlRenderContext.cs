@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Reports;
 using Teltera.Web.UI;
 using Teltera.AdHoc.Toolkits;
 

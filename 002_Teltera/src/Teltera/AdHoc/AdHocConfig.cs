@@ -22,11 +22,8 @@ using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
 using System.Reflection;
 using Teltera.AdHoc.Thumbnails;
-using Teltera.AdHoc.Thumbnails.Captura;
 using AdHoc;
-using Teltera.AdHoc.Defaults;
 using Teltera.AdHoc.Toolkits;
-using Teltera.AdHoc.Management;
 
 namespace Teltera.AdHoc
 {

@@ -15,7 +15,6 @@ using System.Data.Common;
 using System.Data.Odbc;
 using Teltera.AdHoc.Geodata;
 using Teltera.AdHoc.Toolkits;
-using Teltera.AdHoc.Composition;
 
 namespace Teltera.AdHoc
 {

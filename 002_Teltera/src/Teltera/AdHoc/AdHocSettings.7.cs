@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI.WebControls;
 using System.Globalization;
-using Teltera.AdHoc.StorageProviders;
 using Teltera.AdHoc.Database;
 using System.Collections.Specialized;
 

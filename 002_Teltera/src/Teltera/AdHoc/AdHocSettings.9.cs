@@ -11,18 +11,11 @@ using System.Web.Security;
 
 using Teltera.AdHoc.Database;
 using Teltera.AdHoc.Report.ReportSections;
-using Teltera.Common.ADO;
-using Teltera.Common.UI;
-using Teltera.Common;
 
 using HTML = System.Web.UI.HtmlTextWriter;
-using Teltera.AdHoc.Resources;
 using Teltera.AdHoc.Reporting;
-using Teltera.AdHoc.Swagger;
 using Teltera.Web.UI;
-using Teltera.AdHoc.SemanticLayer;
 using log4net;
-using Teltera.AdHoc.SemanticLayer.Repository.Data;
 
 namespace Teltera.AdHoc
 {

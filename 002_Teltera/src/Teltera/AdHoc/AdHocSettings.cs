@@ -13,11 +13,8 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.Data.Common;
 using System.Web.UI;
-using Teltera.AdHoc.Authorization;
-using Teltera.AdHoc.pdf;
 using System.Runtime.ExceptionServices;
 using System.Configuration;
-using Teltera.AdHoc.Configurators;
 
 namespace Teltera.AdHoc
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Linq.Expressions;
 using System.Web.UI;
-using Teltera.AdHoc.Chart;
 using Teltera.Web.UI.HighCharts;
 using Teltera.Web.UI.HighCharts.Enums;
 using Teltera.Web.UI.HighCharts.Helpers;

@@ -13,8 +13,6 @@ using System.Web.UI.HtmlControls;
 using System.Collections.Generic;
 using Dundas.Charting.WebControl;
 using System.Drawing.Printing;
-using Teltera.Web.DomainHelpers;
-using Teltera.Common;
 
 namespace Teltera.AdHoc
 {

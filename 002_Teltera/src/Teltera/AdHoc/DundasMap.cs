@@ -16,7 +16,6 @@ using Dundas.Maps.WebControl;
 using Teltera.AdHoc.Map;
 using Teltera.AdHoc.Toolkits;
 
-using AdHoc.Dto.Metadata;
 using System.Globalization;
 
 namespace Teltera.AdHoc

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Teltera.AdHoc.Webpart;
 using Teltera.AdHoc.Toolkits;
 using System;
 using System.IO;

@@ -7,7 +7,6 @@ using System.Web;
 using System.Text.RegularExpressions;
 using Teltera.Web.UI;
 using Teltera.AdHoc.Toolkits;
-using Teltera.Common;
 using Teltera.Controls;
 
 namespace Teltera.AdHoc

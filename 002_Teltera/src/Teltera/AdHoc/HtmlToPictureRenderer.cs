@@ -9,7 +9,6 @@ namespace Teltera.AdHoc
     using System.Web.UI.WebControls;
 
     using Teltera.AdHoc;
-    using Teltera.AdHoc.Reports.Export;
 
 	using Teltera.Web.UI.HighCharts;
 

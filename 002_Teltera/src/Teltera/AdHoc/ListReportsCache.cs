@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Database.DbSchema;
 using System.Collections;
 using System.Runtime.Serialization;
 using System.IO;

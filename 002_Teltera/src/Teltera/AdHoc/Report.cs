@@ -20,9 +20,7 @@ using System.Xml.XPath;
 using System.Xml.Schema;
 
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.UI;
 using Teltera.AdHoc.Exceptions;
-using Teltera.AdHoc.Charting;
 using Teltera.AdHoc.Toolkits;
 
 namespace Teltera.AdHoc {

@@ -2,11 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.SessionState;
-using Teltera.AdHoc.Resources;
-using Teltera.AdHoc.Diagnostics;
 using Teltera.Web.UI;
-using Teltera.Web.UI.WebControls;
-using Teltera.Web.UI.HtmlControls;
 
 namespace Teltera.AdHoc
 {

@@ -1,12 +1,8 @@
 using System;
-using Teltera.AdHoc.Rdl;
 using System.Web.UI;
 using System.Dynamic;
-using Teltera.AdHoc.Diagnostics;
 using System.ComponentModel;
 using System.Security.Authentication;
-using Teltera.AdHoc.AdvPopup;
-using Teltera.AdHoc.ReportObjectClasses;
 using Teltera.AdHoc.Thumbnails;
 
 namespace Teltera.AdHoc

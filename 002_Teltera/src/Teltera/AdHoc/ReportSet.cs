@@ -18,7 +18,6 @@ using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
 using Teltera.AdHoc.Toolkits;
 using Teltera.AdHoc.Exceptions;
-using Teltera.AdHoc.ReportSchedule;
 using global::AdHoc.Misc;
 
 namespace Teltera.AdHoc

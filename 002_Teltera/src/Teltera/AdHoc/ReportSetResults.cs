@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Web.Formatters;
 using System.Security.Permissions;
 using System.Security.Cryptography;
 using System.IO;

@@ -1,9 +1,7 @@
-using Teltera.AdHoc.Controls;
 using Teltera.AdHoc.Database;
 using Teltera.AdHoc.Exceptions;
 using Teltera.AdHoc.Toolkits;
 using Teltera.AdHoc.Webservices;
-using Teltera.AdHoc.Webservices.Responses;
 using Teltera.Controls;
 using Teltera.Web.UI.HighCharts;
 using System;

@@ -22,13 +22,10 @@ using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Utils;
 using ListItem = System.Web.UI.WebControls.ListItem;
 using Teltera.Controls;
-using Teltera.AdHoc.Common;
 using System.Web.Hosting;
 using Teltera.AdHoc.Toolkits;
-using Teltera.AdHoc.Common.Types;
 using Teltera.AdHoc.Webservices;
 
 namespace Teltera.AdHoc

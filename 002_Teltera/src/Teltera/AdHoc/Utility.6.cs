@@ -21,7 +21,6 @@ namespace Teltera.AdHoc
     using Database;
     using Toolkits;
     using Controls;
-    using Directives;
 
     #endregion
 

@@ -5,13 +5,10 @@ using System.Data.Common;
 using System.Web.UI;
 using System.Globalization;
 using System.IO;
-using Art.Logging;
 using System.Web;
 using System.Web.UI.WebControls;
 using Teltera.AdHoc.Toolkits;
 using System.Collections.Generic;
-using Art.UI;
-using Teltera.AdHoc.Resources;
 using System.Web.Configuration;
 using System.Web.Security;
 using Teltera.AdHoc.Database;
@@ -21,7 +18,6 @@ using System.Linq;
 using Teltera.AdHoc.Webservices;
 using Teltera.AdHoc.Thumbnails;
 using System.Drawing.Imaging;
-using Teltera.AdHoc.Security;
 using Teltera.AdHoc.Exceptions;
 
 namespace Teltera.AdHoc

@@ -21,11 +21,8 @@ using Microsoft.Security.Application;
 
 using Teltera.AdHoc.Database;
 using Teltera.AdHoc.Toolkits;
-using Teltera.AdHoc.Security;
-using Teltera.AdHoc.Cache;
 using Teltera.AdHoc.Webservices;
 using Teltera.AdHoc.Thumbnails;
-using Teltera.AdHoc.Management;
 
 namespace Teltera.AdHoc
 {

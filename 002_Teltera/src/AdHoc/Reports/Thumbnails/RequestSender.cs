@@ -1,5 +1,4 @@
 using System;
-using Teltera.AdHoc.SchedulerOutput;
 
 namespace AdHoc.Reports.Thumbnails
 

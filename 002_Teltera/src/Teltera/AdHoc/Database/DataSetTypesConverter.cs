@@ -6,7 +6,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Teltera.AdHoc.Database.Common;
 
 namespace Teltera.AdHoc.Database
 {

@@ -9,8 +9,6 @@ using System.Web.UI;
 using Teltera.AdHoc.Toolkits;
 
 using Teltera.AdHoc.Exceptions;
-using Teltera.AdHoc.DashBoardController;
-using Teltera.AdHoc.WebResourceService;
 
 namespace Teltera.AdHoc.Database
 {

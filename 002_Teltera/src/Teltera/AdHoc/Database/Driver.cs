@@ -4,20 +4,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml.Serialization;
-using Teltera.AdHoc.BaseActions;
 using System.Management;
 using System.Runtime.CompilerServices;
 using System.Web;
-using Teltera.AdHoc.BaseClasses;
 using Teltera.AdHoc.Toolkits;
 using System.Web.Caching;
 using System.Text;
-using Teltera.AdHoc.AdHocCustomFunctions;
-using Teltera.AdHoc.Business;
 using Teltera.Fusion;
-using Teltera.AdHoc.Managers;
-using Teltera.Common.Configuration;
-using Teltera.Manager;
 
 
 namespace Teltera.AdHoc.Database

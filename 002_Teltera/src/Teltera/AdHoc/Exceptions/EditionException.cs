@@ -1,4 +1,3 @@
-using Teltera.AdHoc.Resources;
 
 namespace Teltera.AdHoc.Exceptions
 {

@@ -1,9 +1,6 @@
 using System.Web;
-using Teltera.AdHoc.Database.MappingSchema;
 using Teltera.AdHoc.Toolkits;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Reporting.Exportation;
-using Teltera.AdHoc.Reporting.Runtime;
 using WebControls = System.Web.UI.WebControls;
 
 namespace Teltera.AdHoc.Reporting

@@ -5,8 +5,6 @@ using System.Data;
 using System.Web;
 using Teltera.AdHoc.Database;
 using Teltera.AdHoc.Reporting;
-using Teltera.AdHoc.Database.MappingSchema;
-using Teltera.Common.CrossPlatform;
 
 namespace Teltera.AdHoc.Toolkits
 {

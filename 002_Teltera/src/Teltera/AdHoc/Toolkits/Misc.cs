@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Teltera.AdHoc.Database;
 using System.Web.UI;
-using Teltera.AdHoc.Database.Interface;
 using System.Data.SqlClient;
 using Npgsql;
 using Teltera.AdHoc.Geodata;

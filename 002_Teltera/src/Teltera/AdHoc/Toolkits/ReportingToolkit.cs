@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using Teltera.AdHoc.Database;
 using System.Data;
-using Teltera.AdHoc.Replacements;
 using System.Web;
 using System.Web.Configuration;
 using Teltera.Web.UI;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Forms;
-using Teltera.AdHoc.AccessControl;
 using Teltera.AdHoc.Database;
 using Microsoft.Security.Application;
 

@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.Services;
 using System.Web.UI;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Permissions;
 using Teltera.AdHoc.Reporting;
 
 namespace Teltera.AdHoc.Webservices

@@ -6,7 +6,6 @@ namespace Teltera.AdHoc.Webservices
     using System.Xml.Schema;
     using System.Collections;
     using System.Collections.Generic;
-    using Teltera.AdHoc.Enums;
     using Teltera.AdHoc.Toolkits;
 
     //Don't mark this class as serializable - this will break autocomplete feature

@@ -4,7 +4,6 @@ namespace Teltera.AdHoc.Webservices
     using System.Collections.Generic;
     using System.Linq;
     using Newtonsoft.Json;
-    using Teltera.AdHoc.Enums;
     using Teltera.AdHoc.Toolkits;
 
     internal class DashboardJsonConverter : ReportSetJsonConverterBase

@@ -3,9 +3,6 @@ using System.Web;
 using System.Xml.Serialization;
 using Teltera.AdHoc.Database;
 using Teltera.AdHoc.Reporting;
-using Teltera.AdHoc.Shaping;
-using Teltera.AdHoc.Permissions;
-using Teltera.AdHoc.Actions;
 
 namespace Teltera.AdHoc.Webservices
 {

@@ -11,7 +11,6 @@ using Teltera.AdHoc;
 using Teltera.AdHoc.Webservices;
 using Teltera.AdHoc.Toolkits;
 using System.Drawing.Design;
-using Teltera.AdHoc.GlobalFilters;
 using System.Linq;
 using Teltera.Controls;
 

@@ -10,15 +10,10 @@ using System.ComponentModel;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Exceptions;
 using Teltera.AdHoc.Toolkits;
-using Teltera.AdHoc.Selections;
 
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 
-using Teltera.AdHoc.REPORTDESIGNERMODEL;
-using Teltera.AdHoc.COMMON.Model.Ui.Omnibar;
-using Teltera.AdHoc.COMMON.Model.Ui.V2;
-using Teltera.AdHoc.COMMON.Model.Schema;
 
 namespace Teltera.Web.UI
 {

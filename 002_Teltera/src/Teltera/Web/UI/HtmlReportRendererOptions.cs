@@ -3,8 +3,6 @@ using System.Web.UI;
 using System.Security.Principal;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Toolkits;
-using Teltera.AdHoc.Resources;
-using Teltera.AdHoc.Grids;
 
 namespace Teltera.Web.UI
 {

@@ -12,7 +12,6 @@ using System.Reflection;
 using System.Globalization;
 using System.Text;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Design;
 using Teltera.AdHoc;
 
 namespace Teltera.Web.UI

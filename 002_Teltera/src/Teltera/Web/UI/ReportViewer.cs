@@ -14,12 +14,8 @@ using System.Drawing.Design;
 using System.Reflection;
 
 using Teltera.AdHoc;
-using Teltera.AdHoc.Security;
 using Teltera.Web.UI.Slider;
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Grouping;
-using Teltera.AdHoc.Management;
-using Teltera.AdHoc.Controls;
 using Teltera.AdHoc.Toolkits;
 
 namespace Teltera.Web.UI

@@ -1,4 +1,3 @@
-using Teltera.Web.UI.HighCharts.Base;
 using Teltera.Web.UI.HighCharts.Enums;
 using Teltera.Web.UI.HighCharts.Helpers;
 using Teltera.Web.UI.HighCharts.Options;

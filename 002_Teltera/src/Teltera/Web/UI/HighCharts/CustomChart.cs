@@ -2,7 +2,6 @@ using System;
 using Teltera.Web.UI.HighCharts.Options;
 using Teltera.Web.UI.HighCharts.Enums;
 using Teltera.Web.UI.HighCharts.Helpers;
-using Teltera.Web.UI.HighCharts.Base;
 
 namespace Teltera.Web.UI.HighCharts
 {
