@@ -9,6 +9,7 @@ namespace Converter.AmlMode
         private static ISyntaxAnalyzerFactory factory = new BaseSyntaxAnalyzerFactory();
         private ISyntaxAnalyzer bison_convertToAdvenced;
         private ISyntaxAnalyzer bison_convertToSimple;
+        private static object toSimpleLock = new object();
 
         public AmlModeCriteriaConverter()
         {
@@ -58,13 +59,20 @@ namespace Converter.AmlMode
         public string ToSimpleMode(string data)
         {
             AmlToSimple каonvertor = new AmlToSimple();
+            List<string[]> result;
 
-            if (!bison_convertToSimple.Parse(каonvertor, data))
+            // AmlToSimple keeps its node stacks in static fields, shared by every instance: one
+            // conversion at a time, each from empty stacks.
+            lock (toSimpleLock)
             {
-                return null;
-            }
+                каonvertor.Clear();
+                if (!bison_convertToSimple.Parse(каonvertor, data))
+                {
+                    return null;
+                }
 
-            List<string[]> result = (List<string[]>)каonvertor.Parse();
+                result = (List<string[]>)каonvertor.Parse();
+            }
 
             if (result.Count == 0)
             {
