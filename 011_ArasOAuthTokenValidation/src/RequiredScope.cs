@@ -5,7 +5,7 @@ namespace Aras.OAuth.TokenValidation
     /// </summary>
     internal class RequiredScope
     {
-        internal RequiredScope(string name, string onUrl, string onSoapAction)
+        internal RequiredScope(string name, string onUrl = null, string onSoapAction = null)
         {
             this.Name = name;
             this.OnUrl = onUrl;

@@ -82,11 +82,11 @@ namespace Owin
             var validAudience = options.Issuer.EndsWith("/", StringComparison.Ordinal) ? options.Issuer : options.Issuer + "/";
             validAudience += "resources";
 
-            var accesstokenFromat = new Microsoft.Owin.Security.Jwt.JwtFormat(new System.IdentityModel.Tokens.TokenValidationParameters
+            var accesstokenFromat = new Microsoft.Owin.Security.Jwt.JwtFormat(new Microsoft.IdentityModel.Tokens.TokenValidationParameters
             {
                 ValidIssuer = options.Issuer,
                 ValidAudience = validAudience,
-                IssuerSigningToken = new System.IdentityModel.Tokens.X509SecurityToken(options.SigningCertificate)
+                IssuerSigningKey = new Microsoft.IdentityModel.Tokens.X509SecurityKey(options.SigningCertificate)
             });
 
             var oAuthBearerOptions = new OAuthBearerAuthenticationOptions()
