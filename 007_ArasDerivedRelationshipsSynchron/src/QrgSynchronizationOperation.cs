@@ -4,6 +4,7 @@ namespace Aras.DerivedRelationships.Synchronization {
     /// </summary>
     internal enum QrgSynchronizationOperation {
         AddToNodesToProcessList,
-        FindRootsUnion
+        FindRootsUnion,
+        EnsureNodeIsInWorkingSet
     }
 }

@@ -30,7 +30,7 @@ namespace Aras.Server.ItemAnalysis.Analyzers
         .Where(n => !AllowedFunctionNames.Contains(n, StringComparer.OrdinalIgnoreCase)))
       {
         var violation = new Violation(
-            ViolationInfo.CategoryNameWhereAttribute,
+            ViolationCategories.WhereAttribute,
             string.Format(CultureInfo.InvariantCulture, ArasItemAnalysisResources.CallOfFunctionIsNotAllowedViolationFormatMessage, notAllowedFunctionName),
             new ViolationLocation(whereModel.Node));
         itemAnalysisContext.ReportViolation(violation);

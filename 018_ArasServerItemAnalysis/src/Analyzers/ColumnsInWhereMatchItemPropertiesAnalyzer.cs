@@ -50,7 +50,7 @@ namespace Aras.Server.ItemAnalysis.Analyzers
     private static void ReportColumnNameViolation(string columnName, WhereAttributeModel whereModel, ItemAnalysisContext context)
     {
       var violation = new Violation(
-        ViolationInfo.CategoryNameWhereAttribute,
+        ViolationCategories.WhereAttribute,
         string.Format(CultureInfo.InvariantCulture, ArasItemAnalysisResources.ColumnNotReferToItemPropertyViolationFormatMessage, columnName),
         new ViolationLocation(whereModel.Node));
       context.ReportViolation(violation);
@@ -59,7 +59,7 @@ namespace Aras.Server.ItemAnalysis.Analyzers
     private static void ReportTableNameViolation(string tableName, WhereAttributeModel whereModel, ItemAnalysisContext context)
     {
       var violation = new Violation(
-        ViolationInfo.CategoryNameWhereAttribute,
+        ViolationCategories.WhereAttribute,
         string.Format(CultureInfo.InvariantCulture, ArasItemAnalysisResources.TableNameNotReferToItemTypeNameViolationFormatMessage, tableName),
         new ViolationLocation(whereModel.Node));
       context.ReportViolation(violation);

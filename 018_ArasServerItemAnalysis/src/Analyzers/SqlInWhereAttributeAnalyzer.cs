@@ -82,7 +82,7 @@ namespace Aras.Server.ItemAnalysis.Analyzers
       if (parseErrors.Any())
       {
         var violation = new Violation(
-          ViolationInfo.CategoryNameSqlSyntaxError,
+          ViolationCategories.SqlSyntaxError,
           WhereClauseParser.ComposeParseErrorMessage(parseErrors),
           new ViolationLocation(whereAttributeNode));
         itemAnalysisContext.ReportViolation(violation);

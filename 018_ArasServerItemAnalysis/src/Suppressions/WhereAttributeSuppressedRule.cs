@@ -30,7 +30,7 @@ namespace Aras.Server.ItemAnalysis.Suppressions
 
     public string Category
     {
-      get { return ViolationInfo.CategoryNameWhereAttribute; }
+      get { return ViolationCategories.WhereAttribute; }
     }
 
     public WhereAttributeSuppressedRule(string whereTemplateSql)

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests call ApplyMimeTypeModuleConfigurationToResponse with a response of their own.
+[assembly: InternalsVisibleTo("BaseParts.Tests")]

@@ -1,0 +1,6 @@
+define({
+	"decimal": ",",
+	"group": ".",
+	"percentFormat": "#,##0 %",
+	"currencyFormat": "#,##0.00 ¤"
+});
