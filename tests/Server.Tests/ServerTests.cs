@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Xml;
+using Aras.IOM;
+using Xunit;
+
+namespace Server.Tests
+{
+	public class ServerTests
+	{
+		private const string Database = "InnovatorSolutions";
+		private static readonly string BaseUrl = (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Server/";
+
+		private static Innovator Login(string user = "admin", string password = "innovator")
+		{
+			var connection = IomFactory.CreateHttpServerConnection(BaseUrl, Database, user, password);
+			var login = connection.Login();
+			Assert.False(login.isError(), login.getErrorString());
+			return IomFactory.CreateInnovator(connection);
+		}
+
+		private static string Post(string page, string soapAction, string body, params string[] headers)
+		{
+			var request = (HttpWebRequest)WebRequest.Create(BaseUrl + page);
+			request.Method = body == null ? "GET" : "POST";
+			request.ContentType = "text/xml; charset=utf-8";
+			if (soapAction != null)
+				request.Headers["SOAPAction"] = soapAction;
+			for (int i = 0; i < headers.Length; i += 2)
+				request.Headers[headers[i]] = headers[i + 1];
+			if (body != null)
+			{
+				var bytes = Encoding.UTF8.GetBytes(body);
+				using (var stream = request.GetRequestStream())
+					stream.Write(bytes, 0, bytes.Length);
+			}
+			WebResponse response;
+			try
+			{
+				response = request.GetResponse();
+			}
+			catch (WebException ex) when (ex.Response != null)
+			{
+				response = ex.Response;
+			}
+			using (response)
+			using (var reader = new StreamReader(response.GetResponseStream()))
+				return reader.ReadToEnd();
+		}
+
+		private static string BrokerCall(string method, string content)
+		{
+			return Post("AuthenticationBroker.asmx", "\"http://tempuri.org/" + method + "\"",
+				"<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><" + method
+				+ " xmlns=\"http://tempuri.org/\">" + content + "</" + method + "></soap:Body></soap:Envelope>",
+				"AUTHUSER", "admin", "AUTHPASSWORD", Innovator.ScalcMD5("innovator"), "DATABASE", Database);
+		}
+
+		private static string BrokerResult(string response, string method)
+		{
+			var doc = new XmlDocument();
+			doc.LoadXml(response);
+			var result = doc.SelectSingleNode("//*[local-name()='" + method + "Result']");
+			return result?.InnerText;
+		}
+
+		[Fact]
+		public void ItemRoundTrip_AddGetEditDelete()
+		{
+			var innovator = Login();
+			var number = "T-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			var part = innovator.newItem("Part", "add");
+			part.setProperty("item_number", number);
+			part.setProperty("name", "Bracket");
+			var bom = part.createRelationship("Part BOM", "add");
+			bom.setProperty("related_id", "A1000000000000000000000000000003");
+			bom.setProperty("quantity", "4");
+			var added = part.apply();
+			Assert.False(added.isError(), added.getErrorString());
+			var id = added.getID();
+
+			var query = innovator.newItem("Part", "get");
+			query.setProperty("item_number", number);
+			query.createRelationship("Part BOM", "get");
+			var found = query.apply();
+			Assert.Equal(1, found.getItemCount());
+			Assert.Equal(id, found.getID());
+			Assert.Equal("4", found.getRelationships("Part BOM").getItemByIndex(0).getProperty("quantity"));
+
+			var edit = innovator.newItem("Part", "edit");
+			edit.setID(id);
+			edit.setProperty("name", "Bracket, long");
+			Assert.Equal("Bracket, long", edit.apply().getProperty("name"));
+			Assert.Equal("Bracket, long", innovator.getItemById("Part", id).getProperty("name"));
+
+			var delete = innovator.newItem("Part", "delete");
+			delete.setID(id);
+			Assert.False(delete.apply().isError());
+			Assert.True(query.apply().isEmpty());
+		}
+
+		[Fact]
+		public void Get_PropertyConditionsSelectAndPaging()
+		{
+			var innovator = Login();
+			var query = innovator.newItem("Part", "get");
+			query.setAttribute("select", "item_number");
+			query.setAttribute("orderBy", "item_number desc");
+			query.setAttribute("page", "1");
+			query.setAttribute("pagesize", "2");
+			query.setProperty("item_number", "P-100*");
+			query.setPropertyCondition("item_number", "like");
+			var result = query.apply();
+			Assert.Equal(2, result.getItemCount());
+			var first = result.getItemByIndex(0);
+			Assert.Equal("P-1002", first.getProperty("item_number"));
+			Assert.Equal("", first.getProperty("name"));
+			Assert.Equal("3", first.getAttribute("itemmax"));
+			Assert.Equal("2", first.getAttribute("pagemax"));
+		}
+
+		[Fact]
+		public void Login_WrongPasswordOrDisabledUserFails()
+		{
+			var wrong = IomFactory.CreateHttpServerConnection(BaseUrl, Database, "admin", "wrong").Login();
+			Assert.True(wrong.isError());
+			Assert.Contains("Authentication failed for admin", wrong.getErrorString());
+			Assert.True(IomFactory.CreateHttpServerConnection(BaseUrl, Database, "disabled", "innovator").Login().isError());
+			Assert.True(IomFactory.CreateHttpServerConnection(BaseUrl, "NoSuchDatabase", "admin", "innovator").Login().isError());
+		}
+
+		[Fact]
+		public void DbList_ListsTheConfiguredDatabases()
+		{
+			var doc = new XmlDocument();
+			doc.LoadXml(Post("DbList.aspx", null, null));
+			Assert.Equal(Database, doc.SelectSingleNode("/DBList/DB/@id").Value);
+		}
+
+		[Fact]
+		public void ServerInfo_ComesFromTheConfig()
+		{
+			var doc = new XmlDocument();
+			doc.LoadXml(Post("ServerInfo.aspx", null, null));
+			Assert.Equal("12.0", doc.SelectSingleNode("/ServerInfo/Version").InnerText);
+			Assert.Equal(Database, doc.SelectSingleNode("/ServerInfo/Databases/Database").InnerText);
+		}
+
+		[Fact]
+		public void DownloadToken_IssuedValidatedAndPromoted()
+		{
+			const string ns = "http://schemas.datacontract.org/2004/07/Aras.AuthenticationBroker";
+			var param = "<param><fileId xmlns=\"" + ns + "\">F1000000000000000000000000000001</fileId><dbName xmlns=\"" + ns + "\">" + Database + "</dbName></param>";
+			var token = BrokerResult(BrokerCall("GetFileDownloadToken", param), "GetFileDownloadToken");
+			Assert.False(string.IsNullOrEmpty(token));
+
+			Assert.DoesNotContain("Fault", BrokerCall("ValidateFileDownloadToken", "<token>" + token + "</token>" + param));
+			Assert.Contains("AuthenticationBrokerValidation", BrokerCall("ValidateFileDownloadToken", "<token>X" + token + "</token>" + param));
+			var otherFile = param.Replace("F1000000000000000000000000000001", "A1000000000000000000000000000001");
+			Assert.Contains("AuthenticationBrokerValidation", BrokerCall("ValidateFileDownloadToken", "<token>" + token + "</token>" + otherFile));
+
+			var userToken = BrokerResult(BrokerCall("ValidateFileDownloadTokenAndPromote", "<token>" + token + "</token>" + param
+				+ "<userName>vault</userName><userPassword>" + Innovator.ScalcMD5("vault") + "</userPassword>"), "ValidateFileDownloadTokenAndPromote");
+			var asUser = Post("InnovatorServer.aspx", "ValidateUser", "<Item/>", "AUTHUSERTOKEN", userToken, "DATABASE", Database);
+			Assert.Contains("<id>30B991F927274FA3829655F50C99472E</id>", asUser);
+			// The file token is used up by the promotion.
+			Assert.Contains("AuthenticationBrokerValidation", BrokerCall("ValidateFileDownloadToken", "<token>" + token + "</token>" + param));
+		}
+
+		[Fact]
+		public void LicenceCalls_AreRefused()
+		{
+			var innovator = Login();
+			var ex = Assert.Throws<ServerException>(() => innovator.ConsumeLicense("Aras.PDFTron"));
+			Assert.Contains("No licence", ex.Message);
+			var service = Post("LicenseManagerWebService.asmx", "\"http://tempuri.org/ConsumeLicense\"",
+				"<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ConsumeLicense xmlns=\"http://tempuri.org/\"><featureName>Aras.PDFTron</featureName></ConsumeLicense></soap:Body></soap:Envelope>");
+			Assert.Contains("No licence is available for 'Aras.PDFTron'", service);
+			Assert.Contains("Fault", Post("License.aspx", null, null));
+		}
+
+		[Fact]
+		public void ItemAnalysis_RefusesFlaggedWhere()
+		{
+			var innovator = Login();
+			var flagged = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].name = fn_x()\"/></AML>");
+			Assert.True(flagged.isError());
+			Assert.Contains("fn_x", flagged.getErrorString());
+			Assert.True(innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].[cost] &gt; 0 AND [USER].id = 'x'\"/></AML>").isError());
+
+			var clean = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].name = 'Wheel'\"/></AML>");
+			Assert.Equal("P-1001", clean.getProperty("item_number"));
+		}
+	}
+}
