@@ -11,7 +11,7 @@ namespace Aras.OAuth.TokenValidation
     /// Holds the per-request outcome of token validation, as stored in the OWIN environment under
     /// Constants.OwinEnvironment.TokenValidationInfo.
     /// </summary>
-    internal class TokenValidationInfo
+    public class TokenValidationInfo
     {
         private const string OwinEnvironmentKey = "owin.Environment";
 

@@ -3,7 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using System.IdentityModel.Tokens;
+using System.IdentityModel.Tokens.Jwt;
 using System.Globalization;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.TokenValidation;
@@ -26,7 +26,7 @@ namespace Aras.Web.Vault
         //clearing the inbound claim type map releases the mapping of the Thinktecture 'actor' claim type
         //to the 'ClaimTypes.Actor'. With this map release the 'actor' claim type can be used by other frameworks,
         //like WS-Federation, that does not recognize the Thinktecture 'actor' value.
-        JwtSecurityTokenHandler.InboundClaimTypeMap.Clear();
+        JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.Clear();
 
         IConfigurationReader configReader = new ConfigurationReader();
         TokenValidationConfiguration tokenValidationConfig = configReader.GetTokenValidationConfiguration();

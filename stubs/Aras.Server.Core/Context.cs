@@ -71,7 +71,7 @@ namespace Aras.Server.Core
 		}
 	}
 
-	public interface IInnovatorContext
+	public partial interface IInnovatorContext
 	{
 		HttpContext HttpContext { get; }
 		HttpRequest HttpRequest { get; }
@@ -79,7 +79,7 @@ namespace Aras.Server.Core
 		string ClientIPAddress { get; }
 	}
 
-	public class InnovatorContext : IInnovatorContext
+	public partial class InnovatorContext : IInnovatorContext
 	{
 		public InnovatorContext(HttpContext context, IInnovatorSession session)
 		{

@@ -18,7 +18,7 @@ namespace Aras.Server.Core
 		/// Set by token validation: the user login and database of a request's validated bearer token, or
 		/// null when it has none. Such a request needs no password.
 		/// </summary>
-		public static Func<HttpContext, string[]> BearerTokenIdentity;
+		public static Func<HttpContext, string[]> BearerTokenIdentity = InnovatorContext.BearerTokenIdentity;
 
 		internal Startup(CallContextInternal context)
 		{

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using System.IdentityModel.Tokens;
+using System.IdentityModel.Tokens.Jwt;
 using Aras.OAuth.TokenValidation;
 using Owin;
 using Aras.OAuth.Configuration;
@@ -22,7 +22,7 @@ namespace Aras.Web.Server
 
 			try
 			{
-				JwtSecurityTokenHandler.InboundClaimTypeMap.Clear();
+				JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.Clear();
 				TokenValidationConfiguration configuration = ((IConfigurationReader)new ConfigurationReader()).GetTokenValidationConfiguration();
 				var requiredScopes = new[]
 				{
