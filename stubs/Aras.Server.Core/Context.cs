@@ -172,8 +172,14 @@ namespace Aras.Server.Core
 				return _connection ?? (_connection = new InProcessServerConnection(DatabaseName, UserId,
 					(action, inDom, outDom) =>
 					{
-						var response = Startup.Dispatch(action, inDom);
-						outDom.LoadXml(response.OuterXml);
+						try
+						{
+							outDom.LoadXml(Startup.Dispatch(action, inDom).OuterXml);
+						}
+						catch (Exception ex)
+						{
+							Soap.SetErrorMessage(outDom, ex, null);
+						}
 					}));
 			}
 		}
