@@ -101,7 +101,8 @@ namespace Aras.Server.Core
 		public ConflictDetectionServiceRequestController(ICallContextInternal context, XmlElement configuration, List<ServiceConflictDetectionRule> rules)
 		{
 			_context = context;
-			_configuration = configuration;
+			// A SOAP call hands over the parameter's element; the item is inside it.
+			_configuration = configuration != null && configuration.Name != "Item" && configuration.SelectSingleNode("*[local-name()='Item']") is XmlElement item ? item : configuration;
 			_rules = rules ?? new List<ServiceConflictDetectionRule>();
 		}
 
@@ -118,7 +119,7 @@ namespace Aras.Server.Core
 					var criteria = _configuration.OwnerDocument.CreateElement("Item");
 					criteria.SetAttribute("type", string.IsNullOrEmpty(rule.ItemType) ? _configuration.GetAttribute("type") : rule.ItemType);
 					foreach (var property in rule.Properties ?? new List<string>())
-						BaseXml.AppendNewNode(criteria, property).InnerText = _configuration.SelectSingleNode(property)?.InnerText ?? "";
+						BaseXml.AppendNewNode(criteria, property).InnerText = _configuration.SelectSingleNode("*[local-name()='" + property.Replace("'", "") + "']")?.InnerText ?? "";
 					var found = _configuration.OwnerDocument.CreateElement("Result");
 					get.GetItems(criteria, found);
 					foreach (XmlElement item in found.SelectNodes("Item"))

@@ -193,5 +193,17 @@ namespace Server.Tests
 			var clean = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].name = 'Wheel'\"/></AML>");
 			Assert.Equal("P-1001", clean.getProperty("item_number"));
 		}
+			[Fact]
+		public void ConflictDetection_FindsOtherItemsWithTheRuleProperties()
+		{
+			var response = Post("ConflictDetectionWebService.asmx", "\"http://www.aras.com/CheckForConflicts\"",
+				"<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><CheckForConflicts xmlns=\"http://www.aras.com/\">"
+				+ "<configurationElement><Item type=\"Part\" id=\"NEW\"><item_number>P-1001</item_number></Item></configurationElement>"
+				+ "<rules><ServiceConflictDetectionRule><Name>unique number</Name><ItemType>Part</ItemType><Properties><string>item_number</string></Properties></ServiceConflictDetectionRule></rules>"
+				+ "</CheckForConflicts></soap:Body></soap:Envelope>",
+				"AUTHUSER", "admin", "AUTHPASSWORD", Innovator.ScalcMD5("innovator"), "DATABASE", Database);
+			Assert.Contains("<ItemId>A1000000000000000000000000000002</ItemId>", response);
+			Assert.Contains("<RuleName>unique number</RuleName>", response);
+		}
 	}
 }
