@@ -193,7 +193,8 @@ namespace Server.Tests
 			var clean = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].name = 'Wheel'\"/></AML>");
 			Assert.Equal("P-1001", clean.getProperty("item_number"));
 		}
-			[Fact]
+
+		[Fact]
 		public void ConflictDetection_FindsOtherItemsWithTheRuleProperties()
 		{
 			var response = Post("ConflictDetectionWebService.asmx", "\"http://www.aras.com/CheckForConflicts\"",
