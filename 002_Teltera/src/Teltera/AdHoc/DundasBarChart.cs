@@ -30,7 +30,7 @@ namespace Teltera.AdHoc
         /// drill-down URLs into every point of the named series. The series must already be in
         /// chart.Series under seriesName.
         /// </summary>
-        private void ApplayChartSettings(Series series, Report report, Chart chart, string seriesName, bool pareto, bool showLegend)
+        private void ApplayChartSettings(Series series, Report report, Dundas.Charting.WebControl.Chart chart, string seriesName, bool pareto, bool showLegend)
         {
             series.ShowInLegend = showLegend;
             series["DrawingStyle"] = "LightToDark";            
@@ -205,7 +205,7 @@ namespace Teltera.AdHoc
             }
         }
 
-        protected override void DrawChart(Report report, Chart chart, out string altText)
+        protected override void DrawChart(Report report, Dundas.Charting.WebControl.Chart chart, out string altText)
         {
             BarChartDataGenerator barChartDataGenerator = (BarChartDataGenerator)DataGenerator;
             
@@ -687,7 +687,7 @@ namespace Teltera.AdHoc
         /// secondary axis. For values 50, 30, 20 the sum is 100, the primary axis maximum is 100,
         /// and the curve is 50, 80, 100.
         /// </summary>
-        private static void MakeParetoChart(Chart chart, string srcSeriesName, string destSeriesName)
+        private static void MakeParetoChart(Dundas.Charting.WebControl.Chart chart, string srcSeriesName, string destSeriesName)
         {
             string chartAreaPareto = chart.Series[srcSeriesName].ChartArea;
             chart.Series[srcSeriesName].Type = SeriesChartType.Column;

@@ -15,7 +15,7 @@ namespace Teltera.AdHoc
 			return new FunnelChartDataGenerator();
 		}
 
-		protected override void DrawChart(Report report, Chart chart, out string altText)
+		protected override void DrawChart(Report report, Dundas.Charting.WebControl.Chart chart, out string altText)
 		{
 			bool isModeWidth = (GetChartProperty(report, "Mode") as String) == "Width";
 			if (License.Current.Edition != TelteraAdHocEdition.Enterprise)

@@ -15,6 +15,7 @@ using Dundas.Maps.WebControl;
 
 using Teltera.AdHoc.Map;
 using Teltera.AdHoc.Toolkits;
+using ShapeCollection = Dundas.Maps.WebControl.ShapeCollection;
 
 using System.Globalization;
 

@@ -5,7 +5,7 @@ namespace Teltera.AdHoc
     /// </summary>
     internal enum NumberType
     {
-        Percent,
+        Relative,
         Absolute        
     }
 }

@@ -78,7 +78,7 @@ namespace Teltera.AdHoc.Database
                 convertedValue = Oracle.ManagedDataAccess.Client.OracleDbType.Date;
             else if (typeToMap == SqlDbToOracleMapped.NClob)
                 convertedValue = Oracle.ManagedDataAccess.Client.OracleDbType.NClob;
-            else if (typeToMap == SqlDbToOracleMapped.Raw) // Raw is a misprint... It doesn't mean "raw" and eventually is used for NVarChar2(nvarchar) type
+            else if (typeToMap == SqlDbToOracleMapped.NVarChar)
                 convertedValue = Oracle.ManagedDataAccess.Client.OracleDbType.NVarchar2;
 
             // The value is assigned after construction so that the explicit OracleDbType is not
@@ -94,7 +94,7 @@ namespace Teltera.AdHoc.Database
                 convertedValue = Oracle.ManagedDataAccess.Client.OracleDbType.Date;
             else if (typeToMap == SqlDbToOracleMapped.NClob)
                 convertedValue = Oracle.ManagedDataAccess.Client.OracleDbType.NClob;
-            else if (typeToMap == SqlDbToOracleMapped.Raw) // Raw is a misprint... It doesn't mean "raw" and eventually is used for NVarChar2(nvarchar) type
+            else if (typeToMap == SqlDbToOracleMapped.NVarChar)
                 convertedValue = Oracle.ManagedDataAccess.Client.OracleDbType.NVarchar2;
 
             // Same mapping as the overload without size; size is passed through unchanged to the
@@ -235,7 +235,7 @@ namespace Teltera.AdHoc.Database
                     convertedValue = System.Data.OracleClient.OracleType.DateTime;
                 else if (typeToMap == SqlDbToOracleMapped.NClob)
                     convertedValue = System.Data.OracleClient.OracleType.NClob;
-                else if (typeToMap == SqlDbToOracleMapped.Raw)
+                else if (typeToMap == SqlDbToOracleMapped.NVarChar)
                     convertedValue = System.Data.OracleClient.OracleType.NVarChar;
 
                 return new System.Data.OracleClient.OracleParameter(name, convertedValue) { Value = value };
@@ -258,7 +258,7 @@ namespace Teltera.AdHoc.Database
                     convertedValue = System.Data.OracleClient.OracleType.DateTime;
                 else if (typeToMap == SqlDbToOracleMapped.NClob)
                     convertedValue = System.Data.OracleClient.OracleType.NClob;
-                else if (typeToMap == SqlDbToOracleMapped.Raw)
+                else if (typeToMap == SqlDbToOracleMapped.NVarChar)
                     convertedValue = System.Data.OracleClient.OracleType.NVarChar;
 
                 return new System.Data.OracleClient.OracleParameter(name, convertedValue, size) { Value = value };

@@ -63,11 +63,11 @@ namespace Teltera.AdHoc.Gauge.RadialGaugeDrawers
                 if (pair != null && pair.Minimum.HasValue && pair.Maximum.HasValue)
                 {
                     colorInterval.StartValue = pair.Minimum.Value;
-                    if (pair.Minimum.Type == BackgroundColorDescriptionParser.RangeLimitType.RelativePartOfRange)
+                    if (pair.Minimum.Type == NumberType.Relative)
                         colorInterval.StartValue = min + colorInterval.StartValue * (max - min);
 
                     colorInterval.FinishValue = pair.Maximum.Value;
-                    if (pair.Maximum.Type == BackgroundColorDescriptionParser.RangeLimitType.RelativePartOfRange)
+                    if (pair.Maximum.Type == NumberType.Relative)
                         colorInterval.FinishValue = min + colorInterval.FinishValue * (max - min);
 
                     colorInterval.StartColor = pair.Color;
