@@ -23,7 +23,7 @@ namespace OAuth.Tests
 				{ "grant_type", "password" }, { "client_id", "IOMApp" }, { "username", "admin" },
 				{ "password", AdminPasswordHash }, { "database", "InnovatorSolutions" }, { "scope", scope }
 			});
-			var response = Client.PostAsync(BaseUrl + "/OAuthServer/connect/token", form).Result;
+			var response = Client.PostAsync(BaseUrl + "/oauthserver/connect/token", form).Result;
 			return (string)JObject.Parse(response.Content.ReadAsStringAsync().Result)["access_token"];
 		}
 
@@ -87,6 +87,18 @@ namespace OAuth.Tests
 			Assert.Equal(HttpStatusCode.Forbidden, without.StatusCode);
 			Assert.Equal(HttpStatusCode.OK, with.StatusCode);
 			Assert.NotNull(UserId(with));
+		}
+
+		[Fact]
+		public void DiscoveryNamesTheOAuthServer()
+		{
+			var response = Client.GetAsync(BaseUrl + "/Server/OAuthServerDiscovery.aspx").Result;
+			var location = (string)JObject.Parse(response.Content.ReadAsStringAsync().Result)["locations"][0]["uri"];
+			var configuration = JObject.Parse(Client.GetStringAsync(location.TrimEnd('/') + "/.well-known/openid-configuration").Result);
+
+			Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
+			Assert.Equal(BaseUrl + "/oauthserver/", location);
+			Assert.EndsWith("/connect/token", (string)configuration["token_endpoint"]);
 		}
 
 		[Fact]
