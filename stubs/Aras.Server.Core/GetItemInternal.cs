@@ -115,7 +115,7 @@ namespace Aras.Server.Core
 		internal int GetItems(XmlElement item, XmlElement parent)
 		{
 			var itemType = GetItemType(item);
-			var query = BuildQuery(item, itemType, new InnovatorDBCommandParameterCollection());
+			var query = BuildQuery(item, itemType, new InnovatorDBCommandParameterCollection(), itemType.InstanceData);
 			QueryBuilt?.Invoke(this, new QueryBuiltEventArgs { ItemTypeInfo = itemType, InDom = item, QueryDataInfo = query, TableStatementProvider = this });
 
 			var fromWhere = " FROM " + query.FromTables + (query.JoinStatements.Count > 0 ? " " + string.Join(" ", query.JoinStatements) : "")
@@ -224,9 +224,9 @@ namespace Aras.Server.Core
 		}
 
 		#region query building
-		internal QueryDataInfo BuildQuery(XmlElement item, ItemTypeInfo itemType, InnovatorDBCommandParameterCollection parameters)
+		/// <summary>The query of one item; its table goes by the alias given (the table's own name, except in sub-selects).</summary>
+		internal QueryDataInfo BuildQuery(XmlElement item, ItemTypeInfo itemType, InnovatorDBCommandParameterCollection parameters, string alias)
 		{
-			var alias = _aliasCount++ == 0 ? itemType.InstanceData : itemType.InstanceData + "_" + _aliasCount;
 			var query = new QueryDataInfo(itemType, alias, parameters);
 			query.FromTables.Append(GetTableStatement(itemType, query));
 			AddItemConditions(item, query, query.WhereConditions);
@@ -283,7 +283,7 @@ namespace Aras.Server.Core
 			if (nested != null)
 			{
 				var nestedType = GetItemType(nested);
-				var sub = BuildQuery(nested, nestedType, query.DbCommandParameters);
+				var sub = BuildQuery(nested, nestedType, query.DbCommandParameters, nestedType.InstanceData + "_" + ++_aliasCount);
 				return column + " IN (SELECT [" + sub.TableAlias + "].[id] FROM " + sub.FromTables
 					+ (sub.WhereConditions.Count > 0 ? " WHERE " + string.Join(" AND ", sub.WhereConditions) : "") + ")";
 			}

@@ -100,11 +100,13 @@ namespace Aras.Server.Core
 		{
 			var get = NewGet();
 			var itemType = get.GetItemType(item);
+			if (!item.HasAttribute("id") && !item.HasAttribute("idlist") && string.IsNullOrEmpty(item.GetAttribute("where")))
+				throw new InnovatorServerException(_errorLookup.Lookup("SOAP_TargetMissing", item.GetAttribute("action")));
 			var criteria = item.OwnerDocument.CreateElement("Item");
 			foreach (var name in new[] { "type", "id", "idlist", "where" })
 				if (item.HasAttribute(name))
 					criteria.SetAttribute(name, item.GetAttribute(name));
-			var query = get.BuildQuery(criteria, itemType, new InnovatorDBCommandParameterCollection());
+			var query = get.BuildQuery(criteria, itemType, new InnovatorDBCommandParameterCollection(), itemType.InstanceData);
 			var rows = _store.ExecuteSelectCommand("SELECT [" + query.TableAlias + "].[id] FROM " + query.FromTables
 				+ (query.WhereConditions.Count > 0 ? " WHERE " + string.Join(" AND ", query.WhereConditions) : ""), query.DbCommandParameters);
 			var ids = new List<string>();

@@ -96,6 +96,7 @@ namespace Server.Tests
 			Assert.Equal("Bracket, long", innovator.getItemById("Part", id).getProperty("name"));
 
 			var delete = innovator.newItem("Part", "delete");
+			Assert.True(delete.apply().isError());
 			delete.setID(id);
 			Assert.False(delete.apply().isError());
 			Assert.True(query.apply().isEmpty());
@@ -119,6 +120,12 @@ namespace Server.Tests
 			Assert.Equal("", first.getProperty("name"));
 			Assert.Equal("3", first.getAttribute("itemmax"));
 			Assert.Equal("2", first.getAttribute("pagemax"));
+
+			// A relationship's where names its own table.
+			var withBom = innovator.applyAML("<AML><Item type='Part' action='get' id='A1000000000000000000000000000002'><Relationships>"
+				+ "<Item type='Part BOM' action='get' where=\"[PART_BOM].[quantity] = '36'\"><related_id><Item type='Part' action='get' select='name'/></related_id></Item>"
+				+ "</Relationships></Item></AML>");
+			Assert.Equal("Spoke", withBom.getRelationships("Part BOM").getItemByIndex(0).getRelatedItem().getProperty("name"));
 		}
 
 		[Fact]
