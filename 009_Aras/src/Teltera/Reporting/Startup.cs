@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using System.IdentityModel.Tokens;
+using System.IdentityModel.Tokens.Jwt;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.TokenValidation;
 using Owin;
@@ -18,7 +18,7 @@ namespace Aras.Teltera.Reporting
             {
                 // Clearing the map keeps claim types as short JWT names instead of mapped URI
                 // names.
-                JwtSecurityTokenHandler.InboundClaimTypeMap.Clear();
+                JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.Clear();
 
                 var configurationReader = new ConfigurationReader();
                 var tokenValidationConfiguration = configurationReader.GetTokenValidationConfiguration();
