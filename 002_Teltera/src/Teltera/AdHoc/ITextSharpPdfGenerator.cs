@@ -91,13 +91,23 @@ namespace Teltera.AdHoc
                 return unicodeFont;
             }
         }
-        public static Font GetFont(float size, int style, Color color)
+        public static Font GetFont(float size, int style, BaseColor color)
         {
             if (UnicodeFont != null)
                 return new Font(UnicodeFont, size, style, color);
             // Without a system font, the result is always Helvetica 10 black, whatever size, style
             // and colour were asked for.
-            return FontFactory.GetFont(FontFactory.HELVETICA, 10, Font.NORMAL, Color.BLACK);
+            return FontFactory.GetFont(FontFactory.HELVETICA, 10, Font.NORMAL, BaseColor.Black);
+        }
+
+        // The iTextSharp port reads encoded image bytes, so a System.Drawing image is encoded first.
+        private static Image GetPdfImage(System.Drawing.Image image, System.Drawing.Imaging.ImageFormat format)
+        {
+            using (var stream = new MemoryStream())
+            {
+                image.Save(stream, format);
+                return Image.GetInstance(stream.ToArray());
+            }
         }
         #endregion
 
@@ -189,9 +199,9 @@ namespace Teltera.AdHoc
                 {
                     if (AdHocContext.CurrentReportSet != null)
                     {
-                        return AdHocContext.CurrentReportSet.LandscapePrinting ? PageSize.LETTER.Height : PageSize.LETTER.Width;
+                        return AdHocContext.CurrentReportSet.LandscapePrinting ? PageSize.Letter.Height : PageSize.Letter.Width;
                     }
-                    return PageSize.LETTER.Width;
+                    return PageSize.Letter.Width;
                 }
                 else
                 {
@@ -292,18 +302,18 @@ namespace Teltera.AdHoc
             // The table width is a share of the page minus 120 points, which is the two 60-point
             // side areas. Example: 400 points of columns on a 612-point page gives 400*100/492 ≈
             // 81%.
-            tb.WidthPercentage = sum2 * 100 / (PageWidth - 120);
+            tb.Width = sum2 * 100 / (PageWidth - 120);
             var reportSet = AdHocContext.CurrentReportSet;
-            Color headerBackgroundColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.HeaderColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.HeaderColor, report.ParentReportSet.Style.Colors.HeaderColor).Color);
-            Color borderColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.BorderColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.BorderColor, report.ParentReportSet.Style.Colors.BorderColor).Color);
-            Color rowBackgroundColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.AlternatingItemColor.Color) :
-                (fieldValue ? new Color(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color) :
-                    new Color(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color));
-            Color alterRowBackgroundColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.AlternatingItemColor.Color) :
-                (report.Invert ? new Color(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color) :
-                    new Color(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color));
-            Color headerForeColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.HeaderForegroundColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.HeaderForegroundColor, report.ParentReportSet.Style.Colors.HeaderForegroundColor).Color);
-            Color itemForeColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.ItemForegroundColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.ItemForegroundColor, report.ParentReportSet.Style.Colors.ItemForegroundColor).Color);
+            BaseColor headerBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.HeaderColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.HeaderColor, report.ParentReportSet.Style.Colors.HeaderColor).Color);
+            BaseColor borderColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.BorderColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.BorderColor, report.ParentReportSet.Style.Colors.BorderColor).Color);
+            BaseColor rowBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.AlternatingItemColor.Color) :
+                (fieldValue ? new BaseColor(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color) :
+                    new BaseColor(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color));
+            BaseColor alterRowBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.AlternatingItemColor.Color) :
+                (report.Invert ? new BaseColor(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color) :
+                    new BaseColor(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color));
+            BaseColor headerForeColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.HeaderForegroundColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.HeaderForegroundColor, report.ParentReportSet.Style.Colors.HeaderForegroundColor).Color);
+            BaseColor itemForeColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.ItemForegroundColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.ItemForegroundColor, report.ParentReportSet.Style.Colors.ItemForegroundColor).Color);
             tb.Cellpadding = 3;
             if (needHeader && !useBasicsFuncions)
             {
@@ -340,7 +350,7 @@ namespace Teltera.AdHoc
                                 // ResponseServer. The key is the template text without a fixed
                                 // 11-character lead and its last character. The image is scaled to
                                 // the column's width.
-                                Image image = Image.GetInstance(((ImageContentGenerator)ResponseServer.Get(columnName.Substring(11, columnName.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
+                                Image image = GetPdfImage(((ImageContentGenerator)ResponseServer.Get(columnName.Substring(11, columnName.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
                                 image.ScalePercent(ColumnWidth[i] / image.Width * 100f);
                                 chunk1 = new Chunk(image, 0f, 0f);
                             }
@@ -510,7 +520,7 @@ namespace Teltera.AdHoc
                             // white 10-point font and, further down, the header background.
                             if (rowReal < report.LinesPerItem - 1)
                             {
-                                font1 = GetFont(10, fStyle, Color.WHITE);
+                                font1 = GetFont(10, fStyle, BaseColor.White);
                             }
                             // In multi-line items the last line of each item is the subtotal
                             // (bold). With more than two lines the first line is italic. Example
@@ -547,11 +557,11 @@ namespace Teltera.AdHoc
                                 if (gimg == null)
                                 {
                                     string imgStr = value.ToString();
-                                    image = Image.GetInstance(((ImageContentGenerator)ResponseServer.Get(imgStr.Substring(11, imgStr.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
+                                    image = GetPdfImage(((ImageContentGenerator)ResponseServer.Get(imgStr.Substring(11, imgStr.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
                                 }
                                 else
                                 {
-                                    image = Image.GetInstance(gimg, System.Drawing.Imaging.ImageFormat.Png);
+                                    image = GetPdfImage(gimg, System.Drawing.Imaging.ImageFormat.Png);
                                 }
                                 // The image scale is the column width plus cell padding (3 on each
                                 // side), relative to the image width, and is capped at 100% so
@@ -568,7 +578,7 @@ namespace Teltera.AdHoc
                         {
                             phrase = GetAnchor(value.ToString(), font1);
                             phrase.Font.SetStyle(phrase.Font.Style | Font.UNDERLINE);
-                            phrase.Font.SetColor(Color.BLUE.R, Color.BLUE.G, Color.BLUE.B);
+                            phrase.Font.SetColor(BaseColor.Blue.R, BaseColor.Blue.G, BaseColor.Blue.B);
                         }
                         else if (AdHocReportStringTemplate.IsStartsFromTemplate(value.ToString()))
                         {
@@ -622,7 +632,7 @@ namespace Teltera.AdHoc
                         {
                             if (color != System.Drawing.Color.Empty)
                             {
-                                chunk.Font.Color = new Color(color);
+                                chunk.Font.Color = new BaseColor(color);
                             }
                             phrase = new Phrase(chunk);
                         }
@@ -639,7 +649,7 @@ namespace Teltera.AdHoc
                         {
                             if (bgColor != System.Drawing.Color.Empty)
                             {
-                                cell.BackgroundColor = new Color(bgColor);
+                                cell.BackgroundColor = new BaseColor(bgColor);
                             }
                             else if (((rowReal - report.LinesPerItem + 1) / report.LinesPerItem) % 2 == 0)
                             {
@@ -886,16 +896,16 @@ namespace Teltera.AdHoc
 
             PdfPTable tb = new PdfPTable(PercentWidth);
             var reportSet = AdHocContext.CurrentReportSet;
-            Color headerBackgroundColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.HeaderColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.HeaderColor, report.ParentReportSet.Style.Colors.HeaderColor).Color);
-            Color borderColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.BorderColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.BorderColor, report.ParentReportSet.Style.Colors.BorderColor).Color);
-            Color rowBackgroundColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.AlternatingItemColor.Color) :
-                (fieldValue ? new Color(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color) :
-                    new Color(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color));
-            Color alterRowBackgroundColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.AlternatingItemColor.Color) :
-                (report.Invert ? new Color(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color) :
-                    new Color(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color));
-            Color headerForeColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.HeaderForegroundColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.HeaderForegroundColor, report.ParentReportSet.Style.Colors.HeaderForegroundColor).Color);
-            Color itemForeColor = useBasicsFuncions ? new Color(reportSet.Style.Colors.ItemForegroundColor.Color) : new Color(AdHocStyle.GetColor(report.Style.Colors.ItemForegroundColor, report.ParentReportSet.Style.Colors.ItemForegroundColor).Color);
+            BaseColor headerBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.HeaderColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.HeaderColor, report.ParentReportSet.Style.Colors.HeaderColor).Color);
+            BaseColor borderColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.BorderColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.BorderColor, report.ParentReportSet.Style.Colors.BorderColor).Color);
+            BaseColor rowBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.AlternatingItemColor.Color) :
+                (fieldValue ? new BaseColor(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color) :
+                    new BaseColor(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color));
+            BaseColor alterRowBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.AlternatingItemColor.Color) :
+                (report.Invert ? new BaseColor(AdHocStyle.GetColor(report.Style.Colors.ItemColor, report.ParentReportSet.Style.Colors.ItemColor).Color) :
+                    new BaseColor(AdHocStyle.GetColor(report.Style.Colors.AlternatingItemColor, report.ParentReportSet.Style.Colors.AlternatingItemColor).Color));
+            BaseColor headerForeColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.HeaderForegroundColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.HeaderForegroundColor, report.ParentReportSet.Style.Colors.HeaderForegroundColor).Color);
+            BaseColor itemForeColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.ItemForegroundColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.ItemForegroundColor, report.ParentReportSet.Style.Colors.ItemForegroundColor).Color);
             // Header rows repeat on every page: one for each LinesPerItem, plus one when a title
             // row is added. There is no repeated header when there are no rows, when the header is
             // turned off, or when no descriptors are given.
@@ -947,7 +957,7 @@ namespace Teltera.AdHoc
                             Chunk chunk1 = null;
                             if (AdHocImageStringTemplate.IsStartsFromTemplate(columnName))
                             {
-                                Image image = Image.GetInstance(((ImageContentGenerator)ResponseServer.Get(columnName.Substring(11, columnName.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
+                                Image image = GetPdfImage(((ImageContentGenerator)ResponseServer.Get(columnName.Substring(11, columnName.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
                                 image.ScalePercent(ColumnWidth[i] / image.Width * 100f);
                                 chunk1 = new Chunk(image, 0f, 0f);
                             }
@@ -1096,7 +1106,7 @@ namespace Teltera.AdHoc
                         {
                             if (rowReal < report.LinesPerItem - 1)
                             {
-                                font1 = GetFont(10, fStyle, Color.WHITE);
+                                font1 = GetFont(10, fStyle, BaseColor.White);
                             }
                             if (report.LinesPerItem > 1)
                             {
@@ -1131,11 +1141,11 @@ namespace Teltera.AdHoc
                                 if (gimg == null)
                                 {
                                     string imgStr = value.ToString();
-                                    image = Image.GetInstance(((ImageContentGenerator)ResponseServer.Get(imgStr.Substring(11, imgStr.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
+                                    image = GetPdfImage(((ImageContentGenerator)ResponseServer.Get(imgStr.Substring(11, imgStr.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
                                 }
                                 else 
                                 {                                    
-                                    image = Image.GetInstance(gimg, System.Drawing.Imaging.ImageFormat.Png);
+                                    image = GetPdfImage(gimg, System.Drawing.Imaging.ImageFormat.Png);
                                 }
                                 // Images are scaled to the column width but never above 66.7%
                                 // (200/3). They are then held within MaxImageSize on their longer
@@ -1168,7 +1178,7 @@ namespace Teltera.AdHoc
                         {
                             phrase = GetAnchor(value.ToString(), font1);
                             phrase.Font.SetStyle(phrase.Font.Style | Font.UNDERLINE);
-                            phrase.Font.SetColor(Color.BLUE.R, Color.BLUE.G, Color.BLUE.B);
+                            phrase.Font.SetColor(BaseColor.Blue.R, BaseColor.Blue.G, BaseColor.Blue.B);
                         }
                         else if (AdHocReportStringTemplate.IsStartsFromTemplate(value.ToString()))
                         {
@@ -1230,7 +1240,7 @@ namespace Teltera.AdHoc
                         {
                             if (color != System.Drawing.Color.Empty)
                             {
-                                chunk.Font.Color = new Color(color);
+                                chunk.Font.Color = new BaseColor(color);
                             }
                             phrase = new Phrase(chunk);
                         }
@@ -1259,7 +1269,7 @@ namespace Teltera.AdHoc
                         {
                             if (bgColor != System.Drawing.Color.Empty)
                             {
-                                cell.BackgroundColor = new Color(bgColor);
+                                cell.BackgroundColor = new BaseColor(bgColor);
                             }
                             else if (((rowReal - report.LinesPerItem + 1) / report.LinesPerItem) % 2 == 0)
                             {
@@ -1574,7 +1584,7 @@ namespace Teltera.AdHoc
             bool[] isEnterd = new bool[Columns.Length];
             Chunk[] chunks = new Chunk[Columns.Length];            
             Font export = AdHocSettings.ExportFont.Font;
-            Font sef = GetFont(export.Size, Font.BOLD, Color.BLACK);
+            Font sef = GetFont(export.Size, Font.BOLD, BaseColor.Black);
             float sum = 0f, rest = 0f;
             for (int i = 0; i < columnWidth.Length; i++)
             {
@@ -1707,7 +1717,7 @@ namespace Teltera.AdHoc
             // font sizes of padding, fits the column, or until MinPdfFontSize is reached. The font
             // object comes from AdHocSettings.ExportFont.Font and is changed in place. The size
             // returned is the last one reached over all columns.
-            float defaultFS = (float)AdHocSettings.MinPdfFontSize;
+            float defaultFS = (float)AdHocSettings.MinPdfFontSize.Value;
             for (int i = 0; i < columnWidth.Length; i++)
             {
                 if (chunks[i] != null)
@@ -1728,7 +1738,7 @@ namespace Teltera.AdHoc
         /// Adds one borderless cell holding a paragraph. Alignment is set on both the paragraph and
         /// the cell, because PdfPCell in composite mode follows the paragraph.
         /// </summary>
-        private static void PlaceTextPdf(HorizontalAlign align, String text, PdfPTable table, int fontSize, int bold, Color color)
+        private static void PlaceTextPdf(HorizontalAlign align, String text, PdfPTable table, int fontSize, int bold, BaseColor color)
         {
             Paragraph p = new Paragraph(text, GetFont(fontSize, bold, color));
             PdfPCell cell = new PdfPCell();
@@ -1771,7 +1781,7 @@ namespace Teltera.AdHoc
         /// </summary>
         private static void PlaceImagePdf(HorizontalAlign align, Image image, PdfPTable table)
         {
-            Paragraph emptyText = new Paragraph(" ", GetFont(6f, Font.NORMAL, new Color(0, 0, 0)));
+            Paragraph emptyText = new Paragraph(" ", GetFont(6f, Font.NORMAL, new BaseColor(0, 0, 0)));
             PdfPCell cell = new PdfPCell();
             cell.AddElement(emptyText);
             cell.AddElement(image);
@@ -1863,7 +1873,7 @@ namespace Teltera.AdHoc
                     // this block; it appears in the page header built in GenerateOutput.
                     if (hasOutput)
                     {
-                        PlaceTextPdf(reportSet.HeaderJustificationInner, HeaderText, headerTable, 10, Font.BOLD, Color.LIGHT_GRAY);
+                        PlaceTextPdf(reportSet.HeaderJustificationInner, HeaderText, headerTable, 10, Font.BOLD, BaseColor.LightGray);
                     }
                     if (hasImage)
                     {
@@ -1889,15 +1899,15 @@ namespace Teltera.AdHoc
                             (width-newWidth)/2, 0, 
                             newWidth, newHeight);
                         gr.Dispose();
-                        PlaceImagePdf(reportSet.HeaderImageJustificationInner, Image.GetInstance(resized, System.Drawing.Imaging.ImageFormat.Png), headerTable);
+                        PlaceImagePdf(reportSet.HeaderImageJustificationInner, GetPdfImage(resized, System.Drawing.Imaging.ImageFormat.Png), headerTable);
                     }
                     if (hasTitle)
                     {
-                        PlaceTextPdf(reportSet.TitleJustificationInner, TitleText, headerTable, 20, Font.BOLD, Color.BLACK);
+                        PlaceTextPdf(reportSet.TitleJustificationInner, TitleText, headerTable, 20, Font.BOLD, BaseColor.Black);
                     }
                     if (hasDescription)
                     {
-                        PlaceTextPdf(reportSet.DescriptionJustificationInner, DescriptionText, headerTable, 10, Font.NORMAL, Color.BLACK);
+                        PlaceTextPdf(reportSet.DescriptionJustificationInner, DescriptionText, headerTable, 10, Font.NORMAL, BaseColor.Black);
                     }
                 }
             }
@@ -1906,7 +1916,7 @@ namespace Teltera.AdHoc
             DocumentBuildHelper bhelper = new DocumentBuildHelper(innerDoc, reportSet.AddBookmarkForVisualGroup, cell);
             if (errNotFixed)
             {
-                bhelper.Add(new Paragraph(ManagedResources.Instance["TheReportYouveDesignedIsInvalidPleaseVerifyThatEverythingIsCorrect"] + msgException, GetFont(11f, Font.NORMAL, Color.RED)));
+                bhelper.Add(new Paragraph(ManagedResources.Instance["TheReportYouveDesignedIsInvalidPleaseVerifyThatEverythingIsCorrect"] + msgException, GetFont(11f, Font.NORMAL, BaseColor.Red)));
             }
             Hashtable parts = new Hashtable(5);
 
@@ -1931,7 +1941,7 @@ namespace Teltera.AdHoc
                         
                         if (!string.IsNullOrEmpty(report.Title))
                         {
-                            Paragraph subReportName = new Paragraph(report.Title, GetFont(20f, 1, Color.BLACK));
+                            Paragraph subReportName = new Paragraph(report.Title, GetFont(20f, 1, BaseColor.Black));
                             subReportName.Alignment = Element.ALIGN_LEFT;
                             reportName1.Add(subReportName);
                         }
@@ -2386,7 +2396,7 @@ namespace Teltera.AdHoc
                                                     if (OutputType == ITextSharpOutputType.Pdf && outPara != null)
                                                     {
                                                         outPara.Font.Size = 0;
-                                                        outPara.Font.Color = Color.WHITE;
+                                                        outPara.Font.Color = BaseColor.White;
                                                     }
                                                 }
                                                 else
@@ -2470,7 +2480,7 @@ namespace Teltera.AdHoc
                                                         // if content of the visual group is really long ( i.e. >= 4000 chars ) 
                                                         // we should split it into child paragraphs to match iTextSharp restriction on max content size
                                                         var exTable = new Table(1, 1);
-                                                        exTable.WidthPercentage = 97.5f;
+                                                        exTable.Width = 97.5f;
                                                         exTable.Border = 0;
                                                         exTable.BorderWidth = 0;
                                                         var c1 = new Cell(txt);
@@ -2506,7 +2516,7 @@ namespace Teltera.AdHoc
                                                     if (OutputType == ITextSharpOutputType.Pdf)
                                                     {
                                                         grp1.Font.Size = 0;
-                                                        grp1.Font.Color = Color.WHITE;
+                                                        grp1.Font.Color = BaseColor.White;
                                                     }
                                                     nd = new DocumentNode(null, grp1);
                                                     node.Childs.Add(nd);
@@ -2515,7 +2525,7 @@ namespace Teltera.AdHoc
                                                     {
                                                         // create styled exTable
                                                         var exTable = new Table(1, 1);
-                                                        exTable.WidthPercentage = 97.5f;
+                                                        exTable.Width = 97.5f;
                                                         exTable.Border = 0;
                                                         exTable.BorderWidth = 0;
                                                         var c1 = new Cell(txt);
@@ -2595,7 +2605,7 @@ namespace Teltera.AdHoc
                 // formatted row in the grouped styles, or by any non-empty sub-table.
                 if (hasNoResults)
                 {
-                    bhelper.Add(new Paragraph(ManagedResources.Instance["NoResults"], GetFont(11.0f, Font.NORMAL, Color.RED)));
+                    bhelper.Add(new Paragraph(ManagedResources.Instance["NoResults"], GetFont(11.0f, Font.NORMAL, BaseColor.Red)));
                 }
             }
         }
@@ -2618,7 +2628,7 @@ namespace Teltera.AdHoc
             // Letter page, rotated when landscape printing is on, with margins of 30 left and
             // right, 35 top and 25 bottom.
             Document doc1 = new Document(
-                reportSet.LandscapePrinting ? PageSize.LETTER.Rotate() : PageSize.LETTER,
+                reportSet.LandscapePrinting ? PageSize.Letter.Rotate() : PageSize.Letter,
                 30, 30, 
                 35, 25);
             PdfWriter writer = PdfWriter.GetInstance(doc1, msPdf);
@@ -2640,7 +2650,7 @@ namespace Teltera.AdHoc
                     case FilterValue.All:
                         foreach (Filter filter in fc)
                         {
-                            if (!filter)
+                            if (!(bool)filter)
                             {
                                 ok = false;
                                 break;
@@ -2651,7 +2661,7 @@ namespace Teltera.AdHoc
                         ok = false;
                         foreach (Filter filter in fc)
                         {
-                            if (filter)
+                            if ((bool)filter)
                             {
                                 ok = true;
                                 break;
@@ -2659,10 +2669,10 @@ namespace Teltera.AdHoc
                         }
                         break;
                     case FilterValue.TheFirst:
-                        ok = fc.Count != 0 && fc[0];
+                        ok = fc.Count != 0 && (bool)fc[0];
                         break;
                     case FilterValue.TheFirstTwo:
-                        ok = fc.Count > 1 && fc[0] && fc[1];
+                        ok = fc.Count > 1 && (bool)fc[0] && (bool)fc[1];
                         break;
                     case FilterValue.None: break;
                 }
@@ -2692,7 +2702,7 @@ namespace Teltera.AdHoc
                 }
                 else
                 {
-                    Font fo1 = GetFont(10.0f, Font.BOLD, Color.LIGHT_GRAY);
+                    Font fo1 = GetFont(10.0f, Font.BOLD, BaseColor.LightGray);
                     float acumWidth = PageWidth - 10;
                     HeaderFooter headerfooter1;
                     Phrase phrase1 = new Phrase("", fo1);
@@ -2841,7 +2851,7 @@ namespace Teltera.AdHoc
                 return null;
             }
 
-            Image bgImage = Image.GetInstance(image, System.Drawing.Imaging.ImageFormat.Jpeg);
+            Image bgImage = GetPdfImage(image, System.Drawing.Imaging.ImageFormat.Jpeg);
             bgImage.SetDpi(Convert.ToInt32(image.HorizontalResolution), Convert.ToInt32(image.VerticalResolution));
             if (scale)
             {

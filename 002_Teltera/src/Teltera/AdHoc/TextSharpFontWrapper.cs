@@ -34,7 +34,7 @@ namespace Teltera.AdHoc
 	   }
 		public TextSharpFontWrapper(int size, int font, Color color)
 		{
-			iTextSharp.text.Font f = ITextSharpPdfGenerator.GetFont(size, font, iTextSharp.text.Color.BLACK);
+			iTextSharp.text.Font f = ITextSharpPdfGenerator.GetFont(size, font, iTextSharp.text.BaseColor.Black);
 			f.SetColor(color.R,color.G,color.B);
 			this.setFont(f);
 		}

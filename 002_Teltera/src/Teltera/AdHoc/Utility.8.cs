@@ -842,7 +842,7 @@ namespace Teltera.AdHoc
                 return "00000000000000000000000000000000";
 
             // Unicode encoding need to be used in PC that's developed for Chinese and Japanese.
-            Encoder enc = System.Text.Encoding.Unicode.GetEncoder();
+            System.Text.Encoder enc = System.Text.Encoding.Unicode.GetEncoder();
             // UTF-16 uses two bytes per char, and a surrogate pair counts as two chars, so the
             // buffer always fits.
             byte[] unicodeText = new byte[str.Length * 2];

@@ -22,25 +22,25 @@ namespace Teltera.AdHoc
         /// </summary>
         public override void Render(Report report, Graphics g)
         {
-            var fontSpec = Pane.XAxis.ScaleFontSpec;
+            var fontSpec = Pane.XAxis.Scale.FontSpec;
             fontSpec.Angle = 90;
-            Pane.XAxis.ScaleAlign = AlignP.Inside;
+            Pane.XAxis.Scale.Align = AlignP.Inside;
 
             Pane.XAxis.Type = ZedGraph.AxisType.Text;
             if (ValueFormat != null)
             {
-                Pane.YAxis.ScaleFormat = ValueFormat;
+                Pane.YAxis.Scale.Format = ValueFormat;
             }
 
-            Pane.BarBase = BarBase.X;
-            Pane.BarType = BarType.Stack;
+            Pane.BarSettings.Base = BarBase.X;
+            Pane.BarSettings.Type = BarType.Stack;
             // The legend is forced on when the data has a separator, since the series can then
             // only be told apart by the legend.
             Pane.Legend.IsVisible = (bool)GetChartProperty(report, "ShowLegend") || DataGenerator.ContainsSeparator;
-            Pane.XAxis.TextLabels = (string[])((BarChartDataGenerator)DataGenerator).Labels.ToArray(typeof(string));
+            Pane.XAxis.Scale.TextLabels = (string[])((BarChartDataGenerator)DataGenerator).Labels.ToArray(typeof(string));
             // Checked after labels are assigned, before any bars are added; too many categories
             // aborts rendering with an exception.
-            if (Pane.XAxis.TextLabels.Length > AdHocSettings.ChartLimit)
+            if (Pane.XAxis.Scale.TextLabels.Length > AdHocSettings.ChartLimit)
             {
                 throw new TooManyChartItemsException();
             }

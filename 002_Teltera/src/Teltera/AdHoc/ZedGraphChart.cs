@@ -141,7 +141,7 @@ namespace Teltera.AdHoc
         public override void Render(Report report, Graphics g)
         {
             InitPane(Pane);
-            Pane.PaneRect = new RectangleF(
+            Pane.Rect = new RectangleF(
                 0,
                 0,
                 (float)Width.Value,
@@ -167,12 +167,12 @@ namespace Teltera.AdHoc
             pane.Legend.Position = LegendPos.Right;
             pane.Legend.IsHStack = true;
 
-            pane.PaneBorder.IsVisible = false;
+            pane.Border.IsVisible = false;
 
             // X axis properties
             Pane.XAxis.Color = Color.DimGray;
 
-            Pane.AxisBorder.Color = Color.DimGray;
+            Pane.Chart.Border.Color = Color.DimGray;
 
             // Y axis properties
             Pane.YAxis.Color = Color.DimGray;

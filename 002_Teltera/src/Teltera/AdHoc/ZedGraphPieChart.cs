@@ -27,9 +27,9 @@ namespace Teltera.AdHoc
       {
         GraphPane pane = new GraphPane();
         pane.Legend.IsVisible = (i == 0 && (bool)GetChartProperty(report, "ShowLegend"));
-        pane.Title = barDataArray[i].BarName;
+        pane.Title.Text = barDataArray[i].BarName;
         InitPane(pane);
-        pane.PaneRect = new RectangleF(0, (float)(Height.Value / barDataArray.Length) * i, (float)Width.Value, (float)Height.Value / barDataArray.Length);
+        pane.Rect = new RectangleF(0, (float)(Height.Value / barDataArray.Length) * i, (float)Width.Value, (float)Height.Value / barDataArray.Length);
         DrawPie(report, pane, labels, barDataArray[i].Values);
         masterPane.Add(pane);
       }

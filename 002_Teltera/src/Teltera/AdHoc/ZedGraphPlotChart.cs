@@ -17,7 +17,7 @@ namespace Teltera.AdHoc
     public override void Render(Report report, Graphics g)
     {
       if (ValueFormat != null)
-        Pane.YAxis.ScaleFormat = ValueFormat;
+        Pane.YAxis.Scale.Format = ValueFormat;
 
       PlotData[] plotData = ((PlotChartDataGenerator)DataGenerator).PlotData;
 

@@ -27,10 +27,10 @@ namespace Teltera.AdHoc
       Pane.Legend.IsVisible = (bool)GetChartProperty(report, "ShowLegend") || DataGenerator.ContainsSeparator;
 
       if (LabelFormat != null)
-        Pane.XAxis.ScaleFormat = LabelFormat;
+        Pane.XAxis.Scale.Format = LabelFormat;
 
       if (ValueFormat != null)
-        Pane.YAxis.ScaleFormat = ValueFormat;
+        Pane.YAxis.Scale.Format = ValueFormat;
 
       LineItem line;
       ArrayList labels = dataGenerator.Labels;
@@ -75,29 +75,29 @@ namespace Teltera.AdHoc
       if (showMonth)
       {
         Pane.XAxis.Type = AxisType.Date;
-        Pane.XAxis.ScaleFormat = "MMM";
-        Pane.XAxis.Min = new ZedGraph.XDate(new DateTime(2000, 1, 1));
-        Pane.XAxis.Max = new ZedGraph.XDate(new DateTime(2000, 12, 1));
-        Pane.XAxis.MajorUnit = DateUnit.Month;
-        Pane.XAxis.MinorUnit = DateUnit.Month;
+        Pane.XAxis.Scale.Format = "MMM";
+        Pane.XAxis.Scale.Min = new ZedGraph.XDate(new DateTime(2000, 1, 1));
+        Pane.XAxis.Scale.Max = new ZedGraph.XDate(new DateTime(2000, 12, 1));
+        Pane.XAxis.Scale.MajorUnit = DateUnit.Month;
+        Pane.XAxis.Scale.MinorUnit = DateUnit.Month;
       }
       if (dataGenerator.FunctionKey == StandardAggregateFunctionKey.GROUP_BY_YEAR_AND_MONTH)
       {
         Pane.XAxis.Type = AxisType.Date;
-        Pane.XAxis.ScaleFormat = "yyyy - MM";
-        Pane.XAxis.MajorUnit = DateUnit.Month;
-        Pane.XAxis.MinorUnit = DateUnit.Month;
+        Pane.XAxis.Scale.Format = "yyyy - MM";
+        Pane.XAxis.Scale.MajorUnit = DateUnit.Month;
+        Pane.XAxis.Scale.MinorUnit = DateUnit.Month;
       }
       if (dataGenerator.FunctionKey == StandardAggregateFunctionKey.GROUP_BY_YEAR_AND_MONTH_NAME)
       {
         Pane.XAxis.Type = AxisType.Date;
-        Pane.XAxis.ScaleFormat = "yyyy - MMM";
-        Pane.XAxis.MajorUnit = DateUnit.Month;
-        Pane.XAxis.MinorUnit = DateUnit.Month;
+        Pane.XAxis.Scale.Format = "yyyy - MMM";
+        Pane.XAxis.Scale.MajorUnit = DateUnit.Month;
+        Pane.XAxis.Scale.MinorUnit = DateUnit.Month;
       }
 
-      Pane.XAxis.MinorStep = 1;
-      Pane.XAxis.Step = 1;
+      Pane.XAxis.Scale.MinorStep = 1;
+      Pane.XAxis.Scale.MajorStep = 1;
 
       base.Render(report, g);
     }
