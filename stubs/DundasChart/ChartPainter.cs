@@ -84,6 +84,9 @@ namespace Dundas.Charting.WebControl
                 g.DrawLine(Pens.Black, plot.Left, plot.Bottom, plot.Right, plot.Bottom);
                 float slot = plot.Width / count;
                 Func<double, float> yOf = v => plot.Bottom - (float)((v - min) / (max - min)) * plot.Height;
+                for (int i = 0; i < first.Points.Count; i++)
+                    if (!string.IsNullOrEmpty(first.Points[i].AxisLabel))
+                        g.DrawString(first.Points[i].AxisLabel, font, Brushes.Black, plot.Left + slot * i + slot * 0.1f, plot.Bottom + 2);
                 int n = 0;
                 foreach (Series s in chart.Series)
                 {
