@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.Security;
 
 using Teltera.AdHoc.Database;
-using Teltera.AdHoc.Report.ReportSections;
 
 using HTML = System.Web.UI.HtmlTextWriter;
 using Teltera.AdHoc.Reporting;

@@ -1261,7 +1261,7 @@ namespace Teltera.AdHoc
                 // When absent, a new empty list is created and stored through SetValueInternal, so
                 // later reads within the same request share one instance.
                 return AdHocSettings.GetValue("JoinedTablesListSimple") as Teltera.Web.UI.JoinedTablesListSimple
-                       ?? AdHocSettings.SetValueInternal<Teltera.Web.UI.JoinedTablesListSimple>("JoinedTablesListSimple", new Web.UI.JoinedTablesListSimple());
+                       ?? AdHocSettings.SetValueInternal<Teltera.Web.UI.JoinedTablesListSimple>("JoinedTablesListSimple", new Teltera.Web.UI.JoinedTablesListSimple());
             }
             set
             {

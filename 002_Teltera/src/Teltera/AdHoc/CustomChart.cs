@@ -19,7 +19,7 @@ namespace Teltera.AdHoc
 
         public override Control Render(Report report, string mwSet)
         {
-            var chart = new Web.UI.HighCharts.CustomChart();
+            var chart = new Teltera.Web.UI.HighCharts.CustomChart();
             chart.RepresentedChartProperties = report.ChartProperties;
             chart.IsAnimationEnabled = !report.IsPdfPrint && !report.IsRenderingToPicture;
 

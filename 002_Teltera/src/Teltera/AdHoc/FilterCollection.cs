@@ -466,7 +466,7 @@ namespace Teltera.AdHoc
 						ReadXml(reader, auxData);
 					Add(critera);
 				}
-				catch (Web.UI.ElementNotAllowedException)
+				catch (Teltera.Web.UI.ElementNotAllowedException)
 				{
 					reader.Skip();
 					_hasErrors = true;

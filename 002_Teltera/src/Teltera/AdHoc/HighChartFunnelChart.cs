@@ -37,7 +37,7 @@ namespace Teltera.AdHoc
             var chartSection = chart.ChartOptions.GetChart();
             chartSection.ForceSize = ForceSize;
             if (chartSection.Animation == null)
-                chartSection.Animation = new Web.UI.HighCharts.Helpers.Animation(isAnimationEnabled);
+                chartSection.Animation = new Teltera.Web.UI.HighCharts.Helpers.Animation(isAnimationEnabled);
             return chart;
         }
 
@@ -73,7 +73,7 @@ namespace Teltera.AdHoc
 					}}", "(NULL)", string.Format(targetReportScript.Script, "' + encodeURIComponent(encodeURIComponent(category)) + '"));
                 funnel.Events = new PlotOptionsFunnelEvents();
                 funnel.Events.Click = script;
-                funnel.Cursor = Web.UI.HighCharts.Enums.Cursors.Pointer;
+                funnel.Cursor = Teltera.Web.UI.HighCharts.Enums.Cursors.Pointer;
             }
 
             var labelFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Label);

@@ -105,7 +105,7 @@ namespace Teltera.AdHoc
 			if (_dbTable == null)
 			{
 				auxData.RegisterSchemaBindingFailure(
-					new Web.UI.ElementNotAllowedException(auxData.Text_AccessToIsNotAllowed, _tableName, auxData.Text_Table));
+					new Teltera.Web.UI.ElementNotAllowedException(auxData.Text_AccessToIsNotAllowed, _tableName, auxData.Text_Table));
 				return;
 			}
 			// allow all virtual data sources if auto-generate setting is on
@@ -125,7 +125,7 @@ namespace Teltera.AdHoc
 			if (auxData.Setting_ViewsOnly && _dbTable.Type != Database.TableType.View)
 			{
 				auxData.RegisterSchemaBindingFailure(
-					new Web.UI.ElementNotAllowedException(auxData.Text_AccessToIsNotAllowed, _tableName, auxData.Text_Table));
+					new Teltera.Web.UI.ElementNotAllowedException(auxData.Text_AccessToIsNotAllowed, _tableName, auxData.Text_Table));
 				return;
 			}
 
@@ -147,7 +147,7 @@ namespace Teltera.AdHoc
 			}
 
 			auxData.RegisterSchemaBindingFailure(
-				new Web.UI.ElementNotAllowedException(auxData.Text_AccessToIsNotAllowed, _tableName, auxData.Text_Table));
+				new Teltera.Web.UI.ElementNotAllowedException(auxData.Text_AccessToIsNotAllowed, _tableName, auxData.Text_Table));
 		}
 
 
@@ -245,7 +245,7 @@ namespace Teltera.AdHoc
 				if (_dbRightConditionTable == null)
 				{
 					auxData.RegisterSchemaBindingFailure(
-						new Web.UI.ElementNotAllowedException(_rightConditionTable, auxData.Text_Table));
+						new Teltera.Web.UI.ElementNotAllowedException(_rightConditionTable, auxData.Text_Table));
 					return;
 				}
 
@@ -258,7 +258,7 @@ namespace Teltera.AdHoc
 				if (auxData.Setting_ViewsOnly && _dbRightConditionTable.Type != Database.TableType.View)
 				{
 					auxData.RegisterSchemaBindingFailure(
-						new Web.UI.ElementNotAllowedException(_rightConditionTable, auxData.Text_Table));
+						new Teltera.Web.UI.ElementNotAllowedException(_rightConditionTable, auxData.Text_Table));
 					return;
 				}
 
@@ -279,7 +279,7 @@ namespace Teltera.AdHoc
 				}
 
 				auxData.RegisterSchemaBindingFailure(
-					new Web.UI.ElementNotAllowedException(_rightConditionTable, auxData.Text_Table));
+					new Teltera.Web.UI.ElementNotAllowedException(_rightConditionTable, auxData.Text_Table));
 				return;
 
 			}

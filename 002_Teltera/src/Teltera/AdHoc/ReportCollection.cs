@@ -376,7 +376,7 @@ namespace Teltera.AdHoc
 
                 int newPosition = GetPosition(GetWeight(reportName, reportOrders), weights, positions);
 
-                if (ReportSet.ReportSetType == ReportSetType.Normal)
+                if (ReportSet.ReportSetType == ReportSetType.ReportDesigner)
                 {
                     // In normal sets, every report at or below the new slot moves down one, so the
                     // new report gets a free row.

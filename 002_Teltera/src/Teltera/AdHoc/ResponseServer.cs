@@ -26,6 +26,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using AdHoc.Controls;
 using ListItem = System.Web.UI.WebControls.ListItem;
+using Table = Teltera.AdHoc.Database.Table;
 
 namespace Teltera.AdHoc
 {

@@ -7,6 +7,7 @@ using System.Text;
 using AdHoc.Exceptions;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
+using Constraint = Teltera.AdHoc.Database.Constraint;
 
 namespace Teltera.Fusion
 {

@@ -11,6 +11,7 @@ using System.Data;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Toolkits;
 using Teltera.AdHoc.Database;
+using Constraint = Teltera.AdHoc.Database.Constraint;
 
 namespace Teltera.Fusion
 {

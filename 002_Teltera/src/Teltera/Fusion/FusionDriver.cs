@@ -8,6 +8,7 @@ using System.Collections;
 using Teltera.Internal.Database;
 #endif
 using Teltera.AdHoc.Database;
+using Constraint = Teltera.AdHoc.Database.Constraint;
 #if !STANDARD
 using Teltera.AdHoc;
 using Teltera.AdHoc.Database;

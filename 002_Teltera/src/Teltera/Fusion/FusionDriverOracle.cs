@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 
 using Teltera.AdHoc.Database;
+using Constraint = Teltera.AdHoc.Database.Constraint;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Toolkits;
 using Teltera.Fusion;

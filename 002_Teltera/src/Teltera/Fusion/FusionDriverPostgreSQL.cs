@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
+using Constraint = Teltera.AdHoc.Database.Constraint;
 using Teltera.AdHoc.Toolkits;
 using Teltera.AdHoc.Webservices;
 

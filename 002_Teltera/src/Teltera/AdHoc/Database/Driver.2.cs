@@ -485,7 +485,7 @@ namespace Teltera.AdHoc.Database
 
             FieldCollection detailCalculatedFields = null;
             Report detailOrNull = reportSet.ExistingDetailOrNull;
-            if (reportSet.ReportSetType == ReportSetType.Normal && detailOrNull != null)
+            if (reportSet.ReportSetType == ReportSetType.ReportDesigner && detailOrNull != null)
             {
                 detailCalculatedFields = detailOrNull.Fields;
             }

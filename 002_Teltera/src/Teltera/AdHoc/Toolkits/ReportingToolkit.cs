@@ -11,6 +11,7 @@ using Teltera.Web.UI;
 using System.Globalization;
 using System.Text;
 using Teltera.AdHoc.Exceptions;
+using Teltera.AdHoc.Reporting;
 
 namespace Teltera.AdHoc.Toolkits
 {

@@ -9,6 +9,7 @@ using System.Web;
 using System.Windows.Forms;
 using Teltera.AdHoc.Database;
 using Microsoft.Security.Application;
+using Teltera.AdHoc.Reporting;
 
 namespace Teltera.AdHoc.Toolkits
 {

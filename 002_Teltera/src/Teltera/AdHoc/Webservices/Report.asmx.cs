@@ -11,7 +11,7 @@ namespace Teltera.AdHoc.Webservices
 	[WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
 	[System.ComponentModel.ToolboxItem(false)]
 	[ScriptService]
-	public class Report : System.Web.Services.WebService
+	public class ReportService : System.Web.Services.WebService
 	{
         /// <summary>
         /// Retrieve list of filters in JSON format

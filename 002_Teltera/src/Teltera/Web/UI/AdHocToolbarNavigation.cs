@@ -679,7 +679,7 @@ namespace Teltera.Web.UI
 			if (_saveAsRdlButton != null)
 				_saveAsRdlButton.ImageUrl = Teltera.AdHoc.Utility.GetImageUrl("save.gif");
 
-			_webReportButton.ImageUrl = Teltera.AdHoc.Utility.BrowserType == TelteraBrowserType.InternetExplorer ?
+			_webReportButton.ImageUrl = Teltera.AdHoc.Utility.BrowserType == Teltera.AdHoc.BrowserType.IE ?
 				Teltera.AdHoc.Utility.GetImageUrl("html.gif") : Teltera.AdHoc.Utility.GetImageUrl("html-firefox.gif");
 
 			_eMailServerButton.ImageUrl = Utility.GetImageUrl("email.gif");

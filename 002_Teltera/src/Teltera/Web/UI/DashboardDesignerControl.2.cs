@@ -7,6 +7,7 @@ using System.Web.UI.HtmlControls;
 using Teltera.AdHoc.Toolkits;
 using System.Text;
 using AdHoc.DataStorage;
+using Teltera.AdHoc.Reporting;
 
 namespace Teltera.Web.UI {
     public partial class DashboardDesignerControl : AdHocControl, INamingContainer {

@@ -765,7 +765,7 @@ namespace Teltera.Web.UI
                         // The checkbox margin is 2px, or -2px in Internet Explorer, to line up the
                         // checkbox across browsers.
                         int elementFix = 2;
-                        if(Utility.BrowserType == Teltera.AdHoc.Rest.BrowserType.Ie)
+                        if(Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
                         {
                             elementFix = -2;
                         }
@@ -897,7 +897,7 @@ namespace Teltera.Web.UI
                         propertiesTable.Append("<tr>");
                         propertiesTable.Append(CreateHeaderCell(ManagedResources.Instance["GradientCellsShading"], ManagedResources.Instance["ShadeGradientDescription"]).Text);
                         elementFix = 2;
-                        if (Utility.BrowserType == Teltera.AdHoc.Rest.BrowserType.Ie)
+                        if (Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
                         {
                             elementFix = -2;
                         }
@@ -1070,7 +1070,7 @@ namespace Teltera.Web.UI
                     string.Format("teltera.pages.designer.AdvancedPropertiesButton_OnClick(event, '{0}')", ClientID)));
                 Unit collapsableCellWidth = Unit.Pixel(260);
                 int elementFix = 2;
-                if(Utility.BrowserType == Teltera.AdHoc.Rest.BrowserType.Ie)
+                if(Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
                 {
                     elementFix = -2;
                 }
@@ -1246,7 +1246,7 @@ namespace Teltera.Web.UI
                 propertiesTable.Append("<tr>");
                 propertiesTable.Append(CreateHeaderCell(ManagedResources.Instance["GradientCellsShading"], ManagedResources.Instance["ShadeGradientDescription"]).Text);
                 elementFix = 2;
-                if (Utility.BrowserType == Teltera.AdHoc.Rest.BrowserType.Ie)
+                if (Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
                 {
                     elementFix = -2;
                 }
@@ -1302,7 +1302,7 @@ namespace Teltera.Web.UI
                 propertiesTable.Append("<tr>");
                 propertiesTable.Append(CreateHeaderCell(ManagedResources.Instance["GroupByExpression"]).Text);
                 elementFix = 2;
-                if (Utility.BrowserType == Teltera.AdHoc.Rest.BrowserType.Ie)
+                if (Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
                 {
                     elementFix = -2;
                 }

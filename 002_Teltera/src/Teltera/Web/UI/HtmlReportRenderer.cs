@@ -19,6 +19,7 @@ using System.Web.UI.WebControls;
 using System.Xml;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
+using Table = Teltera.AdHoc.Database.Table;
 using Teltera.AdHoc.Exceptions;
 using Teltera.AdHoc.Toolkits;
 using Teltera.Controls;
@@ -231,7 +232,7 @@ namespace Teltera.Web.UI
                 {
                     FilterEntry curEntry = new FilterEntry();
                     string[] labelParts = filter.Column.Split('.');
-                    curEntry.Field = StringToolkit.RemoveSubstrings(labelParts[labelParts.Length - 1], "[", "]");
+                    curEntry.Field = StringToolkit.RemoveSubstrings(labelParts[labelParts.Length - 1], new[] { "[", "]" });
                     curEntry.Value = filter.Value.ToString();
                     valuesList.Add(curEntry);
                 }
@@ -241,7 +242,7 @@ namespace Teltera.Web.UI
                     {
                         FilterEntry curEntry = new FilterEntry();
                         string[] labelParts = filter.Column.Split('.');
-                        curEntry.Field = StringToolkit.RemoveSubstrings(labelParts[labelParts.Length - 1], "[", "]");
+                        curEntry.Field = StringToolkit.RemoveSubstrings(labelParts[labelParts.Length - 1], new[] { "[", "]" });
                         curEntry.Value = curVal.ToString();
                         valuesList.Add(curEntry);
                     }
@@ -493,7 +494,7 @@ namespace Teltera.Web.UI
                 context.Result.Controls.Add(CreateErrorDescriptionControl(ex));
             }
 
-            System.Drawing.Image logo = Report.GenerateLogoImage(false, reportSet.ReportSetType != ReportSetType.Flexible);
+            System.Drawing.Image logo = Report.GenerateLogoImage(false, reportSet.ReportSetType != ReportSetType.ReportDesigner);
             context.LogoId = null;
             if (logo != null)
             {
@@ -630,7 +631,7 @@ namespace Teltera.Web.UI
             {
                 RenderHeader(context, lastContainer, reportSetTitle);
 
-                if (reportSet.ReportSetType != ReportSetType.Flexible)
+                if (reportSet.ReportSetType != ReportSetType.ReportDesigner)
                 {
                     RenderLicErrorDashboardControls(context);
                 }
@@ -1700,7 +1701,7 @@ namespace Teltera.Web.UI
             string chartType = context.ExecuteResult.Report.ChartTypeName;
             if (context.ProcessedReport.VisualizationPropertiesValue != null)
             {
-                context.BreadcrumbsRegex = StringToolkit.GetRegex("\"NodePath\":(\\[.*?\\])", RegexOptions.None);
+                context.BreadcrumbsRegex = StringToolkit.GetRegex("\"NodePath\":(\\[.*?\\])", RegexOptions.None, true);
                 MatchCollection matches = context.BreadcrumbsRegex.Matches(context.ProcessedReport.VisualizationPropertiesValue);
                 if (matches.Count > 0)
                 {
@@ -2946,7 +2947,7 @@ namespace Teltera.Web.UI
                     {
                     }
 
-                    if (reportSet.ReportSetType == ReportSetType.Flexible)
+                    if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
                     {
                         HtmlTableCell emptyTd1;
                         if (result.Rows[tdY].Cells.Count == 0)
@@ -2986,7 +2987,7 @@ namespace Teltera.Web.UI
                             emptyTd2.Style.Add("padding", "0");
                         }
                     }
-                    Control control = reportSet.ReportSetType == ReportSetType.Flexible
+                    Control control = reportSet.ReportSetType == ReportSetType.ReportDesigner
                                         ? result.Rows[tdY].Cells[0].Controls[tdX]
                                         : (Control)result.Rows[tdY].Cells[tdX];
 
@@ -3115,7 +3116,7 @@ namespace Teltera.Web.UI
                         control.Controls.Add(new LiteralControl("<table><tr><td><div><table><tr><td>&nbsp;</td></tr></table></div></td></tr></table>"));
                     }
 
-                    if (reportSet.ReportSetType != ReportSetType.Flexible)
+                    if (reportSet.ReportSetType != ReportSetType.ReportDesigner)
                     {
                         result.Rows[tdY].Cells[tdX].VAlign = "Top";
                         result.Rows[tdY].Cells[tdX].ColSpan = report.Position.ColSpan;
@@ -3131,7 +3132,7 @@ namespace Teltera.Web.UI
                     result.Rows.RemoveAt(k);
                 }
             }
-            if (reportSet.ReportSetType != ReportSetType.Flexible)
+            if (reportSet.ReportSetType != ReportSetType.ReportDesigner)
             {
                 for (int rowId = result.Rows.Count - 1; rowId > -1; rowId--)
                 {
@@ -3351,8 +3352,8 @@ namespace Teltera.Web.UI
                 }
                 if (formatContext != null)
                 {
-                    Regex ex1 = StringToolkit.GetRegex("[^-\\d]", RegexOptions.None);
-                    Regex ex2 = StringToolkit.GetRegex("(?<=[-\\d])-", RegexOptions.None);
+                    Regex ex1 = StringToolkit.GetRegex("[^-\\d]", RegexOptions.None, true);
+                    Regex ex2 = StringToolkit.GetRegex("(?<=[-\\d])-", RegexOptions.None, true);
                     foreach (FieldFormatDescriptor descriptor in formatContext.FieldFormatDescriptors)
                     {
                         if (descriptor.Field.Gradient)

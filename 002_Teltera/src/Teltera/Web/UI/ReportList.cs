@@ -9,6 +9,7 @@ namespace Teltera.Web.UI
 	using System.Web.UI.HtmlControls;
 	using System.ComponentModel;
 	using Teltera.AdHoc;
+	using License = Teltera.AdHoc.License;
 
 	/// <summary>
 	/// List of saved reports
@@ -534,7 +535,7 @@ namespace Teltera.Web.UI
             if (designUrl != "")
 			{
 				if (showDesignLinks && AdHoc.Utility.AllowModifyReport(reportSet) &&
-					(showDesignDashboardLink || reportSet.ReportSetType == ReportSetType.Report))
+					(showDesignDashboardLink || reportSet.ReportSetType == ReportSetType.ReportDesigner))
 				{
                     cell.Controls.Add(new LiteralControl("&nbsp;"));
 					HyperLink designLink = new HyperLink();

@@ -255,9 +255,9 @@ namespace Teltera.Web.UI
             }
             _toolbar.ShowAdminButton = false;
             _toolbar.ShowGoButton = false;
-            if (reportSet.ReportSetType != ReportSetType.Report)
+            if (reportSet.ReportSetType != ReportSetType.ReportDesigner)
                 _toolbar.ShowPrintButton = true;
-            if (reportSet.ReportSetType != ReportSetType.Report)
+            if (reportSet.ReportSetType != ReportSetType.ReportDesigner)
                 _toolbar.ShowBackButton = false; 
 
             Toolbar toolBar1;
@@ -303,7 +303,7 @@ namespace Teltera.Web.UI
 
             ToolbarItem resultItem = new ToolbarItem();
             ToolbarSeparator resultSeparator = new ToolbarSeparator();
-            if (reportSet.ReportSetType == ReportSetType.Report)
+            if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
             {
                 resultSeparator.ID = "ResultSeparator";
                 if (_toolbar.toolbar != null)
@@ -329,7 +329,7 @@ namespace Teltera.Web.UI
             resultRow.Cells.Add(resultHolder = new HtmlTableCell());
             ReportSetTopCountControl countControl = new ReportSetTopCountControl();
             resultHolder.Controls.Add(countControl);
-            if (reportSet.ReportSetType == ReportSetType.Report)
+            if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
                 countControl.RowCount = AdHocSettings.ReportViewerDefaultPreviewResults;
             else
                 countControl.RowCount = reportSet.Top;
@@ -346,7 +346,7 @@ namespace Teltera.Web.UI
 
             if (UseSimpleViewer != 1 && AdHocSettings.ShowDesignLinks && AdHocSettings.ShowDesignLinkInReportViewer)
             {
-                if (reportSet.ReportSetType == ReportSetType.Report || AdHocSettings.ShowDashboardPartViewerLinks)
+                if (reportSet.ReportSetType == ReportSetType.ReportDesigner || AdHocSettings.ShowDashboardPartViewerLinks)
                 {
                     if (Utility.AllowModifyReport(reportSet))
                     {
@@ -368,7 +368,7 @@ namespace Teltera.Web.UI
             ///////////////////////// Time Period Slider ////////////////
             bool showTimePeriodSlider = false;
             HtmlGenericControl sliderPanel = new HtmlGenericControl("div");
-            if (ShowSliderTimePeriodFilter && showFilters && AdHocSettings.ShowFiltersInDashboards && reportSet.ReportSetType != ReportSetType.Report)
+            if (ShowSliderTimePeriodFilter && showFilters && AdHocSettings.ShowFiltersInDashboards && reportSet.ReportSetType != ReportSetType.ReportDesigner)
             {
                 try
                 {
@@ -443,7 +443,7 @@ namespace Teltera.Web.UI
             {
                 if (AdHocSettings.ShowFiltersInDashboards || AdHocSettings.ShowFiltersInReportViewer)
                 {
-                    if (reportSet.ReportSetType == ReportSetType.Report)
+                    if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
                     {
                         if ((AdHocSettings.LockViewer || reportSet.IsLocked) && UseSimpleViewer != 1)
                         {
@@ -555,7 +555,7 @@ namespace Teltera.Web.UI
 
             //////////////////////////////////////
             // add dashboard filter, if they are defined
-            if (AdHocSettings.ShowFiltersInDashboards && reportSet.ReportSetType != ReportSetType.Report)
+            if (AdHocSettings.ShowFiltersInDashboards && reportSet.ReportSetType != ReportSetType.ReportDesigner)
             {
                 Assembly[] allApps;
                 try
@@ -967,7 +967,7 @@ namespace Teltera.Web.UI
 
             if (showTimePeriodSlider || ((showFilters && AdHocSettings.ShowFiltersInReportViewer || reportSet.ReportSetType == ReportSetType.DashboardDesigner)))
             {
-                if (reportSet.ReportSetType == ReportSetType.Report)
+                if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
                 {
                     toolBar1.Visible = true;
                     if (toolBar1.Items.Count > 0)
@@ -977,7 +977,7 @@ namespace Teltera.Web.UI
                 updateFilters.ImageUrl = imageFormatter + "refresh.gif";
                 if (!NoToolbar)
                 {
-                    if (reportSet.ReportSetType == ReportSetType.Report)
+                    if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
                         toolBar1.Items.Add("updateFilters", updateFilters);
                     else
                         _toolbar.Items.Add("updateFilters", updateFilters);
