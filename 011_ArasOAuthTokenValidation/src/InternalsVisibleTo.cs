@@ -7,5 +7,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Aras.Web.Vault")]
 [assembly: InternalsVisibleTo("Aras.Server.Vault")]
 [assembly: InternalsVisibleTo("Aras.SelfServiceReporting")]
+[assembly: InternalsVisibleTo("Aras.Teltera.Reporting")]
 [assembly: InternalsVisibleTo("Aras.Tools")]
 [assembly: InternalsVisibleTo("OAuth.Tests")]
