@@ -111,7 +111,7 @@ namespace AdHoc.Toolkits
     /// </summary>
     public static Stream GetResourceStream(string name, bool dllResourceCheck = true)
     {
-      var customDllPath = Utility.GetDllResourcePath(name, dllResourceCheck);
+      var customDllPath = Teltera.AdHoc.Toolkits.StaticResourceToolkit.GetDllResourcePath(name, false, dllResourceCheck);
       if (!string.IsNullOrEmpty(customDllPath))
         return File.Open(customDllPath, FileMode.Open);
 

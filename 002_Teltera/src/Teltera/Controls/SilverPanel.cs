@@ -867,6 +867,11 @@ else
 			: this(Guid.NewGuid().ToString(), image, fileName)
 		{
 		}
+
+		public ImageContentGenerator(System.Drawing.Image image)
+			: this(image, null)
+		{
+		}
 	}
 
 	[Serializable()]

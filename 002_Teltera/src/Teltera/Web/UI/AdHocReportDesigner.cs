@@ -8,6 +8,7 @@ using System.Web.UI.HtmlControls;
 using System.ComponentModel;
 
 using Teltera.AdHoc;
+using License = Teltera.AdHoc.License;
 using Teltera.AdHoc.Exceptions;
 using Teltera.AdHoc.Toolkits;
 

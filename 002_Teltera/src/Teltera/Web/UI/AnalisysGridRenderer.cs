@@ -195,7 +195,7 @@ namespace Teltera.Web.UI
             if (_agFieldsCountMasterSeparator > 0)
             {
                 // Totals row for visual level groups
-                var titlesAll = AdHocDataTableToolkit.GetTableHiddenTitleParts(_context.ExecuteResult.FormattedTables, _context.FormatResult);
+                var titlesAll = AdHocDataTableToolkit.GetTableHiddenTitleParts(_context.ExecuteResult.FormattedTables, _context.FormatResult, true);
                 for (var i = splitLevel; i < titlesAll.Count - _agFieldsCountMasterHidden - 1; i++)
                 {
                     if (i + 1 > _context.TotalRows.Count - 1)
@@ -868,7 +868,7 @@ namespace Teltera.Web.UI
                                         && _context.ReportGrid.Items.Count >= colStart)
                                     {
                                         var appropriateStyledCell = _context.ReportGrid.Items[_context.ReportGrid.Items.Count - colStart].Cells[count - colStart];
-                                        foreach (var key in appropriateStyledCell.Style.Keys)
+                                        foreach (string key in appropriateStyledCell.Style.Keys)
                                         {
                                             allCell.Style[key] = appropriateStyledCell.Style[key];
                                             gmCell.Style[key] = appropriateStyledCell.Style[key];
@@ -932,7 +932,7 @@ namespace Teltera.Web.UI
                                 if (count >= colStart && _context.ReportGrid.Items.Count > lastItemIdx)
                                 {
                                     var appropriateStyledCell = _context.ReportGrid.Items[lastItemIdx].Cells[count - colStart];
-                                    foreach (var key in appropriateStyledCell.Style.Keys)
+                                    foreach (string key in appropriateStyledCell.Style.Keys)
                                     {
                                         t.Style[key] = appropriateStyledCell.Style[key];
                                     }

@@ -15,6 +15,7 @@ namespace Teltera.Web.UI
     using System.Xml.XPath;
 
     using Teltera.AdHoc;
+    using License = Teltera.AdHoc.License;
     using Teltera.AdHoc.Database;
     using Teltera.AdHoc.Toolkits;
 
@@ -396,7 +397,7 @@ namespace Teltera.Web.UI
             if (chartItem.FieldName.Equals(ChartField.Label, StringComparison.Ordinal) ||
                 chartItem.FieldName.Equals(ChartField.Separator, StringComparison.Ordinal))
             {
-                var groups = new List<string>(new[] {
+                var groups = new List<string>(new string[] {
                                                         StandardAggregateFunctionKey.GROUP,
                                                         StandardAggregateFunctionKey.GROUP_BY_DATE,
                                                         StandardAggregateFunctionKey.GROUP_BY_MONTH_NAME,
@@ -525,14 +526,14 @@ namespace Teltera.Web.UI
             if (AdHocSettingsNew.ShowChartAdvancedFormat)
             {
                 row.Controls.Add(CreateHidableTextCell(ManagedResources.Instance["Format"], "Advanced", !advancedButtonPressed));
-                row.Controls.Add(CreateHidableSelectCell("Format", AdHocSettings.FormatDropDownWidth, field == null ? "{0}" : field.FormatString, "Advanced", advancedButtonPressed:!advancedButtonPressed));
+                row.Controls.Add(CreateHidableSelectCell("Format", AdHocSettings.FormatDropDownWidth, field == null ? "{0}" : field.FormatString, "Advanced", null, !advancedButtonPressed));
             }
 
             // The value string editor is offered only for the first two rows.
             if (AdHocSettingsNew.ChartValueString && index < 2)
             {
                 row.Controls.Add(CreateHidableTextCell(ManagedResources.Instance["ValueString"], "Advanced", !advancedButtonPressed));
-                row.Controls.Add(CreateHidableEditCell("Value", 100, field == null ? " " : field.ValueString, "Advanced", advancedButtonPressed: !advancedButtonPressed));
+                row.Controls.Add(CreateHidableEditCell("Value", 100, field == null ? " " : field.ValueString, "Advanced", null, !advancedButtonPressed));
             }
 
             controls.Controls.Add(row);

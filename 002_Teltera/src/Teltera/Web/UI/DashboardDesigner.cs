@@ -34,7 +34,7 @@ namespace Teltera.Web.UI
 
 		public new StringCollection Items
 		{
-			get { return InternalItems; }
+			get { return (StringCollection)InternalItems; }
 			set { InternalItems = value; }
 		}
 
@@ -289,7 +289,7 @@ namespace Teltera.Web.UI
 				cont.Controls.Add(new LiteralControl("<div>"));
 
 				HtmlReportRenderer report = new HtmlReportRenderer();
-				report.ShowLogoInReport = false;
+				report.RenderingOptions.ShowLogo = false;
 				report.AllowPaging = false;
 				report.AutoRefresh = false;
 				report.ID = subReportName + "_Preview";

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Web.UI;
 using Teltera.AdHoc;
+using License = Teltera.AdHoc.License;
 using Teltera.AdHoc.Toolkits;
 using System.Web.UI.WebControls;
 using System.Collections.Specialized;

@@ -406,7 +406,7 @@ namespace Teltera.Web.UI
 		/// The int width becomes a pixel Unit, so -1 still maps to 100% through the Unit overload
 		/// of CreateWidthAttribute.
 		/// </summary>
-		protected LiteralControl CreateEdit(string name, int width, string value, string onchange) {
+		protected LiteralControl CreateEdit(string name, int width, string value, string onchange = null) {
 			var attributes = new NameValueCollection {{"onchange", onchange}};
 			return CreateEdit(name, Unit.Pixel(width), value, attributes);
 		}
@@ -685,14 +685,14 @@ namespace Teltera.Web.UI
 		protected LiteralControl CreateHeaderCell(string text, string tooltip, bool visible, bool centred, string visibiltyMode) {
 			return CreateHeaderCell(text, tooltip, visible, centred, visibiltyMode, "");
 		}
-		protected LiteralControl CreateHidableText(string text, string visibilityMode, bool hide)
+		protected LiteralControl CreateHidableText(string text, string visibilityMode, bool hide = false)
 		{
             return CreateHidableDiv(new LiteralControl(text), visibilityMode, hide);
 		}
 		/// <summary>
 		/// Create TD because inside TR
 		/// </summary>
-		protected LiteralControl CreateHidableTextCell(string text, string visibilityMode, bool hide) {
+		protected LiteralControl CreateHidableTextCell(string text, string visibilityMode, bool hide = false) {
 			return CreateTableCell(CreateHidableText(text, visibilityMode, hide));
 		}
 
@@ -725,7 +725,7 @@ namespace Teltera.Web.UI
 			return CreateTableCell(CreateCheckbox(name, chckd, onclick, tooltip, disabled));
 		}
 
-        protected LiteralControl CreateHidableCheckbox(string name, bool chckd, string visibilityMode, string onclick, bool hide)
+        protected LiteralControl CreateHidableCheckbox(string name, bool chckd, string visibilityMode, string onclick, bool hide = false)
         {
             return CreateHidableDiv(CreateCheckbox(name, chckd, onclick), visibilityMode, hide);
         }

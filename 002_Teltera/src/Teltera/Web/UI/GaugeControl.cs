@@ -243,7 +243,7 @@ namespace Teltera.Web.UI
                             field.CalcDescription = column;
                             field.CalcFieldId = calcFieldId;
                             field.Master = false;
-                            if ((i + 1 < report.Fields.Count) && (report.Fields[i + 1].Operator != BinaryOperator.Unknown))
+                            if ((i + 1 < report.Fields.Count) && (report.Fields[i + 1].Operator != FieldOperator.None))
                             {
                                 field.HasNextOperatedField = true;
                                 field.AdditionalFields = new[] { report.Fields[i + 1] };

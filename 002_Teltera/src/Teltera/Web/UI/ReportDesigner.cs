@@ -3,6 +3,7 @@ using System.Web.UI;
 using System.ComponentModel;
 using System.Collections;
 using Teltera.AdHoc;
+using License = Teltera.AdHoc.License;
 using Teltera.AdHoc.Exceptions;
 using Teltera.AdHoc.Toolkits;
 

@@ -267,7 +267,7 @@ namespace Teltera.Web.UI
 	                        string.IsNullOrEmpty(fc[i].ColumnName) ? "" : StringToolkit.EscapeString(fc[i].ColumnName, true),
 	                        fc[i].AggregateFunctionKey,
 	                        string.IsNullOrEmpty(fc[i].Description) ? "" : StringToolkit.EscapeString(fc[i].Description, true),
-	                        fc[i].Operator == ArithmeticalOperator.None ? "~" : "o",
+	                        fc[i].Operator == FieldOperator.None ? "~" : "o",
 	                        string.IsNullOrEmpty(fc[i].Coefficient) ? "" : StringToolkit.EscapeString(fc[i].Coefficient, true),
 	                        i,
 	                        fc[i].AggregateFunction != null ? fc[i].AggregateFunction.OutputType.ToString() : "",

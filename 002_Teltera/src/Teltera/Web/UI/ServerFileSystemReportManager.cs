@@ -156,7 +156,7 @@ namespace Teltera.Web.UI
 			// The folder must exist; it is never created here, and the message names the folder
 			// and the current identity.
 			DirectoryInfo directoryInfo = new DirectoryInfo(this.ReportPath);
-			string str = string.Format(Resources.DoesNotExistSetTelteraAdHocAdHocSettingsReportsPathToTheProperPathAndGiveFullPermissionToTheForThatFolder, directoryInfo.FullName, Thread.CurrentPrincipal.Identity.Name);
+			string str = string.Format(Resources.DoesNotExistSetAdHocAdHocSettingsReportsPathToTheProperPathAndGiveFullPermissionToTheForThatFolder, directoryInfo.FullName, Thread.CurrentPrincipal.Identity.Name);
 			if (!directoryInfo.Exists)
 			{
 				throw new DirectoryNotFoundException(str);

@@ -729,7 +729,7 @@ namespace Teltera.Web.UI
                                     // Only the copy into the array happens under the schema read
                                     // lock. Sorting and HTML building run on the copy after the
                                     // lock is released.
-                                    using (driver.DatabaseSchema.ReadLockTables())
+                                    using (driver.DatabaseSchema.ReadLockTables)
                                     {
                                         tables = driver.DatabaseSchema.Tables.AllValues.Cast<Table>().ToArray();
                                     }

@@ -77,7 +77,7 @@ namespace Teltera.Web.UI
 			row = new HtmlTableRow();
 			controls.Rows.Add(row);
 			row.Cells.Add(cell = new HtmlTableCell());
-			cell.Controls.Add(CreateTextArea("CustomSQL", new Unit(-1), CustomSQL, "", "overflow-y: auto;", Unit.Pixel(20), new Unit(20)));
+			cell.Controls.Add(CreateTextArea("CustomSQL", new Unit(-1), CustomSQL, "", "overflow-y: auto;", 20, 20));
 
 			row = new HtmlTableRow();
 			controls.Rows.Add(row);

@@ -6,6 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Text.RegularExpressions;
 
 using Teltera.AdHoc;
+using License = Teltera.AdHoc.License;
 
 namespace Teltera.Web.UI
 {
