@@ -196,7 +196,7 @@ namespace Teltera.AdHoc
             {
                 // Only this exact assembly identity sets the flag. Any other version or key leaves
                 // it false.
-                if (a.FullName == "itextsharp, Version=4.0.3.0, Culture=neutral, PublicKeyToken=8354ae6d2174ddca")
+                if (a.FullName == "iTextSharp.LGPLv2.Core, Version=3.8.1.0, Culture=neutral, PublicKeyToken=51d712e21b66ad36")
                 {
                     _iTextSharpDllExists = true;
                     break;

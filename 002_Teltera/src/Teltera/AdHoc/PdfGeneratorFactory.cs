@@ -16,7 +16,7 @@ namespace Teltera.AdHoc
             output = new ITextSharpPdfGenerator();
             ((ITextSharpPdfGenerator)output).OutputType = ITextSharpOutputType.Pdf;
          }
-         else if (PdfPrintMode == PdfMode.Html2Pdf)
+         else if (PdfPrintMode == PdfMode.EOPDF)
          {
             output = new Html2PdfGenerator();
          }
