@@ -3,10 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
+using Aras.OAuth.Model;
+using Aras.OAuth.TokenClient;
 
 namespace Aras.IOM
 {
@@ -66,6 +67,44 @@ namespace Aras.IOM
 		}
 	}
 
+	/// <summary>
+	/// A bearer token in the protocol's authorization header: the token given, else one from the provider;
+	/// when the server answers 401 the sender asks the provider for a new one and tries once more.
+	/// </summary>
+	public class BearerTokenAuthenticator : IAuthenticator
+	{
+		private readonly ITokenProvider _tokenProvider;
+		private readonly ProtocolType _protocolType;
+		private string _token;
+
+		public BearerTokenAuthenticator(ITokenProvider tokenProvider, ProtocolType protocolType)
+			: this(null, tokenProvider, protocolType)
+		{
+		}
+
+		public BearerTokenAuthenticator(string token, ITokenProvider tokenProvider, ProtocolType protocolType)
+		{
+			_token = token;
+			_tokenProvider = tokenProvider;
+			_protocolType = protocolType;
+		}
+
+		public IEnumerable<KeyValuePair<string, string>> GetAuthenticationHeaders()
+		{
+			if (string.IsNullOrEmpty(_token) && _tokenProvider != null)
+				_token = _tokenProvider.GetToken();
+			yield return new KeyValuePair<string, string>(ProtocolInfo.Get(_protocolType).AuthorizationHeader, "Bearer " + _token);
+		}
+
+		internal bool RenewToken()
+		{
+			if (_tokenProvider == null)
+				return false;
+			_token = _tokenProvider.GetToken();
+			return true;
+		}
+	}
+
 	public interface IRequestSender
 	{
 		WebResponse GetResponse(Func<HttpWebRequest> requestFactory, Action<Stream> writeBody);
@@ -100,6 +139,18 @@ namespace Aras.IOM
 		}
 
 		public WebResponse GetResponse(Func<HttpWebRequest> requestFactory, Action<Stream> writeBody)
+		{
+			var response = Send(requestFactory, writeBody);
+			var bearer = _authenticator as BearerTokenAuthenticator;
+			if (bearer != null && (response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized && bearer.RenewToken())
+			{
+				response.Dispose();
+				response = Send(requestFactory, writeBody);
+			}
+			return response;
+		}
+
+		private WebResponse Send(Func<HttpWebRequest> requestFactory, Action<Stream> writeBody)
 		{
 			var request = Prepare(requestFactory);
 			if (writeBody != null)
@@ -217,7 +268,7 @@ namespace Aras.IOM
 			CallAction("ValidateUser", inDom, outDom);
 			var result = new Item(this, outDom);
 			if (!result.isError())
-				userId = result.getProperty("id");
+				userId = outDom.SelectSingleNode(Item.XPathResult + "/id")?.InnerText;
 			return result;
 		}
 

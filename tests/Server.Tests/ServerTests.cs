@@ -3,7 +3,10 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Xml;
+using System.Text.RegularExpressions;
 using Aras.IOM;
+using Aras.OAuth.Model;
+using Aras.OAuth.TokenClient;
 using Xunit;
 
 namespace Server.Tests
@@ -212,6 +215,38 @@ namespace Server.Tests
 				"AUTHUSER", "admin", "AUTHPASSWORD", Innovator.ScalcMD5("innovator"), "DATABASE", Database);
 			Assert.Contains("<ItemId>A1000000000000000000000000000002</ItemId>", response);
 			Assert.Contains("<RuleName>unique number</RuleName>", response);
+		}
+
+		/// <summary>Tokens of the password grant from the token endpoint of /oauthserver.</summary>
+		private sealed class PasswordGrantTokenProvider : ITokenProvider
+		{
+			public int Calls;
+
+			public string GetToken()
+			{
+				Calls++;
+				using (var client = new WebClient())
+				{
+					var form = new System.Collections.Specialized.NameValueCollection
+					{
+						{ "grant_type", "password" }, { "client_id", "IOMApp" }, { "username", "admin" },
+						{ "password", Innovator.ScalcMD5("innovator") }, { "database", Database }, { "scope", "openid Innovator" }
+					};
+					var json = Encoding.UTF8.GetString(client.UploadValues(BaseUrl.Replace("/Server/", "/oauthserver/connect/token"), form));
+					return Regex.Match(json, "\"access_token\"\\s*:\\s*\"([^\"]+)\"").Groups[1].Value;
+				}
+			}
+		}
+
+		[Fact]
+		public void BearerToken_RenewedFromTheProviderAfter401()
+		{
+			var provider = new PasswordGrantTokenProvider();
+			var connection = new HttpServerConnection(BaseUrl, Database, new BearerTokenAuthenticator("expired", provider, ProtocolType.Standard));
+			var login = connection.Login();
+			Assert.False(login.isError(), login.getErrorString());
+			Assert.Equal("30B991F927274FA3829655F50C99472E", connection.getUserID());
+			Assert.Equal(1, provider.Calls);
 		}
 	}
 }
