@@ -127,13 +127,19 @@ namespace Aras.IOM
 		{
 		}
 	}
+}
 
-	/// <summary>Thrown with the error item the server answered.</summary>
+namespace Aras
+{
+	/// <summary>
+	/// Thrown with the error item the server answered. In namespace Aras: its callers (parts 004, 009,
+	/// 027) reach it from namespaces below Aras with different usings.
+	/// </summary>
 	public class ItemErrorException : Exception
 	{
-		public Item Item { get; }
+		public Aras.IOM.Item Item { get; }
 
-		public ItemErrorException(Item item) : base(item == null ? null : item.getErrorString())
+		public ItemErrorException(Aras.IOM.Item item) : base(item == null ? null : item.getErrorString())
 		{
 			Item = item;
 		}

@@ -132,6 +132,27 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void Merge_AddsWhenAbsentAndEditsWhenPresent_OrGroupsFindBoth()
+		{
+			var innovator = Login();
+			var id = innovator.getNewID();
+			var merge = innovator.newItem("Part", "merge");
+			merge.setID(id);
+			merge.setProperty("item_number", "M-" + id);
+			Assert.Equal("M-" + id, merge.apply().getProperty("item_number"));
+			merge.setProperty("name", "Merged");
+			Assert.Equal("M-" + id, merge.apply().getProperty("item_number"));
+
+			var query = innovator.newItem("Part", "get");
+			var or = query.newOR();
+			or.setProperty("name", "Merged");
+			or.setProperty("item_number", "P-1000");
+			var found = query.apply();
+			Assert.Equal(2, found.getItemCount());
+			innovator.applyAML("<AML><Item type='Part' action='delete' id='" + id + "'/></AML>");
+		}
+
+		[Fact]
 		public void Login_WrongPasswordOrDisabledUserFails()
 		{
 			var wrong = IomFactory.CreateHttpServerConnection(BaseUrl, Database, "admin", "wrong").Login();
