@@ -6,7 +6,7 @@ using Teltera.AdHoc.Database;
 namespace Teltera.AdHoc
 {
 	[Serializable]
-	public abstract class BaseFormatter : IAdHocFormatter, IJSFormatter
+	public abstract class BaseFormatter : IAdHocFormatter, IJSFormatter, IFormatter
 	{
 		/// <summary>
 		/// Not serialized; after deserialization the culture is read again from settings on first

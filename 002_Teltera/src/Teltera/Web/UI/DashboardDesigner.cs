@@ -189,10 +189,10 @@ namespace Teltera.Web.UI
 				cont.Controls.Add(new LiteralControl("<tr>"));
 			}
 
-			string mouseEnter = (Teltera.AdHoc.Utility.BrowserType == Teltera.AdHoc.Utility.Browser.InternetExplorer)
+			string mouseEnter = (Teltera.AdHoc.Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
 			                  	? "onmouseenter"
 			                  	: "onmouseover";
-			string mouseLeave = (Teltera.AdHoc.Utility.BrowserType == Teltera.AdHoc.Utility.Browser.InternetExplorer)
+			string mouseLeave = (Teltera.AdHoc.Utility.BrowserType == Teltera.AdHoc.BrowserType.IE)
 			                    	? "onmouseleave"
 			                    	: "onmouseout";
 			cont.Controls.Add(
@@ -337,7 +337,7 @@ namespace Teltera.Web.UI
 		{
 			base.OnPreRender(e);
 
-			_webReportButton.ImageUrl = Utility.GetImageUrl(Utility.BrowserType == Utility.Browser.InternetExplorer
+			_webReportButton.ImageUrl = Utility.GetImageUrl(Utility.BrowserType == Teltera.AdHoc.BrowserType.IE
 			                                                	? "html.gif"
 			                                                	: "html-firefox.gif");
 

@@ -19,7 +19,7 @@ using System.Web.UI.WebControls;
 using System.Xml;
 using Teltera.AdHoc;
 using Teltera.AdHoc.Database;
-using Table = Teltera.AdHoc.Database.Table;
+using Table = System.Web.UI.WebControls.Table;
 using Teltera.AdHoc.Exceptions;
 using Teltera.AdHoc.Toolkits;
 using Teltera.Controls;

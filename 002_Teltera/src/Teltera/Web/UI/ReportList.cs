@@ -392,7 +392,7 @@ namespace Teltera.Web.UI
 					hrowcnt++;
 				}
 					
-				if (reportListSettings != ReportListSettings.None && reportListSettings != ReportListSettings.ShowHeader)
+				if (reportListSettings != ReportListSettings.HideAll && reportListSettings != ReportListSettings.ShowHeader)
 				{
 					HtmlTableRow row = InsertHeaderRow();
 					if (!expandCategorizedReports && newCategory != CurrentFolder)

@@ -17,6 +17,6 @@ namespace Teltera.Web.UI
         /// </summary>
         ShowAllWithoutHeader = ShowModified | ShowOwner | ShowScheduleControls,
         ShowHeader = 0x8,
-        ShowAll = 0x15
+        ShowAll = ShowAllWithoutHeader | ShowHeader
     }
 }
