@@ -1468,7 +1468,7 @@ namespace Teltera.Web.UI
         private bool isFieldCalculated(FieldCollection fields, int i)
         {
             var field = fields[i];
-            if (field.Operator != OperatorTypes.Column || String.IsNullOrEmpty(field.Description))
+            if (field.Operator != FieldOperator.None || String.IsNullOrEmpty(field.Description))
             {
                 return false;
             }
@@ -1481,8 +1481,8 @@ namespace Teltera.Web.UI
             }
 
             // check signs on next field - if next field has sign value
-            if (i + 1 < fields.Count && field.Operator == OperatorTypes.Column &&
-                    fields[i + 1].Operator != OperatorTypes.Column)
+            if (i + 1 < fields.Count && field.Operator == FieldOperator.None &&
+                    fields[i + 1].Operator != FieldOperator.None)
             {
                 return true;
             }
