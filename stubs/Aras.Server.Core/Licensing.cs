@@ -61,6 +61,12 @@ namespace Aras.IOME.Licensing
 			throw new LicenseRefusedException("feature license");
 		}
 
+		/// <summary>Licence actions and methods: ConsumeLicense, the Get*LicenseData methods, any other naming a licence.</summary>
+		internal static bool IsLicenseCall(string action)
+		{
+			return action != null && action.IndexOf("License", StringComparison.OrdinalIgnoreCase) >= 0;
+		}
+
 		/// <summary>The refusal as a SOAP fault, for licence actions posted to the AML endpoint.</summary>
 		internal static void Refuse(XmlDocument doc, string action)
 		{

@@ -99,12 +99,17 @@ namespace Aras.Server.Core
 					return ApplyAml(request);
 				case "ApplyMethod":
 					var method = Soap.GetNotNullRequestItem(request, _context.ErrorLookup);
+					if (Aras.IOME.Licensing.LicenseManager.IsLicenseCall(method.GetAttribute("action")))
+					{
+						Aras.IOME.Licensing.LicenseManager.Refuse(outDom, method.GetAttribute("action"));
+						return outDom;
+					}
 					ServerItemAnalysis.Check(_context.Store, method, _context.ErrorLookup);
 					return MethodRegistry.Contains(method.GetAttribute("action"))
 						? MethodRegistry.Invoke(_context, method.GetAttribute("action"), request)
 						: Fault(outDom, _context.ErrorLookup.Lookup("SOAP_ActionNotSupported", method.GetAttribute("action")));
 			}
-			if (action.IndexOf("License", StringComparison.OrdinalIgnoreCase) >= 0)
+			if (Aras.IOME.Licensing.LicenseManager.IsLicenseCall(action))
 			{
 				Aras.IOME.Licensing.LicenseManager.Refuse(outDom, action);
 				return outDom;

@@ -206,6 +206,7 @@ namespace Server.Tests
 			var innovator = Login();
 			var ex = Assert.Throws<ServerException>(() => innovator.ConsumeLicense("Aras.PDFTron"));
 			Assert.Contains("No licence", ex.Message);
+			Assert.Contains("No licence", innovator.applyMethod("GetPDFTronLicenseData", "").getErrorString());
 			var service = Post("LicenseManagerWebService.asmx", "\"http://tempuri.org/ConsumeLicense\"",
 				"<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ConsumeLicense xmlns=\"http://tempuri.org/\"><featureName>Aras.PDFTron</featureName></ConsumeLicense></soap:Body></soap:Envelope>");
 			Assert.Contains("No licence is available for 'Aras.PDFTron'", service);
