@@ -278,7 +278,7 @@ namespace Teltera.Fusion
 
         public override void InvalidateDatasourcesInSchemaCache(string[] datasources)
         {
-            if (ServerToolkit.BroadcastCommand(ServerCommand.InvalidateDatasourcesInSchemaCache, String.Join(Common.Const.UnreachableCharStr, datasources))) return;
+            if (ServerToolkit.BroadcastCommand(ServerCommand.InvalidateDatasourcesInSchemaCache, String.Join("\u0007", datasources))) return;
 
             Log.WriteToLog(LogArea.Database, LogCommand.AddMethodCallNote, "FusionDriver",
                 "InvalidateDatasourcesInSchemaCache"

@@ -91,6 +91,73 @@ namespace Teltera.Fusion
             return result;
         }
 
+        /// <summary>
+        /// Copies the first table of ds into a new temporary table on the connection and returns
+        /// its name; "" when the copy fails.
+        /// </summary>
+        public override string InjectDataSet(DataSet ds, IDbConnection directConnection, out string schema)
+        {
+            Log.WriteToLog(LogArea.Database, LogCommand.AddMethodCallNote, "MySqlDataExtractor", "InjectDataSet",
+                LogCommand.AddVariableBaseDesc, "ds", ds, false, LogCommand.AddIdbConnectionData, "directConnection", directConnection);
+            schema = "";
+            string result;
+            try
+            {
+                if (directConnection == null)
+                {
+                    directConnection = GetDirectConnection();
+                    directConnection.Open();
+                }
+                result = "tmp_" + Guid.NewGuid().ToString("N");
+                DataTable table = ds.Tables[0];
+                var columns = new System.Collections.Generic.List<string>();
+                var values = new System.Collections.Generic.List<string>();
+                foreach (DataColumn column in table.Columns)
+                {
+                    columns.Add("`" + column.ColumnName.Replace("`", "``") + "` " + GetMySqlType(column.DataType));
+                    values.Add("@p" + values.Count);
+                }
+                var command = directConnection.CreateCommand();
+                command.CommandText = "CREATE TEMPORARY TABLE `" + result + "` (" + string.Join(", ", columns) + ")";
+                command.ExecuteNonQuery();
+                foreach (DataRow row in table.Rows)
+                {
+                    var insert = directConnection.CreateCommand();
+                    insert.CommandText = "INSERT INTO `" + result + "` VALUES (" + string.Join(", ", values) + ")";
+                    for (int i = 0; i < table.Columns.Count; i++)
+                    {
+                        var parameter = insert.CreateParameter();
+                        parameter.ParameterName = "@p" + i;
+                        parameter.Value = row[i];
+                        insert.Parameters.Add(parameter);
+                    }
+                    insert.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection, false), ex);
+                result = "";
+            }
+            Log.WriteToLog(LogArea.Database, LogCommand.AddMethodExitNote, "MySqlDataExtractor", "InjectDataSet",
+                LogCommand.AddStringValues, new []{ "result", result, "schema", schema });
+            return result;
+        }
+
+        private static string GetMySqlType(Type type)
+        {
+            switch (Type.GetTypeCode(type))
+            {
+                case TypeCode.Boolean: return "BOOL";
+                case TypeCode.Byte: case TypeCode.SByte: case TypeCode.Int16: case TypeCode.UInt16: case TypeCode.Int32: return "INT";
+                case TypeCode.UInt32: case TypeCode.Int64: case TypeCode.UInt64: return "BIGINT";
+                case TypeCode.Single: case TypeCode.Double: return "DOUBLE";
+                case TypeCode.Decimal: return "DECIMAL(38, 10)";
+                case TypeCode.DateTime: return "DATETIME";
+            }
+            return type == typeof(byte[]) ? "LONGBLOB" : "LONGTEXT";
+        }
+
         #region Initialization
 
         /// <summary>

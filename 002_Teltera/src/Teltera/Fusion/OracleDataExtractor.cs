@@ -140,7 +140,7 @@ namespace Teltera.Fusion
             }
             catch (Exception ex)
             {
-                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection), ex);
+                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection, false), ex);
                 // An empty name tells the caller the injection failed; a table already created is
                 // not dropped.
                 result = "";

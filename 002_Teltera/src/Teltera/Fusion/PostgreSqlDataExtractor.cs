@@ -108,7 +108,7 @@ namespace Teltera.Fusion
             }
             catch (Exception ex)
             {
-                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection), ex);
+                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection, false), ex);
                 // An empty name is the caller's signal of failure.
                 result = "";
             }

@@ -116,7 +116,7 @@ namespace Teltera.Fusion
             }
             catch (Exception ex)
             {
-                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection), ex);
+                Log.WriteError(Log.AddVariableBaseDesc("directConnection", directConnection, false), ex);
                 // "" signals failure to the caller.
                 result = "";
             }

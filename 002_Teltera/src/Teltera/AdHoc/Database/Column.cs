@@ -17,7 +17,7 @@ namespace Teltera.AdHoc.Database
         private bool indexed;
 
 		public SqlType SqlType { get { return sqlType; } set { sqlType = value; } }
-		public Type Type { get { return Shared.Utility.GetType(SqlType); } }
+		public Type Type { get { return Utility.GetType(SqlType); } }
 		public bool IsSpParameter { get; set; }
 	    public string Name { get { return name; } set { name = value; } }
         /// <summary>
@@ -56,7 +56,7 @@ namespace Teltera.AdHoc.Database
 		{
 			Name = name;
 			SqlType = type;
-			NativeType = Shared.Utility.GetType(SqlType).Name;
+			NativeType = Utility.GetType(SqlType).Name;
 		}
 
 		public Column(string name, SqlType type, string columnNativeType)

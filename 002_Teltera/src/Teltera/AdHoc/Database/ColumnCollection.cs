@@ -107,6 +107,16 @@ namespace Teltera.AdHoc.Database
 			return BaseGet(value) != null;
 		}
 
+		/// <summary>
+		/// Replaces the content with the same Column objects as the other collection.
+		/// </summary>
+		public void ShallowCopyFrom(ColumnCollection other)
+		{
+			BaseClear();
+			for (int i = 0; i < other.Count; i++)
+				BaseAdd(other.BaseGetKey(i), other[i]);
+		}
+
 		#endregion
 
 		#region IXmlSerializable

@@ -200,8 +200,8 @@ namespace Teltera.AdHoc.Database
                 // Inner top count applies when real subtotals are shown or this is not the
                 // grand-total query; otherwise the report's own Top is used. A negative value
                 // means no limit.
-                int topN = AdHocSettings.ShowActualSubtotals || !grandTotalCommand ? report.InnerTopCount : report.Top;
-                if (topN >= 0) { sql = GetTopNSql(sql, topN); }
+                int customTopN = AdHocSettings.ShowActualSubtotals || !grandTotalCommand ? report.InnerTopCount : report.Top;
+                if (customTopN >= 0) { sql = GetTopNSql(sql, customTopN); }
                 return;
             }
 
@@ -285,7 +285,7 @@ namespace Teltera.AdHoc.Database
                                         {
                                             Field fieldKp = new Field();
                                                 fieldKp.ReadXml(existCalcedFields[k].WriteXml());
-                                            if (fieldKp.Operator == OperatorTypes.None)
+                                            if (fieldKp.Operator == FieldOperator.None)
                                             {
                                                 break;
                                             }
@@ -314,7 +314,7 @@ namespace Teltera.AdHoc.Database
             {
                 foreach (Field field in currentReportFields)
                 {
-                    if (field.HasNoneAggregateFunction && field.Operator == OperatorTypes.None)
+                    if (field.HasNoneAggregateFunction && field.Operator == FieldOperator.None)
                     {
                         if (field.Master)
                         {
@@ -948,7 +948,7 @@ namespace Teltera.AdHoc.Database
                 // chained calculations are rendered as one.
                 for (int i = 0; i < report.Fields.Count - 1; i++)
                 {
-                    if (report.Fields[i + 1].Operator != OperatorTypes.None)
+                    if (report.Fields[i + 1].Operator != FieldOperator.None)
                     {
                         report.Fields[i].HasNextOperatedField = true;
                     }

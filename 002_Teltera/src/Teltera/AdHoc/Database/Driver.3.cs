@@ -221,7 +221,7 @@ namespace Teltera.AdHoc.Database
                 // with no conditional operator produce a column.
                 if (!rsField.Master || (report.VisualGroupStyle == VisualGroupStyle.VGHierarchy))
                 {
-                    if (rsField.Operator == ConditionalOperator.NotSet)
+                    if (rsField.Operator == FieldOperator.None)
                     {
                         hasExpressionTotal = true;
 

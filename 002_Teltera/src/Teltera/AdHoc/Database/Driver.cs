@@ -204,7 +204,7 @@ namespace Teltera.AdHoc.Database
                 if (shortSpExec && (report.ParentReportSet == null || !Utility.GetBool(report.ParentReportSet.GetVolatileOption(StandardVolatileOption.ForEqualsSelect)))
                     && !report.AddGrandTotals && !report.Distinct)
                 {
-                    shortSpExec = !report.Fields.Any(f => f.Operator != CalcOperator.NONE || !string.IsNullOrEmpty(f.Coefficient));
+                    shortSpExec = !report.Fields.Any(f => f.Operator != FieldOperator.None || !string.IsNullOrEmpty(f.Coefficient));
                 }
                 else
                 {

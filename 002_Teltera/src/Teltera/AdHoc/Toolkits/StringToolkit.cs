@@ -47,7 +47,7 @@ namespace Teltera.AdHoc.Toolkits
             return s.Replace(CommaReplacement, ",");
         }
 
-        internal static string RemoveSubstrings(string value, string[] substrings)
+        internal static string RemoveSubstrings(string value, params string[] substrings)
         {
             foreach (string s in substrings)
             {
@@ -574,12 +574,12 @@ namespace Teltera.AdHoc.Toolkits
             return CreateCommand(driver, null, command, null, null);
         }
 
-        internal static IDbCommand CreateCommand(Database.Driver driver, string command, SqlParam[] parameters)
+        internal static IDbCommand CreateCommand(Database.Driver driver, string command, params SqlParam[] parameters)
         {
             return CreateCommand(driver, null, command, null, parameters);
         }
 
-        internal static IDbCommand CreateCommand(Database.Driver driver, IDbConnection connection, string command, SqlParam[] parameters)
+        internal static IDbCommand CreateCommand(Database.Driver driver, IDbConnection connection, string command, params SqlParam[] parameters)
         {
             return CreateCommand(driver, connection, command, null, parameters);
         }
