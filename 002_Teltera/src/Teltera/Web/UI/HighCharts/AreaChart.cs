@@ -16,6 +16,8 @@ namespace Teltera.Web.UI.HighCharts
 
         protected override string ChartContainerIdPrefix { get { return "AreaChart"; } }
 
+        public bool IsFullWidth { get; set; }
+
         /// <summary>
         /// Built lazily on first read and cached, so Width and Height are read only once. Later
         /// size changes don't reach this config.

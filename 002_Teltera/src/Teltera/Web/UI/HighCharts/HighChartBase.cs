@@ -169,7 +169,7 @@ namespace Teltera.Web.UI.HighCharts
 
             // Scripts are embedded inline in the order added, so jQuery must stay before the
             // Highcharts scripts and those before the funnel module and custom scripts.
-            var scripts = Utility.GetScriptsEmbeded(srcs);
+            var scripts = Teltera.AdHoc.Utility.GetScriptsEmbeded(srcs);
 
             var customCss = new StringBuilder();
             customCss.AppendLine();
