@@ -110,6 +110,37 @@ namespace AdHoc.Cache.DataCache
             }
         }
 
+        /// <summary>
+        /// Deletes the key's file; a missing file or a failed delete is logged and ignored.
+        /// </summary>
+        public void Remove(string key)
+        {
+            var path = EvaluateCacheFileName(key);
+            try
+            {
+                if (File.Exists(path))
+                    File.Delete(path);
+            }
+            catch (Exception xcpt)
+            {
+                Log.WriteError(Log.AddStringValue("file", path), xcpt);
+            }
+        }
+
+        /// <summary>
+        /// The keys are the names of the files in the cache folder.
+        /// </summary>
+        public string[] AllKeys()
+        {
+            var dirPath = Path.Combine(Utility.WebSiteTemporaryFolder(true), "DataCache0");
+            if (!Directory.Exists(dirPath))
+                return new string[0];
+            var files = Directory.GetFiles(dirPath);
+            for (int i = 0; i < files.Length; i++)
+                files[i] = Path.GetFileName(files[i]);
+            return files;
+        }
+
         #endregion
     }
 }
