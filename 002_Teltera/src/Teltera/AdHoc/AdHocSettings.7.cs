@@ -724,7 +724,7 @@ namespace Teltera.AdHoc
                 // A null value is ignored and leaves the current table name unchanged.
                 if (value == null) { return; }
                 CheckSetEdition("SavedReportsTable");
-                if (AdHocConfig is DatabaseAdHocConfig || ReportStorageMode == StorageMode.DATABASE)
+                if (AdHocConfig is DatabaseAdHocConfig || ReportStorageMode == StorageMode.Database)
                 {
                     ((DatabaseAdHocConfig)AdHocConfig).SavedReportsTable = value;
                 }

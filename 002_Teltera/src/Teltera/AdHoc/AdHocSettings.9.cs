@@ -512,9 +512,9 @@ namespace Teltera.AdHoc
 #pragma warning restore 612
                     {
 #pragma warning disable 612
-                        // Datatable selects the database-backed config; every other mode,
+                        // Database selects the database-backed config; every other mode,
                         // including Filesystem, falls back to the file-system config.
-                        if (value == StorageMode.Datatable)
+                        if (value == StorageMode.Database)
                         {
                             AdHocConfig = new DatabaseAdHocConfig();
                         }

@@ -1004,10 +1004,10 @@ namespace Teltera.AdHoc
             {
                 switch (reportSet.RepeatType)
                 {
-                    case RepeatType.Never:
+                    case RepeatType.None:
                         return true;
-                    case RepeatType.ReportResults:
-                    case RepeatType.ReportResultsOrErrors:
+                    case RepeatType.AlertHourly:
+                    case RepeatType.AlertDaily:
                         bool anyRows = false;
                         // True is returned as soon as any successful result has a formatted table
                         // with at least one row. Any exception gives false, so the report is not

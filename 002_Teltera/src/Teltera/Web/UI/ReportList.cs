@@ -632,7 +632,7 @@ namespace Teltera.Web.UI
 			{
 				if (reportSet.Schedule != AdHoc.Toolkits.DateTimeToolkit.NullDateTime &&
 					!string.IsNullOrEmpty(reportSet.Recipients) &&
-					reportSet.RepeatType != RepeatType.Never)
+					reportSet.RepeatType != RepeatType.None)
 				{
 					tableRow.Cells.Add(cell = new HtmlTableCell());
 					cell.InnerHtml = "<nobr>" + reportSet.Schedule + "</nobr>";
