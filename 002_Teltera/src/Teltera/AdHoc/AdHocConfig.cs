@@ -1842,7 +1842,7 @@ namespace Teltera.AdHoc
                     stringOperators.Add(new ListItem(ManagedResources.Instance["BeginsWith"], "BeginsWith"));
                     stringOperators.Add(new ListItem(ManagedResources.Instance["EndsWith"], "EndsWith"));
                 }
-                if (showAllColumn || sqlTypeGroup == SqlTypeGroup.Unknown || sqlTypeGroup == SqlTypeGroup.Boolean)
+                if (showAllColumn || sqlTypeGroup == SqlTypeGroup.None || sqlTypeGroup == SqlTypeGroup.Boolean)
                 {
                     booleanOperators.Add(new ListItem(ManagedResources.Instance["True"], "True"));
                     booleanOperators.Add(new ListItem(ManagedResources.Instance["False"], "False"));

@@ -1425,7 +1425,7 @@ namespace Teltera.AdHoc
             }
 
             return DbColumn
-                .GetExptectedDataType();
+                .Type;
         }
 
         private object GetConvertedColumnValue(object value, bool dataDownCasting)

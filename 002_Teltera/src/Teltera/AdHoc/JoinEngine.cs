@@ -73,7 +73,7 @@ namespace Teltera.AdHoc
                 // with its own type.
                 jointTable.JoinType = constraintTuple.LeadingConstraint.IsStrictDirection
                     ? JoinType.LEFT_OUTER
-                    : JoinType.INNER_JOIN;
+                    : JoinType.INNER;
 
                 if(constraintTuple.LeadingConstraint.IsAdvanced)
                 {

@@ -740,7 +740,7 @@ namespace Teltera.AdHoc
 
 			var rtn = new StringBuilder();
 
-			if (this.JoinType == JoinType.INNER_JOIN)
+			if (this.JoinType == JoinType.INNER)
 				rtn.Append("INNER JOIN");
 			else if (this.JoinType == JoinType.LEFT_OUTER || this.JoinType == JoinType.DOMAIN)
 				rtn.Append("LEFT OUTER JOIN");
@@ -972,13 +972,13 @@ namespace Teltera.AdHoc
 			// define if constraint is referring to left and right tables
 			bool contraintCorrect = (constraint.PrimaryColumn.Table.SqlName == this.DbLeftConditionColumn.Table.SqlName &&
 				constraint.ForeignColumn.Table.SqlName == this.DbRightConditionColumn.Table.SqlName) ||
-				(this.JoinType == JoinType.INNER_JOIN && constraint.PrimaryColumn.Table.SqlName == this.DbRightConditionColumn.Table.SqlName &&
+				(this.JoinType == JoinType.INNER && constraint.PrimaryColumn.Table.SqlName == this.DbRightConditionColumn.Table.SqlName &&
 				constraint.ForeignColumn.Table.SqlName == this.DbLeftConditionColumn.Table.SqlName);
 
 			// define if constraint refers to table, which was joined earlier
 			bool constraintCorrectWithPrevios = (constraint.ForeignColumn.Table.SqlName == this.DbLeftConditionColumn.Table.SqlName &&
 				previusTables.Contains(constraint.PrimaryColumn.Table.FullName)) ||
-				(this.JoinType == JoinType.INNER_JOIN && constraint.PrimaryColumn.Table.SqlName == this.DbLeftConditionColumn.Table.SqlName &&
+				(this.JoinType == JoinType.INNER && constraint.PrimaryColumn.Table.SqlName == this.DbLeftConditionColumn.Table.SqlName &&
 				previusTables.Contains(constraint.ForeignColumn.Table.FullName));
 
 			return contraintCorrect || constraintCorrectWithPrevios;

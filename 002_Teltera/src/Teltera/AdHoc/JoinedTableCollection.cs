@@ -76,7 +76,7 @@ namespace Teltera.AdHoc
 
             foreach (var joinedTable in joinedTables)
             {
-                if (joinedTable.JoinType != Teltera.AdHoc.Database.JoinType.ONE)
+                if (joinedTable.JoinType != JoinType.INNER)
                 {
                     needPrefix = false;
                     break;

@@ -105,6 +105,13 @@ namespace Teltera.AdHoc
       /// Every readonly field is filled here, so changes to AdHocSettings made after construction
       /// do not reach this instance.
       /// </summary>
+      /// <summary>
+      /// Takes the schema of the current driver.
+      /// </summary>
+      internal ReportListAuxData() : this(AdHocContext.Driver.DatabaseSchema)
+      {
+      }
+
       internal ReportListAuxData(DatabaseSchema databaseSchema)
       {
          Text_Table                    = ManagedResources.Instance[@"Table"                        ];

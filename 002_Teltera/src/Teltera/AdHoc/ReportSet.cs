@@ -2757,7 +2757,7 @@ namespace Teltera.AdHoc
 				description = Utility.Humanize(description);
 			}
 			field = new Field(fieldName, description, formatString, width);
-			field.OrderType = isOrderByField ? OrderType.ASCENDING : OrderType.NONE;
+			field.OrderType = isOrderByField ? OrderType.ASC : OrderType.NONE;
 			field.GroupBy = isGroupByField;
 			field.AggregateFunctionKey = aggregateFunction;
 			if (r != null)

@@ -75,7 +75,7 @@ namespace Teltera.AdHoc
 				"</span></span></span></span>";
 			const string tagFormat = "<span class=\"preview-tag\">{0}</span>";
 
-			ReportSet reportSet = AdHocSettings.AdHocConfig.LoadReportSetInternal( reportInfo, new Database.ReportListAuxData() );
+			ReportSet reportSet = AdHocSettings.AdHocConfig.LoadReportSetInternal( reportInfo, new ReportListAuxData() );
 			if ( reportSet == null )
 				return new Control();
 

@@ -339,7 +339,7 @@ namespace Teltera.AdHoc.Thumbnails
                         IDataParameter snapshotParam = task.SaveCommand.CreateParameter();
                         // SQL Server parameters need the "@" prefix; other drivers here take the
                         // bare name.
-                        snapshotParam.ParameterName = task.TargetDBMS == DBMS.SQLServer ? "@param0" : "param0";
+                        snapshotParam.ParameterName = task.TargetDBMS == DBMS.MSSql ? "@param0" : "param0";
                         // PostgreSQL keeps the image as Base64 text; other databases take raw PNG
                         // bytes. Loading reverses this by DBMS.
                         if (task.TargetDBMS == DBMS.PostgreSQL)

@@ -517,7 +517,7 @@ namespace Teltera.AdHoc.Toolkits
                 {
                     Name = formattedDataColumn != null ? formattedDataColumn.Name : name,
                     Type = dataColumn.DataType.Name,
-                    SqlType = (field != null) ? GetFieldTypeGroup(field) : SqlTypeGroup.Unknown,
+                    SqlType = (field != null) ? GetFieldTypeGroup(field) : SqlTypeGroup.None,
                     IsOrigin = IsOriginSupported(dataColumn),
                     IsColumn = tables.FormattedSource.Columns.Contains(name),
                     IsUrl = (field != null) && IsUrl(field),

@@ -753,12 +753,17 @@ namespace Teltera.AdHoc.Toolkits
             return Array.IndexOf(DateTimeTypes, type) > -1;
         }
 
-        internal static bool IsNumericSqlTypeGroup(SqlTypeGroup sqlTypeGroup)
+        internal static bool IsNumericSqlTypeGroup(this SqlTypeGroup sqlTypeGroup)
         {
-            return sqlTypeGroup == SqlTypeGroup.Integer || sqlTypeGroup == SqlTypeGroup.Real || sqlTypeGroup == SqlTypeGroup.Money;
+            return sqlTypeGroup == SqlTypeGroup.Numeric || sqlTypeGroup == SqlTypeGroup.Real || sqlTypeGroup == SqlTypeGroup.Money;
         }
 
-        internal static bool IsDateTimeSqlTypeGroup(SqlTypeGroup sqlTypeGroup)
+        internal static SqlTypeGroup GetSqlTypeGroup(this SqlType sqlType)
+        {
+            return Utility.GetSqlTypeGroup(sqlType);
+        }
+
+        internal static bool IsDateTimeSqlTypeGroup(this SqlTypeGroup sqlTypeGroup)
         {
             return sqlTypeGroup == SqlTypeGroup.Date || sqlTypeGroup == SqlTypeGroup.DateTime || sqlTypeGroup == SqlTypeGroup.Time;
         }

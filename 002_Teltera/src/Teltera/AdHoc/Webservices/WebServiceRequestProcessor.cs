@@ -2303,7 +2303,7 @@ namespace Teltera.AdHoc.Webservices
 						else
 							newFilterToAdd = new Filter(df.Column) { Parameter = true, AliasTable = df.AliasTable };
 
-						Hashtable operators = ResponseServer.GetOperatorList(newFilterToAdd.DbColumn != null ? newFilterToAdd.DbColumn.SqlType : SqlType.VarString, newFilterToAdd.DbColumn != null && newFilterToAdd.DbColumn.Table.Type == TableType.StoredProcedure, newFilterToAdd.Column);
+						Hashtable operators = ResponseServer.GetOperatorList(newFilterToAdd.DbColumn != null ? newFilterToAdd.DbColumn.SqlType : SqlType.VarChar, newFilterToAdd.DbColumn != null && newFilterToAdd.DbColumn.Table.Type == TableType.StoredProcedure, newFilterToAdd.Column);
 						string mostScarceOperator = "";
 						bool shouldPickMostScarce = false;
 						string operatorNameToSelect = OperatorTypes.Equals.ToString();
