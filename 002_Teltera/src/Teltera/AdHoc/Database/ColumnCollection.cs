@@ -62,9 +62,9 @@ namespace Teltera.AdHoc.Database
 			get { return BaseGetAllKeys(); }
 		}
 
-		public Array AllValues
+		public Column[] AllValues
 		{
-			get { return BaseGetAllValues(); }
+			get { return (Column[])BaseGetAllValues(typeof(Column)); }
 		}
 
 		public bool HasKeys

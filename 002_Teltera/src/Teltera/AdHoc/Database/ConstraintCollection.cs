@@ -47,6 +47,11 @@ namespace Teltera.AdHoc.Database
             }
 		}
 
+		public new IEnumerator<Constraint> GetEnumerator()
+		{
+			return List.Cast<Constraint>().GetEnumerator();
+		}
+
 		public int Add(Constraint value)
 		{
             if (ExistingKeys.Add(value.Key))

@@ -54,9 +54,9 @@ namespace Teltera.AdHoc.Database
 			get { return BaseGetAllKeys(); }
 		}
 
-		public Array AllValues
+		public Table[] AllValues
 		{
-			get { return BaseGetAllValues(); }
+			get { return (Table[])BaseGetAllValues(typeof(Table)); }
 		}
 
 		public bool HasKeys

@@ -47,7 +47,7 @@ namespace Teltera.AdHoc.Toolkits
             return s.Replace(CommaReplacement, ",");
         }
 
-        internal static string RemoveSubstrings(string value, params string[] substrings)
+        internal static string RemoveSubstrings(this string value, params string[] substrings)
         {
             foreach (string s in substrings)
             {
@@ -571,7 +571,7 @@ namespace Teltera.AdHoc.Toolkits
 
         internal static IDbCommand CreateCommand(Database.Driver driver, string command)
         {
-            return CreateCommand(driver, null, command, null, null);
+            return CreateCommand(driver, null, command, (CommandType?)null, null);
         }
 
         internal static IDbCommand CreateCommand(Database.Driver driver, string command, params SqlParam[] parameters)
