@@ -2427,7 +2427,7 @@ namespace Teltera.AdHoc
 		    {
 		        context.Response.Write(string.Format("{0}...<br>", ManagedResources.Instance["Copying"]));
 
-				FileSystemAdHocConfig inConfig, outConfig;
+				AdHocConfig inConfig, outConfig;
 		        inConfig = new FileSystemAdHocConfig();
 		        
 				outConfig = new DatabaseAdHocConfig();
