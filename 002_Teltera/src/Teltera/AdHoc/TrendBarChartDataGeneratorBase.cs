@@ -39,7 +39,7 @@ namespace Teltera.AdHoc
 		/// With a Separator column, builds one bar series per separator over the shared Label set;
 		/// otherwise one unnamed series. Values come from column index 1.
 		/// </summary>
-		public override void ExctractData(DataTable dataTable)
+		public override void ExctractData(AdHocDataTable dataTable, Report report = null)
 		{
 			if (dataTable.Columns.Contains("Separator"))
 			{

@@ -40,8 +40,6 @@ namespace Teltera.AdHoc
         private static readonly Hashtable TypeGroups = new Hashtable();
         private static readonly Hashtable Types = new Hashtable();
 
-        private static string resourcesAuid;
-
         private const string dashboardsCustomRenderingCss = @"
 <style type='text/css'>
 .animate-flip {
