@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace Aras.IOM
 {
-	public class Item
+	public partial class Item
 	{
 		public const string XPathResult = "/*[local-name()='Envelope']/*[local-name()='Body']/Result";
 		public const string XPathFault = "/*[local-name()='Envelope']/*[local-name()='Body']/*[local-name()='Fault']";

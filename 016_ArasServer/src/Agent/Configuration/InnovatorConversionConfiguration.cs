@@ -22,6 +22,7 @@ namespace Aras.Server.Agent.Configuration
     /// Represents conversion settings
     /// </summary>
     [DataContract]
+    [KnownType(typeof(ProcessingCycle))]
     [SuppressMessage("Microsoft.Naming", "CA1724:TypeNamesShouldNotMatchNamespaces")]
     public class Conversion : IConversionSettings
     {

@@ -82,7 +82,7 @@ namespace Aras.Server.Agent.Service
 
 	    public static InnovatorConversionConfiguration GetConfiguration()
 		{
-			var xmlPath = GetConfigLocation() + "\\conversion.config";
+			var xmlPath = Path.Combine(GetConfigLocation(), "conversion.config");
 			if (!File.Exists(xmlPath)) return null;
 
 			var map = new ExeConfigurationFileMap {ExeConfigFilename = xmlPath};

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.ServiceModel;
 using System.ServiceProcess;
-using Aras.Server.Application;
 
 namespace Aras.Server.Agent.Service
 {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.ServiceProcess;
-using Aras.Server.Application;
 using System.Xml.Schema;
 using Aras.Server.Agent.Configuration;
 using System.ServiceModel;

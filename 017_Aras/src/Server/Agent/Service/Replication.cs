@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Xml.Linq;
-using Aras.Server.Application;
 using Aras.Server.Agent.Configuration;
 using Aras.Server.Replication;
 using Aras.ConversionFramework.Messages;
@@ -64,7 +63,7 @@ namespace Aras.Server.Agent.Service
                 thread.Connection.Logout();
                 thread.Thread.Abort();
             }
-            QueueProcessingThread.ThreadList.Clear();
+            ((System.Collections.Generic.IList<ThreadData>)QueueProcessingThread.ThreadList).Clear();
             QueueProcessingThread.IsInitialized = false;
             // The restart reads the config from disk, not the arguments used before, and its
             // result is not passed on.
@@ -91,7 +90,7 @@ namespace Aras.Server.Agent.Service
             Uri uri = GetInnovatorServerUri();
             // Both the server URI and the file are required; if either is missing, null is
             // returned and Start returns false.
-            string file = GetConfigLocation() + "\\replication.config";
+            string file = Path.Combine(GetConfigLocation(), "replication.config");
             if (uri == null || !File.Exists(file)) return null;
             return ReplicationParameters.Load(null, file, uri);
         }

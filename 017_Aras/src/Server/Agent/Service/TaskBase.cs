@@ -28,8 +28,7 @@ namespace Aras.Server.Agent.Service
 
 		string GetConfigFileName()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}\\{1}.data",
-				Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), Task);
+			return Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), string.Format(CultureInfo.InvariantCulture, "{0}.data", Task));
 		}
 
 		[SuppressMessage("Microsoft.Reliability", "CA2000:Dispose objects before losing scope")]
@@ -41,7 +40,7 @@ namespace Aras.Server.Agent.Service
 			{
 				configWatcher = new FileSystemWatcher {
 					Path = Path.GetDirectoryName(filename),
-					Filter = Path.ChangeExtension(Path.GetFileName(filename), ".config"),
+					Filter = Path.ChangeExtension(Path.GetFileName(filename), ".config").ToLowerInvariant(),
 					NotifyFilter = NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.CreationTime
 				};
 				configWatcher.Changed += configWatcher_Changed;
