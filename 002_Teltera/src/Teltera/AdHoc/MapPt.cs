@@ -1,17 +1,26 @@
 namespace Teltera.AdHoc
 {
     /// <summary>
-    /// Immutable point; both fields are set only by the constructor.
+    /// Longitude and Latitude are set only by the constructor.
     /// </summary>
     internal class MapPt
     {
         public readonly float Longitude;
         public readonly float Latitude;
 
-        internal MapPt (float longitude, float latitude)
+        /// <summary>
+        /// Name of the place the point marks (the key in the geodata tables).
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The geodata tables give the coordinates as double literals; they are kept as float. Two
+        /// table entries (Maryland, MD) give no latitude and get 0.
+        /// </summary>
+        internal MapPt (double longitude, double latitude = 0)
         {
-            this.Longitude = longitude;
-            this.Latitude = latitude;
+            this.Longitude = (float)longitude;
+            this.Latitude = (float)latitude;
         }
     }
 }
