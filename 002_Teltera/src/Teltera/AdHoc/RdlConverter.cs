@@ -112,7 +112,7 @@ namespace Teltera.AdHoc
                 Rdl.TextboxType titleTextbox = new Rdl.TextboxType(); 
                 reportItems.TextboxCollection.Add(titleTextbox);
                 titleTextbox.Name = "THEADER";
-                titleTextbox.StyleCollection.Add(new Teltera.AdHoc.Rdl.StyleType());
+                titleTextbox.StyleCollection.Add(new Rdl.StyleType());
                 titleTextbox.StyleCollection[0].PaddingBottomCollection.Add("2pt");
                 titleTextbox.StyleCollection[0].PaddingTopCollection.Add("2pt");
                 titleTextbox.StyleCollection[0].PaddingRightCollection.Add("2pt");
@@ -136,7 +136,7 @@ namespace Teltera.AdHoc
                 Rdl.TextboxType descriptionTextbox = new Rdl.TextboxType(); 
                 reportItems.TextboxCollection.Add(descriptionTextbox);
                 descriptionTextbox.Name = "TDESCRIPTION";
-                descriptionTextbox.StyleCollection.Add(new Teltera.AdHoc.Rdl.StyleType());
+                descriptionTextbox.StyleCollection.Add(new Rdl.StyleType());
                 descriptionTextbox.StyleCollection[0].PaddingBottomCollection.Add("2pt");
                 descriptionTextbox.StyleCollection[0].PaddingTopCollection.Add("2pt");
                 descriptionTextbox.StyleCollection[0].PaddingRightCollection.Add("2pt");
@@ -174,7 +174,7 @@ namespace Teltera.AdHoc
                         e.MIMETypeCollection.Add("image/png");
                         e.ImageDataCollection.Add(imageData);
 
-                        Rdl.ImageType i = new Teltera.AdHoc.Rdl.ImageType();
+                        Rdl.ImageType i = new Rdl.ImageType();
                         i.TopCollection.Add(Inches(currentTop));
                         reportItems.ImageCollection.Add(i);
                         i.HeightCollection.Add(Inches(2.5));
@@ -247,13 +247,13 @@ namespace Teltera.AdHoc
                         Rdl.TextboxType cellText = new Rdl.TextboxType();
                         cellText.Name = GetTextboxName(f);
                         cellItems.TextboxCollection.Add(cellText);
-                        cellText.StyleCollection.Add(new Teltera.AdHoc.Rdl.StyleType());
+                        cellText.StyleCollection.Add(new Rdl.StyleType());
 
                         // Set background color of the cell to data item color
                         cellText.StyleCollection[0].ColorCollection.Add(r.Style.Colors.ItemForegroundColor.Color.Name);
                         cellText.StyleCollection[0].BackgroundColorCollection.Add(r.Style.Colors.ItemColor.Color.Name);
 
-                        cellText.StyleCollection[0].BorderStyleCollection.Add(new Teltera.AdHoc.Rdl.BorderColorStyleWidthType());
+                        cellText.StyleCollection[0].BorderStyleCollection.Add(new Rdl.BorderColorStyleWidthType());
                         cellText.StyleCollection[0].BorderStyleCollection[0].DefaultCollection.Add("Solid");
                         cellText.StyleCollection[0].PaddingBottomCollection.Add("2pt");
                         cellText.StyleCollection[0].PaddingTopCollection.Add("2pt");
@@ -299,13 +299,13 @@ namespace Teltera.AdHoc
                                     Rdl.TextboxType cellText = new Rdl.TextboxType();
                                     cellText.Name = GetTextboxName(f);
                                     cellItems.TextboxCollection.Add(cellText);
-                                    cellText.StyleCollection.Add(new Teltera.AdHoc.Rdl.StyleType());
+                                    cellText.StyleCollection.Add(new Rdl.StyleType());
 
                                     // Set style of header cells to header color
                                     cellText.StyleCollection[0].BackgroundColorCollection.Add(r.Style.Colors.HeaderColor.Color.Name);
                                     cellText.StyleCollection[0].ColorCollection.Add(r.Style.Colors.HeaderForegroundColor.Color.Name);
 
-                                    cellText.StyleCollection[0].BorderStyleCollection.Add(new Teltera.AdHoc.Rdl.BorderColorStyleWidthType());
+                                    cellText.StyleCollection[0].BorderStyleCollection.Add(new Rdl.BorderColorStyleWidthType());
                                     cellText.StyleCollection[0].BorderStyleCollection[0].DefaultCollection.Add("Solid");
                                     cellText.StyleCollection[0].FontWeightCollection.Add("700"); // Bold
                                     cellText.StyleCollection[0].PaddingBottomCollection.Add("2pt");

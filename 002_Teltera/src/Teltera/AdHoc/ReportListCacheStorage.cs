@@ -306,7 +306,7 @@ namespace Teltera.AdHoc
             ListReportsCache listReportsCache;
             if (reportListCaches.TryGetValue(
                 assumedListReportsCacheKey, out listReportsCache))
-                listReportsCache.SaveThumbnail(reportInfo, thumbnail);
+                listReportsCache.UpdateThumbnailInCache(reportInfo, thumbnail);
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace Teltera.AdHoc
             ListReportsCache listReportsCache;
             if (reportListCaches.TryGetValue(
                 assumedListReportsCacheKey, out listReportsCache))
-                listReportsCache.DeleteThumbnail(reportInfo);
+                listReportsCache.RemoveThumbnailFromCache(reportInfo);
         }
 
         internal static string GetForm(
@@ -340,26 +340,26 @@ namespace Teltera.AdHoc
             ReportInfo reportInfo, string form)
         {
             GetListReportsCache(tenants, savedReportsTable, currentDriver)
-                .SaveForm(reportInfo, form);
+                .UpdateFormInCache(reportInfo, form);
         }
 
         internal static void SaveForm(
             string[] tenants, string reportPath, ReportInfo reportInfo, string form)
         {
-            GetListReportsCache(tenants, reportPath).SaveForm(reportInfo, form);
+            GetListReportsCache(tenants, reportPath).UpdateFormInCache(reportInfo, form);
         }
 
         internal static void DeleteForm(
             string[] tenants, string savedReportsTable, Driver currentDriver,
             ReportInfo reportInfo)
         {
-            GetListReportsCache(tenants, savedReportsTable, currentDriver).DeleteForm(reportInfo);
+            GetListReportsCache(tenants, savedReportsTable, currentDriver).RemoveFormFromCache(reportInfo);
         }
 
         internal static void DeleteForm(
             string[] tenants, string reportPath, ReportInfo reportInfo)
         {
-            GetListReportsCache(tenants, reportPath).DeleteForm(reportInfo);
+            GetListReportsCache(tenants, reportPath).RemoveFormFromCache(reportInfo);
         }
 
         internal static string GetReportDefinition(
@@ -367,13 +367,13 @@ namespace Teltera.AdHoc
             ReportInfo reportInfo)
         {
             return GetListReportsCache(tenants, savedReportsTable, currentDriver)
-                .GetReportDefinition(reportInfo);
+                .GetReportXmlDef(reportInfo);
         }
 
         internal static string GetReportDefinition(
             string[] tenants, string reportPath, ReportInfo reportInfo)
         {
-            return GetListReportsCache(tenants, reportPath).GetReportDefinition(reportInfo);
+            return GetListReportsCache(tenants, reportPath).GetReportXmlDef(reportInfo);
         }
 
         /// <summary>
@@ -385,26 +385,26 @@ namespace Teltera.AdHoc
             ReportInfo reportInfo, ReportSet reportSet)
         {
             GetListReportsCache(tenants, savedReportsTable, currentDriver)
-                .UpdateReportSetAfterSave(reportInfo, reportSet);
+                .UpdateReportXmlDefInCache(reportInfo, reportSet);
         }
 
         internal static void UpdateReportSetAfterSave(
             string[] tenants, string reportPath, ReportInfo reportInfo, ReportSet reportSet)
         {
-            GetListReportsCache(tenants, reportPath).UpdateReportSetAfterSave(reportInfo, reportSet);
+            GetListReportsCache(tenants, reportPath).UpdateReportXmlDefInCache(reportInfo, reportSet);
         }
 
         internal static void DeleteReportSet(
             string[] tenants, string savedReportsTable, Driver currentDriver,
             ReportInfo reportInfo)
         {
-            GetListReportsCache(tenants, savedReportsTable, currentDriver).DeleteReportSet(reportInfo);
+            GetListReportsCache(tenants, savedReportsTable, currentDriver).RemoveReportXmlDefFromCache(reportInfo);
         }
 
         internal static void DeleteReportSet(
             string[] tenants, string reportPath, ReportInfo reportInfo)
         {
-            GetListReportsCache(tenants, reportPath).DeleteReportSet(reportInfo);
+            GetListReportsCache(tenants, reportPath).RemoveReportXmlDefFromCache(reportInfo);
         }
 
         /// <summary>

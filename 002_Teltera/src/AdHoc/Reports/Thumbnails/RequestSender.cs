@@ -1,4 +1,5 @@
 using System;
+using Teltera.AdHoc.Toolkits;
 
 namespace AdHoc.Reports.Thumbnails
 

@@ -402,7 +402,7 @@ namespace Teltera.AdHoc.Toolkits
         /// <param name="options">Options</param>
         /// <param name="cached">Marks that the pick-or-create strategy shall be applied.</param>
         /// <returns>.NET regex instance</returns>
-        internal static Regex GetRegex(string pattern, RegexOptions options, bool cached)
+        internal static Regex GetRegex(string pattern, RegexOptions options = RegexOptions.None, bool cached = true)
         {
             return !cached ? new Regex(pattern, options) : RequestToolkit.PickOrCreate(pattern + GenericSeparator + ((int)options).ToString(), () => new Regex(pattern, options));
         }
