@@ -76,8 +76,8 @@ namespace Teltera.AdHoc
                 funnel.Cursor = Teltera.Web.UI.HighCharts.Enums.Cursors.Pointer;
             }
 
-            var labelFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Label);
-            var valueFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Value);
+            var labelFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Label, TableCollection.Source);
+            var valueFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Value, TableCollection.Source);
             var showValueLabel = Utility.GetBool(GetChartProperty(report, "ShowValue"));
             var showSliceLabel = Utility.GetBool(GetChartProperty(report, "ShowSliceLabels"));
             var showPercentage = Utility.GetBool(GetChartProperty(report, "ShowPercentage"));
@@ -131,8 +131,8 @@ namespace Teltera.AdHoc
         private void RenderTooltip(HighchartsConfig config, Report report)
         {
             var showPercentage = Utility.GetBool(GetChartProperty(report, "ShowPercentage"));
-            var labelFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Label);
-            var valueFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Value);
+            var labelFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Label, TableCollection.Source);
+            var valueFormatFunction = FormatUtility.GetJsFormatFunction(report, ChartField.Value, TableCollection.Source);
             var percentageText = showPercentage ? " + ' (' + jq$.formatNumber(this.percentage, {format:\"0.##%\",locale:\"us\"}) + ')'" : "";
             var tooltip = new Tooltip();
             var formatterJS = string.Format(

@@ -47,10 +47,10 @@ namespace Teltera.AdHoc.Gauge
                 if (range != null && range.Minimum.HasValue && range.Maximum.HasValue)
                 {
                     rangeEl.StartValue = range.Minimum.Value;
-                    if (range.Minimum.Type == BackgroundColorDescriptionParser.ValueType.Fraction)
+                    if (range.Minimum.Type == NumberType.Relative)
                         rangeEl.StartValue = min + rangeEl.StartValue * (max - min);
                     rangeEl.FinishValue = range.Maximum.Value;
-                    if (range.Maximum.Type == BackgroundColorDescriptionParser.ValueType.Fraction)
+                    if (range.Maximum.Type == NumberType.Relative)
                         rangeEl.FinishValue = min + rangeEl.FinishValue * (max - min);
                     rangeEl.StartColor = range.Color;
                     rangeEl.FinishColor = range.Color;

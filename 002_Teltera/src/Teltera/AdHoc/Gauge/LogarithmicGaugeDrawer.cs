@@ -55,14 +55,14 @@ namespace Teltera.AdHoc.Gauge
                 if (descriptor != null && descriptor.Minimum.HasValue && descriptor.Maximum.HasValue)
                 {
                     interval.StartValue = descriptor.Minimum.Value;
-                    if (descriptor.Minimum.Type == BackgroundColorDescriptionParser.ParsedRelativeValue.ValueType.Relative)
+                    if (descriptor.Minimum.Type == NumberType.Relative)
                     {
                         // Relative bounds are fractions of the range: with min 0, max 200 and
                         // 0.25, the bound is 50.
                         interval.StartValue = min + interval.StartValue * (max - min);
                     }
                     interval.FinishValue = descriptor.Maximum.Value;
-                    if (descriptor.Maximum.Type == BackgroundColorDescriptionParser.ParsedRelativeValue.ValueType.Relative)
+                    if (descriptor.Maximum.Type == NumberType.Relative)
                     {
                         interval.FinishValue = min + interval.FinishValue * (max - min);
                     }

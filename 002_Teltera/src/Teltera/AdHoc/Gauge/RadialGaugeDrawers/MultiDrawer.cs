@@ -70,14 +70,14 @@ namespace Teltera.AdHoc.Gauge.RadialGaugeDrawers
                 if (colorRange != null && colorRange.Minimum.HasValue && colorRange.Maximum.HasValue)
                 {
                     gaugeColorRange.StartValue = colorRange.Minimum.Value;
-                    if (colorRange.Minimum.Type == BackgroundColorDescriptionParser.ValueType.Relative)
+                    if (colorRange.Minimum.Type == NumberType.Relative)
                     {
                         // Relative bounds are fractions of the scale: with min 0, max 200 and a
                         // bound of 0.25 the value becomes 50.
                         gaugeColorRange.StartValue = min + gaugeColorRange.StartValue * (max - min);
                     }
                     gaugeColorRange.FinishValue = colorRange.Maximum.Value;
-                    if (colorRange.Maximum.Type == BackgroundColorDescriptionParser.ValueType.Relative)
+                    if (colorRange.Maximum.Type == NumberType.Relative)
                     {
                         gaugeColorRange.FinishValue = min + gaugeColorRange.FinishValue * (max - min);
                     }
@@ -290,7 +290,7 @@ namespace Teltera.AdHoc.Gauge.RadialGaugeDrawers
                     string formatString = chartProperties["GaugeValueFormatString"].ToString();
                     if (!string.IsNullOrEmpty(formatString))
                     {
-                        Format format = AdHocSettings.Formats.Get(formatString);
+                        IFormat format = AdHocSettings.Formats.Get(formatString);
                         if (format != null)
                         {
                             IFormatter[] formatters = format.CreateFormatters();
