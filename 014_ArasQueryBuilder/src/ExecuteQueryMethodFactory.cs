@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using Aras.QueryBuilder;
 using Aras.Server.Core;
 using Aras.Server.Core.External.Methods;
-using Innovator.Server;
 
 namespace Aras.QueryBuilder
 {

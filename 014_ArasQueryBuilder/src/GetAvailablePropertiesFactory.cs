@@ -3,7 +3,6 @@ using System.CodeDom;
 using System.Diagnostics.CodeAnalysis;
 using Aras.Server.Core;
 using Aras.Server.Core.External.Methods;
-using Innovator.Server;
 
 namespace Aras.QueryBuilder
 {

@@ -18,7 +18,7 @@ namespace Aras.QueryBuilder
 			// properties the provider exposes to the parser.
 			var resultFormatter = QueryBuilder.Formatters.Factory.CreateXmlFormatter(
                 outputFormatInfo: item.getProperty("output_format_info"), 
-                outputXmlElement: resultElement);
+                resultElement: resultElement);
 
             var specificProperties = resultFormatter.GetSpecificProperties();
             var propertiesProvider = new PropertyInfoPropertiesProvider(
@@ -67,12 +67,12 @@ namespace Aras.QueryBuilder
             // execution path and parent keys provider.
             var variableStorage = new VariableStorage();
             var getItemProxy = new GetItemProxy.GetItem(
-                innovatorObject: this.Innovator,
-                getItem: getItem,
-                resultFormatter: resultFormatter,
+                innovator: this.Innovator,
+                getItemProxy: getItem,
+                formatter: resultFormatter,
                 cacheProperties: cacheProperties,
                 serverCoreObjects: new GetItemProxy.ServerCoreObjects(
-                    innovatorDatabase: this.CallContext.DB,
+                    dbInnDatabase: this.CallContext.DB,
                     cacheItemType: this.CallContext.CacheItemType,
                     cacheProperties: cacheProperties,
                     i18NHelper: this.CallContext.I18NHelper,

@@ -102,7 +102,7 @@ namespace Aras.Server.Core
 		}
 	}
 
-	public interface ICallContextInternal : IDisposable
+	public partial interface ICallContextInternal : IDisposable
 	{
 		Startup Startup { get; }
 		IInnovatorContext InnovatorContext { get; }
@@ -118,7 +118,7 @@ namespace Aras.Server.Core
 	}
 
 	/// <summary>The context of one request: its HTTP context, and after login its database and user.</summary>
-	public class CallContextInternal : ICallContextInternal
+	public partial class CallContextInternal : ICallContextInternal
 	{
 		private IServerConnection _connection;
 

@@ -20,7 +20,7 @@ namespace Aras.Server.Core
 		string GetTableStatement(ItemTypeInfo itemType, QueryDataInfo queryDataInfo);
 	}
 
-	public class QueryDataInfo
+	public partial class QueryDataInfo
 	{
 		public QueryDataInfo(ItemTypeInfo itemType, string tableAlias, InnovatorDBCommandParameterCollection parameters)
 		{
@@ -54,7 +54,7 @@ namespace Aras.Server.Core
 		public InnovatorDataSet ResultSet { get; set; }
 	}
 
-	public class GetItemInternal : IGetItem, ITableStatementProvider
+	public partial class GetItemInternal : IGetItem, ITableStatementProvider
 	{
 		public delegate void QueryBuiltDelegate(GetItemInternal sender, QueryBuiltEventArgs e);
 		public delegate void QueryExecutedDelegate(GetItemInternal sender, QueryExecutedEventArgs e);
@@ -100,12 +100,15 @@ namespace Aras.Server.Core
 
 		public string GetTableStatement(ItemTypeInfo itemType, QueryDataInfo queryDataInfo)
 		{
+			// The query's own table goes by its alias (none when that is the table's name); a joined table by the join's.
+			if (itemType != queryDataInfo.ItemType || queryDataInfo.TableAlias == itemType.InstanceData)
+				return _store.GetTableName(itemType.InstanceData);
 			return _store.GetTableName(itemType.InstanceData) + " AS [" + queryDataInfo.TableAlias + "]";
 		}
 
 		internal ItemTypeInfo GetItemType(XmlElement item)
 		{
-			var itemType = _store.GetItemType(item.GetAttribute("type"));
+			var itemType = _store.GetItemType(item.GetAttribute("type")) ?? GetItemTypeById(item.GetAttribute("typeId"));
 			if (itemType == null)
 				throw new InnovatorServerException(_errorLookup.Lookup("SOAP_ItemTypeNotFound", item.GetAttribute("type")));
 			return itemType;
@@ -118,14 +121,29 @@ namespace Aras.Server.Core
 			var query = BuildQuery(item, itemType, new InnovatorDBCommandParameterCollection(), itemType.InstanceData);
 			QueryBuilt?.Invoke(this, new QueryBuiltEventArgs { ItemTypeInfo = itemType, InDom = item, QueryDataInfo = query, TableStatementProvider = this });
 
-			var fromWhere = " FROM " + query.FromTables + (query.JoinStatements.Count > 0 ? " " + string.Join(" ", query.JoinStatements) : "")
+			// Joins are in FromTables; JoinStatements repeats them for those who read the query.
+			var fromWhere = " FROM " + query.FromTables
 				+ (query.WhereConditions.Count > 0 ? " WHERE " + string.Join(" AND ", query.WhereConditions) : "");
-			var sql = "SELECT [" + query.TableAlias + "].*" + fromWhere
+			var columns = "SELECT [" + query.TableAlias + "].*" + string.Concat(query.SelectColumns.Select(c => ", " + c));
+			var sql = columns + fromWhere
 				+ (query.OrderBy.Count > 0 ? " ORDER BY " + string.Join(", ", query.OrderBy) : "");
 
 			int page = ParseInt(item.GetAttribute("page")), pageSize = ParseInt(item.GetAttribute("pagesize")), maxRecords = ParseInt(item.GetAttribute("maxRecords"));
 			int itemMax = 0;
-			if (pageSize > 0)
+			int fetch = ParseInt(item.GetAttribute("fetch")), offset = ParseInt(item.GetAttribute("offset"));
+			if ((fetch > 0 || offset > 0) && !string.IsNullOrEmpty(query.FetchPartitionProperty))
+			{
+				// Rows are numbered within each value of the partition column; each value gets its own window.
+				sql = "SELECT * FROM (" + columns + ", ROW_NUMBER() OVER (PARTITION BY " + query.FetchPartitionProperty + " ORDER BY "
+					+ (query.OrderBy.Count > 0 ? string.Join(", ", query.OrderBy) : "[" + query.TableAlias + "].[id]") + ") AS [row$number]" + fromWhere
+					+ ") WHERE [row$number] > " + offset.ToString(CultureInfo.InvariantCulture)
+					+ (fetch > 0 ? " AND [row$number] <= " + (offset + fetch).ToString(CultureInfo.InvariantCulture) : "");
+			}
+			else if (fetch > 0 || offset > 0)
+			{
+				sql += " LIMIT " + (fetch > 0 ? fetch : -1).ToString(CultureInfo.InvariantCulture) + " OFFSET " + offset.ToString(CultureInfo.InvariantCulture);
+			}
+			else if (pageSize > 0)
 			{
 				var count = _store.ExecuteSelectCommand("SELECT COUNT(*) AS [n]" + fromWhere, query.DbCommandParameters);
 				itemMax = Convert.ToInt32(count["n"], CultureInfo.InvariantCulture);
@@ -230,7 +248,8 @@ namespace Aras.Server.Core
 			var query = new QueryDataInfo(itemType, alias, parameters);
 			query.FromTables.Append(GetTableStatement(itemType, query));
 			AddItemConditions(item, query, query.WhereConditions);
-			foreach (var part in item.GetAttribute("orderBy").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+			var orderBy = item.HasAttribute("orderBy") ? item.GetAttribute("orderBy") : item.GetAttribute("order_by");
+			foreach (var part in orderBy.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				var words = part.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 				var property = words.Length > 0 ? itemType.GetProperty(words[0]) : null;
@@ -249,10 +268,10 @@ namespace Aras.Server.Core
 				conditions.Add(string.Format(column, "id") + " IN (" + string.Join(", ", item.GetAttribute("idlist").Split(',').Select(v => AddParameter(query, v.Trim()))) + ")");
 			if (!string.IsNullOrEmpty(item.GetAttribute("where")))
 				conditions.Add("(" + item.GetAttribute("where") + ")");
-			AddPropertyConditions(item, query, conditions);
+			AddPropertyConditions(item, query, conditions, NewParser(query.ItemType, query.TableAlias));
 		}
 
-		private void AddPropertyConditions(XmlElement parent, QueryDataInfo query, List<string> conditions)
+		private void AddPropertyConditions(XmlElement parent, QueryDataInfo query, List<string> conditions, TwoSidePropertyNodeParser parser)
 		{
 			foreach (XmlNode node in parent.ChildNodes)
 			{
@@ -262,23 +281,25 @@ namespace Aras.Server.Core
 				if (element.Name == "and" || element.Name == "or" || element.Name == "not")
 				{
 					var inner = new List<string>();
-					AddPropertyConditions(element, query, inner);
+					AddPropertyConditions(element, query, inner, parser);
 					if (inner.Count == 0)
 						continue;
 					var joined = "(" + string.Join(element.Name == "or" ? " OR " : " AND ", inner) + ")";
 					conditions.Add(element.Name == "not" ? "NOT " + joined : joined);
 					continue;
 				}
-				var property = query.ItemType.GetProperty(element.LocalName);
-				if (property == null)
+				var reference = parser.GetPropertyReference(element);
+				if (reference == null || reference.PropertyInfo == null)
 					continue;
-				conditions.Add(GetCondition(element, property, query));
+				conditions.Add(GetCondition(element, reference, parser.GetValuePropertyReference(element), query));
 			}
 		}
 
-		private string GetCondition(XmlElement element, PropertyInfo property, QueryDataInfo query)
+		private string GetCondition(XmlElement element, PropertyReference reference, PropertyReference valueReference, QueryDataInfo query)
 		{
-			var column = "[" + query.TableAlias + "].[" + property.ColumnName + "]";
+			var property = reference.PropertyInfo;
+			var condition = element.HasAttribute("condition") ? element.GetAttribute("condition").Trim() : "eq";
+			var column = property.GetSqlQueryBuilderInstance().GetPropertyName(_store, reference.TableReference, condition, null, query.DbCommandParameters);
 			var nested = element.SelectSingleNode("Item") as XmlElement;
 			if (nested != null)
 			{
@@ -287,7 +308,6 @@ namespace Aras.Server.Core
 				return column + " IN (SELECT [" + sub.TableAlias + "].[id] FROM " + sub.FromTables
 					+ (sub.WhereConditions.Count > 0 ? " WHERE " + string.Join(" AND ", sub.WhereConditions) : "") + ")";
 			}
-			var condition = element.HasAttribute("condition") ? element.GetAttribute("condition").Trim() : "eq";
 			var value = element.InnerText;
 			switch (condition.ToLowerInvariant())
 			{
@@ -308,17 +328,25 @@ namespace Aras.Server.Core
 					string op;
 					if (!Operators.TryGetValue(condition, out op))
 						break;
+					// A value that names a property compares with that property's column.
+					if (valueReference != null && valueReference.PropertyInfo != null)
+						return column + " " + op + " " + valueReference.PropertyInfo.GetSqlQueryBuilderInstance().GetPropertyName(_store, valueReference.TableReference, condition, null, query.DbCommandParameters);
 					if (op.EndsWith("LIKE", StringComparison.Ordinal))
 						value = value.Replace('*', '%');
-					return column + " " + op + " " + AddParameter(query, value);
+					return column + " " + op + " " + AddParameter(query, value, property.DataType);
 			}
 			throw new InnovatorServerException(_errorLookup.Lookup("SOAP_BadCondition", condition));
 		}
 
-		private static string AddParameter(QueryDataInfo query, string value)
+		private static string AddParameter(QueryDataInfo query, string value, InnovatorDataType dataType = InnovatorDataType.String)
 		{
 			var name = query.DbCommandParameters.NextName();
-			query.DbCommandParameters.Add(name, InnovatorDataType.String, value);
+			long number;
+			// An integer compares as a number with a computed column (a count); with a text column it is compared as text.
+			if (dataType == InnovatorDataType.Integer && long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+				query.DbCommandParameters.Add(name, InnovatorDataType.Integer, number);
+			else
+				query.DbCommandParameters.Add(name, InnovatorDataType.String, value);
 			return name;
 		}
 		#endregion

@@ -20,7 +20,7 @@ namespace Aras.Server.Core
 		List
 	}
 
-	public class PropertyInfo
+	public partial class PropertyInfo
 	{
 		protected string _name;
 
@@ -93,7 +93,7 @@ namespace Aras.Server.Core
 		}
 	}
 
-	public class ItemTypeInfo
+	public partial class ItemTypeInfo
 	{
 		public ItemTypeInfo(string id, string name, bool isRelationship, string sourceName, string relatedName, PropertiesList properties)
 		{

@@ -142,7 +142,7 @@ namespace Aras.QueryBuilder.GetItemProxy
                         ChildQuery = childQueryItem,
                         Condition = reference.Condition
                     }, 
-                    joinIndex: null);
+                    parentRestriction: null);
             }
             catch (CountPropertyException)
             {

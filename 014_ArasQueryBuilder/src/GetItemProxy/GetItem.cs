@@ -415,7 +415,7 @@ namespace Aras.QueryBuilder.GetItemProxy
                 case nameof(AndExpression):
                     {
                         var and = query.newAND();
-                        foreach (var andCondition in (GroupExpression)(AndExpression)condition)
+                        foreach (Expression andCondition in (GroupExpression)(AndExpression)condition)
                         {
                             SetCondition(and, andCondition, queryItem);
                         }
@@ -424,7 +424,7 @@ namespace Aras.QueryBuilder.GetItemProxy
                 case nameof(OrExpression):
                     {
                         var or = query.newOR();
-                        foreach (var orCondition in (GroupExpression)(OrExpression)condition)
+                        foreach (Expression orCondition in (GroupExpression)(OrExpression)condition)
                         {
                             SetCondition(or, orCondition, queryItem);
                         }
