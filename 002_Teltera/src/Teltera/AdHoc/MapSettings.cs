@@ -19,5 +19,14 @@ namespace Teltera.AdHoc
 		public string ShadingLabel = "";
 		public string IndicatorLabel = "";
 		public bool AutoZoom;
+
+		public MapSettings()
+		{
+		}
+
+		public MapSettings(string mapType)
+		{
+			MapType = mapType;
+		}
 	}
 }

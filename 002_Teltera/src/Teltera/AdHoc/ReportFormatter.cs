@@ -316,7 +316,7 @@ namespace Teltera.AdHoc
 			double min = 0, max = 0;
 			for (int i = 0; i < rangeDescriptors.Length; i++)
 			{
-				if (parsedDescriptors[i].DescriptorType == BackgroundColorDescriptionParser.DescriptorType.MinMaxDesignator)
+				if (parsedDescriptors[i].DescriptorType == RangeDescriptorType.RANGE)
 				{
 					try
 					{

@@ -49,6 +49,11 @@ namespace Teltera.AdHoc
 			return StringToolkit.GetRegex(pattern);
 		}
 
+		internal static Regex GetRegex(this string pattern, RegexOptions options)
+		{
+			return StringToolkit.GetRegex(pattern, options);
+		}
+
 		internal static bool IsNullOrEmpty(this string value)
 		{
 			return string.IsNullOrEmpty(value);
