@@ -48,7 +48,7 @@ namespace Aras.DerivedRelationships
 			this.workingSet = new QrgWorkingSet();
             // The logger choice is deferred and made once; when logging is disabled an empty
             // logger is used so callers never test for it.
-            var lazyLogger = new Lazy<ILogger>(() => callContextInternal.Logger.IsEnabled ? (ILogger)new Loggers.Logger(callContextInternal.Logger) : new Loggers.EmptyLogger());
+            var lazyLogger = new Lazy<Synchronization.ILogger>(() => callContextInternal.Logger.IsEnabled ? (Synchronization.ILogger)new Loggers.Logger(callContextInternal.Logger) : new Loggers.EmptyLogger());
 			this.qrgSynchronizer = new QrgSynchronizer(this.workingSet, loader, new QrgLockingBehaviorDefault(), lazyLogger);
 		}
 

@@ -56,10 +56,10 @@ namespace Aras.DerivedRelationships
 		/// </summary>
 		private static QueryDefinition CreateDepartureIdsOnlyQueryDefinition(QueryDefinition queryDefinition)
 		{
-			QueryItem item = queryDefinition.QueryItem;
+			Aras.QueryBuilder.QueryItem item = queryDefinition.QueryItem;
 			var dqd = new QueryDefinition
 			{
-				QueryItem = new QueryItem
+				QueryItem = new Aras.QueryBuilder.QueryItem
 				{
 					Alias = item.Alias,
 					ItemTypeId = item.ItemTypeId,

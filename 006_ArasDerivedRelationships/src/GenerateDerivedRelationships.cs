@@ -52,7 +52,7 @@ namespace Aras.DerivedRelationships
 			var departureItemType = relationshipFamily.QueryDefinition.QueryItem.ItemTypeId;
 			// The departure item type comes from the family's root query item, so the ids must
 			// belong to that type.
-			this._synchronizer.PopulateChangedItemsInfo(new List<RelationshipFamily> { relationshipFamily }, departureItemType, departureIds, default(ChangeTracker.Actions));
+			this._synchronizer.PopulateChangedItemsInfo(new List<RelationshipFamily> { relationshipFamily }, departureItemType, departureIds, default(Aras.Server.Core.ChangeTracker.Actions));
 
 			// The bulk copy helper is created only when the synchronizer reports departures to
 			// add, and it is disposed after that one pass.

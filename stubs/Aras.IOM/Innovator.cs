@@ -6,7 +6,7 @@ using System.Xml;
 
 namespace Aras.IOM
 {
-	public class Innovator
+	public partial class Innovator
 	{
 		private readonly IServerConnection _connection;
 

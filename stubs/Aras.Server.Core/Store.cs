@@ -80,7 +80,7 @@ namespace Aras.Server.Core
 	}
 
 	/// <summary>Rows of a select, read with a cursor.</summary>
-	public class InnovatorDataSet
+	public partial class InnovatorDataSet
 	{
 		private readonly DataTable _table;
 		private int _row;

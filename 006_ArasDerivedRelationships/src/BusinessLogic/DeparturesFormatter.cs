@@ -19,7 +19,7 @@ namespace Aras.DerivedRelationships.BusinessLogic
 
         internal Dictionary<string, List<DestinationDrRelationshipPair>> DestinationDrRelationshipPairsByDepartureId { get; }
 
-        internal DeparturesFormatter(QueryBuilderQualifier queryBuilderQualifier) : base(CreateResultElement(), FlatXmlKeyProperties.None)
+        internal DeparturesFormatter(QueryBuilderQualifier queryBuilderQualifier) : base(CreateResultElement(), FlatXmlKeyProperties.Id)
         {
             this.queryBuilderQualifier = queryBuilderQualifier;
             DestinationDrRelationshipPairsByDepartureId = new Dictionary<string, List<DestinationDrRelationshipPair>>();

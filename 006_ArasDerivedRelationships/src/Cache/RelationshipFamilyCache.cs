@@ -23,7 +23,7 @@ namespace Aras.DerivedRelationships.Cache
 		private ICacheFamilyElement _familyElementCache;
 		private QueryDefinitionCacheHelper queryDefinitionCacheHelper;
 
-		internal RelationshipFamilyCache(IBaseCache baseCache, Innovator innovator, IGetItem getItem, ICacheProperties propertiesCache, IXProperties xProperties, ICacheLifecycle lifecycle, IGuidModule guid, IDatabase database, IErrorLookup errorLookup)
+		internal RelationshipFamilyCache(IBaseCache baseCache, Innovator innovator, Aras.Server.Core.IGetItem getItem, ICacheProperties propertiesCache, IXProperties xProperties, ICacheLifecycle lifecycle, IGuidModule guid, IDatabase database, IErrorLookup errorLookup)
 		{
 			this.baseCache = baseCache;
 			_lifecycle = lifecycle;

@@ -21,7 +21,7 @@ namespace Aras.DerivedRelationships.Persistence
         internal readonly Dictionary<string, List<string>> ItemIdsByQueryReferenceRefId;
 
         internal QbExecutorResultFormatter()
-            : base(CreateResultElement(), FlatXmlKeyProperties.None)
+            : base(CreateResultElement(), FlatXmlKeyProperties.Id)
         {
             ItemIdsByQueryReferenceRefId = new Dictionary<string, List<string>>();
         }

@@ -11,14 +11,18 @@ namespace Aras.ConversionFramework.Models
         Pending,
         InProgress,
         Succeeded,
-        Error
+        Error,
+        // Statuses and the older name of Succeeded that part 006 reads.
+        Discarded,
+        Conflict,
+        Succeed = Succeeded
     }
 
     /// <summary>
     /// A ConversionTask item: rule_id (ConversionRule), file_id (the File to convert), user_data,
     /// status and error_message.
     /// </summary>
-    public class ConversionTask
+    public partial class ConversionTask
     {
         public Item Item { get; set; }
 
