@@ -1803,10 +1803,10 @@ namespace Teltera.AdHoc
                     {
                         generalOperators.Add(new ListItem(ManagedResources.Instance["DoesntEqualSelect"], "NotEquals_Select"));
                         generalOperators.Add(new ListItem(ManagedResources.Instance["DoesntEqualMultiple"], "NotEquals_Multiple"));
-                        generalOperators.Add(new ListItem(ManagedResources.Instance["DoesntEqualPopup"], OperatorTypes.NotEqualsPopup.ToString()));
+                        generalOperators.Add(new ListItem(ManagedResources.Instance["DoesntEqualPopup"], "NotEqualsPopup"));
                         if (hasPossibleValueAsTree)
                         {
-                            generalOperators.Add(new ListItem(ManagedResources.Instance["DoesntEqualTree"], OperatorTypes.NotEquals_TreeView.ToString()));
+                            generalOperators.Add(new ListItem(ManagedResources.Instance["DoesntEqualTree"], "NotEquals_TreeView"));
                         }
                     }
                     comparsionOperators.Add(new ListItem(ManagedResources.Instance["IsLessThan"], "LessThan"));
@@ -1823,7 +1823,7 @@ namespace Teltera.AdHoc
                     if (AdHocSettings.ShowBetweenDateCalendar)
                     {
                         dateTimeOperators.Add(new ListItem(ManagedResources.Instance["BetweenTwoDates"], OperatorTypes.BetweenTwoDates.ToString()));
-                        dateTimeOperators.Add(new ListItem(ManagedResources.Instance["IsntBetweenTwoDates"], OperatorTypes.NotBetweenTwoDates.ToString()));
+                        dateTimeOperators.Add(new ListItem(ManagedResources.Instance["IsntBetweenTwoDates"], "NotBetweenTwoDates"));
                     }
                     dateTimeOperators.Add(new ListItem(ManagedResources.Instance["Between"], "Between"));
                     dateTimeOperators.Add(new ListItem(ManagedResources.Instance["IsntBetween"], "NotBetween"));

@@ -21,12 +21,11 @@ namespace Teltera.AdHoc
                 return ScheduleAction.Run;
             try
             {
-                foreach (var result in reportSet.LoadData(ReportOutputOptions.VisualGroups).AllValues)
+                foreach (Database.ReportQueryExecuteResult res in reportSet.LoadData(ReportOutputOptions.VisualGroups).AllValues)
                 {
-                    var res = result as Database.ReportQueryExecuteResult;
                     if (res == null || !res.IsOk)
                         continue;
-                    foreach (var table in res.FormattedTables)
+                    foreach (TableFormatResult table in res.FormattedTables)
                         if (table.FormattedData != null && table.FormattedData.Rows.Count > 0)
                             return ScheduleAction.Run;
                 }

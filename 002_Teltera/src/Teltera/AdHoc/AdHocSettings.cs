@@ -765,19 +765,19 @@ namespace Teltera.AdHoc
         /// Backing field for IsAzure, holding the tri-state cache described in its getter.
         /// </summary>
         private static int isAzure;
-        private static string urlParametersDelimiter;
-        private static string urlParametersSeparator;
+        private static string urlParametersDelimiter = "?";
+        private static string urlParametersSeparator = "&";
         private static string _resourcesRootFolder;
         private static bool _cacheResources;
         private static bool _cacheResourcesModified;
         private static string resourcesAuidSalt;
         private static bool forceResourceRequestsUniqueUrls;
         private static bool compressStaticResources;
-        private static int chartToImageTimeout;
-        private static char literalComma;
+        private static int chartToImageTimeout = 60;
+        private static char literalComma = ',';
         private static bool oracleClientLocked;
         private static bool useNativeOracleClient;
-        private static char categoryCharacter;
+        private static char categoryCharacter = '\\';
         private const string currentUserTenantIdSName = "CurrentUserTenantId";
         private static string customEoPdfLicenseKey;
         private static float _assemblyVersion;

@@ -333,7 +333,7 @@ namespace Teltera.AdHoc
             {
                 // A parameter that is not a LogCommand is treated as LogNothing and skipped one
                 // position at a time.
-                LogCommand command = parameters[paramIndex] is LogCommand ? (LogCommand)parameters[paramIndex] : LogCommand.LogNothing;
+                LogCommand command = parameters[paramIndex] is LogCommand ? (LogCommand)parameters[paramIndex] : LogCommand.None;
                 switch (command)
                 {
                     case LogCommand.AddNameValueCollection:
@@ -553,7 +553,7 @@ namespace Teltera.AdHoc
                         msg += AddSettingSetterNote((string)parameters[paramIndex + 1]);
                         paramIndex += 2;
                         break;
-                    case LogCommand.LogNothing:
+                    case LogCommand.None:
                         paramIndex++;
                         break;
                     default:
@@ -659,7 +659,7 @@ namespace Teltera.AdHoc
             return Log.AddStringValue(name + "_B64", base64Value);
         }
 
-        internal static string AddStringValues(string[] list)
+        internal static string AddStringValues(params string[] list)
         {
             if ((list == null) || (list.Length == 0))
                 return "";

@@ -10,6 +10,7 @@ namespace Teltera.AdHoc
         iTextSharp,
         EvoPdf,
         EvoPdfAzureCloudService,
-        Custom
+        Custom,
+        Client
     }
 }

@@ -28,6 +28,10 @@ namespace Teltera.AdHoc
         SplitPivotsIntoGroups = 0x100,
         CheckCustomFiltersBlocker = 0x200,
         ForceDateTimeFormatting = 0x400,
+        Chart = 0x800,
+        Visualization = 0x1000,
+        Json = 0x2000,
+        Chart2Picture = 0x4000,
         /// <summary>
         /// Default is Graphics | VisualGroups, which is 0x1 | 0x2 = 0x3.
         /// </summary>

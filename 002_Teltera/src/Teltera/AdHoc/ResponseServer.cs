@@ -1163,7 +1163,7 @@ namespace Teltera.AdHoc
             }
 
             string prevLogicFilterValue = rs.Filters.FilterLogicValue;
-            string prevXtraColumn = report.ExtraColumn;
+            Field prevXtraColumn = report.ExtraColumn;
             rs.Filters.FilterLogicValue = "";
             report.ExtraColumn = null;
 
@@ -2129,7 +2129,7 @@ namespace Teltera.AdHoc
 				report.IsRenderingToPictureProcessing = true;
 				try
 				{
-					chartControl = chart.Render(report, null);
+					chartControl = chart.Render(report, (string)null);
 				}
 				catch (Exception ex)
 				{

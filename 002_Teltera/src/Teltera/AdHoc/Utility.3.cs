@@ -1012,10 +1012,10 @@ namespace Teltera.AdHoc
                         // True is returned as soon as any successful result has a formatted table
                         // with at least one row. Any exception gives false, so the report is not
                         // sent.
-                        foreach (var result in reportSet.LoadData(ReportOutputOptions.Graphics | ReportOutputOptions.VisualGroups | ReportOutputOptions.Html | ReportOutputOptions.JavaScript | ReportOutputOptions.Links | ReportOutputOptions.EmbeddedReports).AllValues)
+                        foreach (Database.ReportQueryExecuteResult result in reportSet.LoadData(ReportOutputOptions.Graphics | ReportOutputOptions.VisualGroups | ReportOutputOptions.Html | ReportOutputOptions.JavaScript | ReportOutputOptions.Links | ReportOutputOptions.EmbeddedReports).AllValues)
                         {
                             if (result != null && result.IsOk)
-                                foreach (var res in result.FormattedTables)
+                                foreach (TableFormatResult res in result.FormattedTables)
                                     if (res.FormattedData != null && res.FormattedData.Rows.Count > 0)
                                     {
                                         anyRows = true;

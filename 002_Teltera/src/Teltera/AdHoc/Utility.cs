@@ -478,7 +478,7 @@ namespace Teltera.AdHoc
                         for (int i = 0; i < attributes.Length; i++)
                         {
                             SettingsUnchangedAttribute attr = (SettingsUnchangedAttribute)attributes[i];
-                            if (attr.VersionShouldBe == VersionPeriod.BiggerThanVersion)
+                            if (attr.VersionShouldBe == VersionPeriod.greater)
                             {
                                 if (keyVersion < attr.Version) { return false; }
                             }

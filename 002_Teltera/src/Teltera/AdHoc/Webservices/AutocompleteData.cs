@@ -7,6 +7,7 @@ namespace Teltera.AdHoc.Webservices
     using System.Collections;
     using System.Collections.Generic;
     using Teltera.AdHoc.Toolkits;
+    using Teltera.AdHoc.Database;
 
     //Don't mark this class as serializable - this will break autocomplete feature
     public class AutocompleteData : ResponseObject
@@ -16,14 +17,14 @@ namespace Teltera.AdHoc.Webservices
         public void Initialize()
         {
             var stgsForTypeGroup = new Dictionary<int, int>();
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Alias, (int)TypeGroup.Text);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Date, (int)TypeGroup.Text);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.DateTime, (int)TypeGroup.Text);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Integer, (int)TypeGroup.Number);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Decimal, (int)TypeGroup.Number);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Money, (int)TypeGroup.Number);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Bit, (int)TypeGroup.Bit);
-            stgsForTypeGroup.Add((int)SqlTokenGroup.Variable, (int)TypeGroup.Image);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.String, (int)TypeGroup.Text);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.Date, (int)TypeGroup.Text);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.DateTime, (int)TypeGroup.Text);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.Numeric, (int)TypeGroup.Number);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.Real, (int)TypeGroup.Number);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.Money, (int)TypeGroup.Number);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.Boolean, (int)TypeGroup.Bit);
+            stgsForTypeGroup.Add((int)SqlTypeGroup.Binary, (int)TypeGroup.Image);
             var groupsCount = 4;
             var datasourcesPartsDictionaryForTypeGroup = new Dictionary<int, Dictionary<string, List<string>>>();
             for (int i = 0; i < groupsCount; i++)

@@ -22,7 +22,7 @@ namespace Teltera.AdHoc.Webservices
         public string RenderReportSet(string reportName)
         {
             var generator = new HtmlOutputGenerator();
-            generator.ShowLogo = false;
+            generator.RenderingOptions.ShowLogo = false;
             ReportSet reportSet = AdHocSettings.AdHocConfig.LoadFilteredReportSet(reportName);
             if (reportSet == null)
             {
@@ -44,7 +44,7 @@ namespace Teltera.AdHoc.Webservices
         {
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             serializer.MaxJsonLength = Int32.MaxValue - 3;
-            Report.FilterJson[] rFilters = serializer.Deserialize<Report.FilterJson[]>(filters);
+            ReportService.FilterJson[] rFilters = serializer.Deserialize<ReportService.FilterJson[]>(filters);
 
             ReportSet reportSet = AdHocSettings.AdHocConfig.LoadFilteredReportSet(reportName);
             int i = 0;
@@ -89,7 +89,7 @@ namespace Teltera.AdHoc.Webservices
         {
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             serializer.MaxJsonLength = Int32.MaxValue - 3;
-            Report.FilterJson[] rFilters = serializer.Deserialize<Report.FilterJson[]>(HttpUtility.UrlDecode(filters));
+            ReportService.FilterJson[] rFilters = serializer.Deserialize<ReportService.FilterJson[]>(HttpUtility.UrlDecode(filters));
 
             ReportSet reportSet = AdHocSettings.AdHocConfig.LoadFilteredReportSet(reportName);
             int i = 0;

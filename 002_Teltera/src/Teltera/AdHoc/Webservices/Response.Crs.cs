@@ -339,7 +339,7 @@ namespace Teltera.AdHoc.Webservices
             }
 
             // Fields that carry a conditional operator are hidden in the field list.
-            if (field.Operator != ConditionalOperator.NONE)
+            if (field.Operator != FieldOperator.None)
                 crsField.Hidden = true;
 
             var additionalFields = field.AdditionalFields;

@@ -8,6 +8,11 @@ namespace Teltera.AdHoc.Webservices
 {
     public class SchemaInfoNode
     {
+        internal object MemberwiseCloneNode()
+        {
+            return MemberwiseClone();
+        }
+
         /// <summary>
         /// Short field names keep the serialized schema tree small.
         /// </summary>
@@ -18,6 +23,24 @@ namespace Teltera.AdHoc.Webservices
         public string Ty;// Object Type: ds = datasource, db = database, fi = field
         public string TyS;                       // Sql Datatype
         public bool Cf;       // isCalculatedField
+    }
+
+    public static class SchemaInfoNodeExtensions
+    {
+        /// <summary>
+        /// A copy of the node for the lazily loaded tree: its children are left to a later call.
+        /// </summary>
+        public static T CloneWithChildrenStub<T>(this T node) where T : SchemaInfoNode
+        {
+            T clone = (T)node.MemberwiseCloneNode();
+            DataBaseInfo db = clone as DataBaseInfo;
+            if (db != null)
+                db.Ds = new DataSourceInfo[0];
+            DataSourceInfo ds = clone as DataSourceInfo;
+            if (ds != null)
+                ds.Fs = null;
+            return clone;
+        }
     }
 
     public class FieldInfo : SchemaInfoNode
@@ -62,6 +85,22 @@ namespace Teltera.AdHoc.Webservices
             In = "ds.gif";
             Ty = "ds";
             Hc = true;
+        }
+
+        /// <summary>
+        /// A data source is hidden when a visible list is set and does not hold it, or when its
+        /// name matches TableFilterRegex.
+        /// </summary>
+        public void CheckVisibility()
+        {
+            string[] visible = AdHocSettings.VisibleDataSources;
+            string id = (Id ?? "").Replace("[", "").Replace("]", "").Replace("\"", "").Replace("`", "").ToLower();
+            if ((visible.Length > 0 && Array.IndexOf(visible, id) < 0) ||
+                (!string.IsNullOrEmpty(AdHocSettings.TableFilterRegex) &&
+                 Regex.IsMatch(Na ?? "", AdHocSettings.TableFilterRegex, RegexOptions.IgnoreCase)))
+            {
+                Vi = false;
+            }
         }
     }
 

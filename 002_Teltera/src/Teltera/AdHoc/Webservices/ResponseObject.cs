@@ -17,6 +17,7 @@ namespace Teltera.AdHoc.Webservices
             Value = value;
             AdditionalData = additionalData;
         }
+        public ResultStatus(string value, string additionalData) : this(value, new[] { additionalData }) { }
     }
 
 }

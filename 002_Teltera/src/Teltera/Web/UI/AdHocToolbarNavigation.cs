@@ -207,7 +207,7 @@ namespace Teltera.Web.UI
 				if (!leftOnly && generator.LeftPart) continue;
 				if (!generator.ShowInToolbar || generator.Hidden) continue;
 				if (IsReportViewerControl && !generator.ShowInExplorer) continue;
-				if (key == "PDF" && isDashboardDesigner && AdHocSettings.PdfPrintMode == PdfPrintMode.Client) continue;
+				if (key == "PDF" && isDashboardDesigner && AdHocSettings.PdfPrintMode == PdfMode.Client) continue;
 				if (key == "XLS(MIME)" && !AdHocSettings.ShowXLSButton) continue;
 				if (key == "DOC" && !AdHocSettings.ShowDOCButton) continue;
 				if (key == "CSV" && !AdHocSettings.ShowCSVButton) continue;

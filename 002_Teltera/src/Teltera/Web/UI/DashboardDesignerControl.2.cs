@@ -271,7 +271,7 @@ namespace Teltera.Web.UI {
                     }
                 }
             }
-            else if (sourceReportSet.ReportSetType != ReportSetType.Undefined) {
+            else if (sourceReportSet.ReportSetType != default(ReportSetType)) {
                 string reportSetName = sourceReportSet.ReportFullName;
                 foreach (string name in sourceReportSet.Reports) {
                     Report report = sourceReportSet.Reports[name];
