@@ -58,7 +58,7 @@ namespace Teltera.AdHoc.Toolkits
             new ServerCommand("invalidatequerycache", (cmdData) => AdHocContext.Driver.InvalidateQueryCacheLocal());
 
         internal static readonly ServerCommand InvalidateSchemaCache =
-            new ServerCommand("invalidateschemacache", (cmdData) => AdHocContext.Driver.InvalidateSchemaCacheLocal());
+            new ServerCommand("invalidateschemacache", (cmdData) => AdHocContext.Driver.InvalidateSchemaCacheLocal(cmdData == "1"));
 
         internal static readonly ServerCommand InvalidateDatasourcesInSchemaCache =
             new ServerCommand("invalidatedatasourcesinschemacache",

@@ -104,7 +104,7 @@ namespace Teltera.AdHoc.Toolkits
             // exposed table.
             if (AdHocContext.Driver.GetReportStoredProcedures(rep).Count > 0)
             {
-                Log.WriteError("It's prohibited to expose reports created against stored procedures, as virtual datasources, due to DBMS limitations.");
+                Log.WriteError("It's prohibited to expose reports created against stored procedures, as virtual datasources, due to DBMS limitations.", null);
 
                 rs.ExposedTable = null;
                 return;
