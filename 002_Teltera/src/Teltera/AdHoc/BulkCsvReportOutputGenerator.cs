@@ -81,7 +81,7 @@ namespace Teltera.AdHoc
 					case FilterValue.All:
 						foreach (Filter item in filters)
 						{
-							if (!item)
+							if (!(bool)item)
 							{
 								flag = false;
 								break;
@@ -92,7 +92,7 @@ namespace Teltera.AdHoc
 						flag = false;
 						foreach (Filter item2 in filters)
 						{
-							if (item2)
+							if ((bool)item2)
 							{
 								flag = true;
 								break;
@@ -102,10 +102,10 @@ namespace Teltera.AdHoc
 					case FilterValue.TheFirst:
 						// Short-circuit evaluation keeps filters[0] from being read when the
 						// collection is empty.
-						flag = (filters.Count > 0 && filters[0]);
+						flag = (filters.Count > 0 && (bool)filters[0]);
 						break;
 					case FilterValue.TheFirstTwo:
-						flag = (filters.Count > 1 && filters[0] && filters[1]);
+						flag = (filters.Count > 1 && (bool)filters[0] && (bool)filters[1]);
 						break;
 					}
 					string text2 = "";
@@ -333,7 +333,7 @@ namespace Teltera.AdHoc
 								dataRow[num5] = (flag5 ? DBNull.Value : value);
 								num5++;
 							}
-							adHocConfig.ProcessDataRow(dataRow, report, isGrandTotalRow: false);
+							adHocConfig.ProcessDataRow(dataRow, report, isTotals: false);
 							for (int k = 0; k < fieldCount; k++)
 							{
 								adHocDataTable.Rows[0][k] = dataRow[k];
@@ -342,7 +342,7 @@ namespace Teltera.AdHoc
 							// an empty result never builds one.
 							if (formatContext == null)
 							{
-								formatContext = ReportFormatter.InitializeFormatContext(report, adHocDataTable, sortWidths: false, _formatOptions, evaluateSessionParameters: false);
+								formatContext = ReportFormatter.InitializeFormatContext(report, adHocDataTable, totals: false, _formatOptions, summaryLine: false);
 								foreach (FieldFormatDescriptor formatDescriptor in formatContext.FieldFormatDescriptors)
 								{
 									ReplaceAggregateFormatsWithDefaultFormats(formatDescriptor);
@@ -418,9 +418,9 @@ namespace Teltera.AdHoc
 							DataTable dataTable2 = driver.GetDataTable(report, cmd);
 							if (dataTable2 != null && dataTable2.Rows.Count != 0)
 							{
-								AdHocSettings.AdHocConfig.ProcessDataRow(dataTable2.Rows[0], report, isGrandTotalRow: true);
+								AdHocSettings.AdHocConfig.ProcessDataRow(dataTable2.Rows[0], report, isTotals: true);
 								AdHocDataTable initialOutput = new AdHocDataTable(dataTable2);
-								formatContext = ReportFormatter.InitializeFormatContext(report, initialOutput, sortWidths: true, _formatOptions, evaluateSessionParameters: false);
+								formatContext = ReportFormatter.InitializeFormatContext(report, initialOutput, totals: true, _formatOptions, summaryLine: false);
 								AdHocDataTable adHocDataTable3 = initialOutput;
 								for (int num7 = 0; num7 < num3; num7++)
 								{

@@ -144,7 +144,7 @@ namespace Teltera.AdHoc
 			var correctionBitmap = new Bitmap(Convert.ToInt32(Width.Value) * 2, Convert.ToInt32(Height.Value) * 2);
 			using (Graphics g = Graphics.FromImage(correctionBitmap))
 			{
-				var logo = Teltera.AdHoc.Report.GenerateLogoImage(forExport: false, hideLogo: report.ParentReportSet.ReportSetType == ReportSetType.DashboardDesigner);
+				var logo = Teltera.AdHoc.Report.GenerateLogoImage(false, report.ParentReportSet.ReportSetType == ReportSetType.DashboardDesigner);
 				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 				// The subclass draws into the scratch bitmap first; the result is then sized from
 				// the graphics clip, which the renderer may have narrowed.

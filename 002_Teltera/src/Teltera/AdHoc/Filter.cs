@@ -738,7 +738,7 @@ namespace Teltera.AdHoc
                             }
                             if (OperatorF == OperatorTypes.Equals_TreeView)
                             {
-                                var nodes = AdHocSettings.AdHocConfig.GetPossibleValuesAsTree(DbColumn.FullName);
+                                var nodes = AdHocSettings.AdHocConfig.GetPossibleValuesAsTree(DbColumn.FullName, AdHocSettings.EqualsSelectLimit, AdHocContext.CurrentReportSet);
                                 var searchedComps = new List<string>();
                                 foreach (var str in comps)
                                 {
@@ -1394,7 +1394,7 @@ namespace Teltera.AdHoc
             Field calcField = this.GetCalcField(rs) as Field;
             if (calcField != null)
             {
-                valueType = calcField.GetExpectedValueSqlTypeGroup(true);
+                valueType = calcField.GetExpectedValueSqlTypeGroup(true, false);
             }
             return valueType;
         }

@@ -155,7 +155,7 @@ namespace Teltera.AdHoc
 		{
 			// A filter is skipped when one with the same Uid exists, or when FiltersMatch reports
 			// it equal to an existing filter.
-			if (this.Any(f => f.Uid == value.Uid || f.FiltersMatch(value)))
+			if (this.Any(f => f.Uid == value.Uid || Toolkits.FiltersToolkit.FiltersMatch(f, value)))
 			{
 				return;
 			}

@@ -565,7 +565,7 @@ namespace Teltera.AdHoc
 			bool onSkipped = !rtn.Contains(" ON ");
 			if (this.DbTable != null && this.DbTable.Columns != null)
 			{
-				foreach (var key in AdHocSettings.HiddenFilters.Keys)
+				foreach (string key in AdHocSettings.HiddenFilters.Keys)
 				{
 					foreach (Database.Column column in this.DbTable.Columns.AllValues)
 					{

@@ -1821,7 +1821,7 @@ namespace Teltera.AdHoc {
 			for (int i = 0, j = extraKeyColumns; i < Fields.Count && j < workTable.Columns.Count; i++) {
 				AdHocDataColumn col = workTable.Columns[j];
 				if (Fields[i].Visible || Fields[i].Master) {
-					if (Fields[i].Operator == OperatorType.NONE) {
+					if (Fields[i].Operator == FieldOperator.None) {
 						if (Fields[i].Master && this.ParentReportSet != null && this.VisualGroupStyle != VisualGroupStyle.VGHierarchy) {
 							workTable.Columns.Remove(col);
 							j--;
@@ -2392,7 +2392,7 @@ namespace Teltera.AdHoc {
 			// shifts the later columns left, so j is held back by one.
 			for (int i = 0, j = extra; i < Fields.Count && j < workTable.Columns.Count; i++) {
 				AdHocDataColumn col = workTable.Columns[j];
-				if (Fields[i].Visible && Fields[i].Operator == OperatorType.NONE) {
+				if (Fields[i].Visible && Fields[i].Operator == FieldOperator.None) {
 					if (Fields[i].Master && this.ParentReportSet != null && this.VisualGroupStyle != VisualGroupStyle.VGHierarchy) {
 						workTable.Columns.Remove(col);
 						j--;

@@ -111,11 +111,11 @@ namespace Teltera.AdHoc
 
 				// A Total field takes every following field up to the next Total field as subtotal
 				// dependents, unless AdditionalFields was already set.
-				if (f.Operator == VerticalOperator.Total)
+				if (f.Operator == FieldOperator.None)
 				{
 					for (int j = fi + 1; j < fields.Count; j++)
 					{
-						if (fields[j].Operator == VerticalOperator.Total)
+						if (fields[j].Operator == FieldOperator.None)
 							break;
 						else
 							subTotalDependent.Add(fields[j]);
@@ -136,7 +136,7 @@ namespace Teltera.AdHoc
 				// Only Total-operator fields get a column, and not when totals run by row for a
 				// master field in a report set without hierarchy grouping; the other fields are
 				// built but never added to the output.
-				if ((f.Operator != VerticalOperator.Total) || totalsByRow)
+				if ((f.Operator != FieldOperator.None) || totalsByRow)
 					f_IsMasterVisible = false;
 
 

@@ -530,7 +530,7 @@ namespace Teltera.AdHoc
                                     &&
                                     reportSet.Filters[i].AliasTable == field.AliasTable
                                     &&
-                                    reportSet.Filters[i].Operator == FilterOperator.EqualTo
+                                    reportSet.Filters[i].Operator == OperatorTypes.Equals
                                     &&
                                     !usedDiscriminators.Contains(field.SqlName)
                                 )

@@ -31,11 +31,11 @@ namespace Teltera.AdHoc.Thumbnails
             ThumbnailHeight = thumbnailHeight;
             ReportInfo = reportInfo;
             // This writes into the caller's ReportInfo object, and a null reportInfo throws here.
-            ReportInfo.currentConfig = adhocConfig;
+            ReportInfo.PredefinedConfig = adhocConfig;
             // Read from global settings at construction, so later setting changes do not reach a
             // queued request.
-            ReportInfo.useReportID = AdHocSettings.UseReportID;
-            ReportInfo.categoryCharacter = AdHocSettings.CategoryCharacter;
+            ReportInfo.PredefinedUseReportID = AdHocSettings.UseReportID;
+            ReportInfo.PredefinedCategoryCharacter = AdHocSettings.CategoryCharacter;
             InitiatorTenantId = initiatorTenantId;
             ReportSnapshotId = reportSnapshotId;
             AdHocConfig = adhocConfig;

@@ -782,7 +782,7 @@ namespace Teltera.AdHoc.Toolkits
         /// </summary>
         internal static String RenderReportScriptTag(IEnumerable<Pair<String, String>> scripts)
         {
-            JavascriptFunction func = new JavascriptFunction();
+            JavascriptFunction func = new JavascriptFunction(null);
             foreach (var pair in scripts)
             {
                 if (String.IsNullOrEmpty(pair.Second)) continue;
@@ -893,7 +893,7 @@ namespace Teltera.AdHoc.Toolkits
             foreach (String value in FindScripts(scripts))
             {
                 if (String.IsNullOrEmpty(value)) continue;
-                JavascriptObject buffer = GetCallOnReady(new JavascriptFunction().AppendStatement(GetEvalCall(value)));
+                JavascriptObject buffer = GetCallOnReady(new JavascriptFunction(null).AppendStatement(GetEvalCall(value)));
                 RenderScriptTag(writer, buffer);
             }
             // When no marked divs are found, the whole text is emitted as-is, wrapped in script
