@@ -49,7 +49,13 @@ namespace Aras.ConversionFramework.Models
                 ConversionTaskStatusType status;
                 return Enum.TryParse(Item.getProperty("status"), out status) ? status : ConversionTaskStatusType.Pending;
             }
-            set { Item.setProperty("status", value.ToString()); }
+            set { Item.setProperty("status", StatusName(value)); }
+        }
+
+        /// <summary>The status as stored: Succeeded shares its value with the older name Succeed.</summary>
+        internal static string StatusName(ConversionTaskStatusType status)
+        {
+            return status == ConversionTaskStatusType.Succeeded ? "Succeeded" : status.ToString();
         }
 
         /// <summary>The rule given inside the task's rule_id, else read from the server by its id.</summary>

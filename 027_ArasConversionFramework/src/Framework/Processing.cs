@@ -154,7 +154,7 @@ namespace Aras.ConversionFramework.Processing
         {
             Item update = innovator.newItem("ConversionTask", "edit");
             update.setID(task.ID);
-            update.setProperty("status", status.ToString());
+            update.setProperty("status", ConversionTask.StatusName(status));
             if (errorMessage != null)
                 update.setProperty("error_message", errorMessage);
             return update;

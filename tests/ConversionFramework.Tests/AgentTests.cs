@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace ConversionFramework.Tests
+{
+	/// <summary>
+	/// The agent program (017) from its start in console mode, beside its exe a conversion.config with one
+	/// cycle; it logs in to /Server with an impersonation token and converts the pending tasks of its rule.
+	/// </summary>
+	public class AgentTests
+	{
+		[Fact]
+		public void TheAgentInConsoleModeRunsItsCycleAndAnswersOnItsEndpoint()
+		{
+			Web.PlaceTestConverter();
+			var items = new ConversionItems();
+			var rule = items.AddRule("TestReport");
+			var task = items.AddTask(rule, "agent");
+
+			var folder = Path.Combine(Path.GetTempPath(), "cf-agent-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			var source = Path.GetDirectoryName(new Uri(typeof(AgentTests).Assembly.CodeBase).LocalPath);
+			foreach (var file in Directory.GetFiles(source))
+				if (file.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) || Path.GetFileName(file) == "OAuth.config")
+					File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+			var endpoint = "http://127.0.0.1:" + FreePort() + "/InternalAgent";
+			File.WriteAllText(Path.Combine(folder, "Aras.Server.Agent.Service.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
+				+ "<add key=\"InnovatorServer\" value=\"" + Web.BaseUrl + "/Server/InnovatorServer.aspx\"/></appSettings><system.serviceModel><services>"
+				+ "<service name=\"Aras.Server.Agent.Service.InternalAgent\" behaviorConfiguration=\"b\"><endpoint address=\"" + endpoint
+				+ "\" binding=\"basicHttpBinding\" contract=\"Aras.Server.Agent.IInternalAgent\"/></service></services>"
+				+ "<behaviors><serviceBehaviors><behavior name=\"b\"/></serviceBehaviors></behaviors></system.serviceModel></configuration>");
+			File.WriteAllText(Path.Combine(folder, "conversion.config"), "<?xml version=\"1.0\"?><configuration><configSections><section name=\"Innovator\" "
+				+ "type=\"Aras.Server.Configuration.InnovatorConfigurationSection, Aras.Server.Agent\"/></configSections><Innovator><Conversion><ProcessingCycles>"
+				+ "<cycle DB=\"" + Web.Database + "\" User=\"admin\" Password=\"innovator\" Interval=\"3000\" MaxBatch=\"5\" ConversionRuleName=\"" + rule + "\"/>"
+				+ "</ProcessingCycles></Conversion></Innovator></configuration>");
+
+			var start = new ProcessStartInfo("mono", "Aras.Server.Agent.Service.exe -teststart")
+			{
+				WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+			};
+			using (var agent = Process.Start(start))
+			{
+				try
+				{
+					var status = "";
+					for (var i = 0; i < 60 && status != "Succeeded"; i++)
+					{
+						Thread.Sleep(1000);
+						status = items.GetTask(task).getProperty("status");
+					}
+					Assert.Equal("Succeeded", status);
+					Assert.Contains("frame.pdf|True|" + task + "|agent", items.GetTask(task).getRelationships("ConversionTaskResult").getItemByIndex(0).getProperty("status"));
+
+					var answer = CallAgent(endpoint, "Status", "<task>Conversion</task>");
+					Assert.Contains("cycle db_name=\"" + Web.Database + "\" state=\"false\"", WebUtility.HtmlDecode(answer));
+
+					agent.StandardInput.WriteLine("q");
+					agent.StandardInput.Flush();
+					Assert.True(agent.WaitForExit(20000), "The agent did not stop on a key.");
+				}
+				finally
+				{
+					if (!agent.HasExited)
+						agent.Kill();
+					Directory.Delete(folder, true);
+				}
+			}
+		}
+
+		private static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		private static string CallAgent(string endpoint, string operation, string arguments)
+		{
+			var body = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><" + operation
+				+ " xmlns=\"http://tempuri.org/\">" + arguments + "</" + operation + "></s:Body></s:Envelope>");
+			var request = (HttpWebRequest)WebRequest.Create(endpoint);
+			request.Method = "POST";
+			request.ContentType = "text/xml; charset=utf-8";
+			request.Headers["SOAPAction"] = "\"http://tempuri.org/IInternalAgent/" + operation + "\"";
+			using (var stream = request.GetRequestStream())
+				stream.Write(body, 0, body.Length);
+			using (var response = request.GetResponse())
+			using (var reader = new StreamReader(response.GetResponseStream()))
+				return reader.ReadToEnd();
+		}
+	}
+}
