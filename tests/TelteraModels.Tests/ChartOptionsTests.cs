@@ -1,0 +1,49 @@
+using System.Web.UI.WebControls;
+using Teltera.Web.UI.HighCharts;
+using Teltera.Web.UI.HighCharts.Enums;
+using Teltera.Web.UI.HighCharts.Helpers;
+using Teltera.Web.UI.HighCharts.Options;
+using Xunit;
+
+namespace TelteraModels.Tests
+{
+    public class ChartOptionsTests
+    {
+        [Fact]
+        public void BarChartOptionsNameItsContainerTypeAndSize()
+        {
+            var chart = new BarChart(Unit.Pixel(400), Unit.Pixel(300), true);
+            string options = chart.ChartOptions.GetOptions();
+            Assert.StartsWith("chart: { renderTo: '" + chart.ChartContainerId + "', type: 'bar', width: 400, height: 300 }", options);
+
+            var column = new BarChart(Unit.Pixel(0), Unit.Pixel(0), false);
+            Assert.Contains("chart: { renderTo: '" + column.ChartContainerId + "', type: 'column' }", column.ChartOptions.GetOptions());
+        }
+
+        /// <summary>
+        /// The series a bar chart builds: handlers, formatters and point colours are script and
+        /// go in as written; texts are quoted; a series' own plot options sit in the series; a
+        /// missing value stays null; several axes make an array.
+        /// </summary>
+        [Fact]
+        public void SeriesAndPlotOptionsAreWrittenAsScript()
+        {
+            var config = new HighchartsConfig("chart", "c1");
+            var plotOptions = new PlotOptions { Column = new PlotOptionsColumn { Cursor = Cursors.Pointer, Events = new PlotOptionsColumnEvents { Click = "function(event) { go(event.point.category); }" } } };
+            plotOptions.Bar = new PlotOptionsBar { DataLabels = new PlotOptionsBarDataLabels { Style = "width:'120'" }, Animation = new Animation(false) };
+            config.SetPlotOptions(plotOptions);
+            var series = new Series { Name = "Sales", YAxis = "1", PlotOptionsBar = new PlotOptionsBar { Stacking = Stackings.Normal } };
+            series.Data = new Data(new[] { new Point { Y = 2.5, Color = "getColor(3, 1, 2.5, 0)", DataLabels = "North" }, new Point { Y = (Number)"null", DataLabels = "South" } });
+            config.SetSeries(new[] { series });
+            config.SetYAxis(new[] { new YAxis { Title = new YAxisTitle { Text = "Amount" }, AllowDecimals = false }, new YAxis { Opposite = true } });
+            config.SetTooltip(new Tooltip { Shared = true, UseHTML = true, Formatter = "function() { return this.x; }" });
+
+            string options = config.GetOptions();
+
+            Assert.Contains("plotOptions: { bar: { animation: false, dataLabels: { style: { width:'120' } } }, column: { cursor: 'pointer', events: { click: function(event) { go(event.point.category); } } } }", options);
+            Assert.Contains("series: [{ name: 'Sales', yAxis: 1, data: [{ y: 2.5, color: getColor(3, 1, 2.5, 0), dataLabels: 'North' }, { y: null, dataLabels: 'South' }], stacking: 'normal' }]", options);
+            Assert.Contains("yAxis: [{ title: { text: 'Amount' }, allowDecimals: false }, { opposite: true }]", options);
+            Assert.Contains("tooltip: { shared: true, useHTML: true, formatter: function() { return this.x; } }", options);
+        }
+    }
+}

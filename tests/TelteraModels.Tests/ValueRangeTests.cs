@@ -1,0 +1,30 @@
+using Teltera.AdHoc;
+using Xunit;
+
+namespace TelteraModels.Tests
+{
+    public class ValueRangeTests
+    {
+        [Fact]
+        public void ValueRangesGiveTheLabelOfTheFirstMatchingRange()
+        {
+            var ranges = ReportFormatter.BuildRangeValueDescriptor(null, null,
+                new FieldRangeValueInfo("0 to 10:Under 10;10-100:10-100;100 to *:100+;\"N/A\":Unknown"));
+
+            Assert.Equal("Under 10", ranges.GetValue(5));
+            Assert.Equal("Under 10", ranges.GetValue(10));
+            Assert.Equal("10-100", ranges.GetValue("42.5"));
+            Assert.Equal("100+", ranges.GetValue(1e6));
+            Assert.Equal("Unknown", ranges.GetValue("n/a"));
+            Assert.Null(ranges.GetValue(-3));
+        }
+
+        [Fact]
+        public void SampleTextMakesNoRanges()
+        {
+            Assert.Null(ReportFormatter.BuildRangeValueDescriptor(null, null,
+                new FieldRangeValueInfo("example: 0 to 10:Under 10;10 to 100:10-100;100 to 10000:100+")));
+            Assert.Null(ReportFormatter.BuildRangeValueDescriptor(null, null, null));
+        }
+    }
+}
