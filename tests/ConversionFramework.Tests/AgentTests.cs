@@ -16,7 +16,7 @@ namespace ConversionFramework.Tests
 	public class AgentTests
 	{
 		[Fact]
-		public void TheAgentInConsoleModeRunsItsCycleAndAnswersOnItsEndpoint()
+		public void TheAgentInConsoleModeRunsItsCycleAndAnswersStatusAndNotificationOnItsEndpoint()
 		{
 			Web.PlaceTestConverter();
 			var items = new ConversionItems();
@@ -37,7 +37,7 @@ namespace ConversionFramework.Tests
 				+ "<behaviors><serviceBehaviors><behavior name=\"b\"/></serviceBehaviors></behaviors></system.serviceModel></configuration>");
 			File.WriteAllText(Path.Combine(folder, "conversion.config"), "<?xml version=\"1.0\"?><configuration><configSections><section name=\"Innovator\" "
 				+ "type=\"Aras.Server.Configuration.InnovatorConfigurationSection, Aras.Server.Agent\"/></configSections><Innovator><Conversion><ProcessingCycles>"
-				+ "<cycle DB=\"" + Web.Database + "\" User=\"admin\" Password=\"innovator\" Interval=\"3000\" MaxBatch=\"5\" ConversionRuleName=\"" + rule + "\"/>"
+				+ "<cycle DB=\"" + Web.Database + "\" User=\"admin\" Password=\"innovator\" Interval=\"60000\" MaxBatch=\"5\" ConversionRuleName=\"" + rule + "\"/>"
 				+ "</ProcessingCycles></Conversion></Innovator></configuration>");
 
 			var start = new ProcessStartInfo("mono", "Aras.Server.Agent.Service.exe -teststart")
@@ -59,6 +59,18 @@ namespace ConversionFramework.Tests
 
 					var answer = CallAgent(endpoint, "Status", "<task>Conversion</task>");
 					Assert.Contains("cycle db_name=\"" + Web.Database + "\" state=\"false\"", WebUtility.HtmlDecode(answer));
+
+					// The next run is a minute away: a notification of the rule's new task runs the cycle at once.
+					var next = items.AddTask(rule, "notified");
+					CallAgent(endpoint, "Notification", "<message i:type=\"a:OnCreateConversionTaskMessage\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" "
+						+ "xmlns:a=\"http://schemas.datacontract.org/2004/07/Aras.ConversionFramework.Messages\"><a:ConversionRuleName>" + rule + "</a:ConversionRuleName></message>");
+					status = "";
+					for (var i = 0; i < 20 && status != "Succeeded"; i++)
+					{
+						Thread.Sleep(500);
+						status = items.GetTask(next).getProperty("status");
+					}
+					Assert.Equal("Succeeded", status);
 
 					agent.StandardInput.WriteLine("q");
 					agent.StandardInput.Flush();
