@@ -23,28 +23,14 @@ namespace ConversionFramework.Tests
 			var rule = items.AddRule("TestReport");
 			var task = items.AddTask(rule, "agent");
 
-			var folder = Path.Combine(Path.GetTempPath(), "cf-agent-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			var source = Path.GetDirectoryName(new Uri(typeof(AgentTests).Assembly.CodeBase).LocalPath);
-			foreach (var file in Directory.GetFiles(source))
-				if (file.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) || Path.GetFileName(file) == "OAuth.config")
-					File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-			var endpoint = "http://127.0.0.1:" + FreePort() + "/InternalAgent";
-			File.WriteAllText(Path.Combine(folder, "Aras.Server.Agent.Service.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
-				+ "<add key=\"InnovatorServer\" value=\"" + Web.BaseUrl + "/Server/InnovatorServer.aspx\"/></appSettings><system.serviceModel><services>"
-				+ "<service name=\"Aras.Server.Agent.Service.InternalAgent\" behaviorConfiguration=\"b\"><endpoint address=\"" + endpoint
-				+ "\" binding=\"basicHttpBinding\" contract=\"Aras.Server.Agent.IInternalAgent\"/></service></services>"
-				+ "<behaviors><serviceBehaviors><behavior name=\"b\"/></serviceBehaviors></behaviors></system.serviceModel></configuration>");
+			string endpoint;
+			var folder = PrepareFolder(out endpoint);
 			File.WriteAllText(Path.Combine(folder, "conversion.config"), "<?xml version=\"1.0\"?><configuration><configSections><section name=\"Innovator\" "
 				+ "type=\"Aras.Server.Configuration.InnovatorConfigurationSection, Aras.Server.Agent\"/></configSections><Innovator><Conversion><ProcessingCycles>"
 				+ "<cycle DB=\"" + Web.Database + "\" User=\"admin\" Password=\"innovator\" Interval=\"60000\" MaxBatch=\"5\" ConversionRuleName=\"" + rule + "\"/>"
 				+ "</ProcessingCycles></Conversion></Innovator></configuration>");
 
-			var start = new ProcessStartInfo("mono", "Aras.Server.Agent.Service.exe -teststart")
-			{
-				WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
-			};
-			using (var agent = Process.Start(start))
+			using (var agent = Start(folder))
 			{
 				try
 				{
@@ -82,6 +68,77 @@ namespace ConversionFramework.Tests
 						agent.Kill();
 					Directory.Delete(folder, true);
 				}
+			}
+		}
+
+		/// <summary>A folder with the agent's files and an exe.config naming /Server and a free port for the endpoint.</summary>
+		private static string PrepareFolder(out string endpoint)
+		{
+			var folder = Path.Combine(Path.GetTempPath(), "cf-agent-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			var source = Path.GetDirectoryName(new Uri(typeof(AgentTests).Assembly.CodeBase).LocalPath);
+			foreach (var file in Directory.GetFiles(source))
+				if (file.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) || Path.GetFileName(file) == "OAuth.config")
+					File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+			endpoint = "http://127.0.0.1:" + FreePort() + "/InternalAgent";
+			File.WriteAllText(Path.Combine(folder, "Aras.Server.Agent.Service.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
+				+ "<add key=\"InnovatorServer\" value=\"" + Web.BaseUrl + "/Server/InnovatorServer.aspx\"/></appSettings><system.serviceModel><services>"
+				+ "<service name=\"Aras.Server.Agent.Service.InternalAgent\" behaviorConfiguration=\"b\"><endpoint address=\"" + endpoint
+				+ "\" binding=\"basicHttpBinding\" contract=\"Aras.Server.Agent.IInternalAgent\"/></service></services>"
+				+ "<behaviors><serviceBehaviors><behavior name=\"b\"/></serviceBehaviors></behaviors></system.serviceModel></configuration>");
+			return folder;
+		}
+
+		private static Process Start(string folder)
+		{
+			return Process.Start(new ProcessStartInfo("mono", "Aras.Server.Agent.Service.exe -teststart")
+			{
+				WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+			});
+		}
+
+		[Fact]
+		public void AnEnabledReplicationNodeGetsAThreadThatLogsInAndSendsItsQueueRequest()
+		{
+			string endpoint;
+			var folder = PrepareFolder(out endpoint);
+			File.WriteAllText(Path.Combine(folder, "replication.config"), "<replication status=\"enabled\"><rnode db=\"" + Web.Database + "\" user=\"admin\" interval=\"1\"/></replication>");
+			using (var agent = Start(folder))
+			{
+				try
+				{
+					var log = Path.Combine(folder, "Log", "error.replication." + Web.Database + ".log");
+					var text = "";
+					for (var i = 0; i < 30 && !text.Contains("ProcessReplicationQueue"); i++)
+					{
+						Thread.Sleep(1000);
+						text = ReadShared(log);
+					}
+					// The core stand-in keeps no replication queue: it names the action it was sent in its refusal.
+					Assert.Contains("ProcessReplicationQueue", text);
+					Assert.Contains("<thread name=\"Vault Replication - " + Web.Database + "\"", WebUtility.HtmlDecode(CallAgent(endpoint, "Status", "<task>Replication</task>")));
+				}
+				finally
+				{
+					// The replication threads are foreground threads: the agent does not end on a key while they run.
+					agent.Kill();
+					agent.WaitForExit(10000);
+					Directory.Delete(folder, true);
+				}
+			}
+		}
+
+		private static string ReadShared(string file)
+		{
+			try
+			{
+				using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				using (var reader = new StreamReader(stream))
+					return reader.ReadToEnd();
+			}
+			catch (IOException)
+			{
+				return "";
 			}
 		}
 
