@@ -34,7 +34,9 @@ namespace Teltera.AdHoc
                 return;
             }
             // Inserted with no expiry and NotRemovable, so the entry stays until it is removed or
-            // the application restarts.
+            // the application restarts. Mono's cache fails to replace an existing NotRemovable entry
+            // in place, so the old one is removed first.
+            currentCtx.Cache.Remove(key);
             currentCtx.Cache.Insert(key, value, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
         }
         /// <summary>

@@ -42,8 +42,11 @@ namespace Teltera.AdHoc
 			{
 				using (Stream stream = GetType().Assembly.GetManifestResourceStream("AdHoc.Scripts.ScriptLoadUtility.js"))
 				{
-					buffer = new byte[stream.Length];
-					stream.Read(buffer, 0, buffer.Length);
+					// The scripts are not embedded in this build: the page then renders without the
+					// loader.
+					buffer = new byte[stream == null ? 0 : stream.Length];
+					if (stream != null)
+						stream.Read(buffer, 0, buffer.Length);
 				}
 			}
 
