@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Aras.Server.Core.External.Methods;
 
@@ -51,6 +52,14 @@ namespace Aras.Server.Core
 				var type = Type.GetType(Methods.Value[name], true);
 				var factory = (IMethodFactory)Activator.CreateInstance(type, true);
 				factory.Create(new ExternalMethodsFactoryHelper(context)).Main(inDom, outDom, null);
+				// A method that answers with its item (or AML) in place of an envelope: those items are its result.
+				var answer = outDom.DocumentElement;
+				if (answer != null && answer.LocalName != "Envelope")
+				{
+					var result = Soap.CreateResult(outDom);
+					foreach (XmlNode item in answer.LocalName == "AML" ? answer.SelectNodes("Item").Cast<XmlNode>().ToList() : new List<XmlNode> { answer })
+						result.AppendChild(outDom.ImportNode(item, true));
+				}
 			}
 			catch (Exception ex)
 			{
