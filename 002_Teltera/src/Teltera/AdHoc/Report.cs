@@ -38,7 +38,7 @@ namespace Teltera.AdHoc {
 		[NonSerialized]
 		internal Dictionary<string, Database.Column> FieldsFromExpressionsForGrouping;
 		[NonSerialized]
-		internal List<string> ExpressionsForGrouping;
+		internal List<string> ExpressionsForGrouping = new List<string>();
 		internal Unit WidthFromChart = 0, HeightFromChart = 0;
 		internal bool UseOrderBy = true;
 		internal bool Visible = true;
