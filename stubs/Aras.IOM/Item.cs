@@ -184,9 +184,8 @@ namespace Aras.IOM
 
 		public Item getItemsByXPath(string xpath)
 		{
-			var item = new Item(_connection) { dom = dom };
-			item.nodeList = dom.SelectNodes(xpath);
-			return item;
+			// One item found is the item itself (its attributes can be set); more are a collection.
+			return new Item(this, dom.SelectNodes(xpath));
 		}
 
 		public void appendItem(Item item)

@@ -14,6 +14,7 @@ using System.Xml;
 
 // Part 014 overrides the internal virtual members of PropertyInfo and PropertyInfoSqlQueryBuilder.
 [assembly: InternalsVisibleTo("Aras.QueryBuilder")]
+[assembly: InternalsVisibleTo("QueryBuilder.Tests")]
 
 namespace Aras.Server.Core
 {

@@ -207,7 +207,9 @@ namespace Aras.Server.Core
 				using (var command = CreateCommand(sql, parameters))
 				using (var reader = command.ExecuteReader())
 				{
+					// A join can return an item once per row it joins (the same id twice): no key constraints.
 					var table = new DataTable();
+					new DataSet { EnforceConstraints = false }.Tables.Add(table);
 					table.Load(reader);
 					return new InnovatorDataSet(table);
 				}
