@@ -66,9 +66,8 @@ namespace Teltera.AdHoc
         {
             get
             {
-                if (HttpContext.Current != null && HttpContext.Current.Server != null)
-                    return HttpContext.Current.Server.MapPath("~");
-                return AppDomain.CurrentDomain.BaseDirectory;
+                string root = HttpContext.Current != null && HttpContext.Current.Server != null ? HttpContext.Current.Server.MapPath("~") : null;
+                return root ?? AppDomain.CurrentDomain.BaseDirectory;
             }
         }
 
