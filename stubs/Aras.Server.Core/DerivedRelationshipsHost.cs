@@ -3,7 +3,8 @@
 // runs the OnBeforePromote / OnAfterPromote handlers registered for its item type in ServerMethods.xml
 // (<method name=".." type=".." event="OnBeforePromote" itemtype=".."/>). Server variables are Variable
 // items. The SQL functions CHARINDEX and the collation Latin1_General_BIN2 of the given SQL are
-// registered with the store's SQLite engine.
+// registered with the store's SQLite engine. Item adds, edits and deletes are told to the change tracker
+// of part 006 (made by reflection, as ItemsTrackerFactory does), which keeps derived links in step.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -214,6 +215,68 @@ namespace Aras.Server.Core
 				.Where(m => m.GetAttribute("event") == eventName && string.Equals(m.GetAttribute("itemtype"), itemTypeName, StringComparison.OrdinalIgnoreCase))
 				.Select(m => m.GetAttribute("type"))
 				.ToList();
+		}
+	}
+
+	public partial class CallContextInternal
+	{
+		private Interfaces.IDerivedRelationshipsChangeTracker _itemsTracker;
+		private bool _itemsTrackerMade;
+
+		/// <summary>The change tracker of this request, made on first use; null when its part is not deployed.</summary>
+		internal Interfaces.IDerivedRelationshipsChangeTracker ItemsTracker
+		{
+			get
+			{
+				if (!_itemsTrackerMade)
+				{
+					_itemsTrackerMade = true;
+					_itemsTracker = ItemsTrackerFactory.Create(this);
+				}
+				return _itemsTracker;
+			}
+		}
+	}
+
+	internal static class ItemsTrackerFactory
+	{
+		private const string TrackerTypeName = "Aras.DerivedRelationships.ChangeTracker, Aras.DerivedRelationships";
+
+		internal static Interfaces.IDerivedRelationshipsChangeTracker Create(ICallContextInternal context)
+		{
+			var type = Type.GetType(TrackerTypeName, false);
+			if (type == null)
+				return null;
+			return (Interfaces.IDerivedRelationshipsChangeTracker)Activator.CreateInstance(type,
+				System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
+				null, new object[] { context, new StorePermissionsChecker() }, CultureInfo.InvariantCulture);
+		}
+	}
+
+	/// <summary>The store keeps no access rights: every user may read what derived links point at.</summary>
+	internal sealed class StorePermissionsChecker : Interfaces.IDerivedRelationshipsPermissionsChecker
+	{
+		public void CheckPermissions(string itemTypeId, string derivedRelationshipId, string[] itemIds, Interfaces.PermissionType permissionType)
+		{
+		}
+	}
+
+	/// <summary>Tells the request's change tracker of an item action: before it, and after it (then flushed).</summary>
+	internal static class ItemTracking
+	{
+		internal static Interfaces.IActionState Before(CallContextInternal context, ChangeTracker.Actions action, ItemTypeInfo itemType, string id)
+		{
+			var tracker = context?.ItemsTracker;
+			return tracker == null ? null : tracker.BeforeAction(action, itemType, new[] { id });
+		}
+
+		internal static void After(CallContextInternal context, ChangeTracker.Actions action, ItemTypeInfo itemType, string id, Interfaces.IActionState state)
+		{
+			var tracker = context?.ItemsTracker;
+			if (tracker == null)
+				return;
+			tracker.AfterAction(action, itemType, new[] { id }, state);
+			tracker.FlushTracks();
 		}
 	}
 

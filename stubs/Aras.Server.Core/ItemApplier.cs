@@ -160,6 +160,7 @@ namespace Aras.Server.Core
 			values["created_by_id"] = _context?.UserId;
 			values["modified_by_id"] = _context?.UserId;
 			Insert(itemType, values);
+			ItemTracking.After(_context, ChangeTracker.Actions.Creation, itemType, id, null);
 			ApplyRelationships(item, id);
 			return id;
 		}
@@ -167,6 +168,7 @@ namespace Aras.Server.Core
 		private void Edit(XmlElement item, string id)
 		{
 			var itemType = NewGet().GetItemType(item);
+			var trackState = ItemTracking.Before(_context, ChangeTracker.Actions.Update, itemType, id);
 			var values = ReadProperties(item, itemType);
 			values.Remove("id");
 			values["modified_on"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
@@ -180,6 +182,7 @@ namespace Aras.Server.Core
 			}).ToList();
 			parameters.Add("@id", InnovatorDataType.String, id);
 			_store.ExecuteSQL("UPDATE " + _store.GetTableName(itemType.InstanceData) + " SET " + string.Join(", ", sets) + " WHERE [id] = @id", parameters);
+			ItemTracking.After(_context, ChangeTracker.Actions.Update, itemType, id, trackState);
 			ApplyRelationships(item, id);
 		}
 
@@ -204,11 +207,13 @@ namespace Aras.Server.Core
 		{
 			foreach (var id in ids)
 			{
+				var trackState = ItemTracking.Before(_context, ChangeTracker.Actions.Deletion, itemType, id);
 				var parameters = new InnovatorDBCommandParameterCollection();
 				parameters.Add("@id", InnovatorDataType.String, id);
 				foreach (var relationshipType in _store.ItemTypes.Where(t => t.IsRelationship && string.Equals(t.SourceName, itemType.Name, StringComparison.OrdinalIgnoreCase)))
 					_store.ExecuteSQL("DELETE FROM " + _store.GetTableName(relationshipType.InstanceData) + " WHERE [source_id] = @id", parameters);
 				_store.ExecuteSQL("DELETE FROM " + _store.GetTableName(itemType.InstanceData) + " WHERE [id] = @id", parameters);
+				ItemTracking.After(_context, ChangeTracker.Actions.Deletion, itemType, id, trackState);
 			}
 		}
 

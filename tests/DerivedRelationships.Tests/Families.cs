@@ -10,7 +10,7 @@ namespace DerivedRelationships.Tests
 	/// departures (query item P); the query goes P -> Part BOM (B) -> child Part (C), and its one family
 	/// element maps a new derived relationship to the reference BC, so each departure reaches its BOM children.
 	/// </summary>
-	internal sealed class Family
+	internal sealed class Family : IDisposable
 	{
 		internal const string Database = "InnovatorSolutions";
 		internal const string Preliminary = "D5000000000000000000000000000001";
@@ -65,6 +65,12 @@ namespace DerivedRelationships.Tests
 				+ "<Relationships><Item type='dr_FamilyElement qry_QueryItem'><related_id>" + childQueryItem + "</related_id><parent_query_reference_ref_id>BC</parent_query_reference_ref_id></Item></Relationships>"
 				+ "</Item></Relationships></Item>")).getID();
 			return family;
+		}
+
+		/// <summary>Deletes the family, so that no family of a test is left Persisting (which freezes parts).</summary>
+		public void Dispose()
+		{
+			Apply(Innovator, "<Item type='dr_RelationshipFamily' id='" + Id + "' action='delete'/>");
 		}
 
 		private static string StateName(string stateId)

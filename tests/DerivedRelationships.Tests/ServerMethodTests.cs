@@ -15,148 +15,186 @@ namespace DerivedRelationships.Tests
 		[Fact]
 		public void GenerateDerivedRelationships_WritesALinkPerBomChildOfTheGivenDepartures()
 		{
-			var family = Family.Create(Family.Active);
-			var wheel = family.AddPart(3);
-			var spoke = family.AddPart(4);
-			var frame = family.AddPart(1, wheel, spoke);
-			family.AddPart(2, spoke);
+			// Not Active, so the change tracker leaves the new parts to the method.
+			using (var family = Family.Create(Family.Preliminary))
+			{
+				var wheel = family.AddPart(3);
+				var spoke = family.AddPart(4);
+				var frame = family.AddPart(1, wheel, spoke);
+				family.AddPart(2, spoke);
 
-			Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'>"
-				+ "<departure_ids>" + frame + "</departure_ids></Item>"));
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'>"
+					+ "<departure_ids>" + frame + "</departure_ids></Item>"));
 
-			Assert.Equal(Sorted(frame + "->" + wheel, frame + "->" + spoke), family.Links);
+				Assert.Equal(Sorted(frame + "->" + wheel, frame + "->" + spoke), family.Links);
+			}
 		}
 
 		[Fact]
 		public void PromoteToPersisting_SplitsTheDeparturesIntoConversionTasks()
 		{
-			var family = Family.Create(Family.Preliminary);
-			family.AddPart(1);
-			family.AddPart(2);
-			family.AddPart(3);
+			using (var family = Family.Create(Family.Preliminary))
+			{
+				family.AddPart(1);
+				family.AddPart(2);
+				family.AddPart(3);
 
-			Family.Ok(family.Promote("Persisting"));
+				Family.Ok(family.Promote("Persisting"));
 
-			// dr_DepartureItemsPerConvTask is 2 in the seed: three departures make tasks of 2 and 1.
-			var tasks = Family.Ok(family.Tasks());
-			var departures = Enumerable.Range(0, tasks.getItemCount()).Select(i => tasks.getItemByIndex(i))
-				.Select(t => t.getProperty("user_data").Split(new[] { "<departure_ids>", "</departure_ids>" }, StringSplitOptions.None)[1].Split(',').Length)
-				.OrderBy(n => n).ToArray();
-			Assert.Equal(new[] { 1, 2 }, departures);
-			Assert.Equal("dr_ConversionTaskOnConvert", tasks.getItemByIndex(0).getRelationships("ConversionTaskEventHandler").getItemByIndex(0).getProperty("user_data"));
-			Assert.Equal("Persisting", family.State);
+				// dr_DepartureItemsPerConvTask is 2 in the seed: three departures make tasks of 2 and 1.
+				var tasks = Family.Ok(family.Tasks());
+				var departures = Enumerable.Range(0, tasks.getItemCount()).Select(i => tasks.getItemByIndex(i))
+					.Select(t => t.getProperty("user_data").Split(new[] { "<departure_ids>", "</departure_ids>" }, StringSplitOptions.None)[1].Split(',').Length)
+					.OrderBy(n => n).ToArray();
+				Assert.Equal(new[] { 1, 2 }, departures);
+				Assert.Equal("dr_ConversionTaskOnConvert", tasks.getItemByIndex(0).getRelationships("ConversionTaskEventHandler").getItemByIndex(0).getProperty("user_data"));
+				Assert.Equal("Persisting", family.State);
+			}
 		}
 
 		[Fact]
 		public void PromoteToPersisting_WithoutDepartures_GoesOnToActive()
 		{
-			var family = Family.Create(Family.Preliminary);
+			using (var family = Family.Create(Family.Preliminary))
+			{
 
-			Family.Ok(family.Promote("Persisting"));
+				Family.Ok(family.Promote("Persisting"));
 
-			Assert.Equal("Active", family.State);
-			Assert.True(family.Tasks().isError());
+				Assert.Equal("Active", family.State);
+				Assert.True(family.Tasks().isError());
+			}
 		}
 
 		[Fact]
 		public void ConversionTaskOnConvert_GeneratesTheLinksOfTheTasksDepartures()
 		{
-			var family = Family.Create(Family.Preliminary);
-			var child = family.AddPart(9);
-			var parent = family.AddPart(1, child);
-			Family.Ok(family.Promote("Persisting"));
-			var task = Family.Ok(family.Tasks()).getItemsByXPath("//Item[@type='ConversionTask'][contains(user_data, '" + parent + "')]");
+			using (var family = Family.Create(Family.Preliminary))
+			{
+				var child = family.AddPart(9);
+				var parent = family.AddPart(1, child);
+				Family.Ok(family.Promote("Persisting"));
+				var task = Family.Ok(family.Tasks()).getItemsByXPath("//Item[@type='ConversionTask'][contains(user_data, '" + parent + "')]");
 
-			Family.Ok(task.apply("dr_ConversionTaskOnConvert"));
+				Family.Ok(task.apply("dr_ConversionTaskOnConvert"));
 
-			Assert.Contains(parent + "->" + child, family.Links);
+				Assert.Contains(parent + "->" + child, family.Links);
+			}
 		}
 
 		[Fact]
 		public void GetPersistingStatus_CountsSucceededTasksDeparturesAndFailures()
 		{
-			var family = Family.Create(Family.Persisting);
-			family.AddTask("Succeeded", "A", "B");
-			var failed = family.AddTask("Error", "C");
+			using (var family = Family.Create(Family.Persisting))
+			{
+				family.AddTask("Succeeded", "A", "B");
+				var failed = family.AddTask("Error", "C");
 
-			var status = Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GetPersistingStatus'/>"));
+				var status = Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GetPersistingStatus'/>"));
 
-			Assert.Equal("50", status.getProperty("percent_complete"));
-			Assert.Equal("3", status.getProperty("departure_items_count"));
-			Assert.Equal(failed, status.getProperty("failed_conversion_task_ids"));
-			Assert.Equal("", status.getProperty("end_date"));
+				Assert.Equal("50", status.getProperty("percent_complete"));
+				Assert.Equal("3", status.getProperty("departure_items_count"));
+				Assert.Equal(failed, status.getProperty("failed_conversion_task_ids"));
+				Assert.Equal("", status.getProperty("end_date"));
+			}
 		}
 
 		[Fact]
 		public void PromoteToActive_IsRefusedUntilEveryTaskSucceeded()
 		{
-			var family = Family.Create(Family.Persisting);
-			family.AddTask("Succeeded", "A");
-			var pending = family.AddTask("InProgress", "B");
+			using (var family = Family.Create(Family.Persisting))
+			{
+				family.AddTask("Succeeded", "A");
+				var pending = family.AddTask("InProgress", "B");
 
-			var refused = family.Promote("Active");
-			Assert.True(refused.isError());
-			Assert.Contains("should be Succeeded", refused.getErrorString());
+				var refused = family.Promote("Active");
+				Assert.True(refused.isError());
+				Assert.Contains("should be Succeeded", refused.getErrorString());
 
-			family.SetTaskStatus(pending, "Succeeded");
-			Family.Ok(family.Promote("Active"));
-			Assert.Equal("Active", family.State);
+				family.SetTaskStatus(pending, "Succeeded");
+				Family.Ok(family.Promote("Active"));
+				Assert.Equal("Active", family.State);
+			}
 		}
 
 		[Fact]
 		public void PromoteRelationshipFamilyToActiveOnAfterConvert_PromotesTheTasksFamily()
 		{
-			var family = Family.Create(Family.Persisting);
-			var taskId = family.AddTask("Succeeded", "A");
-			var task = Family.Ok(Family.Apply(family.Innovator, "<Item type='ConversionTask' id='" + taskId + "' action='get'/>"));
+			using (var family = Family.Create(Family.Persisting))
+			{
+				var taskId = family.AddTask("Succeeded", "A");
+				var task = Family.Ok(Family.Apply(family.Innovator, "<Item type='ConversionTask' id='" + taskId + "' action='get'/>"));
 
-			var answer = Family.Ok(task.apply("dr_PromoteRelationshipFamilyToActiveOnAfterConvert"));
+				var answer = Family.Ok(task.apply("dr_PromoteRelationshipFamilyToActiveOnAfterConvert"));
 
-			Assert.Equal("Active", family.State);
-			Assert.Equal(taskId, answer.getID());
+				Assert.Equal("Active", family.State);
+				Assert.Equal(taskId, answer.getID());
+			}
 		}
 
 		[Fact]
 		public void PromoteBackToPreliminary_WaitsForTheTasksThenDropsLinksAndTasks()
 		{
-			var family = Family.Create(Family.Active);
-			var child = family.AddPart(2);
-			var parent = family.AddPart(1, child);
-			Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'><departure_ids>" + parent + "</departure_ids></Item>"));
-			Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='edit'><state>Persisting</state><current_state>" + Family.Persisting + "</current_state></Item>"));
-			var task = family.AddTask("Pending", parent);
+			using (var family = Family.Create(Family.Preliminary))
+			{
+				var child = family.AddPart(2);
+				var parent = family.AddPart(1, child);
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'><departure_ids>" + parent + "</departure_ids></Item>"));
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='edit'><state>Persisting</state><current_state>" + Family.Persisting + "</current_state></Item>"));
+				var task = family.AddTask("Pending", parent);
 
-			var refused = family.Promote("Preliminary");
-			Assert.True(refused.isError());
-			Assert.Contains("Succeeded or Discarded", refused.getErrorString());
+				var refused = family.Promote("Preliminary");
+				Assert.True(refused.isError());
+				Assert.Contains("Succeeded or Discarded", refused.getErrorString());
 
-			family.SetTaskStatus(task, "Discarded");
-			Family.Ok(family.Promote("Preliminary"));
+				family.SetTaskStatus(task, "Discarded");
+				Family.Ok(family.Promote("Preliminary"));
 
-			Assert.Empty(family.Links);
-			Assert.True(family.Tasks().isError());
-			Assert.Equal("Preliminary", family.State);
+				Assert.Empty(family.Links);
+				Assert.True(family.Tasks().isError());
+				Assert.Equal("Preliminary", family.State);
+			}
 		}
 
 		[Fact]
 		public void DomainDefinitionAndFamily_KeepEachOtherActive()
 		{
-			var family = Family.Create(Family.Preliminary);
-			var domain = Family.Ok(Family.Apply(family.Innovator, "<Item type='dac_DomainDefinition' action='add'><name>" + family.Prefix + " domain</name>"
-				+ "<dr_relationshipfamily_id>" + family.Id + "</dr_relationshipfamily_id><state>Preliminary</state><current_state>" + Family.Preliminary + "</current_state></Item>")).getID();
-			Func<string, Aras.IOM.Item> promoteDomain = state => Family.Apply(family.Innovator, "<Item type='dac_DomainDefinition' id='" + domain + "' action='promoteItem'><state>" + state + "</state></Item>");
+			using (var family = Family.Create(Family.Preliminary))
+			{
+				var domain = Family.Ok(Family.Apply(family.Innovator, "<Item type='dac_DomainDefinition' action='add'><name>" + family.Prefix + " domain</name>"
+					+ "<dr_relationshipfamily_id>" + family.Id + "</dr_relationshipfamily_id><state>Preliminary</state><current_state>" + Family.Preliminary + "</current_state></Item>")).getID();
+				Func<string, Aras.IOM.Item> promoteDomain = state => Family.Apply(family.Innovator, "<Item type='dac_DomainDefinition' id='" + domain + "' action='promoteItem'><state>" + state + "</state></Item>");
 
-			var refused = promoteDomain("Active");
-			Assert.True(refused.isError());
-			Assert.Contains(family.Prefix + " domain", refused.getErrorString());
+				var refused = promoteDomain("Active");
+				Assert.True(refused.isError());
+				Assert.Contains(family.Prefix + " domain", refused.getErrorString());
 
-			Family.Ok(family.Promote("Persisting"));
-			Assert.Equal("Active", family.State);
-			Family.Ok(promoteDomain("Active"));
+				Family.Ok(family.Promote("Persisting"));
+				Assert.Equal("Active", family.State);
+				Family.Ok(promoteDomain("Active"));
 
-			refused = family.Promote("Preliminary");
-			Assert.True(refused.isError());
-			Assert.Contains("can be Active only while", refused.getErrorString());
+				refused = family.Promote("Preliminary");
+				Assert.True(refused.isError());
+				Assert.Contains("can be Active only while", refused.getErrorString());
+			}
+		}
+	
+		[Fact]
+		public void ChangeTracker_KeepsTheLinksOfAnActiveFamilyInStepWithBomLines()
+		{
+			using (var family = Family.Create(Family.Active))
+			{
+				var child = family.AddPart(2);
+				var parent = family.AddPart(1);
+				Assert.Empty(family.Links);
+
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='Part' id='" + parent + "' action='edit'><Relationships>"
+					+ "<Item type='Part BOM' action='add'><related_id>" + child + "</related_id><quantity>1</quantity></Item></Relationships></Item>"));
+				Assert.Equal(new[] { parent + "->" + child }, family.Links);
+
+				var line = Family.Ok(Family.Apply(family.Innovator, "<Item type='Part BOM' action='get'><source_id>" + parent + "</source_id></Item>")).getID();
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='Part BOM' id='" + line + "' action='delete'/>"));
+				Assert.Empty(family.Links);
+			}
 		}
 	}
 }
