@@ -162,6 +162,15 @@ namespace Teltera.AdHoc.Database
 			return string.Format("TIMESTAMPDIFF({0}, {1}, {2})", measure.ToUpperInvariant(), date1, date2);
 		}
 
+		/// <summary>
+		/// ROUND gives a DECIMAL with as many decimals as it keeps; the sum with a double zero
+		/// gives the value back without trailing zeros.
+		/// </summary>
+		public override string GetNumericColumnRoundSQL(string expression)
+		{
+			return string.Format("(ROUND({0}, 6) + 0E0)", expression);
+		}
+
 		public override string GetTimeSum(string expression)
 		{
 			return string.Format("SEC_TO_TIME(SUM(TIME_TO_SEC({0})))", expression);

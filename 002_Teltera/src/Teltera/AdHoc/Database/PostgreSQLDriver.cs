@@ -123,7 +123,7 @@ namespace Teltera.AdHoc.Database
 
 		public override string GetNumericColumnRoundSQL(string expression)
 		{
-			return string.Format("ROUND(CAST({0} AS NUMERIC), 6)", expression);
+			return string.Format("CAST(ROUND(CAST({0} AS NUMERIC), 6) AS DOUBLE PRECISION)", expression);
 		}
 
 		internal override string GetDateDiffSQL(string date1, string date2, string measure, StandardAggregateFunctionKey functionKey)
