@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Xml.Linq;
+using MySqlConnector;
+using Xunit;
+
+namespace Teltera.Tests
+{
+    /// <summary>
+    /// An order table in the MariaDB database of the /Reporting application and report sets over
+    /// it stored as XML files of the application (its Teltera.config names both).
+    /// </summary>
+    public class OrderReports
+    {
+        public readonly HttpClient Client;
+
+        static string BaseUrl
+        {
+            get { return (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Reporting/"; }
+        }
+
+        const string Selection = "<Selection ColumnName=\"[{0}].[tltb_orders].[{1}]\" ColumnSql=\"\" Description=\"{1}\" Definition=\"\" FormatString=\"{{0}}\" GroupBy=\"{4}\" OrderType=\"{2}\" WidthSettedManually=\"False\" Width=\"\" Separator=\"False\" Visible=\"True\" Gradient=\"False\" InsertZeroValues=\"False\" AggregateFunction=\"{3}\" Justification=\"NotSet\" LabelJustification=\"Center\" Master=\"False\" GaugeValuesInCurrencyFormat=\"False\" Operator=\"None\" AliasTable=\"\" ShouldBeFormatted=\"True\" TargetReport=\"\" GaugeTargetReport=\"\" GaugeTargetEffect=\"\" Url=\"\" SubtotalTitle=\"\" ValueString=\"\" SubtotalFunction=\"DEFAULT\" SubtotalExpression=\"\" IsItalic=\"False\" IsBold=\"False\" IsMultilineHeader=\"False\" Coefficient=\"\" ExpressionType=\"...\" GroupByExpression=\"False\" ColumnGroup=\"\" PageBreak=\"False\" />";
+        const string Options = "<Options Distinct=\"False\" Top=\"-2147483648\" StoreResults=\"False\" SelectVisibleColumns=\"True\" ChartTypeName=\"\" AddGrandTotals=\"{0}\" AddPivotTotals=\"False\" TotalsFunction=\"None\" Invert=\"False\" FieldValue=\"False\" AddDeltas=\"False\" EnableResponsiveGrid=\"True\" LinesPerItem=\"1\" ColumnsLimit=\"-1\" GaugeValueFormatString=\"\" ReportType=\"Detail\" HideInRender=\"False\" CustomChartLegend=\"\" DashboardScroll=\"True\" VisualGroupStyle=\"CommaDelimited\" ColumnsWidth=\"\" Css=\"\" TemplateHtml=\"\" />";
+
+        public OrderReports()
+        {
+            string app = ReportingAppFolder();
+            string connectionString = XDocument.Load(Path.Combine(app, "Teltera.config")).Root.Elements("Property")
+                .First(p => (string)p.Attribute("Name") == "MySqlConnectionString").Attribute("Value").Value;
+            string database;
+            using (var connection = new MySqlConnection(connectionString))
+            {
+                connection.Open();
+                database = connection.Database;
+                var command = connection.CreateCommand();
+                command.CommandText = "CREATE TABLE IF NOT EXISTS tltb_orders (OrderID INT PRIMARY KEY, Customer VARCHAR(50), Region VARCHAR(20), Amount DECIMAL(10,2));"
+                    + "DELETE FROM tltb_orders; INSERT INTO tltb_orders VALUES (1, 'Alfreds', 'North', 120.50), (2, 'Bottom-Dollar', 'South', 40.00), (3, 'Chop-suey', 'North', 75.25), (4, 'Du monde', 'South', 10.00);";
+                command.ExecuteNonQuery();
+            }
+
+            string reports = Path.Combine(app, "Reports");
+            Directory.CreateDirectory(reports);
+            Func<string, string, string, string, string> select = (column, order, function, group) => string.Format(Selection, database, column, order, function, group);
+            Action<string, string, bool, string[]> save = (name, criterias, totals, selections) => File.WriteAllText(Path.Combine(reports, name + ".xml"),
+                "<ReportSet>" + criterias + "<Report Name=\"Detail\">" + string.Format(Options, totals) + "<Position X=\"0\" Y=\"0\" />"
+                + "<JoinedTables><JoinedTable Name=\"[" + database + "].[tltb_orders]\" JoinType=\"INNER\" /></JoinedTables>"
+                + "<Selections>" + string.Concat(selections) + "</Selections></Report></ReportSet>");
+
+            save("TltbOrders", "", false, new[] { select("Customer", "NONE", "None", "False"), select("Amount", "NONE", "None", "False") });
+            save("TltbOrdersOver50", "<Criterias><Criteria Column=\"[" + database + "].[tltb_orders].[Amount]\" Operator=\"GreaterThan\" Value=\"50\" /></Criterias>", false,
+                new[] { select("Customer", "NONE", "None", "False"), select("Amount", "NONE", "None", "False") });
+            save("TltbOrdersByAmount", "", false, new[] { select("Customer", "NONE", "None", "False"), select("Amount", "DESC", "None", "False") });
+            save("TltbRegionTotals", "", true, new[] { select("Region", "ASC", "GROUP", "True"), select("Amount", "NONE", "SUM", "False") });
+
+            Client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromMinutes(3) };
+            // clear=1 drops the engine's cached schema, so the table made above is known.
+            Client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
+        }
+
+        static string ReportingAppFolder()
+        {
+            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string app = Path.Combine(dir.FullName, "web", "Reporting");
+                if (File.Exists(Path.Combine(app, "rs.aspx")))
+                    return app;
+            }
+            throw new InvalidOperationException("web/Reporting not found above the test folder");
+        }
+
+        /// <summary>
+        /// The report set exported as CSV (rs.aspx?rn=NAME&amp;output=CSV), one string per line.
+        /// </summary>
+        public string[] Csv(string reportName)
+        {
+            var response = Client.GetAsync(BaseUrl + "rs.aspx?rn=" + reportName + "&output=CSV").Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(reportName + ".csv", response.Content.Headers.ContentDisposition.FileName.Trim('"'));
+            return response.Content.ReadAsStringAsync().Result.Trim('\uFEFF', '\r', '\n').Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+        }
+    }
+
+    /// <summary>
+    /// Report sets exported to CSV by the engine, their rows read from MariaDB through its MySQL
+    /// driver: the SQL the driver writes decides which rows come out, in which order and with
+    /// which totals.
+    /// </summary>
+    public class CsvExportTests : IClassFixture<OrderReports>
+    {
+        readonly OrderReports reports;
+
+        public CsvExportTests(OrderReports reports)
+        {
+            this.reports = reports;
+        }
+
+        [Fact]
+        public void ReportSetExportsEveryRowUnderItsHeader()
+        {
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"", "\"Bottom-Dollar\",\"40\"", "\"Chop-suey\",\"75.25\"", "\"Du monde\",\"10\"" },
+                reports.Csv("TltbOrders"));
+        }
+
+        [Fact]
+        public void FilterKeepsOnlyTheRowsItMatches()
+        {
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"", "\"Chop-suey\",\"75.25\"" }, reports.Csv("TltbOrdersOver50"));
+        }
+
+        [Fact]
+        public void DescendingFieldOrdersTheRows()
+        {
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"", "\"Chop-suey\",\"75.25\"", "\"Bottom-Dollar\",\"40\"", "\"Du monde\",\"10\"" },
+                reports.Csv("TltbOrdersByAmount"));
+        }
+
+        /// <summary>
+        /// A group field with a summed field gives one row per group; the grand total comes from
+        /// a second query over the first one.
+        /// </summary>
+        [Fact]
+        public void GroupedSumsEndWithTheGrandTotal()
+        {
+            Assert.Equal(new[] { "\"Region\",\"Amount\"", "\"North\",\"195.75\"", "\"South\",\"50\"", "\"\",\"245.75\"" }, reports.Csv("TltbRegionTotals"));
+        }
+    }
+}
