@@ -159,8 +159,9 @@ namespace Aras.Server.Core
 			values["modified_on"] = now;
 			values["created_by_id"] = _context?.UserId;
 			values["modified_by_id"] = _context?.UserId;
+			var trackState = ItemTracking.Before(_context, ChangeTracker.Actions.Creation, itemType, id);
 			Insert(itemType, values);
-			ItemTracking.After(_context, ChangeTracker.Actions.Creation, itemType, id, null);
+			ItemTracking.After(_context, ChangeTracker.Actions.Creation, itemType, id, trackState);
 			ApplyRelationships(item, id);
 			return id;
 		}

@@ -136,6 +136,12 @@ namespace DerivedRelationships.Tests
 				+ "<Relationships><Item type='ConversionTaskEventHandler'><event_type>OnConvert</event_type><user_data>dr_ConversionTaskOnConvert</user_data><status>Pending</status></Item></Relationships></Item>")).getID();
 		}
 
+		internal void SetHandlerStatus(string taskId, string status)
+		{
+			var handler = Ok(Apply(Innovator, "<Item type='ConversionTaskEventHandler' action='get'><source_id>" + taskId + "</source_id></Item>")).getID();
+			Ok(Apply(Innovator, "<Item type='ConversionTaskEventHandler' id='" + handler + "' action='edit'><status>" + status + "</status></Item>"));
+		}
+
 		internal void SetTaskStatus(string taskId, string status)
 		{
 			Ok(Apply(Innovator, "<Item type='ConversionTask' id='" + taskId + "' action='edit'><status>" + status + "</status></Item>"));

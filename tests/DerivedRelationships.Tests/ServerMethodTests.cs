@@ -105,6 +105,9 @@ namespace DerivedRelationships.Tests
 			{
 				family.AddTask("Succeeded", "A");
 				var pending = family.AddTask("InProgress", "B");
+				// A task still in progress whose convert handler has succeeded counts as succeeded.
+				var converted = family.AddTask("InProgress", "C");
+				family.SetHandlerStatus(converted, "Succeed");
 
 				var refused = family.Promote("Active");
 				Assert.True(refused.isError());
@@ -134,8 +137,12 @@ namespace DerivedRelationships.Tests
 		[Fact]
 		public void PromoteBackToPreliminary_WaitsForTheTasksThenDropsLinksAndTasks()
 		{
+			using (var other = Family.Create(Family.Preliminary))
 			using (var family = Family.Create(Family.Preliminary))
 			{
+				var otherChild = other.AddPart(2);
+				var otherParent = other.AddPart(1, otherChild);
+				Family.Ok(Family.Apply(other.Innovator, "<Item type='dr_RelationshipFamily' id='" + other.Id + "' action='dr_GenerateDerivedRelationships'><departure_ids>" + otherParent + "</departure_ids></Item>"));
 				var child = family.AddPart(2);
 				var parent = family.AddPart(1, child);
 				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'><departure_ids>" + parent + "</departure_ids></Item>"));
@@ -152,6 +159,8 @@ namespace DerivedRelationships.Tests
 				Assert.Empty(family.Links);
 				Assert.True(family.Tasks().isError());
 				Assert.Equal("Preliminary", family.State);
+				// Another family's links stay.
+				Assert.Equal(new[] { otherParent + "->" + otherChild }, other.Links);
 			}
 		}
 
@@ -194,6 +203,34 @@ namespace DerivedRelationships.Tests
 				var line = Family.Ok(Family.Apply(family.Innovator, "<Item type='Part BOM' action='get'><source_id>" + parent + "</source_id></Item>")).getID();
 				Family.Ok(Family.Apply(family.Innovator, "<Item type='Part BOM' id='" + line + "' action='delete'/>"));
 				Assert.Empty(family.Links);
+			}
+		}
+	
+		[Fact]
+		public void GetPersistingStatus_WithoutTasksIsComplete_AndIsRefusedForPreliminary()
+		{
+			using (var family = Family.Create(Family.Active))
+			{
+				var status = Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GetPersistingStatus'/>"));
+				Assert.Equal("100", status.getProperty("percent_complete"));
+				Assert.NotEqual("", status.getProperty("end_date"));
+			}
+			using (var family = Family.Create(Family.Preliminary))
+			{
+				var refused = Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GetPersistingStatus'/>");
+				Assert.True(refused.isError());
+				Assert.Contains("Preliminary", refused.getErrorString());
+			}
+		}
+
+		[Fact]
+		public void ChangeTracker_RefusesChangesToTheItemTypesOfAPersistingFamily()
+		{
+			using (var family = Family.Create(Family.Persisting))
+			{
+				var refused = Family.Apply(family.Innovator, "<Item type='Part' action='add'><item_number>" + family.Prefix + "-1</item_number></Item>");
+				Assert.True(refused.isError());
+				Assert.Contains("Persisting state", refused.getErrorString());
 			}
 		}
 	}

@@ -360,7 +360,7 @@ namespace Aras.DerivedRelationships.Persistence
 				foreach (var parameters in parametersGroupedByDerivedRelationshipId)
 				{
 					var itemTypeId = derivationIdByQueryItemId[parameters.DrId];
-					_permissionsChecker.CheckPermissions(itemTypeId, parameters.DrId, parameters.ItemIds, PermissionType.UserPermissions);
+					_permissionsChecker.CheckPermissions(itemTypeId, parameters.DrId, parameters.ItemIds, Aras.Server.Core.Interfaces.PermissionType.UserPermissions);
 				}
 
 				// All new rows go to the server in one bulk write, and the helper is disposed
