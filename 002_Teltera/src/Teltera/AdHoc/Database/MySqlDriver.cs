@@ -77,6 +77,23 @@ namespace Teltera.AdHoc.Database
 			return new MySqlParameter(ParameterName(name), value ?? DBNull.Value);
 		}
 
+		/// <summary>
+		/// VERSION() gives the server's own version; MariaDB's handshake puts "5.5.5-" in front.
+		/// </summary>
+		public override Version DetectVersion()
+		{
+			try
+			{
+				var match = System.Text.RegularExpressions.Regex.Match(Convert.ToString(GetScalar("SELECT VERSION()")), @"\d+(\.\d+){1,3}");
+				return match.Success ? new Version(match.Value) : null;
+			}
+			catch (Exception e)
+			{
+				Log.WriteError("DetectVersion", e);
+				return null;
+			}
+		}
+
 		public override string GetInstance()
 		{
 			return new MySqlConnectionStringBuilder(ConnectionString ?? "").Server;
