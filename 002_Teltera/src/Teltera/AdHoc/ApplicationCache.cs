@@ -34,8 +34,8 @@ namespace Teltera.AdHoc
                 return;
             }
             // Inserted with no expiry and NotRemovable, so the entry stays until it is removed or
-            // the application restarts. Mono's cache fails to replace an existing NotRemovable entry
-            // in place, so the old one is removed first.
+            // the application restarts. Mono's cache fails to replace an existing entry in place, so
+            // the old one is removed first (here and below).
             currentCtx.Cache.Remove(key);
             currentCtx.Cache.Insert(key, value, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
         }
@@ -49,6 +49,7 @@ namespace Teltera.AdHoc
             {
                 return;
             }
+            currentCtx.Cache.Remove(key);
             currentCtx.Cache.Insert(key, value, null, absExpiration, System.Web.Caching.Cache.NoSlidingExpiration, priority, null);
         }
         internal static void Remove(string key)

@@ -2801,7 +2801,8 @@ namespace Teltera.AdHoc {
 			}
 			using (var font = new System.Drawing.Font("Arial", small ? 14 : 34, System.Drawing.FontStyle.Bold)) {
 				using (var file = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(small ? "AdHoc.Resources.logo-small.jpg" : "AdHoc.Resources.logo.jpg")) {
-					using (var bitmap = new System.Drawing.Bitmap(file)) {
+					// The logo images are not embedded in this build: the text is drawn on a blank strip.
+					using (var bitmap = file != null ? new System.Drawing.Bitmap(file) : new System.Drawing.Bitmap(small ? 150 : 400, 1)) {
 						System.Drawing.SizeF stringSize;
 						using (var tmpBitmap = new System.Drawing.Bitmap(bitmap.Width, bitmap.Height)) {
 							using (var graphics = System.Drawing.Graphics.FromImage(tmpBitmap)) {
