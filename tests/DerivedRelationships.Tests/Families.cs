@@ -22,6 +22,7 @@ namespace DerivedRelationships.Tests
 		internal string Prefix { get; private set; }
 		internal string Id { get; private set; }
 		internal string DerivedRelationshipId { get; private set; }
+		internal string GrandchildRelationshipId { get; private set; }
 
 		internal static Innovator Login()
 		{
@@ -44,7 +45,8 @@ namespace DerivedRelationships.Tests
 			return result;
 		}
 
-		internal static Family Create(string stateId)
+		/// <summary>With grandchildren, the query goes on C -> Part BOM (B2) -> Part (G), and a second element maps a second derived relationship to B2G.</summary>
+		internal static Family Create(string stateId, bool grandchildren = false)
 		{
 			var family = new Family { Innovator = Login(), Prefix = "DR" + Guid.NewGuid().ToString("N").Substring(0, 8) };
 			var innovator = family.Innovator;
@@ -54,16 +56,20 @@ namespace DerivedRelationships.Tests
 				+ QueryItem("P", partType, "<condition><like><property name='item_number'/><constant>" + family.Prefix + "-%</constant></like></condition>")
 				+ QueryItem("B", bomType, null) + QueryItem("C", partType, null)
 				+ Reference("S", "", "P", null)
-				+ Reference("PB", "P", "B", "<condition><eq><property name='source_id'/><property name='id' query_items_xpath='parent::Item'/></eq></condition>")
-				+ Reference("BC", "B", "C", "<condition><eq><property name='id'/><property name='related_id' query_items_xpath='parent::Item'/></eq></condition>")
+				+ Reference("PB", "P", "B", ChildOfParent)
+				+ Reference("BC", "B", "C", RelatedOfParent)
+				+ (grandchildren ? QueryItem("B2", bomType, null) + QueryItem("G", partType, null) + Reference("CB2", "C", "B2", ChildOfParent) + Reference("B2G", "B2", "G", RelatedOfParent) : "")
 				+ "</Relationships></Item>")).getID();
-			var childQueryItem = Ok(Apply(innovator, "<Item type='qry_QueryItem' action='get'><source_id>" + definition + "</source_id><ref_id>C</ref_id></Item>")).getID();
 			family.DerivedRelationshipId = Ok(Apply(innovator, "<Item type='dr_Relationship' action='add'><name>" + family.Prefix + " children</name></Item>")).getID();
+			var elements = Element(innovator, definition, "C", "BC", family.DerivedRelationshipId);
+			if (grandchildren)
+			{
+				family.GrandchildRelationshipId = Ok(Apply(innovator, "<Item type='dr_Relationship' action='add'><name>" + family.Prefix + " grandchildren</name></Item>")).getID();
+				elements += Element(innovator, definition, "G", "B2G", family.GrandchildRelationshipId);
+			}
 			family.Id = Ok(Apply(innovator, "<Item type='dr_RelationshipFamily' action='add'><name>" + family.Prefix + "</name>"
 				+ "<query_definition_id>" + definition + "</query_definition_id><state>" + StateName(stateId) + "</state><current_state>" + stateId + "</current_state>"
-				+ "<Relationships><Item type='dr_FamilyElement'><dr_relationship_id>" + family.DerivedRelationshipId + "</dr_relationship_id>"
-				+ "<Relationships><Item type='dr_FamilyElement qry_QueryItem'><related_id>" + childQueryItem + "</related_id><parent_query_reference_ref_id>BC</parent_query_reference_ref_id></Item></Relationships>"
-				+ "</Item></Relationships></Item>")).getID();
+				+ "<Relationships>" + elements + "</Relationships></Item>")).getID();
 			return family;
 		}
 
@@ -71,6 +77,18 @@ namespace DerivedRelationships.Tests
 		public void Dispose()
 		{
 			Apply(Innovator, "<Item type='dr_RelationshipFamily' id='" + Id + "' action='delete'/>");
+		}
+
+		private const string ChildOfParent = "<condition><eq><property name='source_id'/><property name='id' query_items_xpath='parent::Item'/></eq></condition>";
+		private const string RelatedOfParent = "<condition><eq><property name='id'/><property name='related_id' query_items_xpath='parent::Item'/></eq></condition>";
+
+		/// <summary>A family element mapping the derived relationship to the query item reached through the reference.</summary>
+		private static string Element(Innovator innovator, string definition, string queryItemRefId, string referenceRefId, string derivedRelationshipId)
+		{
+			var queryItem = Ok(Apply(innovator, "<Item type='qry_QueryItem' action='get'><source_id>" + definition + "</source_id><ref_id>" + queryItemRefId + "</ref_id></Item>")).getID();
+			return "<Item type='dr_FamilyElement'><dr_relationship_id>" + derivedRelationshipId + "</dr_relationship_id>"
+				+ "<Relationships><Item type='dr_FamilyElement qry_QueryItem'><related_id>" + queryItem + "</related_id><parent_query_reference_ref_id>" + referenceRefId + "</parent_query_reference_ref_id></Item></Relationships>"
+				+ "</Item>";
 		}
 
 		private static string StateName(string stateId)
@@ -109,15 +127,17 @@ namespace DerivedRelationships.Tests
 			get { return Ok(Apply(Innovator, "<Item type='dr_RelationshipFamily' id='" + Id + "' action='get'/>")).getProperty("state"); }
 		}
 
-		/// <summary>The derived links (departure -> destination) the family's relationship holds, sorted.</summary>
+		/// <summary>The derived links (departure -> destination) the family's (first) relationship holds, sorted.</summary>
 		internal string[] Links
 		{
-			get
-			{
-				var links = Apply(Innovator, "<Item type='unidr_Relationship' action='get'><dr_relationship_id>" + DerivedRelationshipId + "</dr_relationship_id></Item>");
-				return Enumerable.Range(0, links.isError() ? 0 : links.getItemCount()).Select(links.getItemByIndex)
-					.Select(l => l.getProperty("departure_id") + "->" + l.getProperty("destination_id")).OrderBy(l => l, StringComparer.Ordinal).ToArray();
-			}
+			get { return LinksOf(DerivedRelationshipId); }
+		}
+
+		internal string[] LinksOf(string derivedRelationshipId)
+		{
+			var links = Apply(Innovator, "<Item type='unidr_Relationship' action='get'><dr_relationship_id>" + derivedRelationshipId + "</dr_relationship_id></Item>");
+			return Enumerable.Range(0, links.isError() ? 0 : links.getItemCount()).Select(links.getItemByIndex)
+				.Select(l => l.getProperty("departure_id") + "->" + l.getProperty("destination_id")).OrderBy(l => l, StringComparer.Ordinal).ToArray();
 		}
 
 		/// <summary>The family's conversion tasks, with their event handlers.</summary>

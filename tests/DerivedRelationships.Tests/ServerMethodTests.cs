@@ -233,5 +233,22 @@ namespace DerivedRelationships.Tests
 				Assert.Contains("Persisting state", refused.getErrorString());
 			}
 		}
+	
+		[Fact]
+		public void GenerateDerivedRelationships_ReachesGrandchildrenThroughItemsNoRelationshipMaps()
+		{
+			using (var family = Family.Create(Family.Preliminary, true))
+			{
+				var grandchild = family.AddPart(3);
+				var child = family.AddPart(2, grandchild);
+				var parent = family.AddPart(1, child);
+
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'>"
+					+ "<departure_ids>" + parent + "," + child + "</departure_ids></Item>"));
+
+				Assert.Equal(Sorted(parent + "->" + child, child + "->" + grandchild), family.Links);
+				Assert.Equal(new[] { parent + "->" + grandchild }, family.LinksOf(family.GrandchildRelationshipId));
+			}
+		}
 	}
 }
