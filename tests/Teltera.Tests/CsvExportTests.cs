@@ -16,6 +16,8 @@ namespace Teltera.Tests
     public class OrderReports
     {
         public readonly HttpClient Client;
+        public readonly string ConnectionString;
+        public readonly string Database;
 
         static string BaseUrl
         {
@@ -28,13 +30,12 @@ namespace Teltera.Tests
         public OrderReports()
         {
             string app = ReportingAppFolder();
-            string connectionString = XDocument.Load(Path.Combine(app, "Teltera.config")).Root.Elements("Property")
+            ConnectionString = XDocument.Load(Path.Combine(app, "Teltera.config")).Root.Elements("Property")
                 .First(p => (string)p.Attribute("Name") == "MySqlConnectionString").Attribute("Value").Value;
-            string database;
-            using (var connection = new MySqlConnection(connectionString))
+            using (var connection = new MySqlConnection(ConnectionString))
             {
                 connection.Open();
-                database = connection.Database;
+                Database = connection.Database;
                 var command = connection.CreateCommand();
                 command.CommandText = "CREATE TABLE IF NOT EXISTS tltb_orders (OrderID INT PRIMARY KEY, Customer VARCHAR(50), Region VARCHAR(20), Amount DECIMAL(10,2));"
                     + "DELETE FROM tltb_orders; INSERT INTO tltb_orders VALUES (1, 'Alfreds', 'North', 120.50), (2, 'Bottom-Dollar', 'South', 40.00), (3, 'Chop-suey', 'North', 75.25), (4, 'Du monde', 'South', 10.00);";
@@ -43,6 +44,7 @@ namespace Teltera.Tests
 
             string reports = Path.Combine(app, "Reports");
             Directory.CreateDirectory(reports);
+            string database = Database;
             Func<string, string, string, string, string> select = (column, order, function, group) => string.Format(Selection, database, column, order, function, group);
             Action<string, string, bool, string[]> save = (name, criterias, totals, selections) => File.WriteAllText(Path.Combine(reports, name + ".xml"),
                 "<ReportSet>" + criterias + "<Report Name=\"Detail\">" + string.Format(Options, totals) + "<Position X=\"0\" Y=\"0\" />"
@@ -69,6 +71,20 @@ namespace Teltera.Tests
                     return app;
             }
             throw new InvalidOperationException("web/Reporting not found above the test folder");
+        }
+
+        public string Get(string query)
+        {
+            var response = Client.GetAsync(BaseUrl + "rs.aspx?" + query).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        public string Post(string query, string name, string value)
+        {
+            var response = Client.PostAsync(BaseUrl + "rs.aspx?" + query, new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>(name, value) })).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>
@@ -125,6 +141,33 @@ namespace Teltera.Tests
         public void GroupedSumsEndWithTheGrandTotal()
         {
             Assert.Equal(new[] { "\"Region\",\"Amount\"", "\"North\",\"195.75\"", "\"South\",\"50\"", "\"\",\"245.75\"" }, reports.Csv("TltbRegionTotals"));
+        }
+
+        /// <summary>
+        /// The designer's field list (wscmd=getfieldsinfo) comes from the driver's reading of the
+        /// database catalog: every column, in table order, with the type its native type maps to.
+        /// </summary>
+        [Fact]
+        public void FieldsOfATableComeWithTheirTypes()
+        {
+            var fields = Newtonsoft.Json.Linq.JObject.Parse(reports.Get("wscmd=getfieldsinfo&wsarg0=" + Uri.EscapeDataString("[" + reports.Database + "].[tltb_orders]")))["fields"];
+
+            Assert.Equal(new[] { "OrderID:Int32", "Customer:VarChar", "Region:VarChar", "Amount:Decimal" },
+                fields.Select(f => f["name"] + ":" + f["sqlType"]));
+        }
+
+        /// <summary>
+        /// The settings page's connection test opens a connection through the driver of the
+        /// chosen server type: "ok", or the server's refusal.
+        /// </summary>
+        [Fact]
+        public void ConnectionTestAnswersOkOrTheServersRefusal()
+        {
+            Assert.Equal("ok", reports.Get("cmd=testConnectioString&ServerType=MySql&ConnectionString=******************************"));
+
+            var wrongPassword = new MySqlConnectionStringBuilder(reports.ConnectionString) { Password = "not-the-password" };
+            string refused = reports.Post("cmd=testConnectioString&ServerType=MySql", "ConnectionString", wrongPassword.ConnectionString);
+            Assert.Contains("Access denied", refused);
         }
     }
 }
