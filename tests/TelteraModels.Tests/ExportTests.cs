@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using MySqlConnector;
+using Xunit;
+
+namespace TelteraModels.Tests
+{
+    /// <summary>
+    /// Exports over HTTP (rs.aspx?rn=NAME&amp;output=FORMAT) of report sets stored by the
+    /// /Reporting application on its MariaDB data.
+    /// </summary>
+    public class ExportTests
+    {
+        const string ReportName = "TelteraModelsShipments";
+        const string RangesReportName = "TelteraModelsShipmentRanges";
+
+        static string BaseUrl
+        {
+            get { return (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Reporting/"; }
+        }
+
+        static string ReportingAppFolder()
+        {
+            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string app = Path.Combine(dir.FullName, "web", "Reporting");
+                if (File.Exists(Path.Combine(app, "rs.aspx")))
+                    return app;
+            }
+            throw new InvalidOperationException("web/Reporting not found above the test folder");
+        }
+
+        static void PrepareReportSet(string appFolder)
+        {
+            string connectionString = XDocument.Load(Path.Combine(appFolder, "Teltera.config")).Root.Elements("Property")
+                .First(p => (string)p.Attribute("Name") == "MySqlConnectionString").Attribute("Value").Value;
+            using (var connection = new MySqlConnection(connectionString))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "CREATE TABLE IF NOT EXISTS tltc_shipments (ShipmentID INT PRIMARY KEY, Carrier VARCHAR(50), Weight DECIMAL(10,2));"
+                    + "DELETE FROM tltc_shipments; INSERT INTO tltc_shipments VALUES (@id1, @carrier1, @weight1), (@id2, @carrier2, @weight2);";
+                command.Parameters.AddWithValue("@id1", 1);
+                command.Parameters.AddWithValue("@carrier1", "Speedy");
+                command.Parameters.AddWithValue("@weight1", 12.5m);
+                command.Parameters.AddWithValue("@id2", 2);
+                command.Parameters.AddWithValue("@carrier2", "United");
+                command.Parameters.AddWithValue("@weight2", 3.25m);
+                command.ExecuteNonQuery();
+            }
+
+            const string selection = "<Selection {1}ColumnName=\"[plmtest].[tltc_shipments].[{0}]\" ColumnSql=\"\" Description=\"{0}\" Definition=\"\" FormatString=\"{{0}}\" GroupBy=\"False\" OrderType=\"NONE\" WidthSettedManually=\"False\" Width=\"\" Separator=\"False\" Visible=\"True\" Gradient=\"False\" InsertZeroValues=\"False\" AggregateFunction=\"None\" Justification=\"NotSet\" LabelJustification=\"Center\" Master=\"False\" GaugeValuesInCurrencyFormat=\"False\" Operator=\"None\" AliasTable=\"\" ShouldBeFormatted=\"True\" TargetReport=\"\" GaugeTargetReport=\"\" GaugeTargetEffect=\"\" Url=\"\" SubtotalTitle=\"\" ValueString=\"\" SubtotalFunction=\"DEFAULT\" SubtotalExpression=\"\" IsItalic=\"False\" IsBold=\"False\" IsMultilineHeader=\"False\" Coefficient=\"\" ExpressionType=\"...\" GroupByExpression=\"False\" ColumnGroup=\"\" PageBreak=\"False\" />";
+            const string reportSet = "<ReportSet Title=\"Shipments\"><Report Name=\"Detail\"><Options /><Position X=\"0\" Y=\"0\" />"
+                + "<JoinedTables><JoinedTable Name=\"[plmtest].[tltc_shipments]\" JoinType=\"INNER\" /></JoinedTables>"
+                + "<Selections>{0}{1}</Selections></Report></ReportSet>";
+            Directory.CreateDirectory(Path.Combine(appFolder, "Reports"));
+            File.WriteAllText(Path.Combine(appFolder, "Reports", ReportName + ".xml"),
+                string.Format(reportSet, string.Format(selection, "Carrier", ""), string.Format(selection, "Weight", "")));
+            File.WriteAllText(Path.Combine(appFolder, "Reports", RangesReportName + ".xml"),
+                string.Format(reportSet, string.Format(selection, "Carrier", ""), string.Format(selection, "Weight", "ValueRanges=\"0 to 10:Light;10 to *:Heavy\" ")));
+        }
+
+        static string Export(string reportName, string output)
+        {
+            PrepareReportSet(ReportingAppFolder());
+            var handler = new HttpClientHandler { CookieContainer = new CookieContainer() };
+            using (var client = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(3) })
+            {
+                // clear=1 drops the engine's cached schema, so the table made above is known.
+                client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
+                var response = client.GetAsync(BaseUrl + "rs.aspx?rn=" + reportName + "&output=" + output).Result;
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal(reportName + "." + output.ToLowerInvariant(), response.Content.Headers.ContentDisposition.FileName.Trim('"'));
+                return response.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        [Fact]
+        public void ReportSetExportsAsReportDefinition()
+        {
+            string rdl = Export(ReportName, "RDL");
+
+            var report = (Rdl.Report)new XmlSerializer(typeof(Rdl.Report)).Deserialize(new StringReader(rdl));
+            var dataSet = report.DataSetsCollection[0][0];
+            Assert.Contains("`tltc_shipments`.`Carrier`", dataSet.QueryCollection[0].CommandTextCollection[0]);
+            Assert.Equal(new[] { "Carrier", "Weight" }, dataSet.FieldsCollection[0].FieldCollection.Cast<Rdl.FieldType>().Select(f => f.DataFieldCollection[0]).ToArray());
+            var items = report.BodyCollection[0].ReportItemsCollection[0];
+            Assert.Equal("Shipments", items.TextboxCollection[0].ValueCollection[0]);
+            var table = items.TableCollection[0];
+            Assert.Equal(dataSet.Name, table.DataSetNameCollection[0]);
+            var header = table.HeaderCollection[0].TableRowsCollection[0][0].TableCellsCollection[0];
+            Assert.Equal(new[] { "Carrier", "Weight" }, header.TableCellCollection.Cast<Rdl.TableCellType>().Select(c => c.ReportItemsCollection[0].TextboxCollection[0].ValueCollection[0]).ToArray());
+        }
+
+        /// <summary>
+        /// A field with value ranges exports the label of the range each value falls in.
+        /// </summary>
+        [Fact]
+        public void ValueRangesReplaceValuesInCsvExport()
+        {
+            string csv = Export(RangesReportName, "CSV");
+
+            Assert.Contains("\"Speedy\",\"Heavy\"", csv);
+            Assert.Contains("\"United\",\"Light\"", csv);
+        }
+    }
+}
