@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Aras.PDFTron.BrokerService;
 
 namespace Aras.Server.Vault
 {

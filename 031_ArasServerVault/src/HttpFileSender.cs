@@ -12,7 +12,7 @@ using System.Web.Security.AntiXss;
 
 namespace Aras.Server.Vault
 {
-    [VeracodeAttributes.NonstandardCryptography("The boundary is just string value")]
+    [global::VeracodeAttributes.NonstandardCryptography("The boundary is just string value")]
     internal static class HttpFileSender
     {
         private const string BoundaryStringValue = "06640C40D91847DAA4BD0A7F5E2D395E";
@@ -189,7 +189,7 @@ namespace Aras.Server.Vault
                             var headers = multipartHeaderList[iR];
                             for (var iH = 0; iH <= headers.Length - 1; iH++)
                             {
-                                response.Output.WriteLine(AntiXssEncoder.HtmlEncode(headers[iH], true));
+                                response.Output.WriteLine(HttpUtility.HtmlEncode(headers[iH]));
                             }
                             response.Output.WriteLine();
                             vaultFile.Transmit(response, range[0], (range[1] - range[0] + 1));

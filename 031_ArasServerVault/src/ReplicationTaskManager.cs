@@ -127,7 +127,7 @@ namespace Aras.Server.Vault
         {
             var headerData = (ReplicationHeaderData)data;
             
-            Utils.Utils.SetStandardHeaders(wReq, headerData.SoapAction);
+            Utils.Utils.SetStandardHeaders(wReq, headerData.SoapAction, null);
             if (headerData.AutoAuth)
                 wReq.Headers.Add("LIKEVALIDATEUSER", "1");
             

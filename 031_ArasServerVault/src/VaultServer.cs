@@ -698,7 +698,7 @@ namespace Aras.Server.Vault
             }
             if (XmlUtils.HasFault(responseDomXml))
             {
-                throw new SoapFaultException(responseDomXml);
+                throw new SoapFaultException(responseDomXml, 0);
             }
         }
 

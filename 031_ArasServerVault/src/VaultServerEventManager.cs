@@ -41,10 +41,10 @@ namespace Aras.Server.Vault
             string password = null;
             string dataBase = null;
 
-            // PostAdd prefers the header and falls back to the form. OnChange prefers the form and
+            // OnDemand prefers the header and falls back to the form. OnChange prefers the form and
             // falls back to the header. Any other event type leaves vaultId null, and nothing is
             // sent.
-            if (notificationType == NotificationEventType.PostAdd)
+            if (notificationType == NotificationEventType.OnDemand)
             {
                 vaultId = httpRequest.Params.Get("VAULTID");
                 userName = httpRequest.Headers.Get("AUTHUSER") ?? httpRequest.Form.Get("AUTHUSER");

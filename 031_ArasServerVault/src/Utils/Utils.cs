@@ -348,7 +348,7 @@ namespace Aras.Server.Vault.Utils
             {
                 // Hashes the ASCII bytes of the seed as a lowercase hex string; null is returned
                 // when MD5 raises InvalidOperationException.
-                return Cryptography.Hashes.Md5.ComputeHash(seed, new System.Text.ASCIIEncoding(), upperCase: false);
+                return Aras.Cryptography.Hashes.Md5.ComputeHash(seed, new System.Text.ASCIIEncoding(), upperCase: false);
             }
             catch (InvalidOperationException)
             {
@@ -358,7 +358,7 @@ namespace Aras.Server.Vault.Utils
 
         public string GenerateSHA256(string seed)
         {
-            return Cryptography.Hashes.Sha256.ComputeHash(seed, System.Text.Encoding.ASCII, upperCase: false);
+            return Aras.Cryptography.Hashes.Sha256.ComputeHash(seed, System.Text.Encoding.ASCII, upperCase: false);
         }
 
         public ContentTypeInfo[] GetFileTypeInfo(IRequestSender requestSender, string fileName, IHttpContext context, ICookieContainerProvider ccProvider, string dbName, SetHttpHeadersCallback callback, object cbdata)
