@@ -83,7 +83,7 @@ namespace Teltera.AdHoc
                 }
             }
 
-            // Reordering only happens when every join is of type ONE; any other join type keeps
+            // Reordering only happens when every join is an inner join; any other join type keeps
             // the stored order.
             if (needPrefix)
             {
