@@ -47,7 +47,7 @@ namespace Teltera.AdHoc
                 ReportSet reportSet;
                 try
                 {
-                    reportSet = config.LoadReportSet(reportInfo.FullName);
+                    reportSet = config.LoadReportSetInternal(reportInfo);
                 }
                 catch (Exception ex)
                 {

@@ -3102,6 +3102,8 @@ namespace Teltera.AdHoc
 				LogArea.ResponseServer, LogCommand.AddMethodCallNote, "ResponseServer", "OnPreInit",
 				LogCommand.AddStringValue, "RawUrl", Request.RawUrl);
 			base.OnPreInit(e);
+			// As the controls do in OnInit: the session's settings (Teltera.config) are loaded once.
+			AdHocSettings.LoadOnce();
 		    string path = Request.Params["p"];
 			Log.WriteToLog(
 				LogArea.ResponseServer, LogCommand.AddStringValue, "path", path);

@@ -18,7 +18,7 @@ namespace Teltera.AdHoc.Webservices
         /// </summary>
         /// <param name="reportName">Name of the report to load</param>
         /// <returns>JSON list of filters</returns>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public string GetFilterList(string reportName)
         {

@@ -17,7 +17,7 @@ namespace Teltera.AdHoc.Webservices
         /// </summary>
         /// <param name="reportName">Name of the report</param>
         /// <returns>Report rendered in HTML</returns>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Xml)]
         public string RenderReportSet(string reportName)
         {
@@ -38,7 +38,7 @@ namespace Teltera.AdHoc.Webservices
         /// <param name="reportName">Name of the report</param>
         /// <param name="filters">JSON-encoded filter list</param>
         /// <returns>Report rendered in HTML</returns>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Xml)]
         public string RenderReportSetWithFilters(string reportName, string filters)
         {
@@ -66,7 +66,7 @@ namespace Teltera.AdHoc.Webservices
         /// <param name="reportName">Name of the report</param>
         /// <param name="output">Output format</param>
         /// <returns>Binary report data</returns>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Xml)]
         public byte[] ExportReportSet(string reportName, string output)
         {
@@ -83,7 +83,7 @@ namespace Teltera.AdHoc.Webservices
         /// <param name="output">Output format</param>
         /// <param name="filters">JSON-encoded filter list</param>
         /// <returns>Binary report data</returns>
-        [WebMethod]
+        [WebMethod(EnableSession = true, MessageName = "ExportReportSetWithFilters")]
         [ScriptMethod(ResponseFormat = ResponseFormat.Xml)]
         public byte[] ExportReportSet(string reportName, string output, string filters)
         {
