@@ -74,10 +74,14 @@ namespace Teltera.AdHoc
 	/// Light table of report data: named columns, rows of values and free-form properties.
 	/// </summary>
 	[System.Serializable()]
-	public class AdHocDataTable
+	public class AdHocDataTable : System.ComponentModel.IListSource
 	{
 		private AdHocDataColumnsCollection columns;
 		private AdHocDataRowsCollection rows;
+
+		// The report grids take the table as their DataSource and read each item as a DataRowView.
+		bool System.ComponentModel.IListSource.ContainsListCollection { get { return false; } }
+		System.Collections.IList System.ComponentModel.IListSource.GetList() { return GetDataTable().DefaultView; }
 
 		public string Name { get; set; }
 		public bool CaseSensitive { get; set; }
