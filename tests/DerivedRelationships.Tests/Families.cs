@@ -6,9 +6,10 @@ using Xunit;
 namespace DerivedRelationships.Tests
 {
 	/// <summary>
-	/// A relationship family made through AML as a client makes it: parts numbered PREFIX-n are its
-	/// departures (query item P); the query goes P -> Part BOM (B) -> child Part (C), and its one family
-	/// element maps a new derived relationship to the reference BC, so each departure reaches its BOM children.
+	/// A relationship family made through AML as a client makes it: documents numbered PREFIX-n are its
+	/// departures (query item P); the query goes P -> Document Structure (B) -> child Document (C), and its
+	/// one family element maps a new derived relationship to the reference BC, so each departure reaches its children.
+	/// (Documents, which no other tests use: a family in Persisting state freezes the item types it queries.)
 	/// </summary>
 	internal sealed class Family : IDisposable
 	{
@@ -45,13 +46,13 @@ namespace DerivedRelationships.Tests
 			return result;
 		}
 
-		/// <summary>With grandchildren, the query goes on C -> Part BOM (B2) -> Part (G), and a second element maps a second derived relationship to B2G.</summary>
+		/// <summary>With grandchildren, the query goes on C -> Document Structure (B2) -> Document (G), and a second element maps a second derived relationship to B2G.</summary>
 		internal static Family Create(string stateId, bool grandchildren = false)
 		{
 			var family = new Family { Innovator = Login(), Prefix = "DR" + Guid.NewGuid().ToString("N").Substring(0, 8) };
 			var innovator = family.Innovator;
-			var partType = Ok(Apply(innovator, "<Item type='ItemType' action='get'><name>Part</name></Item>")).getID();
-			var bomType = Ok(Apply(innovator, "<Item type='ItemType' action='get'><name>Part BOM</name></Item>")).getID();
+			var partType = Ok(Apply(innovator, "<Item type='ItemType' action='get'><name>Document</name></Item>")).getID();
+			var bomType = Ok(Apply(innovator, "<Item type='ItemType' action='get'><name>Document Structure</name></Item>")).getID();
 			var definition = Ok(Apply(innovator, "<Item type='qry_QueryDefinition' action='add'><name>" + family.Prefix + "</name><Relationships>"
 				+ QueryItem("P", partType, "<condition><like><property name='item_number'/><constant>" + family.Prefix + "-%</constant></like></condition>")
 				+ QueryItem("B", bomType, null) + QueryItem("C", partType, null)
@@ -109,11 +110,11 @@ namespace DerivedRelationships.Tests
 				+ (condition == null ? "" : "<filter_xml>" + System.Security.SecurityElement.Escape(condition) + "</filter_xml>") + "</Item>";
 		}
 
-		/// <summary>Adds a part PREFIX-number with BOM lines to the given child part ids; returns its id.</summary>
-		internal string AddPart(int number, params string[] childIds)
+		/// <summary>Adds a document PREFIX-number with structure lines to the given child document ids; returns its id.</summary>
+		internal string AddDocument(int number, params string[] childIds)
 		{
-			return Ok(Apply(Innovator, "<Item type='Part' action='add'><item_number>" + Prefix + "-" + number + "</item_number><name>" + Prefix + "</name><Relationships>"
-				+ string.Concat(childIds.Select(c => "<Item type='Part BOM'><related_id>" + c + "</related_id><quantity>1</quantity></Item>"))
+			return Ok(Apply(Innovator, "<Item type='Document' action='add'><item_number>" + Prefix + "-" + number + "</item_number><name>" + Prefix + "</name><Relationships>"
+				+ string.Concat(childIds.Select(c => "<Item type='Document Structure'><related_id>" + c + "</related_id><quantity>1</quantity></Item>"))
 				+ "</Relationships></Item>")).getID();
 		}
 

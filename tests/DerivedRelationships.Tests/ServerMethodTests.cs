@@ -13,20 +13,20 @@ namespace DerivedRelationships.Tests
 		}
 
 		[Fact]
-		public void GenerateDerivedRelationships_WritesALinkPerBomChildOfTheGivenDepartures()
+		public void GenerateDerivedRelationships_WritesALinkPerChildOfTheGivenDepartures()
 		{
 			// Not Active, so the change tracker leaves the new parts to the method.
 			using (var family = Family.Create(Family.Preliminary))
 			{
-				var wheel = family.AddPart(3);
-				var spoke = family.AddPart(4);
-				var frame = family.AddPart(1, wheel, spoke);
-				family.AddPart(2, spoke);
+				var chapter = family.AddDocument(3);
+				var appendix = family.AddDocument(4);
+				var manual = family.AddDocument(1, chapter, appendix);
+				family.AddDocument(2, appendix);
 
 				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'>"
-					+ "<departure_ids>" + frame + "</departure_ids></Item>"));
+					+ "<departure_ids>" + manual + "</departure_ids></Item>"));
 
-				Assert.Equal(Sorted(frame + "->" + wheel, frame + "->" + spoke), family.Links);
+				Assert.Equal(Sorted(manual + "->" + chapter, manual + "->" + appendix), family.Links);
 			}
 		}
 
@@ -35,9 +35,9 @@ namespace DerivedRelationships.Tests
 		{
 			using (var family = Family.Create(Family.Preliminary))
 			{
-				family.AddPart(1);
-				family.AddPart(2);
-				family.AddPart(3);
+				family.AddDocument(1);
+				family.AddDocument(2);
+				family.AddDocument(3);
 
 				Family.Ok(family.Promote("Persisting"));
 
@@ -70,8 +70,8 @@ namespace DerivedRelationships.Tests
 		{
 			using (var family = Family.Create(Family.Preliminary))
 			{
-				var child = family.AddPart(9);
-				var parent = family.AddPart(1, child);
+				var child = family.AddDocument(9);
+				var parent = family.AddDocument(1, child);
 				Family.Ok(family.Promote("Persisting"));
 				var task = Family.Ok(family.Tasks()).getItemsByXPath("//Item[@type='ConversionTask'][contains(user_data, '" + parent + "')]");
 
@@ -140,11 +140,11 @@ namespace DerivedRelationships.Tests
 			using (var other = Family.Create(Family.Preliminary))
 			using (var family = Family.Create(Family.Preliminary))
 			{
-				var otherChild = other.AddPart(2);
-				var otherParent = other.AddPart(1, otherChild);
+				var otherChild = other.AddDocument(2);
+				var otherParent = other.AddDocument(1, otherChild);
 				Family.Ok(Family.Apply(other.Innovator, "<Item type='dr_RelationshipFamily' id='" + other.Id + "' action='dr_GenerateDerivedRelationships'><departure_ids>" + otherParent + "</departure_ids></Item>"));
-				var child = family.AddPart(2);
-				var parent = family.AddPart(1, child);
+				var child = family.AddDocument(2);
+				var parent = family.AddDocument(1, child);
 				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'><departure_ids>" + parent + "</departure_ids></Item>"));
 				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='edit'><state>Persisting</state><current_state>" + Family.Persisting + "</current_state></Item>"));
 				var task = family.AddTask("Pending", parent);
@@ -188,20 +188,20 @@ namespace DerivedRelationships.Tests
 		}
 	
 		[Fact]
-		public void ChangeTracker_KeepsTheLinksOfAnActiveFamilyInStepWithBomLines()
+		public void ChangeTracker_KeepsTheLinksOfAnActiveFamilyInStepWithStructureLines()
 		{
 			using (var family = Family.Create(Family.Active))
 			{
-				var child = family.AddPart(2);
-				var parent = family.AddPart(1);
+				var child = family.AddDocument(2);
+				var parent = family.AddDocument(1);
 				Assert.Empty(family.Links);
 
-				Family.Ok(Family.Apply(family.Innovator, "<Item type='Part' id='" + parent + "' action='edit'><Relationships>"
-					+ "<Item type='Part BOM' action='add'><related_id>" + child + "</related_id><quantity>1</quantity></Item></Relationships></Item>"));
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='Document' id='" + parent + "' action='edit'><Relationships>"
+					+ "<Item type='Document Structure' action='add'><related_id>" + child + "</related_id><quantity>1</quantity></Item></Relationships></Item>"));
 				Assert.Equal(new[] { parent + "->" + child }, family.Links);
 
-				var line = Family.Ok(Family.Apply(family.Innovator, "<Item type='Part BOM' action='get'><source_id>" + parent + "</source_id></Item>")).getID();
-				Family.Ok(Family.Apply(family.Innovator, "<Item type='Part BOM' id='" + line + "' action='delete'/>"));
+				var line = Family.Ok(Family.Apply(family.Innovator, "<Item type='Document Structure' action='get'><source_id>" + parent + "</source_id></Item>")).getID();
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='Document Structure' id='" + line + "' action='delete'/>"));
 				Assert.Empty(family.Links);
 			}
 		}
@@ -228,7 +228,7 @@ namespace DerivedRelationships.Tests
 		{
 			using (var family = Family.Create(Family.Persisting))
 			{
-				var refused = Family.Apply(family.Innovator, "<Item type='Part' action='add'><item_number>" + family.Prefix + "-1</item_number></Item>");
+				var refused = Family.Apply(family.Innovator, "<Item type='Document' action='add'><item_number>" + family.Prefix + "-1</item_number></Item>");
 				Assert.True(refused.isError());
 				Assert.Contains("Persisting state", refused.getErrorString());
 			}
@@ -239,9 +239,9 @@ namespace DerivedRelationships.Tests
 		{
 			using (var family = Family.Create(Family.Preliminary, true))
 			{
-				var grandchild = family.AddPart(3);
-				var child = family.AddPart(2, grandchild);
-				var parent = family.AddPart(1, child);
+				var grandchild = family.AddDocument(3);
+				var child = family.AddDocument(2, grandchild);
+				var parent = family.AddDocument(1, child);
 
 				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='dr_GenerateDerivedRelationships'>"
 					+ "<departure_ids>" + parent + "," + child + "</departure_ids></Item>"));
