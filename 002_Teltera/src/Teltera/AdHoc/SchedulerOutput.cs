@@ -64,6 +64,7 @@ namespace Teltera.AdHoc
             IContentGenerator content = generator.GenerateOutput(reportSet);
             MailMessage message = new MailMessage();
             message.Subject = reportSet.ReportName;
+            message.Body = "";
             bool html = Format == SchedulerOutputFormat.HTML;
             if (OutputType == SchedulerOutputType.Body || IncludeBody)
             {
