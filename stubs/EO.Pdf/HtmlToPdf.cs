@@ -181,22 +181,23 @@ namespace EO.Pdf
                 var font = iTextSharp.text.FontFactory.GetFont(iTextSharp.text.FontFactory.HELVETICA, 9);
                 SetArea(doc, first);
                 doc.Open();
+                int added = 0;
                 foreach (var bookmark in Bookmarks)
-                    doc.Add(new iTextSharp.text.Paragraph(bookmark.Text, font));
+                    added += doc.Add(new iTextSharp.text.Paragraph(bookmark.Text, font)) ? 1 : 0;
                 foreach (var part in Parts)
                 {
                     var o = part.Options;
                     doc.SetPageSize(PageRect(o));
                     SetArea(doc, o);
                     foreach (var line in Lines(o.HeaderHtmlFormat))
-                        doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font));
+                        added += doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font)) ? 1 : 0;
                     foreach (var line in Lines(part.Html))
-                        doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font));
+                        added += doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font)) ? 1 : 0;
                     foreach (var line in Lines(o.FooterHtmlFormat))
-                        doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font));
-                    lastPosition = (o.PageSize.Height * 72f - o.OutputArea.Top * 72f - writer.GetVerticalPosition(false)) / 72f;
+                        added += doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font)) ? 1 : 0;
+                    lastPosition = added == 0 ? 0 : (o.PageSize.Height * 72f - o.OutputArea.Top * 72f - writer.GetVerticalPosition(false)) / 72f;
                 }
-                if (Parts.Count == 0)
+                if (added == 0)
                     doc.Add(new iTextSharp.text.Paragraph(" ", font));
                 doc.Close();
                 return ms.ToArray();

@@ -39,13 +39,13 @@ namespace EvoPdf
                 var writer = iTextSharp.text.pdf.PdfWriter.GetInstance(doc, ms);
                 var font = iTextSharp.text.FontFactory.GetFont(iTextSharp.text.FontFactory.HELVETICA, 9);
                 doc.Open();
-                var body = ToLines(html);
+                int added = 0;
                 foreach (var h in headers)
                     foreach (var line in ToLines(h))
-                        doc.Add(new iTextSharp.text.Paragraph(line.Replace("&p;", "1").Replace("&P;", "1"), font));
-                foreach (var line in body)
-                    doc.Add(new iTextSharp.text.Paragraph(line.Replace('\t', ' '), font));
-                if (body.Length == 0 && headers.Count == 0)
+                        added += doc.Add(new iTextSharp.text.Paragraph(line.Replace("&p;", "1").Replace("&P;", "1"), font)) ? 1 : 0;
+                foreach (var line in ToLines(html))
+                    added += doc.Add(new iTextSharp.text.Paragraph(line.Replace('\t', ' '), font)) ? 1 : 0;
+                if (added == 0)
                     doc.Add(new iTextSharp.text.Paragraph(" ", font));
                 int pages = writer.PageNumber;
                 foreach (var f in footers)

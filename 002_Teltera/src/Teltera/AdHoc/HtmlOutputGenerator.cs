@@ -28,7 +28,7 @@ namespace Teltera.AdHoc
         /// <summary>
         /// Range of result rows to render; GenerateHtml may narrow its End for paged HTML output.
         /// </summary>
-        public Interval ResultsInterval = new Interval();
+        public Interval ResultsInterval = new Interval("");
 
         internal Teltera.Web.UI.HtmlReportRendererOptions RenderingOptions = new Teltera.Web.UI.HtmlReportRendererOptions();
 
