@@ -44,6 +44,10 @@ namespace TelteraModels.Tests
             Assert.Contains("series: [{ name: 'Sales', yAxis: 1, data: [{ y: 2.5, color: getColor(3, 1, 2.5, 0), dataLabels: 'North' }, { y: null, dataLabels: 'South' }], stacking: 'normal' }]", options);
             Assert.Contains("yAxis: [{ title: { text: 'Amount' }, allowDecimals: false }, { opposite: true }]", options);
             Assert.Contains("tooltip: { shared: true, useHTML: true, formatter: function() { return this.x; } }", options);
+
+            // A single series (the funnel's) is still written as an array.
+            config.SetSeries(new Series { Name = "value" });
+            Assert.Contains("series: [{ name: 'value' }]", config.GetOptions());
         }
     }
 }

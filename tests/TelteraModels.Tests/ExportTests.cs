@@ -36,11 +36,15 @@ namespace TelteraModels.Tests
             throw new InvalidOperationException("web/Reporting not found above the test folder");
         }
 
+        static string ConnectionString(string appFolder)
+        {
+            return XDocument.Load(Path.Combine(appFolder, "Teltera.config")).Root.Elements("Property")
+                .First(p => (string)p.Attribute("Name") == "MySqlConnectionString").Attribute("Value").Value;
+        }
+
         static void PrepareReportSet(string appFolder)
         {
-            string connectionString = XDocument.Load(Path.Combine(appFolder, "Teltera.config")).Root.Elements("Property")
-                .First(p => (string)p.Attribute("Name") == "MySqlConnectionString").Attribute("Value").Value;
-            using (var connection = new MySqlConnection(connectionString))
+            using (var connection = new MySqlConnection(ConnectionString(appFolder)))
             {
                 connection.Open();
                 var command = connection.CreateCommand();

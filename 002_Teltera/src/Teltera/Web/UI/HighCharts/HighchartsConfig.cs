@@ -7,7 +7,7 @@ namespace Teltera.Web.UI.HighCharts
     /// <summary>
     /// The option sections of one chart. GetOptions writes the sections that were set as the body
     /// of a JavaScript object literal ("chart: {...}, title: {...}"), which the chart scripts wrap
-    /// in braces.
+    /// in braces. Series are always written as an array, as Highcharts reads them.
     /// </summary>
     public class HighchartsConfig
     {
@@ -66,7 +66,7 @@ namespace Teltera.Web.UI.HighCharts
         public HighchartsConfig SetXAxis(XAxis[] xAxis) { this.xAxis = xAxis; return this; }
         public HighchartsConfig SetYAxis(YAxis yAxis) { this.yAxis = yAxis; return this; }
         public HighchartsConfig SetYAxis(YAxis[] yAxis) { this.yAxis = yAxis; return this; }
-        public HighchartsConfig SetSeries(Series series) { this.series = series; return this; }
+        public HighchartsConfig SetSeries(Series series) { this.series = new[] { series }; return this; }
         public HighchartsConfig SetSeries(Series[] series) { this.series = series; return this; }
 
         public string GetOptions()
