@@ -521,7 +521,7 @@ namespace Aras.Server.Vault
                 {
                     IVaultFile vaultFile = data.VaultFile;
                     var fileId = vaultFile.Id;
-                    IVaultFile vaultFile2 = VaultFactory.CreateFile(DatabaseName, fileId, this);
+                    IVaultFile vaultFile2 = VaultFactory.CreateFile(DatabaseName, fileId, this, null, null, false);
                     // A file already in the permanent container is reported, not overwritten.
                     // Failures are collected so that the remaining files are still attempted.
                     if (vaultFile2.CurrentLocation == VaultFileContainer.PermanentContainer)

@@ -278,14 +278,16 @@ namespace Aras.Server.Core
 				var element = node as XmlElement;
 				if (element == null || element.Name == "Relationships")
 					continue;
-				if (element.Name == "and" || element.Name == "or" || element.Name == "not")
+				// AML's logical elements in any case (the vault sends <OR>).
+				var logical = element.Name.ToLowerInvariant();
+				if (logical == "and" || logical == "or" || logical == "not")
 				{
 					var inner = new List<string>();
 					AddPropertyConditions(element, query, inner, parser);
 					if (inner.Count == 0)
 						continue;
-					var joined = "(" + string.Join(element.Name == "or" ? " OR " : " AND ", inner) + ")";
-					conditions.Add(element.Name == "not" ? "NOT " + joined : joined);
+					var joined = "(" + string.Join(logical == "or" ? " OR " : " AND ", inner) + ")";
+					conditions.Add(logical == "not" ? "NOT " + joined : joined);
 					continue;
 				}
 				var reference = parser.GetPropertyReference(element);

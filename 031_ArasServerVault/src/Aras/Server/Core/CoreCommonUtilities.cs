@@ -186,10 +186,10 @@ namespace Aras.Server.Core
                 pathFolderClient = patternValueProvider("HTTP_FOLDER_CLIENT") ?? pathFolderClient;
             }
 
-            // The whole pattern is lowercased before replacement, so placeholders match in any
-            // case, but literal text in the pattern also comes out lowercase while substituted
-            // values keep their own case.
-            string transformedUrl = urlPattern.ToLowerInvariant()
+            // The placeholders are lowercased before replacement, so they match in any case;
+            // literal text and substituted values keep their own case (paths are case-sensitive
+            // on some hosts).
+            string transformedUrl = System.Text.RegularExpressions.Regex.Replace(urlPattern, @"\$\[[^\]]*\]", m => m.Value.ToLowerInvariant())
                 .Replace("$[http_prefix_server]", portPrefixServer)
                 .Replace("$[http_host_server]", httpHostClient)
                 .Replace("$[http_port_server]", portServer)
