@@ -250,5 +250,20 @@ namespace DerivedRelationships.Tests
 				Assert.Equal(new[] { parent + "->" + grandchild }, family.LinksOf(family.GrandchildRelationshipId));
 			}
 		}
+	
+		[Fact]
+		public void ChangeTracker_DropsTheLinksOfADepartureThatNoLongerMeetsTheCondition()
+		{
+			using (var family = Family.Create(Family.Active))
+			{
+				var child = family.AddDocument(2);
+				var parent = family.AddDocument(1, child);
+				Assert.Equal(new[] { parent + "->" + child }, family.Links);
+
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='Document' id='" + parent + "' action='edit'><item_number>X" + family.Prefix + "</item_number></Item>"));
+
+				Assert.Empty(family.Links);
+			}
+		}
 	}
 }
