@@ -95,13 +95,19 @@ namespace Teltera.Tests
         }
 
         [Fact]
-        public async Task UnknownReportIsNotExported()
+        public async Task SavedFilterLimitsRowsAndServicesOverrideIt()
         {
             using (var client = NewSession())
             {
-                var response = await client.GetAsync("rs.aspx?rn=NoSuchReport&output=CSV");
-                var body = await response.Content.ReadAsStringAsync();
-                Assert.DoesNotContain("North", body);
+                var csv = await client.GetStringAsync("rs.aspx?rn=SalesNorth&output=CSV");
+                Assert.Equal(new[] { SalesCsv[0], SalesCsv[1], SalesCsv[3] }, Lines(csv));
+
+                var filters = XDocument.Parse(await client.GetStringAsync("Report.asmx/GetFilterList?reportName=SalesNorth"));
+                Assert.Equal("[{\"ColumnName\":\"Region\",\"Operator\":\"=\",\"Value\":\"North\"}]", filters.Root.Value);
+
+                var south = XDocument.Parse(await client.GetStringAsync("ReportRenderer.asmx/ExportReportSetWithFilters?reportName=SalesNorth&output=CSV&filters="
+                    + Uri.EscapeDataString("[{\"Value\":\"South\"}]")));
+                Assert.Equal(new[] { SalesCsv[0], SalesCsv[2] }, Lines(Encoding.UTF8.GetString(Convert.FromBase64String(south.Root.Value))));
             }
         }
 
