@@ -1,0 +1,252 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using Aras.Cryptography;
+using Aras.IOM;
+using Xunit;
+
+namespace Vault.Tests
+{
+	/// <summary>The vault's jobs over HTTP: upload, download, transactions, resumable upload, download tokens, admin actions.</summary>
+	public class VaultTests
+	{
+		private const string Database = "InnovatorSolutions";
+		private static readonly string BaseUrl = (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/');
+		private static readonly string VaultUrl = BaseUrl + "/Vault/VaultServer.aspx";
+		private static readonly HttpClient Client = new HttpClient();
+
+		/// <summary>The vault's file store, as its config names it.</summary>
+		private static string LocalPath()
+		{
+			var config = new XmlDocument();
+			config.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../web/Vault/VaultServerConfig.xml"));
+			return config.SelectSingleNode("/VaultServer/LocalPath").InnerText;
+		}
+
+		private static string NewId()
+		{
+			return Guid.NewGuid().ToString("N").ToUpperInvariant();
+		}
+
+		private static HttpRequestMessage Request(HttpMethod method, string url, string soapAction, string user = "admin", string password = "innovator")
+		{
+			var request = new HttpRequestMessage(method, url);
+			if (soapAction != null)
+				request.Headers.Add("SOAPACTION", soapAction);
+			if (user != null)
+			{
+				request.Headers.Add("AUTHUSER", user);
+				request.Headers.Add("AUTHPASSWORD", Innovator.ScalcMD5(password));
+				request.Headers.Add("DATABASE", Database);
+			}
+			return request;
+		}
+
+		private static HttpResponseMessage Send(HttpRequestMessage request)
+		{
+			return Client.SendAsync(request).Result;
+		}
+
+		private static string Text(HttpResponseMessage response)
+		{
+			return response.Content.ReadAsStringAsync().Result;
+		}
+
+		private static HttpResponseMessage Form(string soapAction, string xmlData, string transactionId = null, string fileId = null, string content = null)
+		{
+			var request = Request(HttpMethod.Post, VaultUrl, soapAction);
+			if (transactionId != null)
+				request.Headers.Add("TRANSACTIONID", transactionId);
+			var form = new MultipartFormDataContent();
+			if (xmlData != null)
+				form.Add(new StringContent(xmlData), "XMLdata");
+			if (fileId != null)
+				form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(content)), fileId, "note.txt");
+			request.Content = form;
+			return Send(request);
+		}
+
+		private static string FileXml(string fileId, string filename, string extra = "")
+		{
+			return "<ApplyItem><Item type='File' action='add' id='" + fileId + "'><filename>" + filename + "</filename>" + extra + "</Item></ApplyItem>";
+		}
+
+		private static string Upload(string content)
+		{
+			var fileId = NewId();
+			var response = Form("ApplyItem", FileXml(fileId, "note.txt"), null, fileId, content);
+			Assert.True(response.StatusCode == HttpStatusCode.OK, Text(response));
+			return fileId;
+		}
+
+		private static HttpResponseMessage Download(string fileId, string user = "admin", string token = null, string range = null)
+		{
+			var url = VaultUrl + "?dbName=" + Database + "&fileID=" + fileId + "&fileName=note.txt" + (token == null ? "" : "&token=" + token);
+			var request = Request(HttpMethod.Get, url, null, user);
+			if (range != null)
+				request.Headers.Range = RangeHeaderValue.Parse(range);
+			return Send(request);
+		}
+
+		private static string BeginTransaction()
+		{
+			var response = Send(Request(HttpMethod.Post, VaultUrl, "BeginTransaction"));
+			var text = Text(response);
+			var doc = new XmlDocument();
+			doc.LoadXml(text);
+			var result = doc.SelectSingleNode("//BeginTransactionResponse/Result");
+			Assert.True(result != null, text);
+			return result.InnerText;
+		}
+
+		private static HttpResponseMessage Chunk(string transactionId, string fileId, byte[] data, long from, long total, string checksum = null)
+		{
+			var request = Request(HttpMethod.Post, VaultUrl + "?fileId=" + fileId, "UploadFile");
+			request.Headers.Add("TRANSACTIONID", transactionId);
+			request.Content = new ByteArrayContent(data);
+			request.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = "note.txt" };
+			request.Content.Headers.ContentRange = new ContentRangeHeaderValue(from, from + data.Length - 1, total);
+			if (checksum != null)
+			{
+				request.Content.Headers.Add("Aras-Content-Range-Checksum", checksum);
+				request.Content.Headers.Add("Aras-Content-Range-Checksum-Type", "xxHashAsUInt32AsDecimalString");
+			}
+			return Send(request);
+		}
+
+		/// <summary>Runs AML on /Server as admin; the SOAP answer.</summary>
+		private static XmlDocument Server(string aml)
+		{
+			var request = Request(HttpMethod.Post, BaseUrl + "/Server/InnovatorServer.aspx", "ApplyItem");
+			request.Content = new StringContent(aml, Encoding.UTF8, "text/xml");
+			var doc = new XmlDocument();
+			doc.LoadXml(Text(Send(request)));
+			return doc;
+		}
+
+		private static string[] StoredFiles(string fileId)
+		{
+			var folder = Path.Combine(LocalPath(), Database, fileId.Substring(0, 1), fileId.Substring(1, 2), fileId.Substring(3));
+			return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+		}
+
+		private static string AdminAction(string action, string fileId, string user = "vadmin", string password = "vadmin")
+		{
+			var request = Request(HttpMethod.Post, VaultUrl, action, user, password);
+			request.Content = new StringContent("<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body><"
+				+ action + "><Item type='File' id='" + fileId + "'/></" + action + "></SOAP-ENV:Body></SOAP-ENV:Envelope>", Encoding.UTF8, "text/xml");
+			return Text(Send(request));
+		}
+
+		private static string Md5(string text)
+		{
+			using (var md5 = MD5.Create())
+				return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "");
+		}
+
+		[Fact]
+		public void ApplyItem_UploadStoresFileAndAddsLocatedFileItem()
+		{
+			var fileId = Upload("hello vault");
+
+			Assert.Equal("hello vault", File.ReadAllText(StoredFiles(fileId).Single()));
+			var answer = Server("<Item type='File' action='get' id='" + fileId + "'><Relationships><Item type='Located' action='get'/></Relationships></Item>");
+			Assert.Equal("note.txt", answer.SelectSingleNode("//Result/Item/filename")?.InnerText);
+			Assert.Equal("text/plain", answer.SelectSingleNode("//Result/Item/mimetype")?.InnerText);
+			Assert.Equal("67BBB9204FE84A8981ED8313049BA06C", answer.SelectSingleNode("//Item[@type='Located']/related_id")?.InnerText);
+		}
+
+		[Fact]
+		public void Download_WholeFileAndOneRange()
+		{
+			var fileId = Upload("0123456789");
+
+			var whole = Download(fileId);
+			Assert.Equal(HttpStatusCode.OK, whole.StatusCode);
+			Assert.Equal("0123456789", Text(whole));
+			Assert.Equal("text/plain", whole.Content.Headers.ContentType.MediaType);
+
+			var part = Download(fileId, range: "bytes=2-4");
+			Assert.Equal(HttpStatusCode.PartialContent, part.StatusCode);
+			Assert.Equal("234", Text(part));
+			Assert.Equal("bytes 2-4/10", part.Content.Headers.ContentRange.ToString());
+		}
+
+		[Fact]
+		public void ResumableUpload_ChunksCommittedWithChecksumAndSize()
+		{
+			var transactionId = BeginTransaction();
+			var fileId = NewId();
+			var first = Encoding.UTF8.GetBytes("hello ");
+			var second = Encoding.UTF8.GetBytes("chunks");
+			var checksum = BitConverter.ToUInt32(new XxHash32AlgorithmBuilder().Build().ComputeHash(first), 0).ToString();
+			Assert.Equal(HttpStatusCode.OK, Chunk(transactionId, fileId, first, 0, 12, checksum).StatusCode);
+			Assert.Equal(HttpStatusCode.OK, Chunk(transactionId, fileId, second, 6, 12).StatusCode);
+
+			var commit = Form("CommitTransaction", FileXml(fileId, "note.txt"), transactionId);
+			var text = Text(commit);
+			Assert.True(commit.StatusCode == HttpStatusCode.OK, text);
+			var stored = Server("<Item type='File' action='get' id='" + fileId + "'/>");
+			Assert.Equal(Md5("hello chunks"), stored.SelectSingleNode("//Result/Item/checksum")?.InnerText);
+			Assert.Equal("12", stored.SelectSingleNode("//Result/Item/file_size")?.InnerText);
+			Assert.Equal("hello chunks", Text(Download(fileId)));
+		}
+
+		[Fact]
+		public void RollbackTransaction_DropsItsFiles()
+		{
+			var transactionId = BeginTransaction();
+			var fileId = NewId();
+			Assert.Equal(HttpStatusCode.OK, Chunk(transactionId, fileId, Encoding.UTF8.GetBytes("gone"), 0, 4).StatusCode);
+			var transactionFolder = Path.Combine(LocalPath(), Database, ".transactions", transactionId);
+			Assert.True(Directory.Exists(transactionFolder));
+
+			var rollback = Form("RollbackTransaction", null, transactionId);
+			Assert.Equal(HttpStatusCode.OK, rollback.StatusCode);
+			Assert.False(Directory.Exists(transactionFolder));
+			// The transaction is gone: a commit under its id has nothing to commit.
+			Assert.NotEqual(HttpStatusCode.OK, Form("CommitTransaction", FileXml(fileId, "note.txt"), transactionId).StatusCode);
+		}
+
+		[Fact]
+		public void DownloadToken_FromBrokerServesOnce()
+		{
+			var fileId = Upload("by token");
+			var request = Request(HttpMethod.Post, BaseUrl + "/Server/AuthenticationBroker.asmx", null);
+			request.Headers.Add("SOAPAction", "\"http://tempuri.org/GetFileDownloadToken\"");
+			const string ns = "http://schemas.datacontract.org/2004/07/Aras.AuthenticationBroker";
+			request.Content = new StringContent("<?xml version='1.0'?><soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/'><soap:Body>"
+				+ "<GetFileDownloadToken xmlns='http://tempuri.org/'><param><fileId xmlns='" + ns + "'>" + fileId + "</fileId><dbName xmlns='" + ns + "'>"
+				+ Database + "</dbName></param></GetFileDownloadToken></soap:Body></soap:Envelope>", Encoding.UTF8, "text/xml");
+			var doc = new XmlDocument();
+			doc.LoadXml(Text(Send(request)));
+			var token = doc.SelectSingleNode("//*[local-name()='GetFileDownloadTokenResult']").InnerText;
+
+			var first = Download(fileId, user: null, token: token);
+			Assert.Equal(HttpStatusCode.OK, first.StatusCode);
+			Assert.Equal("by token", Text(first));
+			Assert.NotEqual("by token", Text(Download(fileId, user: null, token: token)));
+		}
+
+		[Fact]
+		public void AdminActions_RecycleAndRestoreForVaultAdminOnly()
+		{
+			var fileId = Upload("recycled");
+			Assert.Contains("Authentication failed", AdminAction("PrepareDeleteFile", fileId, "admin", "innovator"));
+			Assert.Single(StoredFiles(fileId));
+
+			Assert.Contains("<Result>Ok</Result>", AdminAction("PrepareDeleteFile", fileId));
+			Assert.Empty(StoredFiles(fileId));
+			Assert.True(File.Exists(Path.Combine(LocalPath(), "VaultRecycleBin", Database, fileId.Substring(0, 1), fileId.Substring(1, 2), fileId.Substring(3), "note.txt")));
+
+			Assert.Contains("<Result>Ok</Result>", AdminAction("RestoreFile", fileId));
+			Assert.Equal("recycled", Text(Download(fileId)));
+		}
+	}
+}
