@@ -21,8 +21,6 @@ namespace Dundas.Charting.WebControl
     {
         internal static Bitmap Paint(Chart chart, int width, int height)
         {
-            if (width <= 0 || height <= 0)
-                throw new ArgumentException("Parameter is not valid.");
             var bitmap = new Bitmap(width, height);
             var colors = ChartPalettes.Get(chart.Palette);
             using (var g = Graphics.FromImage(bitmap))
