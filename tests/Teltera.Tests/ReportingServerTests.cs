@@ -135,6 +135,29 @@ namespace Teltera.Tests
         }
 
         [Fact]
+        public async Task ReportSetFilesAreListedAndDeleted()
+        {
+            string copy = Path.Combine(FindReportsFolder(), "SalesCopy.xml");
+            var reportSet = XDocument.Load(Path.Combine(FindReportsFolder(), "Sales.xml"));
+            reportSet.Root.SetAttributeValue("ID", Guid.NewGuid().ToString());
+            reportSet.Save(copy);
+            try
+            {
+                using (var client = NewSession())
+                {
+                    Assert.Equal("true", await client.GetStringAsync("rs.aspx?wscmd=CheckReportSetExists&wsarg0=SalesCopy"));
+                    await client.GetStringAsync("rs.aspx?wscmd=DeleteReportSet&wsarg0=SalesCopy");
+                    Assert.False(File.Exists(copy));
+                    Assert.Equal("false", await client.GetStringAsync("rs.aspx?wscmd=CheckReportSetExists&wsarg0=SalesCopy"));
+                }
+            }
+            finally
+            {
+                File.Delete(copy);
+            }
+        }
+
+        [Fact]
         public async Task RendererServiceExportsReport()
         {
             using (var client = NewSession())
