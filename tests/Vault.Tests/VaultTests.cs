@@ -58,7 +58,7 @@ namespace Vault.Tests
 			return response.Content.ReadAsStringAsync().Result;
 		}
 
-		private static HttpResponseMessage Form(string soapAction, string xmlData, string transactionId = null, string fileId = null, string content = null)
+		internal static HttpResponseMessage Form(string soapAction, string xmlData, string transactionId = null, string fileId = null, string content = null)
 		{
 			var request = Request(HttpMethod.Post, VaultUrl, soapAction);
 			if (transactionId != null)
@@ -72,12 +72,12 @@ namespace Vault.Tests
 			return Send(request);
 		}
 
-		private static string FileXml(string fileId, string filename, string extra = "")
+		internal static string FileXml(string fileId, string filename, string extra = "")
 		{
 			return "<ApplyItem><Item type='File' action='add' id='" + fileId + "'><filename>" + filename + "</filename>" + extra + "</Item></ApplyItem>";
 		}
 
-		private static string Upload(string content)
+		internal static string Upload(string content)
 		{
 			var fileId = NewId();
 			var response = Form("ApplyItem", FileXml(fileId, "note.txt"), null, fileId, content);
@@ -85,7 +85,7 @@ namespace Vault.Tests
 			return fileId;
 		}
 
-		private static HttpResponseMessage Download(string fileId, string user = "admin", string token = null, string range = null)
+		internal static HttpResponseMessage Download(string fileId, string user = "admin", string token = null, string range = null)
 		{
 			var url = VaultUrl + "?dbName=" + Database + "&fileID=" + fileId + "&fileName=note.txt" + (token == null ? "" : "&token=" + token);
 			var request = Request(HttpMethod.Get, url, null, user);
@@ -94,7 +94,7 @@ namespace Vault.Tests
 			return Send(request);
 		}
 
-		private static string BeginTransaction()
+		internal static string BeginTransaction()
 		{
 			var response = Send(Request(HttpMethod.Post, VaultUrl, "BeginTransaction"));
 			var text = Text(response);
@@ -105,7 +105,7 @@ namespace Vault.Tests
 			return result.InnerText;
 		}
 
-		private static HttpResponseMessage Chunk(string transactionId, string fileId, byte[] data, long from, long total, string checksum = null)
+		internal static HttpResponseMessage Chunk(string transactionId, string fileId, byte[] data, long from, long total, string checksum = null)
 		{
 			var request = Request(HttpMethod.Post, VaultUrl + "?fileId=" + fileId, "UploadFile");
 			request.Headers.Add("TRANSACTIONID", transactionId);
@@ -121,7 +121,7 @@ namespace Vault.Tests
 		}
 
 		/// <summary>Runs AML on /Server as admin; the SOAP answer.</summary>
-		private static XmlDocument Server(string aml)
+		internal static XmlDocument Server(string aml)
 		{
 			var request = Request(HttpMethod.Post, BaseUrl + "/Server/InnovatorServer.aspx", "ApplyItem");
 			request.Content = new StringContent(aml, Encoding.UTF8, "text/xml");

@@ -1,0 +1,81 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+namespace Vault.Tests
+{
+	/// <summary>The rules the vault's jobs rest on: ids, access, chunk order and checksums.</summary>
+	public class VaultRuleTests
+	{
+		private static string Id()
+		{
+			return Guid.NewGuid().ToString("N").ToUpperInvariant();
+		}
+
+		private static string Fault(HttpResponseMessage response)
+		{
+			return response.Content.ReadAsStringAsync().Result;
+		}
+
+		[Theory]
+		[InlineData("not-an-id")]
+		[InlineData("..")]
+		[InlineData("0123456789ABCDEF0123456789ABCDEG")]
+		public void Download_RefusesIdsThatAreNot32HexDigits(string fileId)
+		{
+			var response = VaultTests.Download(fileId);
+			Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
+			Assert.Contains("Fault", Fault(response));
+		}
+
+		[Fact]
+		public void Download_UnknownFileIsNotFound()
+		{
+			Assert.Equal(HttpStatusCode.NotFound, VaultTests.Download(Id()).StatusCode);
+		}
+
+		[Fact]
+		public void Download_AnonymousWithoutTokenIsRefused()
+		{
+			var fileId = VaultTests.Upload("private");
+			var response = VaultTests.Download(fileId, user: null);
+			Assert.NotEqual("private", Fault(response));
+			Assert.Contains("anonymous", Fault(response));
+		}
+
+		[Fact]
+		public void ResumableUpload_ChunkOutOfOrderIsRefused()
+		{
+			var transactionId = VaultTests.BeginTransaction();
+			var response = VaultTests.Chunk(transactionId, Id(), Encoding.UTF8.GetBytes("later"), 5, 10);
+			Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+		}
+
+		[Fact]
+		public void ResumableUpload_ChunkChecksumMismatchIsRefused()
+		{
+			var transactionId = VaultTests.BeginTransaction();
+			var fileId = Id();
+			var data = Encoding.UTF8.GetBytes("checked");
+			var response = VaultTests.Chunk(transactionId, fileId, data, 0, data.Length, "12345");
+			Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
+			Assert.Contains("Fault", Fault(response));
+		}
+
+		[Fact]
+		public void CommitTransaction_ClientChecksumMustMatchTheUpload()
+		{
+			var transactionId = VaultTests.BeginTransaction();
+			var fileId = Id();
+			var data = Encoding.UTF8.GetBytes("summed");
+			Assert.Equal(HttpStatusCode.OK, VaultTests.Chunk(transactionId, fileId, data, 0, data.Length).StatusCode);
+
+			var commit = VaultTests.Form("CommitTransaction",
+				VaultTests.FileXml(fileId, "note.txt", "<checksum>00000000000000000000000000000000</checksum>"), transactionId);
+			Assert.Contains("Invalid client checksum", Fault(commit));
+			Assert.Contains("Fault", VaultTests.Server("<Item type='File' action='get' id='" + fileId + "'/>").OuterXml);
+		}
+	}
+}
