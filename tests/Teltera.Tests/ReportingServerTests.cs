@@ -135,25 +135,26 @@ namespace Teltera.Tests
         }
 
         [Fact]
-        public async Task ReportSetFilesAreListedAndDeleted()
+        public async Task ReportSetIsSavedAsFileAndDeleted()
         {
-            string copy = Path.Combine(FindReportsFolder(), "SalesCopy.xml");
-            var reportSet = XDocument.Load(Path.Combine(FindReportsFolder(), "Sales.xml"));
-            reportSet.Root.SetAttributeValue("ID", Guid.NewGuid().ToString());
-            reportSet.Save(copy);
+            string saved = Path.Combine(FindReportsFolder(), "SalesSaved.xml");
             try
             {
                 using (var client = NewSession())
                 {
-                    Assert.Equal("true", await client.GetStringAsync("rs.aspx?wscmd=CheckReportSetExists&wsarg0=SalesCopy"));
-                    await client.GetStringAsync("rs.aspx?wscmd=DeleteReportSet&wsarg0=SalesCopy");
-                    Assert.False(File.Exists(copy));
-                    Assert.Equal("false", await client.GetStringAsync("rs.aspx?wscmd=CheckReportSetExists&wsarg0=SalesCopy"));
+                    await client.GetStringAsync("rs.aspx?wscmd=SetCurrentReportSet&wsarg0=Sales");
+                    Assert.Contains("\"Value\":\"OK\"", await client.GetStringAsync("rs.aspx?wscmd=SaveCurrentReportSet&wsarg0=SalesSaved"));
+                    Assert.True(File.Exists(saved));
+                    Assert.Equal(SalesCsv, Lines(await client.GetStringAsync("rs.aspx?rn=SalesSaved&output=CSV")));
+
+                    await client.GetStringAsync("rs.aspx?wscmd=DeleteReportSet&wsarg0=SalesSaved");
+                    Assert.False(File.Exists(saved));
+                    Assert.Equal("false", await client.GetStringAsync("rs.aspx?wscmd=CheckReportSetExists&wsarg0=SalesSaved"));
                 }
             }
             finally
             {
-                File.Delete(copy);
+                File.Delete(saved);
             }
         }
 
