@@ -11,6 +11,12 @@ namespace Teltera.AdHoc
     /// </summary>
     internal static class ApplicationCache
     {
+        /// <summary>
+        /// Mono's cache list breaks when two requests replace entries at once, so the engine's
+        /// reads and writes go through it one at a time.
+        /// </summary>
+        private static readonly object Sync = new object();
+
         internal static object Get(String key, HttpContext currentCtx = null)
         {
             if (currentCtx == null)
@@ -21,7 +27,8 @@ namespace Teltera.AdHoc
             {
                 return null;
             }
-            return currentCtx.Cache.Get(key);
+            lock (Sync)
+                return currentCtx.Cache.Get(key);
         }
         internal static void Put(string key, object value, HttpContext currentCtx = null)
         {
@@ -36,8 +43,11 @@ namespace Teltera.AdHoc
             // Inserted with no expiry and NotRemovable, so the entry stays until it is removed or
             // the application restarts. Mono's cache fails to replace an existing entry in place, so
             // the old one is removed first (here and below).
-            currentCtx.Cache.Remove(key);
-            currentCtx.Cache.Insert(key, value, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+            lock (Sync)
+            {
+                currentCtx.Cache.Remove(key);
+                currentCtx.Cache.Insert(key, value, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+            }
         }
         /// <summary>
         /// Unlike the other overload, this never falls back to HttpContext.Current; a null context
@@ -49,8 +59,11 @@ namespace Teltera.AdHoc
             {
                 return;
             }
-            currentCtx.Cache.Remove(key);
-            currentCtx.Cache.Insert(key, value, null, absExpiration, System.Web.Caching.Cache.NoSlidingExpiration, priority, null);
+            lock (Sync)
+            {
+                currentCtx.Cache.Remove(key);
+                currentCtx.Cache.Insert(key, value, null, absExpiration, System.Web.Caching.Cache.NoSlidingExpiration, priority, null);
+            }
         }
         internal static void Remove(string key)
         {
@@ -59,7 +72,8 @@ namespace Teltera.AdHoc
             {
                 return;
             }
-            ctx.Cache.Remove(key);
+            lock (Sync)
+                ctx.Cache.Remove(key);
         }
 
         internal static void RemoveMultiple(Func<string, bool> predicate)
@@ -73,18 +87,21 @@ namespace Teltera.AdHoc
             // Keys are collected first and removed afterwards, so the cache is not changed while
             // it is being enumerated. Empty or non-string keys are never passed to the predicate.
             var keys = new List<string>();
-            var enumerator = ctx.Cache.GetEnumerator();
-            while (enumerator.MoveNext())
+            lock (Sync)
             {
-                string key = enumerator.Key as string;
-                if (!string.IsNullOrEmpty(key) && predicate(key))
+                var enumerator = ctx.Cache.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    keys.Add(key);
+                    string key = enumerator.Key as string;
+                    if (!string.IsNullOrEmpty(key) && predicate(key))
+                    {
+                        keys.Add(key);
+                    }
                 }
-            }
-            foreach (var key in keys)
-            {
-                ctx.Cache.Remove(key);
+                foreach (var key in keys)
+                {
+                    ctx.Cache.Remove(key);
+                }
             }
         }
     }
