@@ -46,6 +46,7 @@ namespace Teltera.AdHoc
                 Log.WriteToLog(LogArea.Settings, LogCommand.AddSettingSetterNote, "LicenseKey", LogCommand.AddStringValue, "value", String.IsNullOrEmpty(value) ? value : "******");
                 SetValueInternal("LicenseKey", value);
                 StaticSharedStorage.TrySetLicenseKey(value);
+                LicenseManager.OnLicenseKeyChanged();
             }
         }
 
