@@ -919,7 +919,7 @@ namespace Aras.PDFTron
                   // Adds a comma before every entry except the first; the opening "[" keeps the
                   // length at 1 until then.
                   if (jsonResult.Length > 1) jsonResult += ",";
-                  jsonResult += " { " + "\"title\": \"" + layerName + "\"" +
+                  jsonResult += " { " + "\"title\": \"" + layerName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" +
                     ", \"value\": \"" + i + "\"" +
                     ", \"checked\": \"" + optGroup.GetInitialState(optConfig).ToString().ToLower(CultureInfo.CurrentCulture) + "\"" +
                     " } ";
