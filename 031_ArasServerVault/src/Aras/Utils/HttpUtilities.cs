@@ -38,7 +38,7 @@ namespace Aras.Utils
 
         private static bool IsHostIP(string host)
         {
-            var pattern = @"[\d]{1,3}\.[\d]{1,3}\.[\d]{1,3}\.[\d]{1,3}";
+            var pattern = @"^[\d]{1,3}\.[\d]{1,3}\.[\d]{1,3}\.[\d]{1,3}$";
             var regex = new Regex(pattern);
             return regex.IsMatch(host);
         }
