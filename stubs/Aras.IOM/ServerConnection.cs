@@ -188,7 +188,7 @@ namespace Aras.IOM
 	}
 
 	/// <summary>Posts SOAP/AML to the server's InnovatorServer.aspx.</summary>
-	public class HttpServerConnection : ServerConnectionBase
+	public partial class HttpServerConnection : ServerConnectionBase
 	{
 		private readonly string _serverUrl;
 		private readonly string _database;

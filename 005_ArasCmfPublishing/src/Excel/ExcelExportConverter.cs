@@ -7,7 +7,6 @@ using Aras.ConversionFramework.Converter;
 using Aras.ConversionFramework.Utilities;
 using Aras.Cmf.Publishing.Core;
 using Aras.IOM;
-using Aras.Cmf.Publishing.ComplexViews;
 using System.Web.Script.Serialization;
 using System.Diagnostics.CodeAnalysis;
 

@@ -8,6 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Aras.Cmf.Publishing.Xps.Model;
+using GlobalModel = Aras.Cmf.Publishing.Xps.Model.GlobalModel;
 using Border = System.Windows.Controls.Border;
 using ColumnDefinition = System.Windows.Controls.ColumnDefinition;
 using Grid = System.Windows.Controls.Grid;

@@ -81,11 +81,11 @@ namespace Aras.Cmf.Publishing.Xps.Model.GlobalModel
             }
 
             // Only the exact, case-sensitive value "dots" selects dots; anything else, including
-            // "Dots", means percents.
-            this.SizeType = string.Equals(userDataList["size_type"], "dots") ? SizeType.Dots : SizeType.Percents;
+            // "Dots", means inches.
+            this.SizeType = string.Equals(userDataList["size_type"], "dots") ? SizeType.Dots : SizeType.Inches;
             // Only the exact value "per_page" repeats headers on each page; any other value prints
             // them on the first page only.
-            this.HeaderPrintingType = string.Equals(userDataList["headers_printing_type"], "per_page") ? HeaderPrintingType.PrintHeaderOnEveryPage : HeaderPrintingType.PrintHeaderOnFirstPage;
+            this.HeaderPrintingType = string.Equals(userDataList["headers_printing_type"], "per_page") ? HeaderPrintingType.ForEachPage : HeaderPrintingType.Single;
         }
     }
 }
