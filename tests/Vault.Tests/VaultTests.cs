@@ -138,9 +138,14 @@ namespace Vault.Tests
 
 		private static string AdminAction(string action, string fileId, string user = "vadmin", string password = "vadmin")
 		{
+			return AdminAction(action, "<Item type='File' id='" + fileId + "'/>", user, password, true);
+		}
+
+		private static string AdminAction(string action, string item, string user, string password, bool asItem)
+		{
 			var request = Request(HttpMethod.Post, VaultUrl, action, user, password);
 			request.Content = new StringContent("<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body><"
-				+ action + "><Item type='File' id='" + fileId + "'/></" + action + "></SOAP-ENV:Body></SOAP-ENV:Envelope>", Encoding.UTF8, "text/xml");
+				+ action + ">" + item + "</" + action + "></SOAP-ENV:Body></SOAP-ENV:Envelope>", Encoding.UTF8, "text/xml");
 			return Text(Send(request));
 		}
 
@@ -247,6 +252,25 @@ namespace Vault.Tests
 
 			Assert.Contains("<Result>Ok</Result>", AdminAction("RestoreFile", fileId));
 			Assert.Equal("recycled", Text(Download(fileId)));
+		}
+	
+		[Fact]
+		public void AdminActions_CloneRenameAndConfirmDelete()
+		{
+			var fileId = Upload("cloned");
+			var cloneId = NewId();
+			Assert.Contains("<Result>Ok</Result>", AdminAction("CloneFile", "<Item type='File' oldId='" + fileId + "' newId='" + cloneId
+				+ "'><old_file_name>note.txt</old_file_name></Item>", "vadmin", "vadmin", true));
+			Assert.Equal("cloned", File.ReadAllText(StoredFiles(cloneId).Single()));
+
+			Assert.Contains("<Result>Ok</Result>", AdminAction("RenameFile", "<Item type='File' id='" + cloneId + "' oldName='note.txt' newName='copy.txt'/>", "vadmin", "vadmin", true));
+			Assert.Equal("copy.txt", Path.GetFileName(StoredFiles(cloneId).Single()));
+
+			Assert.Contains("<Result>Ok</Result>", AdminAction("PrepareDeleteFile", cloneId));
+			Assert.Contains("<Result>Ok</Result>", AdminAction("ConfirmDeleteFile", cloneId));
+			Assert.Empty(StoredFiles(cloneId));
+			Assert.False(Directory.Exists(Path.Combine(LocalPath(), "VaultRecycleBin", Database, cloneId.Substring(0, 1), cloneId.Substring(1, 2), cloneId.Substring(3))));
+			Assert.Equal("cloned", Text(Download(fileId)));
 		}
 	}
 }
