@@ -12,7 +12,7 @@ namespace Aras.IOM
 	}
 
 	/// <summary>The session's time zone: the time zone of the machine the session runs on.</summary>
-	public class I18NSessionContext
+	public partial class I18NSessionContext
 	{
 		public string GetTimeZone()
 		{

@@ -430,7 +430,7 @@ namespace Aras.Server.Security
 namespace Aras.I18NUtils
 {
 	/// <summary>Dates between the store's UTC and a session's time zone, in the AML date format.</summary>
-	public static class DateTimeConverter
+	public static partial class DateTimeConverter
 	{
 		private const string Format = "yyyy-MM-ddTHH:mm:ss";
 

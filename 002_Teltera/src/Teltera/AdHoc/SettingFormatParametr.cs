@@ -11,6 +11,7 @@ namespace Teltera.AdHoc
     {
         Invisible = 0x1,
         Password = 0x2,
-        URL = 0x4
+        URL = 0x4,
+        Html = 0x8
     }
 }

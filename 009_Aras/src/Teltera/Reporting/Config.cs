@@ -346,7 +346,7 @@ namespace Aras.Teltera.Reporting
               TableName = tableName,
               Alias = f.AliasTable + "_" + lastNamePart,
               RightAlias = f.AliasTable,
-              JoinType = JoinType.Left,
+              JoinType = JoinType.LEFT_OUTER,
               RightConditionColumn = foreignPropertyValues[1],
               LeftConditionColumn = tableName + ".[ID]",
             };
@@ -402,7 +402,7 @@ namespace Aras.Teltera.Reporting
               TableName = tableName,
               Alias = fl.AliasTable + "_" + lastNamePart,
               RightAlias = fl.AliasTable,
-              JoinType = JoinType.Left,
+              JoinType = JoinType.LEFT_OUTER,
               RightConditionColumn = foreignProperties[colName].Split(new char[] { '|' })[1],
               LeftConditionColumn = tableName + ".[ID]",
             };
@@ -454,7 +454,7 @@ namespace Aras.Teltera.Reporting
             TableName = tableName,
             Alias = fl.AliasTable + "_" + lastNamePart,
             RightAlias = fl.AliasTable,
-            JoinType = JoinType.Left,
+            JoinType = JoinType.LEFT_OUTER,
             RightConditionColumn = foreignProperties[colName].Split(new char[] { '|' })[1],
             LeftConditionColumn = tableName + ".[ID]",
           };
@@ -708,7 +708,7 @@ namespace Aras.Teltera.Reporting
             Column = "[innovator].[VALUE].[SOURCE_ID]",
             AliasTable = !string.IsNullOrEmpty(joinedTable.Alias) ? joinedTable.Alias : valueCount > 1 ? "VALUE" + valueCount : "",
             Value = propInfo.DataSource,
-            OrIsBlank = (joinedTable.JoinType != JoinType.Inner)
+            OrIsBlank = (joinedTable.JoinType != JoinType.INNER)
           };
 
           reportSet.Filters.Add(listFilter);

@@ -151,9 +151,9 @@ namespace Aras.Teltera.Reporting
 
             AdHocSettings.ShowBetweenDateCalendar = true;
 
-            AdHocSettings.PdfPrintMode = PdfMode.Images;
+            AdHocSettings.PdfPrintMode = PdfMode.iTextSharp;
 
-            AdHocSettings.ChartingEngine = ChartingEngine.Flash;
+            AdHocSettings.ChartingEngine = ChartingEngine.HtmlChart;
 
             AdHocSettings.ResultsDropdownValues = new[] { 1, 10, 100, 1000, 10000 };
 
@@ -250,15 +250,14 @@ namespace Aras.Teltera.Reporting
             switch (langCode)
             {
                 case "EN":
-                    currentLanguage = locale.ToUpperInvariant() == "EN-GB" ? AdHocLanguage.GreatBritainEnglish : AdHocLanguage.English;
+                    currentLanguage = locale.ToUpperInvariant() == "EN-GB" ? AdHocLanguage.EnglishGB : AdHocLanguage.English;
                     break;
                 case "ZH":
-                    // Maps "ZH-TW" to ChinaChinese and every other Chinese locale to
-                    // ChineseTraditional, exactly as written.
-                    currentLanguage = locale.ToUpperInvariant() == "ZH-TW" ? AdHocLanguage.ChinaChinese : AdHocLanguage.ChineseTraditional;
+                    // "ZH-TW" is Taiwan (traditional), every other Chinese locale the PRC (simplified).
+                    currentLanguage = locale.ToUpperInvariant() == "ZH-TW" ? AdHocLanguage.ChineseTaiwan : AdHocLanguage.ChinesePeoplesRepublicofChina;
                     break;
                 case "FR":
-                    currentLanguage = locale.ToUpperInvariant() == "FR-CA" ? AdHocLanguage.CanadaFrench : AdHocLanguage.French;
+                    currentLanguage = locale.ToUpperInvariant() == "FR-CA" ? AdHocLanguage.FrenchCanadian : AdHocLanguage.French;
                     break;
                 default:
                     // Languages not in the table fall back to English.

@@ -883,7 +883,7 @@ ON
             {
                 _tableWithForeignPropertiesDict = new Dictionary<string, List<KeyValuePair<string, string>>>();
 
-                using (IDbConnection cnn = this.Connection) 
+                using (IDbConnection cnn = this.ConnectionOpened) 
                 {
                     IDbCommand command = this.CreateCommand(@"
 						select p.NAME

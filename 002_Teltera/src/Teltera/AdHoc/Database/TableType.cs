@@ -3,5 +3,5 @@ namespace Teltera.AdHoc.Database
     /// <summary>
     /// Table is 0, the default.
     /// </summary>
-    public enum TableType { Table, View, StoredProcedure, Synonym }
+    public enum TableType { Table, View, StoredProcedure, Synonym, VirtualForReport }
 }
