@@ -296,9 +296,10 @@ namespace Aras.IOM
 			return null;
 		}
 
+		/// <summary>The property's value; null when the item has no such property.</summary>
 		public string getProperty(string name)
 		{
-			return getProperty(name, "");
+			return getProperty(name, null);
 		}
 
 		public string getProperty(string name, string defaultValue)
@@ -317,7 +318,8 @@ namespace Aras.IOM
 			var prop = GetPropertyNode(name);
 			if (prop == null)
 				prop = (XmlElement)node.AppendChild(dom.CreateElement(name));
-			prop.RemoveAll();
+			// The value replaces the content; the property's attributes (id, style...) stay, but a value is no longer null.
+			prop.RemoveAttribute("is_null");
 			prop.InnerText = value ?? "";
 		}
 
@@ -330,7 +332,7 @@ namespace Aras.IOM
 
 		public string getPropertyAttribute(string name, string attributeName)
 		{
-			return getPropertyAttribute(name, attributeName, "");
+			return getPropertyAttribute(name, attributeName, null);
 		}
 
 		public string getPropertyAttribute(string name, string attributeName, string defaultValue)

@@ -46,7 +46,7 @@ namespace Aras.Server.Core
 		string NewId();
 	}
 
-	internal sealed class GuidModule : IGuidModule
+	public sealed partial class GuidModule : IGuidModule
 	{
 		public string NewId()
 		{

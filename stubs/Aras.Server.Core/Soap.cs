@@ -55,7 +55,7 @@ namespace Aras.Server.Core
 		}
 	}
 
-	public static class Soap
+	public static partial class Soap
 	{
 		public const string EnvelopeNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
 

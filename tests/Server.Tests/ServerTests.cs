@@ -120,7 +120,7 @@ namespace Server.Tests
 			Assert.Equal(2, result.getItemCount());
 			var first = result.getItemByIndex(0);
 			Assert.Equal("P-1002", first.getProperty("item_number"));
-			Assert.Equal("", first.getProperty("name"));
+			Assert.Null(first.getProperty("name"));
 			Assert.Equal("3", first.getAttribute("itemmax"));
 			Assert.Equal("2", first.getAttribute("pagemax"));
 

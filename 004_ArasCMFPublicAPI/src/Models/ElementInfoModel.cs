@@ -129,7 +129,7 @@ namespace Aras.CMF.PublicAPI.Models
             }
         }
 
-        public Item ConvertIntoItem(IInnovatorContext innovator)
+        public Item ConvertIntoItem(PublicAPI.IInnovatorContext innovator)
         {
             var result = innovator.newItem(this.ElementType);
             result.setAttribute("id", this.ElementId);
