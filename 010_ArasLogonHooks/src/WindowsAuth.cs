@@ -204,7 +204,7 @@ func = 'func=' + aras.browserHelper.getUserPasswordViaWinAuth.toString(); eval(f
                     }
                     login_username = username;
                     login_password = password;
-                    if (login_password.Length != 32)
+                    if (login_password.Length != (isShaHash ? 64 : 32))
                         login_hash_flag = "true";
                     login_hide_flag = "false";
                     context.Trace.Write("Aras.LogonHooks.WindowsAuth", "allowed direct access");

@@ -27,13 +27,13 @@ namespace Aras.Client.Core
             RouteTable.Routes.MapCustomRoute(RouteType.Modules,
                                              "aras.innovator.core.Form",
                                              "Modules/aras.innovator.core.Form/{action}",
-                                             new { controller = "Form", solution = "aras.innovator.core.Form" });
+                                             new { controller = "Form", module = "aras.innovator.core.Form" });
             // Specific module routes must precede "DefaultModules"; routes match in registration
             // order, and the generic pattern would otherwise catch these URLs.
             RouteTable.Routes.MapCustomRoute(RouteType.Modules,
                                              "aras.innovator.core.License",
                                              "Modules/aras.innovator.core.License/{action}",
-                                             new { controller = "License", solution = "aras.innovator.core.License" });
+                                             new { controller = "License", module = "aras.innovator.core.License" });
             // Generic module route: "Modules/Foo/Bar" gives module "Foo" and view "Bar"; the view
             // engine builds the view path from these values.
             RouteTable.Routes.MapCustomRoute(RouteType.Modules,

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="Aras.Client.Core.ClientHttpApplication" %>
