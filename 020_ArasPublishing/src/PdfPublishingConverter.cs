@@ -114,7 +114,7 @@ public class PdfPublishingConverter : PublishingConverter
             this.ConversionTool.SetLicensekey(this.ConversionToolLicenseKey);
             // Prince is put in HTML input mode because the renderer emits HTML, not XML.
             this.ConversionTool.SetHTML(true);
-            if (this.ConversionSettings.ResourceAllocation == ResourceAllocationType.Single)
+            if (this.ConversionSettings.ResourceAllocation == ResourceAllocationType.Standalone)
             {
                 // With a single shared resource folder, relative resource paths are resolved from
                 // the conversion directory.
@@ -173,9 +173,9 @@ public class PdfPublishingConverter : PublishingConverter
                     zip.AddFile(tempOutput, string.Empty);
                 }
 
-                if (this.ConversionSettings.ResourceAllocation == ResourceAllocationType.Single)
+                if (this.ConversionSettings.ResourceAllocation == ResourceAllocationType.Standalone)
                 {
-                    // The shared Resources folder is added only in Single mode, so the
+                    // The shared Resources folder is added only in Standalone mode, so the
                     // "./Resources" paths inside the archive resolve.
                     zip.AddDirectory(this.ResourceDirectory.FullName, string.Empty);
                 }

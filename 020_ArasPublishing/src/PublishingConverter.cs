@@ -29,7 +29,7 @@ namespace Aras.Publishing {
 		/// Null until set explicitly; the getter then falls back to the global converter
 		/// configuration.
 		/// </summary>
-		private Configuration converterConfiguration;
+		private System.Configuration.Configuration converterConfiguration;
 		private string _clientUrl;
 		private string _serverIP;
 
@@ -47,7 +47,7 @@ namespace Aras.Publishing {
 		/// <summary>
 		/// Gets the converter configuration.
 		/// </summary>
-		public Configuration ConverterConfiguration {
+		public System.Configuration.Configuration ConverterConfiguration {
 			get {
 				// Not cached: every read without an explicit configuration asks the configuration
 				// manager again.
@@ -154,7 +154,7 @@ namespace Aras.Publishing {
 		/// </summary>
 		/// <param name="vaultManager">Instance of the VaultManager class</param>
 		/// <param name="configuration">Converter configuration<see cref="Configuration"/>instance.</param>
-		public PublishingConverter(VaultManager vaultManager, Configuration configuration) : this() {
+		public PublishingConverter(VaultManager vaultManager, System.Configuration.Configuration configuration) : this() {
 			VaultManager = vaultManager;
 			ConverterConfiguration = configuration;
 		}
