@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+namespace Client.Tests
+{
+	/// <summary>The /Client jobs over HTTP; each test keeps its own session cookie.</summary>
+	public class ClientHttpTests
+	{
+		private static readonly string BaseUrl = (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Client/";
+		private const string FormUrl = "Modules/aras.innovator.core.Form/";
+
+		private readonly HttpClient _client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+
+		private HttpResponseMessage Get(string url, params string[] headers)
+		{
+			var request = new HttpRequestMessage(HttpMethod.Get, url);
+			for (int i = 0; i < headers.Length; i += 2)
+				request.Headers.TryAddWithoutValidation(headers[i], headers[i + 1]);
+			return _client.SendAsync(request).Result;
+		}
+
+		private HttpResponseMessage Post(string url, params string[] fields)
+		{
+			var form = new List<KeyValuePair<string, string>>();
+			for (int i = 0; i < fields.Length; i += 2)
+				form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
+			return _client.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+		}
+
+		private static string Text(HttpResponseMessage response)
+		{
+			return response.Content.ReadAsStringAsync().Result;
+		}
+
+		/// <summary>H(H(secret) + H(user) + user + secret), H = MD5 in upper-case hex.</summary>
+		private static string HookPassword(string user, string secret)
+		{
+			Func<string, string> h = text =>
+			{
+				using (var md5 = System.Security.Cryptography.MD5.Create())
+					return BitConverter.ToString(md5.ComputeHash(Encoding.ASCII.GetBytes(text))).Replace("-", "");
+			};
+			return h(h(secret) + h(user) + user + secret);
+		}
+
+		[Fact]
+		public void SessionIsKeptForActionsThatAskForIt()
+		{
+			Assert.Equal("\"abc\"", Text(Get("TestClientSession/SetSession?key=abc")));
+			Assert.Equal("\"abc\"", Text(Get("TestClientSession/GetSession?sleep=0")));
+		}
+
+		[Fact]
+		public void FormIsRenderedOnceFromItsAml()
+		{
+			const string jsInfo = "<js_info><formId>F1</formId><mode>add_form</mode><itemTypeId>IT1</itemTypeId><languageCode>en</languageCode>"
+				+ "<databasehash>h1</databasehash><formLastModifiedDate>2024-01-01T10:00:00</formLastModifiedDate>"
+				+ "<itemTypeLastModifiedDate>2024-01-01T10:00:00</itemTypeLastModifiedDate></js_info>";
+			const string form = "<Item type=\"Form\" id=\"F1\"><name>Part</name><Relationships><Item type=\"Body\" id=\"B1\"><Relationships>"
+				+ "<Item type=\"Field\" id=\"FLD1\"><name>item_number</name><field_type>text</field_type><propertytype_id>P1</propertytype_id>"
+				+ "<sort_order>20</sort_order><label>Number</label><display_length>20</display_length><display_length_unit>px</display_length_unit>"
+				+ "<Relationships><Item type=\"Field Event\" id=\"E1\"><field_event>onchange</field_event><related_id><Item type=\"Method\" id=\"M1\">"
+				+ "<name>CheckNumber</name><method_code>return this.value != '';</method_code></Item></related_id></Item></Relationships></Item>"
+				+ "<Item type=\"Field\" id=\"FLD2\"><name>box</name><field_type>groupbox</field_type><sort_order>10</sort_order></Item>"
+				+ "<Item type=\"Field\" id=\"FLD3\"><name>state</name><field_type>dropdown</field_type><propertytype_id>P2</propertytype_id>"
+				+ "<container>box</container><sort_order>5</sort_order></Item></Relationships></Item></Relationships></Item>";
+			const string itemType = "<Item type=\"ItemType\" id=\"IT1\"><name>Part</name><Relationships>"
+				+ "<Item type=\"Property\" id=\"P1\"><name>item_number</name><data_type>string</data_type></Item>"
+				+ "<Item type=\"Property\" id=\"P2\"><name>state</name><data_type>list</data_type><data_source>L1</data_source></Item></Relationships></Item>";
+			const string lists = "<Item><Relationships><Item type=\"List\" id=\"L1\"><Relationships><Item type=\"Value\" id=\"V1\"><value>Draft</value></Item>"
+				+ "<Item type=\"Value\" id=\"V2\"><value>Released</value></Item></Relationships></Item></Relationships></Item>";
+			const string languages = "<Item><Relationships><Item type=\"Language\" id=\"LG1\"><code>en</code><name>English</name></Item></Relationships></Item>";
+
+			var posted = Post(FormUrl + "PostForm", "JSInfo", jsInfo, "FormInfo", form, "ItemTypeInfo", itemType, "ListInfo", lists,
+				"AllLanguages", languages, "FilterListInfo", "", "ForeignInfo", "", "ResourceInfo", "{\"common.ok\":\"OK\"}");
+			Assert.Equal("\"ok\"", Text(posted));
+
+			const string query = "GetForm?FormId=F1&Mode=add_form&ItemTypeId=IT1&LanguageCode=en&DatabaseHash=h1"
+				+ "&FormLastModifiedDate=2024-01-01T10:00:00&ItemTypeLastModifiedDate=2024-01-01T10:00:00";
+			var html = Text(Get(FormUrl + query));
+			// The group box (order 10) holds the dropdown with the list's values and comes before item_number (order 20).
+			var box = html.IndexOf("data-field=\"box\"", StringComparison.Ordinal);
+			var state = html.IndexOf("data-field=\"state\"", StringComparison.Ordinal);
+			var number = html.IndexOf("data-field=\"item_number\"", StringComparison.Ordinal);
+			Assert.True(box >= 0 && box < state && state < number, html);
+			Assert.Contains("<option value=\"Released\">", html);
+			Assert.Contains("style=\"width: 20px;\"", html);
+			Assert.Contains("function func$FLD1$_onchange", html);
+			Assert.Contains("return this.value != '';", html);
+
+			Assert.Equal(HttpStatusCode.NotFound, Get(FormUrl + query).StatusCode);
+		}
+
+		[Fact]
+		public void PdfFromBase64IsHandedOutOnce()
+		{
+			var pdf = Encoding.ASCII.GetBytes("%PDF-1.4 stand-in");
+			Assert.Equal(HttpStatusCode.OK, Post(FormUrl + "PostPdfFromBase64", "Base64String", "data:application/pdf;base64," + Convert.ToBase64String(pdf), "CacheKey", "doc1.pdf").StatusCode);
+
+			var response = Get(FormUrl + "GetPdfFromBase64?CacheKey=doc1.pdf&OutputFileName=out.pdf");
+			Assert.Equal("application/pdf", response.Content.Headers.ContentType.MediaType);
+			Assert.Equal(pdf, response.Content.ReadAsByteArrayAsync().Result);
+			Assert.Equal(HttpStatusCode.NotFound, Get(FormUrl + "GetPdfFromBase64?CacheKey=doc1.pdf").StatusCode);
+		}
+
+		[Fact]
+		public void LicenseFormIsHandedOutOnce()
+		{
+			const string url = "Modules/aras.innovator.core.License/";
+			Assert.Equal(HttpStatusCode.OK, Post(url + "PostLicenseForm", "ActionName", "1", "ActivationKey", "ABC123", "PostData", "activation-request-42").StatusCode);
+			var html = Text(Get(url + "GetLicenseForm?ActionName=1&ActivationKey=ABC123"));
+			Assert.Contains("name=\"PostData\" value=\"activation-request-42\"", html);
+			Assert.Contains("FeatureLicenseService.svc", html);
+			Assert.Equal(HttpStatusCode.NotFound, Get(url + "GetLicenseForm?ActionName=1&ActivationKey=ABC123").StatusCode);
+			// An activation key with a separator fails the model's rule.
+			Assert.Equal(HttpStatusCode.InternalServerError, Post(url + "PostLicenseForm", "ActionName", "1", "ActivationKey", "ABC-123", "PostData", "x").StatusCode);
+		}
+
+		[Fact]
+		public void TimeZonesAreMapped()
+		{
+			Assert.Equal("Europe/Paris", Text(Get("TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=Romance%20Standard%20Time")));
+			Assert.Equal("Romance Standard Time", Text(Get("TimeZone/GetWindowTimeZoneName?olsonTimeZoneName=Europe/Paris")));
+			Assert.Equal("[{\"id\":\"Romance Standard Time\",\"offset\":60,\"label\":null}]",
+				Text(Get("TimeZone/GetTimezoneNames?tzlabel=Europe/Paris&inputType=OlsonName&localTime=2024-07-01T12:00:00&offsetBetweenLocalTimeAndUTCTime=120")));
+		}
+
+		[Fact]
+		public void LogonHookSignsOnTheWindowsUserAndGetsATokenForADirectUser()
+		{
+			var sso = Text(Get("Tests/LogonHook", "X-Remote-User", "CORP\\JSmith"));
+			// banner_height comes from ClientLogon (75), not UI-Tailoring (60): ClientConfig asked the hook it loaded.
+			Assert.Contains("banner_height=75", sso);
+			Assert.Contains("login_username=JSmith\n", sso);
+			Assert.Contains("login_password=" + HookPassword("jsmith", "stand-in-shared-secret") + "\n", sso);
+			Assert.Contains("login_onload_submit=true", sso);
+
+			Assert.Contains("login_username=Denied domain [OTHER]", Text(Get("Tests/LogonHook", "X-Remote-User", "OTHER\\JSmith")));
+			Assert.Contains("login_username=Denied user CORP\\guest", Text(Get("Tests/LogonHook", "X-Remote-User", "CORP\\guest")));
+
+			var direct = Text(Get("Tests/LogonHook?username=admin&password=607920b64fe136f9ab2389e371852af2&database=InnovatorSolutions"));
+			Assert.Contains("login_username=admin\n", direct);
+			Assert.Contains("grant_status=200", direct);
+			Assert.Contains("\"access_token\"", direct);
+			Assert.Contains("grant_status=400", Text(Get("Tests/LogonHook?username=admin&password=00000000000000000000000000000000&database=InnovatorSolutions")));
+		}
+	}
+}
