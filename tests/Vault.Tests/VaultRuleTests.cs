@@ -77,5 +77,24 @@ namespace Vault.Tests
 			Assert.Contains("Invalid client checksum", Fault(commit));
 			Assert.Contains("Fault", VaultTests.Server("<Item type='File' action='get' id='" + fileId + "'/>").OuterXml);
 		}
+	
+		[Fact]
+		public void Upload_SameIdAgainIsRefusedAndTheStoredFileKept()
+		{
+			var fileId = VaultTests.Upload("first");
+			var again = VaultTests.Form("ApplyItem", VaultTests.FileXml(fileId, "note.txt"), null, fileId, "second");
+			Assert.Contains("already exists", Fault(again));
+			Assert.Equal("first", Fault(VaultTests.Download(fileId)));
+		}
+
+		[Fact]
+		public void Upload_RefusedByTheServerLeavesNoFile()
+		{
+			var fileId = Id();
+			var response = VaultTests.Form("ApplyItem", VaultTests.FileXml(fileId, "note.txt", "<Relationships><Item type='NoSuchType' action='add'/></Relationships>"),
+				null, fileId, "refused");
+			Assert.Contains("Fault", Fault(response));
+			Assert.Empty(VaultTests.StoredFiles(fileId));
+		}
 	}
 }

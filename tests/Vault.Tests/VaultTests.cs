@@ -130,7 +130,7 @@ namespace Vault.Tests
 			return doc;
 		}
 
-		private static string[] StoredFiles(string fileId)
+		internal static string[] StoredFiles(string fileId)
 		{
 			var folder = Path.Combine(LocalPath(), Database, fileId.Substring(0, 1), fileId.Substring(1, 2), fileId.Substring(3));
 			return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
