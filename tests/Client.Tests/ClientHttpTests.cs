@@ -148,5 +148,23 @@ namespace Client.Tests
 			Assert.Contains("\"access_token\"", direct);
 			Assert.Contains("grant_status=400", Text(Get("Tests/LogonHook?username=admin&password=00000000000000000000000000000000&database=InnovatorSolutions")));
 		}
+	
+		[Fact]
+		public void SaltedUrlsAreServedWithOneYearPublicCaching()
+		{
+			var salted = Get("X-salt=std_0.0.0.0-X/TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=UTC");
+			Assert.Equal("Etc/UTC", Text(salted));
+			Assert.True(salted.Headers.CacheControl.Public);
+			Assert.InRange(salted.Headers.CacheControl.MaxAge.Value.TotalDays, 364, 366);
+			Assert.False(Get("TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=UTC").Headers.CacheControl?.Public ?? false);
+		}
+
+		[Fact]
+		public void ViewNamesOutsideTheViewFoldersAreRefused()
+		{
+			Assert.Equal(HttpStatusCode.NotFound, Get("Modules/aras.innovator.TDF/~Schemes").StatusCode);
+			Assert.Equal(HttpStatusCode.NotFound, Get("Tests/~LogonHook").StatusCode);
+			Assert.Equal(HttpStatusCode.OK, Get("Tests/LogonHook").StatusCode);
+		}
 	}
 }

@@ -124,7 +124,7 @@ namespace Aras.Client.Core
             cachePolicy.SetCacheability(HttpCacheability.Public);
 
             var maxAgeTicks = DateTime.Now.AddYears(1).Ticks;
-            var maxAgeTimeSpan = new TimeSpan(maxAgeTicks);
+            var maxAgeTimeSpan = new TimeSpan(maxAgeTicks - DateTime.Now.Ticks);
             cachePolicy.SetMaxAge(maxAgeTimeSpan);
         }
 
