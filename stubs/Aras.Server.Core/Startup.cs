@@ -145,9 +145,16 @@ namespace Aras.Server.Core
 				: root.Name == "Item" ? new List<XmlElement> { root } : root.SelectNodes("Item").Cast<XmlElement>().ToList();
 			if (items.Count == 0)
 				Soap.GetNotNullRequestItem(request, _context.ErrorLookup);
+			var outDom = BaseXml.CreateNewXMLDocument();
+			// Licence actions on items (e.g. ItemType GetSelfReportingLicenseData) are refused like the SOAP ones.
+			var licenseCall = items.FirstOrDefault(i => Aras.IOME.Licensing.LicenseManager.IsLicenseCall(i.GetAttribute("action")));
+			if (licenseCall != null)
+			{
+				Aras.IOME.Licensing.LicenseManager.Refuse(outDom, licenseCall.GetAttribute("action"));
+				return outDom;
+			}
 			foreach (var item in items)
 				ServerItemAnalysis.Check(_context.Store, item, _context.ErrorLookup);
-			var outDom = BaseXml.CreateNewXMLDocument();
 			var result = Soap.CreateResult(outDom);
 			var applier = new ItemApplier(_context.Store, _context.ErrorLookup, _context);
 			foreach (var item in items)

@@ -969,7 +969,8 @@ namespace Aras.Teltera.Reporting
         string id2 = Identities.getItemByIndex(i).getID();
         ids.Add("'" + id2 + "'");
       }
-      string aggregated_ids = ids.Aggregate((i, j) => i + "," + j);
+      // No identities gives an empty id that matches no share.
+      string aggregated_ids = ids.DefaultIfEmpty("''").Aggregate((i, j) => i + "," + j);
       Item items = this.InnovatorProxy.newItem("SelfServiceReportSharedWith", "get");
       items.setAttribute("select", "related_id,access_rights");
       // The report id has its quotes doubled because it is placed inside a quoted where clause.

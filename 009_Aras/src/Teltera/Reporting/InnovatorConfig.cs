@@ -137,23 +137,16 @@ namespace Aras.Teltera.Reporting
 
         private Configuration GetExtConfig()
         {
-            FileInfo configFile = new FileInfo(ConfigFilePath);
-            // Maps the config file as the web.config of the virtual root "/", so it can be opened
-            // with the standard configuration API.
-            System.Web.Configuration.VirtualDirectoryMapping v = new
-               System.Web.Configuration.VirtualDirectoryMapping(configFile.DirectoryName, true, configFile.Name);
-
-            System.Web.Configuration.WebConfigurationFileMap fileMap = new System.Web.Configuration.WebConfigurationFileMap();
-            fileMap.VirtualDirectories.Add("/", v);
-            return System.Web.Configuration.WebConfigurationManager.OpenMappedWebConfiguration(fileMap,
-                        "/", System.Web.Hosting.HostingEnvironment.SiteName);
+            // Opened as a mapped configuration file of its own (Mono's OpenMappedWebConfiguration
+            // ignores the file map and opens machine.config).
+            return ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = ConfigFilePath }, ConfigurationUserLevel.None);
         }
 
         internal virtual string GetInnovatorDbConnectionString(string databaseName)
         {
             var connStringInfo = ExtConfiguration.ConnectionStrings.ConnectionStrings[databaseName];
             // A missing connection string produces a 500 response and ends the request; outside a
-            // request the null connStringInfo throws right afterwards.
+            // request it gives null.
             if (connStringInfo == null)
             {
                 if (HttpContext.Current != null)
@@ -167,7 +160,7 @@ namespace Aras.Teltera.Reporting
                 }
             }
 
-            return (ExtConfiguration == null) ? null : connStringInfo.ConnectionString;
+            return (connStringInfo == null) ? null : connStringInfo.ConnectionString;
         }
 
         internal virtual string GetAppSetting(string name)
