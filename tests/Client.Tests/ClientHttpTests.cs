@@ -96,6 +96,19 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void FieldIsRenderedOnItsOwn()
+		{
+			const string jsInfo = "<js_info><formId>F1</formId><mode>edit_form</mode></js_info>";
+			var html = Text(Post(FormUrl + "PostField", "JSInfo", jsInfo,
+				"FieldInfo", "<Item type=\"Field\" id=\"FLD9\"><name>notes</name><field_type>textarea</field_type><textarea_rows>5</textarea_rows><textarea_cols>40</textarea_cols></Item>",
+				"PropInfo", "<Item type=\"Property\" id=\"P9\"><name>notes</name><data_type>text</data_type><readonly>1</readonly></Item>",
+				"ItemTypeInfo", "", "ListInfo", "<Item><Relationships></Relationships></Item>", "AllLanguages", "<Item><Relationships></Relationships></Item>",
+				"FilterListInfo", "", "ForeignInfo", "", "ResourceInfo", ""));
+			// A read-only property disables the field; rows and columns without a unit become attributes.
+			Assert.Contains("<textarea name=\"notes\" cols='40'rows='5'  disabled", html);
+		}
+
+		[Fact]
 		public void PdfFromBase64IsHandedOutOnce()
 		{
 			var pdf = Encoding.ASCII.GetBytes("%PDF-1.4 stand-in");
