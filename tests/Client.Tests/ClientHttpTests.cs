@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -162,6 +163,17 @@ namespace Client.Tests
 			Assert.Contains("grant_status=400", Text(Get("Tests/LogonHook?username=admin&password=00000000000000000000000000000000&database=InnovatorSolutions")));
 		}
 	
+		[Fact]
+		public void ScriptClassesAreBundledAfterTheirDependenciesOnce()
+		{
+			var response = Get("javascript/include.aspx?classes=dojo.cldr.de,dojo.cldr.gregorian");
+			var script = Text(response);
+			Assert.Equal("text/javascript", response.Content.Headers.ContentType.MediaType);
+			Assert.True(response.Headers.Contains("ETag"));
+			var headers = System.Text.RegularExpressions.Regex.Matches(script, @"/\*\* (\S+) \*\*/").Cast<System.Text.RegularExpressions.Match>().Select(match => match.Groups[1].Value).ToArray();
+			Assert.Equal(new[] { @"dojo\cldr\nls\gregorian.js", @"dojo\cldr\nls\de\number.js", @"dojo\cldr\nls\de\gregorian.js" }, headers);
+		}
+
 		[Fact]
 		public void SaltedUrlsAreServedWithOneYearPublicCaching()
 		{
