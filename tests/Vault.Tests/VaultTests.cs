@@ -272,5 +272,33 @@ namespace Vault.Tests
 			Assert.False(Directory.Exists(Path.Combine(LocalPath(), "VaultRecycleBin", Database, cloneId.Substring(0, 1), cloneId.Substring(1, 2), cloneId.Substring(3))));
 			Assert.Equal("cloned", Text(Download(fileId)));
 		}
+	
+		[Fact]
+		public void BearerToken_UploadRunsAsTheTokensUser()
+		{
+			var form = new FormUrlEncodedContent(new[]
+			{
+				new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "password"),
+				new System.Collections.Generic.KeyValuePair<string, string>("client_id", "IOMApp"),
+				new System.Collections.Generic.KeyValuePair<string, string>("username", "admin"),
+				new System.Collections.Generic.KeyValuePair<string, string>("password", Innovator.ScalcMD5("innovator")),
+				new System.Collections.Generic.KeyValuePair<string, string>("database", Database),
+				new System.Collections.Generic.KeyValuePair<string, string>("scope", "openid Innovator")
+			});
+			var token = System.Text.RegularExpressions.Regex.Match(Text(Client.PostAsync(BaseUrl + "/oauthserver/connect/token", form).Result),
+				"\"access_token\"\\s*:\\s*\"([^\"]+)\"").Groups[1].Value;
+			var fileId = NewId();
+			var request = Request(HttpMethod.Post, VaultUrl, "ApplyItem", null);
+			request.Headers.Add("Authorization", "Bearer " + token);
+			var upload = new MultipartFormDataContent();
+			upload.Add(new StringContent(FileXml(fileId, "note.txt")), "XMLdata");
+			upload.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("by bearer")), fileId, "note.txt");
+			request.Content = upload;
+			var response = Send(request);
+
+			Assert.True(response.StatusCode == HttpStatusCode.OK, Text(response));
+			Assert.Equal("30B991F927274FA3829655F50C99472E", Server("<Item type='File' action='get' id='" + fileId + "'/>").SelectSingleNode("//Result/Item/created_by_id")?.InnerText);
+			Assert.Single(StoredFiles(fileId));
+		}
 	}
 }
