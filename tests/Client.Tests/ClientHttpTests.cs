@@ -175,6 +175,18 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void UpdateNotificationsWithoutAValidSignatureAreRefused()
+		{
+			const string envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+				+ "<StoreToVersionFile xmlns=\"http://notifications.example/Notifications\"><updateInfo>"
+				+ "<content xmlns=\"http://www.aras.com/Notifications\">&lt;Update/&gt;</content><signature xmlns=\"http://www.aras.com/Notifications\">AAAA</signature>"
+				+ "</updateInfo><serverVersion>12.0.0.0</serverVersion></StoreToVersionFile></soap:Body></soap:Envelope>";
+			var request = new HttpRequestMessage(HttpMethod.Post, "InnovatorClientService.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+			request.Headers.Add("SOAPAction", "\"http://notifications.example/Notifications/StoreToVersionFile\"");
+			Assert.Contains("<StoreToVersionFileResult>VerificationFails</StoreToVersionFileResult>", Text(_client.SendAsync(request).Result));
+		}
+
+		[Fact]
 		public void SaltedUrlsAreServedWithOneYearPublicCaching()
 		{
 			var salted = Get("X-salt=std_0.0.0.0-X/TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=UTC");
