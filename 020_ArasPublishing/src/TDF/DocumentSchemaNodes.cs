@@ -130,27 +130,24 @@ namespace Aras.TDF.Base
     /// </summary>
     public class TableDocumentElement : DocumentSchemaElement
     {
-        private IList<IList<MergeInfo>> mergeMatrix;
+        private readonly IList<IList<MergeInfo>> mergeMatrix = new List<IList<MergeInfo>>();
 
+        /// <summary>The merge matrix is read here: renderers remove the attribute before they render the cells.</summary>
         public TableDocumentElement(XmlElement origin, SchemaNodeDataTypes schemaType, DocumentSchemaElement parent) : base(origin, schemaType, parent)
         {
             Rows = new List<TableRowDocumentElement>();
+            var matrix = GetAttribute("MergeMatrix");
+            if (!string.IsNullOrEmpty(matrix))
+            {
+                foreach (var cells in new JavaScriptSerializer().Deserialize<int[][][]>(matrix))
+                    mergeMatrix.Add(cells.Select(cell => new MergeInfo(cell.Length > 0 ? cell[0] : 0, cell.Length > 1 ? cell[1] : 0)).ToList());
+            }
         }
 
         public IList<TableRowDocumentElement> Rows { get; private set; }
 
         internal MergeInfo GetMergeInfo(int row, int column)
         {
-            if (mergeMatrix == null)
-            {
-                mergeMatrix = new List<IList<MergeInfo>>();
-                var matrix = GetAttribute("MergeMatrix");
-                if (!string.IsNullOrEmpty(matrix))
-                {
-                    foreach (var cells in new JavaScriptSerializer().Deserialize<int[][][]>(matrix))
-                        mergeMatrix.Add(cells.Select(cell => new MergeInfo(cell.Length > 0 ? cell[0] : 0, cell.Length > 1 ? cell[1] : 0)).ToList());
-                }
-            }
             return row < mergeMatrix.Count && column < mergeMatrix[row].Count ? mergeMatrix[row][column] : new MergeInfo(0, 0);
         }
     }
