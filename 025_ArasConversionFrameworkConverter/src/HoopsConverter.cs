@@ -157,6 +157,7 @@ namespace Aras.ConversionFramework.Converter.Hoops
             var inspector = CreateInspector(getOutputPath(commandArgs, "--output_logfile", false));
             SECURITY_ATTRIBUTES securityAttributes1;
             securityAttributes1 = new SECURITY_ATTRIBUTES();
+            securityAttributes1.length = Marshal.SizeOf(securityAttributes1);
             // The write end must be inheritable so the engine's output can reach the pipe.
             securityAttributes1.bInheritHandle = true;
             SafeFileHandle safeOutputHandle1;
