@@ -10,3 +10,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Aras.Teltera.Reporting")]
 [assembly: InternalsVisibleTo("Aras.Tools")]
 [assembly: InternalsVisibleTo("OAuth.Tests")]
+[assembly: InternalsVisibleTo("SelfServiceReporting.Tests")]
