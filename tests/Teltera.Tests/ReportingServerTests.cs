@@ -236,7 +236,7 @@ namespace Teltera.Tests
         /// <summary>
         /// A minimal SMTP server for one message: returns the whole conversation the client sent.
         /// </summary>
-        private static Task<string> ReceiveOneMail(TcpListener listener)
+        internal static Task<string> ReceiveOneMail(TcpListener listener)
         {
             return Task.Run(() =>
             {

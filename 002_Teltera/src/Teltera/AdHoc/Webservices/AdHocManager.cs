@@ -14,6 +14,14 @@ namespace Teltera.AdHoc.Webservices
     [ScriptService]
     public class AdHocManager : WebService
     {
+        /// <summary>
+        /// The session's settings (Teltera.config: connection string, driver) come first.
+        /// </summary>
+        public AdHocManager()
+        {
+            AdHocSettings.LoadOnce();
+        }
+
         [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public SchemaBranchData GetSchemaBranch(string parentId)
