@@ -193,6 +193,37 @@ namespace Teltera.Tests
             }
         }
 
+        /// <summary>
+        /// The viewer's "send by e-mail" (wscmd=SendReportViaEmail): the current report set goes
+        /// to the recipient in the chosen format, grand total included.
+        /// </summary>
+        [Fact]
+        public void CurrentReportIsMailedInTheChosenFormat()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 2526);
+            listener.Start();
+            try
+            {
+                var mail = ReportingServerTests.ReceiveOneMail(listener);
+                using (var client = NewSession())
+                {
+                    Assert.Equal("\"OK\"", GetOk(client, "rs.aspx?wscmd=SetCurrentReportSet&wsarg0=TltbRegionTotals"));
+                    Assert.Equal("\"OK\"", GetOk(client, "rs.aspx?wscmd=SendReportViaEmail&wsarg0=CSV&wsarg1=boss@example.test"));
+                }
+                Assert.True(mail.Wait(TimeSpan.FromMinutes(1)));
+                Assert.Contains("RCPT TO:<boss@example.test>", mail.Result);
+                var csv = mail.Result.Split(new[] { "\r\n\r\n" }, StringSplitOptions.None)
+                    .Select(part => part.Replace("\r\n", "").Split('-')[0].Trim('.', ' '))
+                    .Select(part => { try { return Encoding.UTF8.GetString(Convert.FromBase64String(part)); } catch (FormatException) { return null; } })
+                    .FirstOrDefault(text => text != null && text.Contains("Region"));
+                Assert.Equal("\"Region\",\"Amount\"\r\n\"North\",\"195.75\"\r\n\"South\",\"50\"\r\n\"\",\"245.75\"", csv.Trim('\uFEFF', '\r', '\n'));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         private static string ReportsFolder()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
