@@ -14,7 +14,7 @@ namespace Aras.TDF.HttpHandlers
     /// List.
     /// </summary>
     [Flags]
-    internal enum SchemaNodeDataTypes
+    public enum SchemaNodeDataTypes
     {
         None                = 0,
         SystemElement       = 1 << 0,
@@ -77,6 +77,16 @@ namespace Aras.TDF.HttpHandlers
         /// Node is a table cell
         /// </summary>
         TableCell           = 1 << 12,
+
+        /// <summary>
+        /// Node is a shortcut of an item: published as its tag alone, without the item's content.
+        /// </summary>
+        ItemShortcut        = 1 << 13,
+
+        /// <summary>
+        /// Node is the aras:block that a block reference resolves to: published as its content alone.
+        /// </summary>
+        BlockReferenceTarget = 1 << 14,
     }
 
     internal interface ISchemaReadProvider
@@ -89,7 +99,7 @@ namespace Aras.TDF.HttpHandlers
     /// and asks an XmlSchemaValidator which children fit at a position. Errors from reading and
     /// compiling collect in validationErrors; an empty list means the schemas are valid.
     /// </summary>
-    internal class XmlSchemaValidatorHelper
+    public class XmlSchemaValidatorHelper
     {
         private readonly List<XmlSchemaValidationError> validationErrors = new List<XmlSchemaValidationError>();
         private readonly XmlSchema defaultSchema;
@@ -104,7 +114,7 @@ namespace Aras.TDF.HttpHandlers
             get { return validationErrors.Count == 0; }
         }
 
-        public XmlSchemaValidationError[] ValidationErrors
+        internal XmlSchemaValidationError[] ValidationErrors
         {
             get { return validationErrors.ToArray(); }
         }
@@ -535,7 +545,7 @@ namespace Aras.TDF.HttpHandlers
             return schemaType;
         }
 
-        public IList<XmlSchemaAttributeExtended> GetNodeAttributesExByNodeName(XmlQualifiedName nodeName)
+        internal IList<XmlSchemaAttributeExtended> GetNodeAttributesExByNodeName(XmlQualifiedName nodeName)
         {
             // Throws if nodeName is not a global element; callers pass only names taken from
             // GlobalElements.

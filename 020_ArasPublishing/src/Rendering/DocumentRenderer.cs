@@ -5,6 +5,7 @@ using System.Xml;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using Aras.TDF.Base;
+using Aras.TDF.HttpHandlers;
 using Aras.Net;
 using Aras.IOM;
 
@@ -191,7 +192,7 @@ public class DocumentRenderer
             if (this.SchemaValidator != null)
             {
                 var nameType = this.SchemaValidator.GetXmlQualifiedNameByNodeName(targetElement.Name);
-                nodeDataType = this.SchemaValidator.GetXmlSchemaTypeByNodeName(nameType);
+                nodeDataType = SchemaElementFactory.AddPublishingKinds(this.SchemaValidator.GetXmlSchemaTypeByNodeName(nameType));
             }
 
             // Renderers are shared by every node of the same type until the cache is cleared.

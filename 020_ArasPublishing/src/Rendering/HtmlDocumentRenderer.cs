@@ -4,6 +4,7 @@ using System.Xml;
 
 using Aras.IOM;
 using Aras.TDF.Base;
+using Aras.TDF.HttpHandlers;
 
 namespace Aras.Publishing.Rendering
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Aras.IOM;
 using Aras.TDF.Base;
+using Aras.TDF.HttpHandlers;
 
 namespace Aras.Publishing.Rendering
 {

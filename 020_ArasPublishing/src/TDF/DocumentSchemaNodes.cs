@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Script.Serialization;
 using System.Xml;
+using Aras.TDF.HttpHandlers;
 
 namespace Aras.TDF.Base
 {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Schema;
 using Aras.IOM;
+using Aras.TDF.HttpHandlers;
 
 namespace Aras.TDF.Base
 {
@@ -39,6 +40,16 @@ namespace Aras.TDF.Base
                 return XmlSchema.Read(xmlReader, (sender, e) => { });
         }
 
+        /// <summary>Publishing kinds the editor's classification leaves out: an item is published as a shortcut, aras:block as a reference target.</summary>
+        internal static SchemaNodeDataTypes AddPublishingKinds(SchemaNodeDataTypes type)
+        {
+            if (type.HasFlag(SchemaNodeDataTypes.Item))
+                type |= SchemaNodeDataTypes.ItemShortcut;
+            if (type.HasFlag(SchemaNodeDataTypes.Block))
+                type |= SchemaNodeDataTypes.BlockReferenceTarget;
+            return type;
+        }
+
         /// <summary>The document's root element and, below it, its elements and text (whitespace, comments and the like are left out).</summary>
         public DocumentSchemaNode ParseDocument(XmlDocument document)
         {
@@ -53,7 +64,7 @@ namespace Aras.TDF.Base
                 return new DocumentTextNode(node, parent);
 
             var element = (XmlElement)node;
-            var type = ValidationHelper.GetXmlSchemaTypeByNodeName(ValidationHelper.GetXmlQualifiedNameByNodeName(element.Name));
+            var type = AddPublishingKinds(ValidationHelper.GetXmlSchemaTypeByNodeName(ValidationHelper.GetXmlQualifiedNameByNodeName(element.Name)));
             DocumentSchemaElement result;
             if (type.HasFlag(SchemaNodeDataTypes.Item))
                 result = new ItemDocumentElement(element, type, parent);
