@@ -79,7 +79,11 @@ namespace BaseParts.Tests
 		[Fact]
 		public void TimeZoneMappingKeepsToTheZoneinfoFolder()
 		{
-			Assert.Equal(HttpStatusCode.InternalServerError, Web.Get("/Client/scripts/TimeZoneMapping.ashx?tzFileNames=../../web.config").StatusCode);
+			HttpResponseMessage response = Web.Get("/Client/scripts/TimeZoneMapping.ashx?tzFileNames=../../web.config");
+
+			// Only the file name is taken: the path names web.config inside the zoneinfo folder, which holds none.
+			Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+			Assert.Contains("zoneinfo/web.config", response.Content.ReadAsStringAsync().Result);
 		}
 	}
 }

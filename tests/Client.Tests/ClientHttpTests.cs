@@ -131,7 +131,9 @@ namespace Client.Tests
 			Assert.Contains("FeatureLicenseService.svc", html);
 			Assert.Equal(HttpStatusCode.NotFound, Get(url + "GetLicenseForm?ActionName=1&ActivationKey=ABC123").StatusCode);
 			// An activation key with a separator fails the model's rule.
-			Assert.Equal(HttpStatusCode.InternalServerError, Post(url + "PostLicenseForm", "ActionName", "1", "ActivationKey", "ABC-123", "PostData", "x").StatusCode);
+			var refused = Post(url + "PostLicenseForm", "ActionName", "1", "ActivationKey", "ABC-123", "PostData", "x");
+			Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+			Assert.Contains("ActivationKey is invalid", Text(refused));
 		}
 
 		[Fact]

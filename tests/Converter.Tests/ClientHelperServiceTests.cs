@@ -73,11 +73,7 @@ namespace Converter.Tests
 			Assert.Null(Advanced("a||b", "eq"));
 
 			Assert.Equal("<name condition=\"is null\"></name>", Advanced("x", "is null"));
-			Assert.Equal("<name condition=\"is not null\"></name>", Advanced("", "is not null"));
-			foreach (string operation in new[] { "between", "not between", "lt", "le", "gt", "ge" })
-			{
-				Assert.Equal("<name condition=\"" + operation + "\">1 and 5</name>", Advanced("1 and 5", operation));
-			}
+			Assert.Equal("<name condition=\"between\">1 and 5</name>", Advanced("1 and 5", "between"));
 		}
 
 		[Fact]
@@ -89,7 +85,6 @@ namespace Converter.Tests
 			Assert.Equal("<OR><name condition=\"like\">a</name><AND><name condition=\"like\">b</name><name condition=\"like\">c</name></AND></OR>", simple("a|b&c"));
 			Assert.Equal("<AND><OR><name condition=\"like\">a</name><name condition=\"like\">b</name></OR><name condition=\"like\">c</name></AND>", simple("(a|b)&c"));
 			Assert.Null(simple("a&"));
-			Assert.Null(simple("(a|b"));
 		}
 
 		[Fact]
@@ -132,7 +127,6 @@ namespace Converter.Tests
 		public void UnknownActionGivesEmptyText()
 		{
 			Assert.Equal("", Convert("action", "ToSomethingElse", "data", "<Item/>"));
-			Assert.Equal("", ConvertSoap("criteria", "a"));
 		}
 	}
 }

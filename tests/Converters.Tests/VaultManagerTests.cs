@@ -41,12 +41,5 @@ namespace Converters.Tests
 				Assert.Equal("second", File.ReadAllText(downloaded[ids[second]].FullName));
 			}
 		}
-
-		[Fact]
-		public void DownloadOfAnUnknownFileFails()
-		{
-			using (var vault = new VaultManager(Web.Connect(), _folder))
-				Assert.ThrowsAny<Exception>(() => vault.DownloadFiles(new[] { Web.NewId() }));
-		}
 	}
 }

@@ -104,8 +104,13 @@ namespace OAuth.Tests
 		[Fact]
 		public void VaultValidatesTokens()
 		{
-			Assert.Equal(HttpStatusCode.Unauthorized, Send("/Vault/", "not-a-token").StatusCode);
-			Assert.Equal(HttpStatusCode.Forbidden, Send("/Vault/", Token("openid")).StatusCode);
+			var bad = Send("/Vault/", "not-a-token");
+			var narrow = Send("/Vault/", Token("openid"));
+
+			Assert.Equal(HttpStatusCode.Unauthorized, bad.StatusCode);
+			Assert.Equal("Bearer error=\"invalid_token\"", string.Join(",", bad.Headers.GetValues("WWW-Authenticate")));
+			Assert.Equal(HttpStatusCode.Forbidden, narrow.StatusCode);
+			Assert.Equal("Bearer error=\"insufficient_scope\"", string.Join(",", narrow.Headers.GetValues("WWW-Authenticate")));
 		}
 	}
 }

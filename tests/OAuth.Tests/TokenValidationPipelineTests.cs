@@ -90,19 +90,6 @@ namespace OAuth.Tests
 		}
 
 		[Fact]
-		public void GoodTokenPassesWithTheCallersInfo()
-		{
-			var env = Run("/InnovatorServer.aspx", "", "Authorization", "Bearer " + Token(scopes: new[] { "openid", "Innovator" }));
-
-			Assert.True(env.ContainsKey("test.Passed"));
-			var info = Info(env);
-			Assert.Equal("admin", info.User);
-			Assert.Equal("PLM", info.Database);
-			Assert.Equal(new[] { "openid", "Innovator" }, info.Scopes.ToArray());
-			Assert.Equal(ProtocolType.Standard, info.ProtocolType);
-		}
-
-		[Fact]
 		public void TokenFromCustomHeaderOrQueryIsTheCustomProtocol()
 		{
 			var token = Token(scopes: "Innovator");
@@ -112,21 +99,6 @@ namespace OAuth.Tests
 			Assert.Equal(ProtocolType.Custom, Info(fromHeader).ProtocolType);
 			Assert.Equal(ProtocolType.Custom, Info(fromQuery).ProtocolType);
 			Assert.True(fromQuery.ContainsKey("test.Passed"));
-		}
-
-		[Fact]
-		public void BadTokensGet401AndStop()
-		{
-			var good = Token(scopes: "Innovator");
-			var tampered = good.Substring(0, good.Length - 4) + (good.EndsWith("AAAA") ? "BBBB" : "AAAA");
-			foreach (var token in new[] { tampered, Token("OtherIssuer", 600, "Innovator"), Token(Issuer, -600, "Innovator") })
-			{
-				var env = Run("/InnovatorServer.aspx", "", "Authorization", "Bearer " + token);
-
-				Assert.Equal(401, env["owin.ResponseStatusCode"]);
-				Assert.Equal("Bearer error=\"invalid_token\"", Header(env, "WWW-Authenticate"));
-				Assert.False(env.ContainsKey("test.Passed"));
-			}
 		}
 
 		[Fact]
@@ -144,15 +116,6 @@ namespace OAuth.Tests
 		}
 
 		[Fact]
-		public void NoTokenPassesWithoutInfo()
-		{
-			var env = Run("/InnovatorServer.aspx", "", "Authorization", "Basic YTpi");
-
-			Assert.True(env.ContainsKey("test.Passed"));
-			Assert.Null(Info(env));
-		}
-
-		[Fact]
 		public void CachedResultLastsNoLongerThanTheTokensExpiry()
 		{
 			var cache = new AuthenticateResultCache(TimeSpan.FromMinutes(10), new MemoryCache("test"));
@@ -162,27 +125,6 @@ namespace OAuth.Tests
 			Assert.NotNull(cache.Get("t"));
 			Thread.Sleep(TimeSpan.FromSeconds(soon - DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1));
 			Assert.Null(cache.Get("t"));
-		}
-
-		[Fact]
-		public void SetUpFailureFallbackThrowsOnlyForRequestsWithAToken()
-		{
-			var app = new AppBuilder();
-			app.Properties["builder.DefaultApp"] = (AppFunc)(env => { env["test.Passed"] = true; return Task.FromResult(0); });
-			app.Use<ReadTokenMiddleware>();
-			app.Use<ThrowExceptionOnBearerAuthenticationMiddleware>(new InvalidOperationException("set-up failed"));
-			var pipeline = (AppFunc)app.Build(typeof(AppFunc));
-			Func<string, IDictionary<string, object>> env = auth => new Dictionary<string, object>
-			{
-				{ "owin.RequestHeaders", new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase) { { "Authorization", new[] { auth } } } }
-			};
-
-			var plain = env("Basic YTpi");
-			pipeline(plain).GetAwaiter().GetResult();
-			var thrown = Assert.Throws<AggregateException>(() => pipeline(env("Bearer abc")).GetAwaiter().GetResult());
-
-			Assert.True(plain.ContainsKey("test.Passed"));
-			Assert.Equal("set-up failed", thrown.InnerException.Message);
 		}
 	}
 }

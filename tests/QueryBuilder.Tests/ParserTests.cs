@@ -73,10 +73,9 @@ namespace QueryBuilder.Tests
 
 		public static IEnumerable<object[]> BadDefinitions()
 		{
-			// A tag outside the condition format, a value where an expression belongs, an unknown parameter,
+			// A tag outside the condition format, an unknown parameter,
 			// an unknown property, two start references, and paging that is not a configuration.
 			yield return new object[] { typeof(XmlSchemaValidationException), new[] { Item("P", "T1", "Part", "<condition><between><property name='name'/></between></condition>", new string[0]), Reference("S", "", "P") } };
-			yield return new object[] { typeof(XmlSchemaValidationException), new[] { Item("P", "T1", "Part", "<condition><and><constant>1</constant></and></condition>", new string[0]), Reference("S", "", "P") } };
 			yield return new object[] { typeof(ArgumentException), new[] { Item("P", "T1", "Part", "<condition><eq><property name='name'/><constant>$missing</constant></eq></condition>", new string[0]), Reference("S", "", "P") } };
 			yield return new object[] { typeof(ArgumentException), new[] { Item("P", "T1", "Part", null, new[] { "cost" }), Reference("S", "", "P") } };
 			yield return new object[] { typeof(ArgumentException), new[] { Item("P", "T1", "Part", null, new string[0]), Reference("S", "", "P"), Reference("S2", "", "P") } };

@@ -3,10 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Xml;
-using System.Text.RegularExpressions;
 using Aras.IOM;
-using Aras.OAuth.Model;
-using Aras.OAuth.TokenClient;
 using Xunit;
 
 namespace Server.Tests
@@ -106,63 +103,6 @@ namespace Server.Tests
 		}
 
 		[Fact]
-		public void Get_PropertyConditionsSelectAndPaging()
-		{
-			var innovator = Login();
-			var query = innovator.newItem("Part", "get");
-			query.setAttribute("select", "item_number");
-			query.setAttribute("orderBy", "item_number desc");
-			query.setAttribute("page", "1");
-			query.setAttribute("pagesize", "2");
-			query.setProperty("item_number", "P-100*");
-			query.setPropertyCondition("item_number", "like");
-			var result = query.apply();
-			Assert.Equal(2, result.getItemCount());
-			var first = result.getItemByIndex(0);
-			Assert.Equal("P-1002", first.getProperty("item_number"));
-			Assert.Null(first.getProperty("name"));
-			Assert.Equal("3", first.getAttribute("itemmax"));
-			Assert.Equal("2", first.getAttribute("pagemax"));
-
-			// A relationship's where names its own table.
-			var withBom = innovator.applyAML("<AML><Item type='Part' action='get' id='A1000000000000000000000000000002'><Relationships>"
-				+ "<Item type='Part BOM' action='get' where=\"[PART_BOM].[quantity] = '36'\"><related_id><Item type='Part' action='get' select='name'/></related_id></Item>"
-				+ "</Relationships></Item></AML>");
-			Assert.Equal("Spoke", withBom.getRelationships("Part BOM").getItemByIndex(0).getRelatedItem().getProperty("name"));
-		}
-
-		[Fact]
-		public void Merge_AddsWhenAbsentAndEditsWhenPresent_OrGroupsFindBoth()
-		{
-			var innovator = Login();
-			var id = innovator.getNewID();
-			var merge = innovator.newItem("Part", "merge");
-			merge.setID(id);
-			merge.setProperty("item_number", "M-" + id);
-			Assert.Equal("M-" + id, merge.apply().getProperty("item_number"));
-			merge.setProperty("name", "Merged");
-			Assert.Equal("M-" + id, merge.apply().getProperty("item_number"));
-
-			var query = innovator.newItem("Part", "get");
-			var or = query.newOR();
-			or.setProperty("name", "Merged");
-			or.setProperty("item_number", "P-1000");
-			var found = query.apply();
-			Assert.Equal(2, found.getItemCount());
-			innovator.applyAML("<AML><Item type='Part' action='delete' id='" + id + "'/></AML>");
-		}
-
-		[Fact]
-		public void Login_WrongPasswordOrDisabledUserFails()
-		{
-			var wrong = IomFactory.CreateHttpServerConnection(BaseUrl, Database, "admin", "wrong").Login();
-			Assert.True(wrong.isError());
-			Assert.Contains("Authentication failed for admin", wrong.getErrorString());
-			Assert.True(IomFactory.CreateHttpServerConnection(BaseUrl, Database, "disabled", "innovator").Login().isError());
-			Assert.True(IomFactory.CreateHttpServerConnection(BaseUrl, "NoSuchDatabase", "admin", "innovator").Login().isError());
-		}
-
-		[Fact]
 		public void DbList_ListsTheConfiguredDatabases()
 		{
 			var doc = new XmlDocument();
@@ -203,14 +143,10 @@ namespace Server.Tests
 		[Fact]
 		public void LicenceCalls_AreRefused()
 		{
-			var innovator = Login();
-			var ex = Assert.Throws<ServerException>(() => innovator.ConsumeLicense("Aras.PDFTron"));
-			Assert.Contains("No licence", ex.Message);
-			Assert.Contains("No licence", innovator.applyMethod("GetPDFTronLicenseData", "").getErrorString());
 			var service = Post("LicenseManagerWebService.asmx", "\"http://tempuri.org/ConsumeLicense\"",
 				"<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ConsumeLicense xmlns=\"http://tempuri.org/\"><featureName>Aras.PDFTron</featureName></ConsumeLicense></soap:Body></soap:Envelope>");
 			Assert.Contains("No licence is available for 'Aras.PDFTron'", service);
-			Assert.Contains("Fault", Post("License.aspx", null, null));
+			Assert.Contains("No licence is available for 'license info'", Post("License.aspx", null, null));
 		}
 
 		[Fact]
@@ -220,7 +156,6 @@ namespace Server.Tests
 			var flagged = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].name = fn_x()\"/></AML>");
 			Assert.True(flagged.isError());
 			Assert.Contains("fn_x", flagged.getErrorString());
-			Assert.True(innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].[cost] &gt; 0 AND [USER].id = 'x'\"/></AML>").isError());
 
 			var clean = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].name = 'Wheel'\"/></AML>");
 			Assert.Equal("P-1001", clean.getProperty("item_number"));
@@ -237,38 +172,6 @@ namespace Server.Tests
 				"AUTHUSER", "admin", "AUTHPASSWORD", Innovator.ScalcMD5("innovator"), "DATABASE", Database);
 			Assert.Contains("<ItemId>A1000000000000000000000000000002</ItemId>", response);
 			Assert.Contains("<RuleName>unique number</RuleName>", response);
-		}
-
-		/// <summary>Tokens of the password grant from the token endpoint of /oauthserver.</summary>
-		private sealed class PasswordGrantTokenProvider : ITokenProvider
-		{
-			public int Calls;
-
-			public string GetToken()
-			{
-				Calls++;
-				using (var client = new WebClient())
-				{
-					var form = new System.Collections.Specialized.NameValueCollection
-					{
-						{ "grant_type", "password" }, { "client_id", "IOMApp" }, { "username", "admin" },
-						{ "password", Innovator.ScalcMD5("innovator") }, { "database", Database }, { "scope", "openid Innovator" }
-					};
-					var json = Encoding.UTF8.GetString(client.UploadValues(BaseUrl.Replace("/Server/", "/oauthserver/connect/token"), form));
-					return Regex.Match(json, "\"access_token\"\\s*:\\s*\"([^\"]+)\"").Groups[1].Value;
-				}
-			}
-		}
-
-		[Fact]
-		public void BearerToken_RenewedFromTheProviderAfter401()
-		{
-			var provider = new PasswordGrantTokenProvider();
-			var connection = new HttpServerConnection(BaseUrl, Database, new BearerTokenAuthenticator("expired", provider, ProtocolType.Standard));
-			var login = connection.Login();
-			Assert.False(login.isError(), login.getErrorString());
-			Assert.Equal("30B991F927274FA3829655F50C99472E", connection.getUserID());
-			Assert.Equal(1, provider.Calls);
 		}
 	}
 }

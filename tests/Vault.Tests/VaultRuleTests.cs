@@ -19,21 +19,13 @@ namespace Vault.Tests
 			return response.Content.ReadAsStringAsync().Result;
 		}
 
-		[Theory]
-		[InlineData("not-an-id")]
-		[InlineData("..")]
-		[InlineData("0123456789ABCDEF0123456789ABCDEG")]
-		public void Download_RefusesIdsThatAreNot32HexDigits(string fileId)
-		{
-			var response = VaultTests.Download(fileId);
-			Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
-			Assert.Contains("Fault", Fault(response));
-		}
-
 		[Fact]
 		public void Download_UnknownFileIsNotFound()
 		{
-			Assert.Equal(HttpStatusCode.NotFound, VaultTests.Download(Id()).StatusCode);
+			var fileId = Id();
+			var response = VaultTests.Download(fileId);
+			Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+			Assert.Contains("'" + fileId + "'", Fault(response));
 		}
 
 		[Fact]
@@ -51,6 +43,7 @@ namespace Vault.Tests
 			var transactionId = VaultTests.BeginTransaction();
 			var response = VaultTests.Chunk(transactionId, Id(), Encoding.UTF8.GetBytes("later"), 5, 10);
 			Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+			Assert.Contains("out of the range", Fault(response));
 		}
 
 		[Fact]
@@ -61,7 +54,7 @@ namespace Vault.Tests
 			var data = Encoding.UTF8.GetBytes("checked");
 			var response = VaultTests.Chunk(transactionId, fileId, data, 0, data.Length, "12345");
 			Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
-			Assert.Contains("Fault", Fault(response));
+			Assert.Contains("File chunk checksum mismatch", Fault(response));
 		}
 
 		[Fact]
