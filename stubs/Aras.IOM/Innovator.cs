@@ -121,9 +121,10 @@ namespace Aras.IOM
 		}
 	}
 
-	public class ServerException : Exception
+	/// <summary>The server's refusal, a SOAP fault as its callers (e.g. part 012) catch it.</summary>
+	public class ServerException : System.Web.Services.Protocols.SoapException
 	{
-		public ServerException(string message) : base(message)
+		public ServerException(string message) : base(message, ServerFaultCode)
 		{
 		}
 	}

@@ -112,7 +112,7 @@ namespace Aras.IOM
 		Task<WebResponse> GetResponseAsync(Func<HttpWebRequest> requestFactory, Func<Stream, Task> writeBody);
 	}
 
-	/// <summary>Sends requests with the authenticator's headers; an error status still yields its response.</summary>
+	/// <summary>Sends requests with the authenticator's headers; an error status throws its WebException, as HttpWebRequest does.</summary>
 	public class AuthenticatedRequestSender : IRequestSender
 	{
 		private readonly IAuthenticator _authenticator;
@@ -140,14 +140,16 @@ namespace Aras.IOM
 
 		public WebResponse GetResponse(Func<HttpWebRequest> requestFactory, Action<Stream> writeBody)
 		{
-			var response = Send(requestFactory, writeBody);
-			var bearer = _authenticator as BearerTokenAuthenticator;
-			if (bearer != null && (response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized && bearer.RenewToken())
+			try
 			{
-				response.Dispose();
-				response = Send(requestFactory, writeBody);
+				return Send(requestFactory, writeBody);
 			}
-			return response;
+			catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized
+				&& (_authenticator as BearerTokenAuthenticator)?.RenewToken() == true)
+			{
+				ex.Response.Dispose();
+				return Send(requestFactory, writeBody);
+			}
 		}
 
 		private WebResponse Send(Func<HttpWebRequest> requestFactory, Action<Stream> writeBody)
@@ -158,14 +160,7 @@ namespace Aras.IOM
 				using (var stream = request.GetRequestStream())
 					writeBody(stream);
 			}
-			try
-			{
-				return request.GetResponse();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				return ex.Response;
-			}
+			return request.GetResponse();
 		}
 
 		public async Task<WebResponse> GetResponseAsync(Func<HttpWebRequest> requestFactory, Func<Stream, Task> writeBody)
@@ -176,14 +171,7 @@ namespace Aras.IOM
 				using (var stream = await request.GetRequestStreamAsync())
 					await writeBody(stream);
 			}
-			try
-			{
-				return await request.GetResponseAsync();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				return ex.Response;
-			}
+			return await request.GetResponseAsync();
 		}
 	}
 
@@ -241,7 +229,7 @@ namespace Aras.IOM
 		public override void CallAction(string actionName, XmlDocument inDom, XmlDocument outDom)
 		{
 			var body = Encoding.UTF8.GetBytes(BuildSoapMessage(actionName, inDom));
-			using (var response = _sender.GetResponse(() =>
+			using (var response = SendAuthenticated(() =>
 			{
 				var request = (HttpWebRequest)WebRequest.Create(_serverUrl);
 				request.Method = "POST";

@@ -24,7 +24,14 @@ namespace Aras.IOM
 		/// <summary>Sends a request with this connection's authentication headers; an error status still yields its response.</summary>
 		public WebResponse SendAuthenticated(Func<HttpWebRequest> requestFactory, Action<Stream> writeBody)
 		{
-			return _sender.GetResponse(requestFactory, writeBody);
+			try
+			{
+				return _sender.GetResponse(requestFactory, writeBody);
+			}
+			catch (WebException ex) when (ex.Response != null)
+			{
+				return ex.Response;
+			}
 		}
 
 		/// <summary>The first vault's URL, its server placeholders taken from this server's URL.</summary>

@@ -126,7 +126,7 @@ namespace Aras.Server.Core
 		}
 	}
 
-	/// <summary>Writes an XML document as the text/xml response; a fault answers with status 500.</summary>
+	/// <summary>Writes an XML document as the text/xml response; a fault too answers with status 200, its callers (the vault) read it from the answer.</summary>
 	public class XMLResponse
 	{
 		private readonly XmlDocument _doc;
@@ -146,8 +146,6 @@ namespace Aras.Server.Core
 			response.Clear();
 			response.ContentType = "text/xml";
 			response.Charset = Encoding.UTF8.WebName;
-			if (Soap.HasAnyFault(_doc))
-				response.StatusCode = 500;
 			response.Write(_doc.OuterXml);
 		}
 	}

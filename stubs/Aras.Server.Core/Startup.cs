@@ -157,8 +157,11 @@ namespace Aras.Server.Core
 				ServerItemAnalysis.Check(_context.Store, item, _context.ErrorLookup);
 			var result = Soap.CreateResult(outDom);
 			var applier = new ItemApplier(_context.Store, _context.ErrorLookup, _context);
-			foreach (var item in items)
-				applier.Apply(item, result);
+			_context.Store.InTransaction(() =>
+			{
+				foreach (var item in items)
+					applier.Apply(item, result);
+			});
 			if (result.ChildNodes.Count == 0 && items.All(i => i.GetAttribute("action") == "get"))
 				Soap.SetFault(outDom, "0", _context.ErrorLookup.Lookup("SOAP_NoItemsFound", items[0].GetAttribute("type")));
 			return outDom;

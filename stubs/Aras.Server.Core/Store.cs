@@ -225,6 +225,28 @@ namespace Aras.Server.Core
 			}
 		}
 
+		/// <summary>Runs the work of one request as a whole: a fault rolls back all it wrote (nested calls of server methods included).</summary>
+		internal void InTransaction(Action work)
+		{
+			lock (_connection)
+			{
+				ExecuteSQL("SAVEPOINT request", null);
+				try
+				{
+					work();
+				}
+				catch
+				{
+					ExecuteSQL("ROLLBACK TO request", null);
+					throw;
+				}
+				finally
+				{
+					ExecuteSQL("RELEASE request", null);
+				}
+			}
+		}
+
 		#region seed
 		/// <summary>
 		/// The data file: ItemType elements (name, optional relationship/source/related, Property children

@@ -11,7 +11,6 @@ namespace Converters.Tests
 		[Theory]
 		[InlineData("ExcelExportConverter", "{\"documentId\":\"C4000000000000000000000000000001\",\"documentTypeName\":\"cmf_ContentType\",\"username\":\"admin\"}")]
 		[InlineData("XpsPrintingConverter", "{\"type\":\"cmf_ContentType\",\"id\":\"C4000000000000000000000000000001\"}")]
-		[InlineData("PdfWatermarkConverter", "{\"source_content_id\":\"F1000000000000000000000000000001\",\"wm_container_id\":\"F1000000000000000000000000000001\"}")]
 		[InlineData("PublishingConverter", "{\"documentId\":\"F1000000000000000000000000000001\"}")]
 		[InlineData("XmlPublishingConverter", "{\"documentId\":\"F1000000000000000000000000000001\"}")]
 		[InlineData("HtmlPublishingConverter", "{\"documentId\":\"F1000000000000000000000000000001\"}")]
@@ -22,6 +21,15 @@ namespace Converters.Tests
 			Assert.Contains("Fault", response);
 			Assert.Contains("No licence is available", response);
 			Assert.DoesNotContain("<VaultFileId>", response);
+		}
+
+		/// <summary>The watermark converter takes the server's licence refusal (a SOAP fault) as no result: the task ends empty.</summary>
+		[Fact]
+		public void WatermarkConverterEndsEmptyAtTheRefusedLicence()
+		{
+			var response = Web.Convert("PdfWatermarkConverter", "F1000000000000000000000000000001", "{\"source_content_id\":\"F1000000000000000000000000000001\",\"wm_container_id\":\"F1000000000000000000000000000001\"}");
+			Assert.DoesNotContain("Fault", response);
+			Assert.Contains("<ConvertResult />", response);
 		}
 
 		/// <summary>
