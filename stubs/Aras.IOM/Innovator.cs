@@ -91,22 +91,6 @@ namespace Aras.IOM
 			return result.getResult();
 		}
 
-		public Item newError(string errorMessage)
-		{
-			var item = new Item(_connection);
-			item.loadAML("<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body><SOAP-ENV:Fault><faultcode>1</faultcode><faultstring/></SOAP-ENV:Fault></SOAP-ENV:Body></SOAP-ENV:Envelope>");
-			item.dom.SelectSingleNode("//faultstring").InnerText = errorMessage ?? "";
-			return item;
-		}
-
-		public Item newResult(string text)
-		{
-			var item = new Item(_connection);
-			item.loadAML("<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body><Result/></SOAP-ENV:Body></SOAP-ENV:Envelope>");
-			item.dom.SelectSingleNode(Item.XPathResult).InnerText = text ?? "";
-			return item;
-		}
-
 		/// <summary>MD5 of the UTF-8 text as lower-case hex, the form passwords travel in.</summary>
 		public static string ScalcMD5(string text)
 		{

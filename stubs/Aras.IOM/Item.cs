@@ -149,11 +149,6 @@ namespace Aras.IOM
 			return Fault?.SelectSingleNode("faultcode")?.InnerText ?? "";
 		}
 
-		public string getErrorDetail()
-		{
-			return Fault?.SelectSingleNode("detail")?.InnerText ?? "";
-		}
-
 		public string getResult()
 		{
 			return dom.SelectSingleNode(XPathResult)?.InnerText ?? "";
@@ -321,13 +316,6 @@ namespace Aras.IOM
 			// The value replaces the content; the property's attributes (id, style...) stay, but a value is no longer null.
 			prop.RemoveAttribute("is_null");
 			prop.InnerText = value ?? "";
-		}
-
-		public void removeProperty(string name)
-		{
-			var prop = GetPropertyNode(name);
-			if (prop != null)
-				node.RemoveChild(prop);
 		}
 
 		public string getPropertyAttribute(string name, string attributeName)

@@ -211,11 +211,6 @@ namespace Aras.IOM
 			return url + "/Server/InnovatorServer.aspx";
 		}
 
-		public string GetServerUrl()
-		{
-			return _serverUrl;
-		}
-
 		public override string GetDatabaseName()
 		{
 			return _database;

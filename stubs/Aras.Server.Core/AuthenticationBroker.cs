@@ -60,15 +60,7 @@ namespace Aras.IOME
 		public string GetFileDownloadToken(object param)
 		{
 			var request = HttpContext.Current.Request;
-			string userId;
-			try
-			{
-				userId = Startup.ValidateUser(_errorLookup, _databaseName, request.Headers["AUTHUSER"], request.Headers["AUTHPASSWORD"] ?? "");
-			}
-			catch (InnovatorServerException)
-			{
-				throw new AuthenticationBrokerValidationException(_errorLookup.Lookup("Broker_UserNotValid"));
-			}
+			var userId = ValidateCaller(request.Headers["AUTHUSER"], request.Headers["AUTHPASSWORD"]);
 			var fileId = Read(param, "fileId");
 			var parameters = new InnovatorDBCommandParameterCollection();
 			parameters.Add("@file", InnovatorDataType.String, fileId ?? "");
@@ -85,6 +77,19 @@ namespace Aras.IOME
 		public string[] GetFilesDownloadTokens(object[] parameters)
 		{
 			return Array.ConvertAll(parameters, GetFileDownloadToken);
+		}
+
+		/// <summary>The id of the user with this login and password hash; else a validation error.</summary>
+		private string ValidateCaller(string userName, string userPassword)
+		{
+			try
+			{
+				return Startup.ValidateUser(_errorLookup, _databaseName, userName, userPassword ?? "");
+			}
+			catch (InnovatorServerException)
+			{
+				throw new AuthenticationBrokerValidationException(_errorLookup.Lookup("Broker_UserNotValid"));
+			}
 		}
 
 		/// <summary>The user id of a token for this file that has not expired; else a validation error.</summary>
@@ -108,14 +113,7 @@ namespace Aras.IOME
 		/// <summary>Checks the caller (user name and password hash) and the file token, which is used up; returns a user token of the token's user.</summary>
 		public string ValidateFileDownloadTokenAndPromote(string token, object param, string userName, string userPassword)
 		{
-			try
-			{
-				Startup.ValidateUser(_errorLookup, _databaseName, userName, userPassword ?? "");
-			}
-			catch (InnovatorServerException)
-			{
-				throw new AuthenticationBrokerValidationException(_errorLookup.Lookup("Broker_UserNotValid"));
-			}
+			ValidateCaller(userName, userPassword);
 			var userId = Validate(token, param);
 			var parameters = new InnovatorDBCommandParameterCollection();
 			parameters.Add("@token", InnovatorDataType.String, token);

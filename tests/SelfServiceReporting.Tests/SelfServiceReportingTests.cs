@@ -280,8 +280,9 @@ namespace SelfServiceReporting.Tests
 
 		private static Item Error(string code)
 		{
-			var error = new Innovator(null).newError("refused");
-			error.dom.SelectSingleNode("//faultcode").InnerText = code;
+			var error = new Innovator(null).newItem();
+			error.loadAML("<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body><SOAP-ENV:Fault><faultcode>" + code
+				+ "</faultcode><faultstring>refused</faultstring></SOAP-ENV:Fault></SOAP-ENV:Body></SOAP-ENV:Envelope>");
 			return error;
 		}
 
