@@ -95,13 +95,12 @@ namespace Aras.Server.Core
 
 	public partial class ItemTypeInfo
 	{
-		public ItemTypeInfo(string id, string name, bool isRelationship, string sourceName, string relatedName, PropertiesList properties)
+		public ItemTypeInfo(string id, string name, bool isRelationship, string sourceName, PropertiesList properties)
 		{
 			Id = id;
 			Name = name;
 			IsRelationship = isRelationship;
 			SourceName = sourceName;
-			RelatedName = relatedName;
 			Properties = properties;
 		}
 
@@ -109,7 +108,6 @@ namespace Aras.Server.Core
 		public string Name { get; }
 		public bool IsRelationship { get; }
 		public string SourceName { get; }
-		public string RelatedName { get; }
 		public PropertiesList Properties { get; }
 
 		/// <summary>The item type's table: its name in capitals, blanks as underscores.</summary>

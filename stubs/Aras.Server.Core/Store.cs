@@ -286,7 +286,7 @@ namespace Aras.Server.Core
 					p.HasAttribute("data_type") ? p.GetAttribute("data_type") : "string", dataSource == "" ? null : dataSource));
 			}
 			var itemType = new ItemTypeInfo(NewId(), typeNode.GetAttribute("name"), isRelationship,
-				typeNode.GetAttribute("source"), typeNode.GetAttribute("related"), new PropertiesList(properties));
+				typeNode.GetAttribute("source"), new PropertiesList(properties));
 			_itemTypes[itemType.Name] = itemType;
 			var columns = string.Join(", ", properties.Select(p => "[" + p.ColumnName + "] TEXT" + (p.Name == "id" ? " PRIMARY KEY" : "")));
 			ExecuteSQL("CREATE TABLE " + GetTableName(itemType.InstanceData) + " (" + columns + ")", null);

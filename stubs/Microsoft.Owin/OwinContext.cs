@@ -52,7 +52,6 @@ namespace Microsoft.Owin
 		IDictionary<string, object> Environment { get; }
 		string Method { get; }
 		PathString Path { get; }
-		PathString PathBase { get; }
 		IHeaderDictionary Headers { get; }
 		IReadableStringCollection Query { get; }
 	}
@@ -64,7 +63,6 @@ namespace Microsoft.Owin
 		private T Get<T>(string key) { object v; return Environment.TryGetValue(key, out v) && v is T ? (T)v : default(T); }
 		public string Method => Get<string>("owin.RequestMethod");
 		public PathString Path => new PathString(Get<string>("owin.RequestPath"));
-		public PathString PathBase => new PathString(Get<string>("owin.RequestPathBase"));
 		public IHeaderDictionary Headers => new HeaderDictionary(Get<IDictionary<string, string[]>>("owin.RequestHeaders") ?? new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase));
 		public IReadableStringCollection Query => new ReadableStringCollection(ParseQuery(Get<string>("owin.RequestQueryString")));
 

@@ -88,6 +88,7 @@ namespace Vault.Tests
 				null, fileId, "refused");
 			Assert.Contains("Fault", Fault(response));
 			Assert.Empty(VaultTests.StoredFiles(fileId));
+			Assert.Null(VaultTests.Server("<Item type='File' action='get' id='" + fileId + "'/>").SelectSingleNode("//Result/Item"));
 		}
 	}
 }
