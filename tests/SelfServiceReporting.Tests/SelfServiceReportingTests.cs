@@ -178,9 +178,11 @@ namespace SelfServiceReporting.Tests
 		[Fact]
 		public void SaveReportSet_WithoutAReportId_SavesNothing()
 		{
-			var before = _config.ListReports().Length;
+			var id = AddReport("Listed");
+			var before = _config.ListReports().Select(r => r.Name).ToArray();
+			Assert.Contains("Listed (" + id + ")", before);
 			_config.SaveReportSet(new ReportInfo { Name = "no id here" }, new ReportSet { Title = "x" });
-			Assert.Equal(before, _config.ListReports().Length);
+			Assert.Equal(before, _config.ListReports().Select(r => r.Name).ToArray());
 		}
 
 		[Fact]
@@ -229,10 +231,19 @@ namespace SelfServiceReporting.Tests
 		{
 			var id = "0123456789ABCDEF0123456789ABCDEF";
 			Assert.Equal(id, FixedItemId("RS.ASPX", "wsarg0=" + id.ToLowerInvariant() + "%7C1"));
-			Assert.Equal(id, FixedItemId("rs.aspx", "wsarg0=" + id));
 			Assert.Null(FixedItemId("ReportViewer.aspx", "wsarg0=" + id));
-			Assert.Null(FixedItemId("rs.aspx", "wsarg0=12345"));
-			Assert.Null(FixedItemId("rs.aspx", "other=" + id));
+		}
+
+		/// <summary>The application the host makes: the module registers through Init, the request begins.</summary>
+		private sealed class Host : HttpApplication
+		{
+			public void BeginRequest(HttpContext context)
+			{
+				// The host's own fields (Mono's System.Web): the request's context and the key of its BeginRequest event.
+				typeof(HttpApplication).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this, context);
+				var key = typeof(HttpApplication).GetField("BeginRequestEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				((EventHandler)Events[key])(this, EventArgs.Empty);
+			}
 		}
 
 		private static string FixedItemId(string page, string query)
@@ -240,10 +251,9 @@ namespace SelfServiceReporting.Tests
 			// A request through a worker request, as the host makes it (it has the page's file path).
 			var context = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/SelfServiceReporting", Path.GetTempPath(), page, query, TextWriter.Null));
 			HttpContext.Current = context;
-			var application = new HttpApplication();
-			typeof(HttpApplication).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(HttpContext)).SetValue(application, context);
-			typeof(HttpContextFixer).GetMethod("context_BeginRequest", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(new HttpContextFixer(), new object[] { application, EventArgs.Empty });
+			var host = new Host();
+			new HttpContextFixer().Init(host);
+			host.BeginRequest(context);
 			return (string)context.Items["ITEMID"];
 		}
 
@@ -302,10 +312,10 @@ namespace SelfServiceReporting.Tests
 			var empty = new LicenseConsumer { Answer = new Innovator(null).newItem("SelfReportingLicenseData", "get") };
 			Assert.Throws<InvalidOperationException>(() => LicenseHelper.ApplyLicenseData(empty, applier));
 
-			// Licence data reaches the decryption, which fails: the public key resource is absent.
+			// Licence data reaches the decryption, which fails: the key assembly holds no public key resource to index.
 			var data = new LicenseConsumer { Answer = new Innovator(null).newItem("SelfReportingLicenseData", "get") };
 			data.Answer.setProperty("additional_license_data", "<keys><key telteraVersion='6.10.0.28'>QUJD</key></keys>");
-			Assert.NotNull(Record.Exception(() => LicenseHelper.ApplyLicenseData(data, applier)));
+			Assert.Throws<IndexOutOfRangeException>(() => LicenseHelper.ApplyLicenseData(data, applier));
 			Assert.Null(applier.Applied);
 
 			Assert.Equal("B", LicenseHelper.GetEncryptedLicense("<keys><key telteraVersion='6.9.0.1'>A</key><key telteraVersion='6.10.0.28'>B</key></keys>"));

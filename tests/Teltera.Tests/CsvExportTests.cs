@@ -13,8 +13,10 @@ namespace Teltera.Tests
     /// An order table in the MariaDB database of the /Reporting application and report sets over
     /// it stored as XML files of the application (its Teltera.config names both).
     /// </summary>
-    public class OrderReports
+    public class OrderReports : IDisposable
     {
+        static readonly string[] Names = { "TltbOrders", "TltbOrdersOver50", "TltbOrdersByAmount", "TltbRegionTotals" };
+
         public readonly HttpClient Client;
         public readonly string ConnectionString;
         public readonly string Database;
@@ -62,6 +64,13 @@ namespace Teltera.Tests
             Client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
         }
 
+        public void Dispose()
+        {
+            foreach (string name in Names)
+                File.Delete(Path.Combine(ReportingAppFolder(), "Reports", name + ".xml"));
+            Client.Dispose();
+        }
+
         static string ReportingAppFolder()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
@@ -100,11 +109,20 @@ namespace Teltera.Tests
     }
 
     /// <summary>
+    /// One OrderReports for the classes that read its report sets, deleted after the last of them.
+    /// </summary>
+    [CollectionDefinition("OrderReports")]
+    public class OrderReportsCollection : ICollectionFixture<OrderReports>
+    {
+    }
+
+    /// <summary>
     /// Report sets exported to CSV by the engine, their rows read from MariaDB through its MySQL
     /// driver: the SQL the driver writes decides which rows come out, in which order and with
     /// which totals.
     /// </summary>
-    public class CsvExportTests : IClassFixture<OrderReports>
+    [Collection("OrderReports")]
+    public class CsvExportTests
     {
         readonly OrderReports reports;
 

@@ -16,7 +16,8 @@ namespace Teltera.Tests
     /// The engine's jobs from the /Reporting start over HTTP: the viewer page, grand totals in the
     /// HTML grid, the designer's JSON API, the AdHocManager service and the scheduler console (001).
     /// </summary>
-    public class ReportingJobsTests : IClassFixture<OrderReports>
+    [Collection("OrderReports")]
+    public class ReportingJobsTests
     {
         private static readonly string BaseUrl = (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Reporting/";
 
@@ -76,7 +77,15 @@ namespace Teltera.Tests
                 Assert.DoesNotContain(">South<", firstPage);
                 Assert.DoesNotContain("245.75", firstPage);
 
-                Assert.Contains("245.75", GetOk(client, "rs.aspx?rn=TltbRegionTotals&output=XLS(MIME)"));
+                // The Excel export is the HTML grid too: it ends with the total after the last row, not with an error past it.
+                using (var response = client.GetAsync("rs.aspx?rn=TltbRegionTotals&output=XLS(MIME)").Result)
+                {
+                    Assert.Equal("application/vnd.ms-excel", response.Content.Headers.ContentType.MediaType);
+                    var xls = response.Content.ReadAsStringAsync().Result;
+                    Assert.DoesNotContain("Index was out of range", xls);
+                    Assert.True(xls.IndexOf(">North<", StringComparison.Ordinal) < xls.IndexOf(">South<", StringComparison.Ordinal));
+                    Assert.Contains("245.75", xls);
+                }
             }
         }
 
@@ -110,6 +119,7 @@ namespace Teltera.Tests
 
                     GetOk(client, "rs.aspx?wscmd=DeleteReportSet&wsarg0=TltfDesigned");
                     Assert.False(File.Exists(saved));
+                    Assert.Equal("false", GetOk(client, "rs.aspx?wscmd=CheckReportSetExists&wsarg0=TltfDesigned"));
                 }
             }
             finally
@@ -175,6 +185,7 @@ namespace Teltera.Tests
                     process.WaitForExit();
                 }
                 Assert.Contains("TltfScheduled: sent to orders@example.test", output);
+                Assert.DoesNotContain("TltbOrders: ", output);
 
                 Assert.True(mail.Wait(TimeSpan.FromMinutes(1)));
                 Assert.Contains("RCPT TO:<orders@example.test>", mail.Result);

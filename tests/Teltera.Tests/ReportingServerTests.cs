@@ -71,37 +71,10 @@ namespace Teltera.Tests
         }
 
         [Fact]
-        public async Task SavedReportExportsToCsv()
-        {
-            using (var client = NewSession())
-            {
-                var response = await client.GetAsync("rs.aspx?rn=Sales&output=CSV");
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                Assert.Equal("Sales.csv", response.Content.Headers.ContentDisposition.FileName.Trim('"'));
-                Assert.Equal(SalesCsv, Lines(await response.Content.ReadAsStringAsync()));
-            }
-        }
-
-        [Fact]
-        public async Task SavedReportRendersAsHtmlGrid()
-        {
-            using (var client = NewSession())
-            {
-                var html = await client.GetStringAsync("rs.aspx?rn=Sales");
-                Assert.Contains("Region", html);
-                Assert.Contains(">South<", html);
-                Assert.Equal(2, html.Split(new[] { ">North<" }, StringSplitOptions.None).Length - 1);
-            }
-        }
-
-        [Fact]
         public async Task SavedFilterLimitsRowsAndServicesOverrideIt()
         {
             using (var client = NewSession())
             {
-                var csv = await client.GetStringAsync("rs.aspx?rn=SalesNorth&output=CSV");
-                Assert.Equal(new[] { SalesCsv[0], SalesCsv[1], SalesCsv[3] }, Lines(csv));
-
                 var filters = XDocument.Parse(await client.GetStringAsync("Report.asmx/GetFilterList?reportName=SalesNorth"));
                 Assert.Equal("[{\"ColumnName\":\"Region\",\"Operator\":\"=\",\"Value\":\"North\"}]", filters.Root.Value);
 
@@ -135,30 +108,6 @@ namespace Teltera.Tests
         }
 
         [Fact]
-        public async Task ReportSetIsSavedAsFileAndDeleted()
-        {
-            string saved = Path.Combine(FindReportsFolder(), "SalesSaved.xml");
-            try
-            {
-                using (var client = NewSession())
-                {
-                    await client.GetStringAsync("rs.aspx?wscmd=SetCurrentReportSet&wsarg0=Sales");
-                    Assert.Contains("\"Value\":\"OK\"", await client.GetStringAsync("rs.aspx?wscmd=SaveCurrentReportSet&wsarg0=SalesSaved"));
-                    Assert.True(File.Exists(saved));
-                    Assert.Equal(SalesCsv, Lines(await client.GetStringAsync("rs.aspx?rn=SalesSaved&output=CSV")));
-
-                    await client.GetStringAsync("rs.aspx?wscmd=DeleteReportSet&wsarg0=SalesSaved");
-                    Assert.False(File.Exists(saved));
-                    Assert.Equal("false", await client.GetStringAsync("rs.aspx?wscmd=CheckReportSetExists&wsarg0=SalesSaved"));
-                }
-            }
-            finally
-            {
-                File.Delete(saved);
-            }
-        }
-
-        [Fact]
         public async Task RendererServiceExportsReport()
         {
             using (var client = NewSession())
@@ -170,67 +119,6 @@ namespace Teltera.Tests
                 var missing = XDocument.Parse(await client.GetStringAsync("ReportRenderer.asmx/ExportReportSet?reportName=NoSuchReport&output=CSV"));
                 Assert.Equal("", missing.Root.Value);
             }
-        }
-
-        [Fact]
-        public async Task ScheduledReportIsMailedAndRescheduled()
-        {
-            string reports = FindReportsFolder();
-            string scheduled = Path.Combine(reports, "SalesScheduled.xml");
-            var reportSet = XDocument.Load(Path.Combine(reports, "Sales.xml"));
-            var root = reportSet.Root;
-            root.SetAttributeValue("ID", Guid.NewGuid().ToString());
-            root.SetAttributeValue("Schedule", DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss"));
-            root.SetAttributeValue("Recipients", "team@example.test");
-            root.SetAttributeValue("RepeatType", "EveryDay");
-            root.SetAttributeValue("SendEmailAs", "CSV");
-            reportSet.Save(scheduled);
-            var listener = new TcpListener(IPAddress.Loopback, 2526);
-            listener.Start();
-            try
-            {
-                var mail = ReceiveOneMail(listener);
-                using (var client = NewSession())
-                {
-                    var output = await client.GetStringAsync("rs.aspx?run_scheduled_reports=1");
-                    Assert.Contains("SalesScheduled: sent to team@example.test", output);
-                    Assert.DoesNotContain("Sales: ", output);
-                }
-                var message = await mail;
-                Assert.Contains("RCPT TO:<team@example.test>", message);
-                Assert.Contains("SalesScheduled", message);
-                // The CSV attachment (base64 in the message) holds the report's rows.
-                var attachment = message.Split(new[] { "\r\n\r\n" }, StringSplitOptions.None)
-                    .Select(part => part.Replace("\r\n", "").Trim('.', ' ', '\r', '\n'))
-                    .Select(TryBase64).FirstOrDefault(text => text != null && text.Contains("Region"));
-                Assert.NotNull(attachment);
-                Assert.Equal(SalesCsv, Lines(attachment));
-
-                var next = DateTime.Parse(XDocument.Load(scheduled).Root.Attribute("Schedule").Value);
-                Assert.True(next > DateTime.Now, "next run " + next);
-            }
-            finally
-            {
-                listener.Stop();
-                File.Delete(scheduled);
-            }
-        }
-
-        private static string TryBase64(string text)
-        {
-            try { return Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
-            catch (FormatException) { return null; }
-        }
-
-        private static string FindReportsFolder()
-        {
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                string reports = Path.Combine(dir.FullName, "web", "Reporting", "Reports");
-                if (Directory.Exists(reports))
-                    return reports;
-            }
-            throw new DirectoryNotFoundException("web/Reporting/Reports");
         }
 
         /// <summary>

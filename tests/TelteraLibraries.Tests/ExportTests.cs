@@ -14,7 +14,7 @@ namespace TelteraLibraries.Tests
     /// An order table in the MariaDB database of the /Reporting application and a report set over it,
     /// stored as an XML file of the application (its Teltera.config names both).
     /// </summary>
-    public class OrderReport
+    public class OrderReport : IDisposable
     {
         public const string Name = "TltaOrders";
         public readonly HttpClient Client;
@@ -55,6 +55,12 @@ namespace TelteraLibraries.Tests
             Client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
         }
 
+        public void Dispose()
+        {
+            File.Delete(Path.Combine(ReportingAppFolder(), "Reports", Name + ".xml"));
+            Client.Dispose();
+        }
+
         static string ReportingAppFolder()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
@@ -77,7 +83,7 @@ namespace TelteraLibraries.Tests
 
     /// <summary>
     /// Exports that render the report set as printable HTML first (HtmlOutputGenerator), then hand it
-    /// to an Office format or to the PDF converter.
+    /// to the PDF converter.
     /// </summary>
     public class ExportTests : IClassFixture<OrderReport>
     {
@@ -105,21 +111,6 @@ namespace TelteraLibraries.Tests
             var shown = text.ToString();
             foreach (var line in new[] { "(Customer)", "(Amount)", "(Alfreds 120.5)", "(Bottom-Dollar 40)", "(Chop-suey 75.25)", "(Du monde 10)" })
                 Assert.Contains(line, shown);
-        }
-
-        /// <summary>
-        /// The Excel export is the report's HTML grid: it ends with the last row of the data, not
-        /// with an error past it.
-        /// </summary>
-        [Fact]
-        public void ExcelExportEndsWithTheLastRow()
-        {
-            var xls = report.Export("XLS(MIME)");
-
-            Assert.Equal("application/vnd.ms-excel", xls.Item1);
-            var html = Encoding.UTF8.GetString(xls.Item2);
-            Assert.DoesNotContain("Index was out of range", html);
-            Assert.True(html.IndexOf("Alfreds", StringComparison.Ordinal) < html.IndexOf("Du monde", StringComparison.Ordinal));
         }
     }
 }

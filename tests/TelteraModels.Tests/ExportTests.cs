@@ -44,9 +44,11 @@ namespace TelteraModels.Tests
 
         static void PrepareReportSet(string appFolder)
         {
+            string database;
             using (var connection = new MySqlConnection(ConnectionString(appFolder)))
             {
                 connection.Open();
+                database = connection.Database;
                 var command = connection.CreateCommand();
                 command.CommandText = "CREATE TABLE IF NOT EXISTS tltc_shipments (ShipmentID INT PRIMARY KEY, Carrier VARCHAR(50), Weight DECIMAL(10,2));"
                     + "DELETE FROM tltc_shipments; INSERT INTO tltc_shipments VALUES (@id1, @carrier1, @weight1), (@id2, @carrier2, @weight2);";
@@ -59,29 +61,38 @@ namespace TelteraModels.Tests
                 command.ExecuteNonQuery();
             }
 
-            const string selection = "<Selection {1}ColumnName=\"[plmtest].[tltc_shipments].[{0}]\" ColumnSql=\"\" Description=\"{0}\" Definition=\"\" FormatString=\"{{0}}\" GroupBy=\"False\" OrderType=\"NONE\" WidthSettedManually=\"False\" Width=\"\" Separator=\"False\" Visible=\"True\" Gradient=\"False\" InsertZeroValues=\"False\" AggregateFunction=\"None\" Justification=\"NotSet\" LabelJustification=\"Center\" Master=\"False\" GaugeValuesInCurrencyFormat=\"False\" Operator=\"None\" AliasTable=\"\" ShouldBeFormatted=\"True\" TargetReport=\"\" GaugeTargetReport=\"\" GaugeTargetEffect=\"\" Url=\"\" SubtotalTitle=\"\" ValueString=\"\" SubtotalFunction=\"DEFAULT\" SubtotalExpression=\"\" IsItalic=\"False\" IsBold=\"False\" IsMultilineHeader=\"False\" Coefficient=\"\" ExpressionType=\"...\" GroupByExpression=\"False\" ColumnGroup=\"\" PageBreak=\"False\" />";
+            const string selection = "<Selection {1}ColumnName=\"[{2}].[tltc_shipments].[{0}]\" ColumnSql=\"\" Description=\"{0}\" Definition=\"\" FormatString=\"{{0}}\" GroupBy=\"False\" OrderType=\"NONE\" WidthSettedManually=\"False\" Width=\"\" Separator=\"False\" Visible=\"True\" Gradient=\"False\" InsertZeroValues=\"False\" AggregateFunction=\"None\" Justification=\"NotSet\" LabelJustification=\"Center\" Master=\"False\" GaugeValuesInCurrencyFormat=\"False\" Operator=\"None\" AliasTable=\"\" ShouldBeFormatted=\"True\" TargetReport=\"\" GaugeTargetReport=\"\" GaugeTargetEffect=\"\" Url=\"\" SubtotalTitle=\"\" ValueString=\"\" SubtotalFunction=\"DEFAULT\" SubtotalExpression=\"\" IsItalic=\"False\" IsBold=\"False\" IsMultilineHeader=\"False\" Coefficient=\"\" ExpressionType=\"...\" GroupByExpression=\"False\" ColumnGroup=\"\" PageBreak=\"False\" />";
             const string reportSet = "<ReportSet Title=\"Shipments\"><Report Name=\"Detail\"><Options /><Position X=\"0\" Y=\"0\" />"
-                + "<JoinedTables><JoinedTable Name=\"[plmtest].[tltc_shipments]\" JoinType=\"INNER\" /></JoinedTables>"
+                + "<JoinedTables><JoinedTable Name=\"[{2}].[tltc_shipments]\" JoinType=\"INNER\" /></JoinedTables>"
                 + "<Selections>{0}{1}</Selections></Report></ReportSet>";
             Directory.CreateDirectory(Path.Combine(appFolder, "Reports"));
             File.WriteAllText(Path.Combine(appFolder, "Reports", ReportName + ".xml"),
-                string.Format(reportSet, string.Format(selection, "Carrier", ""), string.Format(selection, "Weight", "")));
+                string.Format(reportSet, string.Format(selection, "Carrier", "", database), string.Format(selection, "Weight", "", database), database));
             File.WriteAllText(Path.Combine(appFolder, "Reports", RangesReportName + ".xml"),
-                string.Format(reportSet, string.Format(selection, "Carrier", ""), string.Format(selection, "Weight", "ValueRanges=\"0 to 10:Light;10 to *:Heavy\" ")));
+                string.Format(reportSet, string.Format(selection, "Carrier", "", database), string.Format(selection, "Weight", "ValueRanges=\"0 to 10:Light;10 to *:Heavy\" ", database), database));
         }
 
         static string Export(string reportName, string output)
         {
-            PrepareReportSet(ReportingAppFolder());
+            string appFolder = ReportingAppFolder();
+            PrepareReportSet(appFolder);
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer() };
-            using (var client = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(3) })
+            try
             {
-                // clear=1 drops the engine's cached schema, so the table made above is known.
-                client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
-                var response = client.GetAsync(BaseUrl + "rs.aspx?rn=" + reportName + "&output=" + output).Result;
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                Assert.Equal(reportName + "." + output.ToLowerInvariant(), response.Content.Headers.ContentDisposition.FileName.Trim('"'));
-                return response.Content.ReadAsStringAsync().Result;
+                using (var client = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(3) })
+                {
+                    // clear=1 drops the engine's cached schema, so the table made above is known.
+                    client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
+                    var response = client.GetAsync(BaseUrl + "rs.aspx?rn=" + reportName + "&output=" + output).Result;
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                    Assert.Equal(reportName + "." + output.ToLowerInvariant(), response.Content.Headers.ContentDisposition.FileName.Trim('"'));
+                    return response.Content.ReadAsStringAsync().Result;
+                }
+            }
+            finally
+            {
+                File.Delete(Path.Combine(appFolder, "Reports", ReportName + ".xml"));
+                File.Delete(Path.Combine(appFolder, "Reports", RangesReportName + ".xml"));
             }
         }
 
