@@ -18,9 +18,11 @@ fi
 web/start.sh || exit 1
 trap 'web/start.sh stop' EXIT
 
-dotnet test plm.sln --no-build -m:1 2>&1 | tee /tmp/plm-test.log
+log=$(mktemp)
+dotnet test plm.sln --no-build -m:1 2>&1 | tee "$log"
 status=${PIPESTATUS[0]}
-passed=$(grep -oE 'Passed: +[0-9]+' /tmp/plm-test.log | awk '{s+=$2} END {print s+0}')
-failed=$(grep -oE 'Failed: +[0-9]+' /tmp/plm-test.log | awk '{s+=$2} END {print s+0}')
+passed=$(grep -aoE 'Passed: +[0-9]+' "$log" | awk '{s+=$2} END {print s+0}')
+failed=$(grep -aoE 'Failed: +[0-9]+' "$log" | awk '{s+=$2} END {print s+0}')
+rm -f "$log"
 echo "$passed passed, $failed failed"
 exit $status
