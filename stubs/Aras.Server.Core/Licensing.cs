@@ -25,10 +25,11 @@ namespace Aras.IOME.Licensing
 		object ImportFeatureLicense(string encryptedFeatureLicense);
 	}
 
+	/// <summary>The refusal in the form the parts recognise as "no licence" (009 reads the fault code).</summary>
 	public class LicenseRefusedException : Aras.Server.Core.InnovatorServerException
 	{
 		public LicenseRefusedException(string what)
-			: base("SOAP-ENV:Server.License", new Aras.Server.Core.ErrorLookup().Lookup("SOAP_LicenseRefused", what))
+			: base("SOAP-ENV:Server.FeatureHasNoLicensesException", new Aras.Server.Core.ErrorLookup().Lookup("SOAP_LicenseRefused", what))
 		{
 		}
 	}

@@ -145,13 +145,12 @@ namespace SelfServiceReporting.Tests
 				Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
 
 			// The token is validated, the proxy logs in to /Server as the token's user and asks for the
-			// licence data, which the server refuses: the session goes no further.
+			// licence data, which the server refuses: the session goes no further than the page that
+			// asks for a licence.
 			using (var response = Get("ReportViewer.aspx", AdminToken))
 			{
-				Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-				var body = Body(response);
-				Assert.Contains("ItemErrorException", body);
-				Assert.Contains("No licence is available for &#39;GetSelfReportingLicenseData&#39;", body);
+				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+				Assert.EndsWith("/Client/Modules/aras.innovator.Teltera/Views/GetLicense.html", response.Headers["Location"]);
 			}
 		}
 
