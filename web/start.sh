@@ -60,6 +60,8 @@ http {
 EOF
 
 export MONO_IOMAP=all
+# The applications' configs point at this machine's /Server through it.
+export PLM_BASE_URL=${PLM_BASE_URL:-http://127.0.0.1:$port}
 nohup fastcgi-mono-server4 --applications="$apps" --socket="tcp:127.0.0.1:$fcgi_port" \
 	--logfile="$run/logs/fastcgi.log" --loglevels=Standard >"$run/logs/fastcgi.out" 2>&1 &
 echo $! > "$run/fastcgi.pid"
