@@ -103,6 +103,14 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void Login_WrongPasswordFails()
+		{
+			var wrong = IomFactory.CreateHttpServerConnection(BaseUrl, Database, "admin", "wrong").Login();
+			Assert.True(wrong.isError());
+			Assert.Contains("Authentication failed for admin", wrong.getErrorString());
+		}
+
+		[Fact]
 		public void DbList_ListsTheConfiguredDatabases()
 		{
 			var doc = new XmlDocument();
