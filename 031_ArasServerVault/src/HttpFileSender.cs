@@ -189,16 +189,16 @@ namespace Aras.Server.Vault
                             var headers = multipartHeaderList[iR];
                             for (var iH = 0; iH <= headers.Length - 1; iH++)
                             {
-                                response.Output.WriteLine(HttpUtility.HtmlEncode(headers[iH]));
+                                response.Output.Write(HttpUtility.HtmlEncode(headers[iH]) + "\r\n");
                             }
-                            response.Output.WriteLine();
+                            response.Output.Write("\r\n");
                             vaultFile.Transmit(response, range[0], (range[1] - range[0] + 1));
-                            response.Output.WriteLine();
+                            response.Output.Write("\r\n");
                             response.Flush();
                         }
 
-                        response.Output.WriteLine("--" + BoundaryStringValue + "--");
-                        response.Output.WriteLine();
+                        response.Output.Write("--" + BoundaryStringValue + "--\r\n");
+                        response.Output.Write("\r\n");
                     }
                     
                     break;

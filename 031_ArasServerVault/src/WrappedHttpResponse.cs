@@ -74,7 +74,23 @@ namespace Aras.Server.Vault
         {
             // The path is validated before the file is sent.
             FilePathValidation.ValidatePath(fileName);
-            _response.TransmitFile(fileName, offset, length);
+            // The host's TransmitFile sends on to the end of the file: a part that ends before it is copied, exactly length bytes.
+            if (offset + length >= new FileInfo(fileName).Length)
+            {
+                _response.TransmitFile(fileName, offset, length);
+                return;
+            }
+            using (var file = File.OpenRead(fileName))
+            {
+                file.Seek(offset, SeekOrigin.Begin);
+                var buffer = new byte[81920];
+                int read;
+                while (length > 0 && (read = file.Read(buffer, 0, (int)Math.Min(buffer.Length, length))) > 0)
+                {
+                    _response.OutputStream.Write(buffer, 0, read);
+                    length -= read;
+                }
+            }
         }
     }
 }

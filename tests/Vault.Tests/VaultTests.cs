@@ -184,6 +184,22 @@ namespace Vault.Tests
 		}
 
 		[Fact]
+		public void Download_SeveralRangesAsMultipartByteranges()
+		{
+			var content = string.Concat(Enumerable.Range(0, 3000).Select(i => (char)('A' + i % 26)));
+			var fileId = Upload(content);
+
+			var parts = Download(fileId, range: "bytes=0-2,10-12,2990-");
+			Assert.Equal(HttpStatusCode.PartialContent, parts.StatusCode);
+			Assert.Equal("multipart/byteranges", parts.Content.Headers.ContentType.MediaType);
+			var boundary = parts.Content.Headers.ContentType.Parameters.Single(p => p.Name == "boundary").Value;
+			var expected = string.Concat(new[] { new[] { 0, 2 }, new[] { 10, 12 }, new[] { 2990, 2999 } }.Select(r => "--" + boundary
+				+ "\r\nContent-Type: text/plain\r\nContent-Range: bytes " + r[0] + "-" + r[1] + "/3000\r\n\r\n" + content.Substring(r[0], r[1] - r[0] + 1) + "\r\n"));
+			Assert.Equal(expected + "--" + boundary + "--\r\n\r\n", Text(parts));
+			Assert.Equal(HttpStatusCode.RequestedRangeNotSatisfiable, Download(fileId, range: "bytes=3000-").StatusCode);
+		}
+
+		[Fact]
 		public void ResumableUpload_ChunksCommittedWithChecksumAndSize()
 		{
 			var transactionId = BeginTransaction();
