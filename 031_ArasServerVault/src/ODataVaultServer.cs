@@ -21,7 +21,7 @@ namespace Aras.Server.Vault
           : base(callingContext, dirFactory, fsFactory, httpMethodControllerInitVariableBehaviorFactory,
               authenticationBrokerFactory, appInitBehavior, xmlLoader, requestSender)
         {
-            if (Request.Headers["SOAPAction"] == "CommitTransaction")
+            if (Request.Form.Get("SOAPACTION") == "CommitTransaction")
             {
                 var requestStreamReader = new StreamReader(Context.Request.InputStream);
                 Context.Request.InputStream.Position = 0;

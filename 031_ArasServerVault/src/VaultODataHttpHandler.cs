@@ -57,25 +57,22 @@ namespace Aras.Server.Vault
         internal static void PrepareRequestForVaultServer(string resourcePath, IHttpRequest request)
         {
             //Vault has the particular methods denoted by name of the method. 
-            //Hence, prepare appropriate headers according to the requested method
+            //Hence, pass the SOAP action of the requested method as a form field (the vault server reads it there when the header is absent; request headers can't be written under Mono)
             if (resourcePath.Equals("vault.BeginTransaction", StringComparison.Ordinal))
             {
-                request.Headers["SOAPAction"] = "BeginTransaction";
-                request.SetRequestFormProperty(new NameValueCollection() { { "XMLData", ODataVaultServer.XMLDataForBeginTransaction } });
+                request.SetRequestFormProperty(new NameValueCollection() { { "XMLData", ODataVaultServer.XMLDataForBeginTransaction }, { "SOAPACTION", "BeginTransaction" } });
             }
             else if (resourcePath.Equals("vault.UploadFile", StringComparison.Ordinal))
             {
-                request.Headers["SOAPAction"] = "UploadFile";
+                request.SetRequestFormProperty(new NameValueCollection() { { "SOAPACTION", "UploadFile" } });
             }
             else if (resourcePath.Equals("vault.CommitTransaction", StringComparison.Ordinal))
             {
-                request.Headers["SOAPAction"] = "CommitTransaction";
-                request.SetRequestFormProperty(new NameValueCollection() { { "XMLData", ODataVaultServer.XMLDataForCommitTransaction } });
+                request.SetRequestFormProperty(new NameValueCollection() { { "XMLData", ODataVaultServer.XMLDataForCommitTransaction }, { "SOAPACTION", "CommitTransaction" } });
             }
             else if (resourcePath.Equals("vault.RollbackTransaction", StringComparison.Ordinal))
             {
-                request.Headers["SOAPAction"] = "RollbackTransaction";
-                request.SetRequestFormProperty(new NameValueCollection() { { "XMLData", ODataVaultServer.XMLDataForRollbackTransaction } });
+                request.SetRequestFormProperty(new NameValueCollection() { { "XMLData", ODataVaultServer.XMLDataForRollbackTransaction }, { "SOAPACTION", "RollbackTransaction" } });
             }
             else
             {

@@ -289,8 +289,8 @@ namespace Vault.Tests
 			Assert.Equal("cloned", Text(Download(fileId)));
 		}
 	
-		[Fact]
-		public void BearerToken_UploadRunsAsTheTokensUser()
+		/// <summary>An access token of admin from the OAuth server.</summary>
+		private static string BearerToken()
 		{
 			var form = new FormUrlEncodedContent(new[]
 			{
@@ -301,8 +301,14 @@ namespace Vault.Tests
 				new System.Collections.Generic.KeyValuePair<string, string>("database", Database),
 				new System.Collections.Generic.KeyValuePair<string, string>("scope", "openid Innovator")
 			});
-			var token = System.Text.RegularExpressions.Regex.Match(Text(Client.PostAsync(BaseUrl + "/oauthserver/connect/token", form).Result),
+			return System.Text.RegularExpressions.Regex.Match(Text(Client.PostAsync(BaseUrl + "/oauthserver/connect/token", form).Result),
 				"\"access_token\"\\s*:\\s*\"([^\"]+)\"").Groups[1].Value;
+		}
+
+		[Fact]
+		public void BearerToken_UploadRunsAsTheTokensUser()
+		{
+			var token = BearerToken();
 			var fileId = NewId();
 			var request = Request(HttpMethod.Post, VaultUrl, "ApplyItem", null);
 			request.Headers.Add("Authorization", "Bearer " + token);
@@ -315,6 +321,52 @@ namespace Vault.Tests
 			Assert.True(response.StatusCode == HttpStatusCode.OK, Text(response));
 			Assert.Equal("30B991F927274FA3829655F50C99472E", Server("<Item type='File' action='get' id='" + fileId + "'/>").SelectSingleNode("//Result/Item/created_by_id")?.InnerText);
 			Assert.Single(StoredFiles(fileId));
+		}
+
+		private static HttpResponseMessage OData(string token, string method, string transactionId = null, HttpContent content = null)
+		{
+			var request = Request(HttpMethod.Post, BaseUrl + "/Vault/odata/vault." + method, null, null);
+			request.Headers.Add("Authorization", "Bearer " + token);
+			if (transactionId != null)
+				request.Headers.Add("TRANSACTIONID", transactionId);
+			request.Content = content;
+			return Send(request);
+		}
+
+		private static string ODataBeginTransaction(string token)
+		{
+			var text = Text(OData(token, "BeginTransaction"));
+			var transactionId = System.Text.RegularExpressions.Regex.Match(text, "^\\{\"transactionId\":\"(\\w+)\"\\}$").Groups[1].Value;
+			Assert.True(transactionId.Length > 0, text);
+			return transactionId;
+		}
+
+		[Fact]
+		public void OData_UploadAndBatchCommitCreateTheFile_RollbackDropsATransaction()
+		{
+			var token = BearerToken();
+			var transactionId = ODataBeginTransaction(token);
+			var fileId = NewId();
+			var chunk = new ByteArrayContent(Encoding.UTF8.GetBytes("odata chunk"));
+			chunk.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = "odata.txt" };
+			chunk.Headers.ContentRange = new ContentRangeHeaderValue(0, 10, 11);
+			Assert.Equal(HttpStatusCode.OK, OData(token, "UploadFile?fileId=" + fileId, transactionId, chunk).StatusCode);
+
+			var batch = new StringContent("--batch_1\r\nContent-Type: application/http\r\n\r\nPOST File HTTP/1.1\r\nContent-Type: application/json\r\n\r\n{\"id\":\""
+				+ fileId + "\",\"filename\":\"odata.txt\"}\r\n--batch_1--\r\n");
+			batch.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/mixed; boundary=batch_1");
+			var commit = Text(OData(token, "CommitTransaction", transactionId, batch));
+			Assert.Contains("HTTP/1.1 201 Created", commit);
+			Assert.Contains("\"id\":\"" + fileId + "\",\"filename\":\"odata.txt\"", commit);
+			Assert.Equal("odata.txt", Server("<Item type='File' action='get' id='" + fileId + "'/>").SelectSingleNode("//Result/Item/filename")?.InnerText);
+			Assert.Equal("odata chunk", File.ReadAllText(StoredFiles(fileId).Single()));
+
+			var open = ODataBeginTransaction(token);
+			Assert.Equal(HttpStatusCode.OK, OData(token, "RollbackTransaction", open).StatusCode);
+			Assert.Contains("was not found", Text(OData(token, "RollbackTransaction", open)));
+			var unknown = OData(token, "Unknown");
+			Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+			Assert.StartsWith("{\"error\":{\"code\":\"400\"", Text(unknown));
 		}
 	}
 }
