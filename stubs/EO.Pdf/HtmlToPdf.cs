@@ -1,6 +1,7 @@
 // Stands in for EO.Pdf (HtmlToPdf, HtmlToPdfOptions, PdfDocument, Runtime; not served): a plain
 // converter that lays the text of the HTML (tables as rows of cells) into PDF pages of the given
-// size and output area, with the header and footer text; no CSS, no images, no scripts.
+// size and output area, with the header and footer text, and draws the images given as base64 data
+// URIs where they stand; no CSS, no other images, no scripts.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -190,11 +191,11 @@ namespace EO.Pdf
                     doc.SetPageSize(PageRect(o));
                     SetArea(doc, o);
                     foreach (var line in Lines(o.HeaderHtmlFormat))
-                        added += doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font)) ? 1 : 0;
+                        added += doc.Add(Element(doc, line, writer.PageNumber, font)) ? 1 : 0;
                     foreach (var line in Lines(part.Html))
-                        added += doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font)) ? 1 : 0;
+                        added += doc.Add(Element(doc, line, writer.PageNumber, font)) ? 1 : 0;
                     foreach (var line in Lines(o.FooterHtmlFormat))
-                        added += doc.Add(new iTextSharp.text.Paragraph(PageVars(line, writer.PageNumber), font)) ? 1 : 0;
+                        added += doc.Add(Element(doc, line, writer.PageNumber, font)) ? 1 : 0;
                     lastPosition = added == 0 ? 0 : (o.PageSize.Height * 72f - o.OutputArea.Top * 72f - writer.GetVerticalPosition(false)) / 72f;
                 }
                 if (added == 0)
@@ -215,6 +216,22 @@ namespace EO.Pdf
             doc.SetMargins(a.Left * 72f, Math.Max(0, (o.PageSize.Width - a.Right) * 72f), a.Top * 72f, Math.Max(0, (o.PageSize.Height - a.Bottom) * 72f));
         }
 
+        /// <summary>
+        /// A line of text as a paragraph; an image's data URI (a line of its own) as the image,
+        /// narrowed to the output area when it is wider.
+        /// </summary>
+        private static iTextSharp.text.IElement Element(iTextSharp.text.Document doc, string line, int page, iTextSharp.text.Font font)
+        {
+            var data = Regex.Match(line, @"^data:image/[^;,]*;base64,(.*)$");
+            if (!data.Success)
+                return new iTextSharp.text.Paragraph(PageVars(line, page), font);
+            var image = iTextSharp.text.Image.GetInstance(Convert.FromBase64String(data.Groups[1].Value));
+            float width = doc.PageSize.Width - doc.LeftMargin - doc.RightMargin;
+            if (image.Width > width)
+                image.ScaleToFit(width, image.Height * width / image.Width);
+            return image;
+        }
+
         private static string PageVars(string line, int page)
         {
             return line.Replace("{page_number}", page.ToString()).Replace("{total_pages}", page.ToString());
@@ -225,6 +242,7 @@ namespace EO.Pdf
             if (string.IsNullOrEmpty(html))
                 yield break;
             var text = Regex.Replace(html, @"<(script|style|head)\b.*?</\1\s*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<img\b[^>]*?\bsrc\s*=\s*['""](data:image/[^'""]*)['""][^>]*>", "\n$1\n", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"<br\s*/?>|</(p|div|tr|h[1-6]|li|table)\s*>", "\n", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"</t[dh]\s*>", " ", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"<[^>]*>", "");
