@@ -646,6 +646,9 @@ var resourcesProviderWithDelimeter='{5}';
                 {
                     client.ServicePoint.BindIPEndPointDelegate = AdHocSettings.SmtpClientBindIPEndPointDelegate;
                 }
+                // The attachments are read to their end by each send.
+                foreach (System.Net.Mail.Attachment attachment in what.Attachments)
+                    attachment.ContentStream.Position = 0;
                 client.Send(what);
             }
             finally
