@@ -202,18 +202,17 @@ namespace Teltera.AdHoc.Webservices
             // for joins support
             Dictionary<string, int> nameToIndexMap = new Dictionary<string, int>();
 
+            bool usedCount;
             for (int i = 0; i < set.Filters.Count; i++)
             {
-                // Set filters are keyed here by the hash of the column name alone, not the
-                // name-plus-type key AddColumns makes for fields.
-                set.Filters[i].Column = assignations[HashingToolkit.GetLiteralHash(set.Filters[i].Column)].ColumnName;
-                Column column = AdHocContext.Driver.DatabaseSchema.FindColumn(set.Filters[i].Column);
+                // Filters are keyed like fields, by AddColumns' name-plus-type key.
+                Column column = GetSubstitutedColumn(AdHocContext.Driver.DatabaseSchema.FindColumn(set.Filters[i].Column), null, assignations, out usedCount);
+                set.Filters[i].Column = column.FullName;
                 if (!nameToIndexMap.ContainsKey(column.Table.FullName))
                 {
                     nameToIndexMap.Add(column.Table.FullName, 0);
                 }
             }
-            bool usedCount;
 
             foreach (Report report in set.Reports.All)
             {
@@ -292,10 +291,8 @@ namespace Teltera.AdHoc.Webservices
 
                 for (int i = 0; i < report.Filters.Count; i++)
                 {
-                    // Report filters are looked up by the raw column name, not its hash, unlike
-                    // set filters above.
-                    report.Filters[i].Column = assignations[report.Filters[i].Column].ColumnName;
-                    Column column = AdHocContext.Driver.DatabaseSchema.FindColumn(report.Filters[i].Column);
+                    Column column = GetSubstitutedColumn(AdHocContext.Driver.DatabaseSchema.FindColumn(report.Filters[i].Column), null, assignations, out usedCount);
+                    report.Filters[i].Column = column.FullName;
                     if (!nameToIndexMap.ContainsKey(column.Table.FullName))
                     {
                         nameToIndexMap.Add(column.Table.FullName, 0);
@@ -313,6 +310,10 @@ namespace Teltera.AdHoc.Webservices
             // Joins are rebuilt from the tables the new columns come from, since the substituted
             // columns may live in other tables.
             set.JoinedTables = AdHocContext.Driver.CreateJoinedTablesList(dbTables.ToArray(), set);
+            // A report's own joins would still name the old tables.
+            foreach (Report report in set.Reports.All)
+                if (report.JoinedTables.Count > 0)
+                    report.JoinedTables = set.JoinedTables;
             return set;
         }
     }
