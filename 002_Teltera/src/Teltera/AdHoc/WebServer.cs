@@ -12,7 +12,7 @@ namespace Teltera.AdHoc
     /// <summary>
     /// The JSON API of the response server: "wscmd=NAME&amp;wsarg0=..&amp;wsarg1=.." calls the
     /// static handler of that name (case-insensitive) in WebServiceRequestProcessor, then in its
-    /// dashboard and instant-report siblings, with the wsarg values in order.
+    /// dashboard, instant-report and base siblings, with the wsarg values in order.
     /// </summary>
     internal static class WebServer
     {
@@ -25,7 +25,16 @@ namespace Teltera.AdHoc
         {
             typeof(WebServiceRequestProcessor),
             typeof(WebServiceRequestProcessorDashboard),
-            typeof(WebServiceRequestProcessorInstantReport)
+            typeof(WebServiceRequestProcessorInstantReport),
+            typeof(WebServiceRequestProcessorBase)
+        };
+
+        /// <summary>
+        /// Commands the engine's controls send under another name than their handler's.
+        /// </summary>
+        private static readonly Dictionary<string, string> Aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "renderedreportpart", "GetRenderedReportPartAlone" }
         };
 
         internal static bool ProcessRequest(HttpRequest request, HttpResponse response)
@@ -44,7 +53,7 @@ namespace Teltera.AdHoc
             if (command.Equals("thumbnail", StringComparison.OrdinalIgnoreCase))
                 return SendThumbnail(wsArgs, response);
 
-            MethodInfo method = FindHandler(command);
+            MethodInfo method = FindHandler(command, wsArgs);
             if (method == null)
                 return false;
 
@@ -91,9 +100,13 @@ namespace Teltera.AdHoc
         /// Handlers take any of: the argument list, the response, and one bool (from wsarg0 when it
         /// is the only parameter, else true).
         /// </summary>
-        private static MethodInfo FindHandler(string command)
+        private static MethodInfo FindHandler(string command, List<string> wsArgs)
         {
-            foreach (Type processor in Processors)
+            string handlerName;
+            if (Aliases.TryGetValue(command, out handlerName))
+                command = handlerName;
+            Type sibling = SameNameHandler(command, wsArgs);
+            foreach (Type processor in sibling == null ? Processors : new[] { sibling })
             {
                 MethodInfo method = processor
                     .GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
@@ -105,6 +118,23 @@ namespace Teltera.AdHoc
                 if (method != null)
                     return method;
             }
+            return null;
+        }
+
+        /// <summary>
+        /// LoadReportSet and SendReportViaEmail have handlers in two processors: a dashboard loads
+        /// through the dashboard's, any other set through the instant report's; the dashboard's mail
+        /// takes the set's JSON, the format and the address, the viewer's the format and the address.
+        /// </summary>
+        private static Type SameNameHandler(string command, List<string> wsArgs)
+        {
+            if (command.Equals("LoadReportSet", StringComparison.OrdinalIgnoreCase) && wsArgs.Count > 0 && !string.IsNullOrEmpty(wsArgs[0]))
+            {
+                ReportSet reportSet = AdHocSettings.AdHocConfig.LoadFilteredReportSet(wsArgs[0]);
+                return reportSet != null && reportSet.IsDashBoard ? typeof(WebServiceRequestProcessorDashboard) : typeof(WebServiceRequestProcessorInstantReport);
+            }
+            if (command.Equals("SendReportViaEmail", StringComparison.OrdinalIgnoreCase) && wsArgs.Count > 2)
+                return typeof(WebServiceRequestProcessorDashboard);
             return null;
         }
 

@@ -4782,5 +4782,126 @@ namespace Teltera.AdHoc.Webservices
 				LogCommand.AddStringValue, "toReturn", toReturn);
 			return toReturn;
 		}
+		/// <summary>
+		/// The errors recorded since the start, newest first, as text (the Settings page's link).
+		/// </summary>
+		public static bool ShowRecordedErrors(HttpResponse response)
+		{
+			response.ContentType = "text/plain";
+			response.Write(Log.GetErrorsHistory);
+			HttpContext.Current.ApplicationInstance.CompleteRequest();
+			return true;
+		}
+		/// <summary>
+		/// The data-source editors' form posted with an action in wsarg0: "updatealiases" gives the
+		/// current set's data sources the aliases typed in their TableAlias fields; "switchtosimple"
+		/// and "switchtoadvanced" turn the set to the checkbox list or the joined-table list, as the
+		/// editors' own buttons do.
+		/// </summary>
+		/// <returns>OK</returns>
+		public static string PostReportSetData(List<string> wsArgs)
+		{
+			var posted = HttpContext.Current.Request.Form;
+			switch (wsArgs.Count > 0 ? wsArgs[0] : "")
+			{
+				case "updatealiases":
+					var joinedTables = AdHocContext.CurrentReportSet.JoinedTables;
+					for (int i = 0; i < joinedTables.Count; i++)
+					{
+						string field = posted.AllKeys.FirstOrDefault(key => key != null && key.EndsWith("_TableAlias" + i));
+						if (field != null && !string.IsNullOrEmpty(posted[field]) && posted[field] != joinedTables[i].Alias)
+							joinedTables[i].NewAliasToBeSet = posted[field];
+					}
+					new JoinedTablesList().UpdateDatasourceAliases();
+					break;
+				case "switchtosimple":
+					new JoinedTablesListSimple().OnStandartClicked(null, null);
+					break;
+				case "switchtoadvanced":
+					new JoinedTablesList().OnAdvancedClicked(null, null);
+					break;
+			}
+			return "OK";
+		}
+		/// <summary>
+		/// The current set's SQL as the SQL export writes it (the designer's SQL editor tab).
+		/// </summary>
+		public static string GetReportSetSqlQuery()
+		{
+			return Encoding.UTF8.GetString(new SqlReportOutputGenerator().GenerateOutput(AdHocContext.CurrentReportSet).Content);
+		}
+		/// <summary>
+		/// The SQL editor's preview: the SQL posted in its CustomSQL field becomes the current set's
+		/// query, and the set is rendered with it.
+		/// </summary>
+		public static string RunCustomDatasource(List<string> wsArgs)
+		{
+			var posted = HttpContext.Current.Request.Form;
+			string field = posted.AllKeys.FirstOrDefault(key => key != null && key.EndsWith("_CustomSQL"));
+			if (field != null)
+				AdHocContext.CurrentReportSet.CustomSQL = posted[field];
+			return GetRenderedReportSet(new List<string>());
+		}
+		/// <summary>
+		/// The data sources the designer offers, one a line: the name shown, then the full name to
+		/// write in custom SQL.
+		/// </summary>
+		public static string FindDatasourcesNames()
+		{
+			return string.Join("<br>", ((ListItemCollection)ResponseServer.GetTableList()[""]).Cast<ListItem>()
+				.Where(item => item.Value != "...")
+				.Select(item => StringToolkit.XssHtmlEncode(item.Text + " - " + item.Value)));
+		}
+		/// <summary>
+		/// Starts a maintenance session (admins only): the log records go to memory as well, only
+		/// those holding wsarg2 when it is given, each encrypted with the AES key and IV that the
+		/// caller sends Base64-encoded in wsarg0 and wsarg1 (AesManaged: its encryptor serves one
+		/// record after another).
+		/// </summary>
+		public static string InitiateMaintenanceSession(List<string> wsArgs)
+		{
+			if (!AdHocSettings.CurrentUserIsAdmin)
+				return "Unavailable";
+			if (wsArgs.Count < 2)
+				return "Method \"InitiateMaintenanceSession\" requires 2 parameters.";
+			WebServer.MscEncryptor = new System.Security.Cryptography.AesManaged().CreateEncryptor(Convert.FromBase64String(wsArgs[0]), Convert.FromBase64String(wsArgs[1]));
+			Log.MatchForMem = wsArgs.Count > 2 ? wsArgs[2] : "";
+			Utility.ClearLog();
+			Log.PushInfoLogsToMem = true;
+			return "OK";
+		}
+		/// <summary>
+		/// A command of the maintenance session in wsarg0: "getlog" answers the records kept so far,
+		/// "storage" records what the session's storage holds, "clearlog" drops the records.
+		/// </summary>
+		public static string MaintenanceSessionCmd(List<string> wsArgs)
+		{
+			if (!AdHocSettings.CurrentUserIsAdmin || WebServer.MscEncryptor == null)
+				return "Unavailable";
+			switch (wsArgs.Count > 0 ? wsArgs[0] : "")
+			{
+				case "getlog":
+					return Utility.GetLog();
+				case "storage":
+					Utility.LogStorageContents();
+					return "OK";
+				case "clearlog":
+					Utility.ClearLog();
+					return "OK";
+			}
+			return "Unknown command";
+		}
+		/// <summary>
+		/// Ends the maintenance session: nothing more goes to memory and the records are dropped.
+		/// </summary>
+		public static string InvalidateMaintenanceSession()
+		{
+			if (!AdHocSettings.CurrentUserIsAdmin)
+				return "Unavailable";
+			Log.PushInfoLogsToMem = false;
+			WebServer.MscEncryptor = null;
+			Utility.ClearLog();
+			return "OK";
+		}
 	}
 }
