@@ -235,7 +235,7 @@ namespace Teltera.Tests
             }
         }
 
-        private static string ReportsFolder()
+        internal static string ReportsFolder()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
             {
