@@ -199,6 +199,19 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void SaltedStaticFilesAreCachedAndSaltedLoginPagesRedirected()
+		{
+			var script = Get("X-salt=std_0.0.0.0-X/javascript/dojo/cldr/nls/gregorian.js");
+			Assert.Equal(HttpStatusCode.OK, script.StatusCode);
+			Assert.True(script.Headers.CacheControl.Public);
+
+			var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) };
+			var login = client.GetAsync("X-salt=std_0.0.0.0-X/scripts/Login.aspx").Result;
+			Assert.Equal(HttpStatusCode.TemporaryRedirect, login.StatusCode);
+			Assert.Equal("/Client/scripts/Login.aspx", login.Headers.Location.OriginalString);
+		}
+
+		[Fact]
 		public void ViewNamesOutsideTheViewFoldersAreRefused()
 		{
 			Assert.Equal(HttpStatusCode.NotFound, Get("Modules/aras.innovator.TDF/~Schemes").StatusCode);

@@ -57,6 +57,7 @@ namespace Aras.Client.Core
 
                         context.Items.Add("noCache", false);
 
+                        app.CompleteRequest();
                         return;
                     }
                     // "arasCacheControl=noCache" in the request keeps a salted response out of
@@ -153,6 +154,8 @@ namespace Aras.Client.Core
             {
                 context.BeginRequest += BeginRequestHandler;
                 context.EndRequest += EndRequestHandler;
+                // A static file's headers are sent before EndRequest: set them on the way out too.
+                context.PreSendRequestHeaders += EndRequestHandler;
             }
         }
 
