@@ -177,6 +177,16 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void SvgFilesAreBundledAsSymbols()
+		{
+			var response = Get("javascript/include.aspx?svg=blank,icons/placeholder");
+			Assert.Equal("image/svg+xml", response.Content.Headers.ContentType.MediaType);
+			var svg = Text(response);
+			Assert.Contains("<symbol id=\"svg-blank\" viewBox=\"0 0 16 16\">", svg);
+			Assert.Contains("<symbol id=\"svg-icons/placeholder\" viewBox=\"0 0 24 24\">", svg);
+		}
+
+		[Fact]
 		public void UpdateNotificationsWithoutAValidSignatureAreRefused()
 		{
 			const string envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"

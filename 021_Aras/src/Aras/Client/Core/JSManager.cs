@@ -33,7 +33,7 @@ namespace Aras.Client.Core
     private BundleType _bundleType;
     private const string BrowserCodeMarker = "{BrowserCodeJSPath}";
     private readonly Lazy<IDictionary<string, string>> _svgFilesMap =
-      new Lazy<IDictionary<string, string>>(() => GetSvgFilesDictionary(HttpRuntime.AppDomainAppPath + "images\\"));
+      new Lazy<IDictionary<string, string>>(() => GetSvgFilesDictionary(Path.Combine(HttpRuntime.AppDomainAppPath, "images") + Path.DirectorySeparatorChar));
     private readonly XmlDocument _namespaceConfig = XmlHelper.CreateXmlDocument();
     
     public JSManager()
