@@ -199,6 +199,23 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ImageBrowserListsAFolderInTreeDetailsAndIconsViews()
+		{
+			Func<string, string> call = operation =>
+			{
+				var envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+					+ "<" + operation + " xmlns=\"http://notifications.example/Notifications\"><path>images</path></" + operation + "></soap:Body></soap:Envelope>";
+				var request = new HttpRequestMessage(HttpMethod.Post, "InnovatorClientService.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+				request.Headers.Add("SOAPAction", "\"http://notifications.example/Notifications/" + operation + "\"");
+				return Text(_client.SendAsync(request).Result);
+			};
+			Assert.Contains("<node id=\"Images\" label=\"Images\"><node id=\"Images/icons\" label=\"icons\" /></node>", call("GetXmlForImageBrowserDirectoryViewer"));
+			var files = call("GetDataForImageViewer");
+			Assert.Contains("<tr id=\"../../images/blank.svg\"><td>blank.svg</td><td>SVG</td>", files);
+			Assert.Contains("<BodyHtml>&lt;div class=\"icon\" title=\"blank.svg\"&gt;&lt;img src=\"../../images/blank.svg\"", files);
+		}
+
+		[Fact]
 		public void SaltedUrlsAreServedWithOneYearPublicCaching()
 		{
 			var salted = Get("X-salt=std_0.0.0.0-X/TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=UTC");
