@@ -97,6 +97,14 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void FormModuleHasItsPage()
+		{
+			var response = Get(FormUrl + "Index");
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			Assert.Contains("<div id=\"formContainer\"", Text(response));
+		}
+
+		[Fact]
 		public void FieldIsRenderedOnItsOwn()
 		{
 			const string jsInfo = "<js_info><formId>F1</formId><mode>edit_form</mode></js_info>";
