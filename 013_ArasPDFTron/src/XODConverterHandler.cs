@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Web;
+using System.Web.SessionState;
 
 namespace Aras.PDFTron
 {
@@ -9,9 +10,9 @@ namespace Aras.PDFTron
   /// the file ("fileUrl", with fileId, fileName, dbName and token in its own query); the other query
   /// values are the command's parameters and the conversion options. The PLM server is the appSetting
   /// "InnovatorServerBaseUrl" or, without it, /Server/ on the host the request came to. The caller's
-  /// ASP.NET session cookie is passed on.
+  /// ASP.NET session id is passed on.
   /// </summary>
-  public class XODConverterHandler : IHttpHandler
+  public class XODConverterHandler : IHttpHandler, IRequiresSessionState
   {
     public bool IsReusable
     {
@@ -21,10 +22,11 @@ namespace Aras.PDFTron
     public void ProcessRequest(HttpContext context)
     {
       var query = context.Request.QueryString;
+      if (string.IsNullOrEmpty(query["cmd"]))
+        throw new HttpException(400, "Unknown command.");
       var serverUrl = ConfigurationManager.AppSettings["InnovatorServerBaseUrl"];
       var serverBaseUri = string.IsNullOrEmpty(serverUrl) ? new Uri(context.Request.Url, "/Server/") : new Uri(serverUrl);
-      var sessionCookie = context.Request.Cookies["ASP.NET_SessionId"];
-      var converter = new XODConverter(serverBaseUri, new Uri(context.Request.Url, query["fileUrl"]), sessionCookie == null ? null : sessionCookie.Value);
+      var converter = new XODConverter(serverBaseUri, new Uri(context.Request.Url, query["fileUrl"]), context.Session.SessionID);
 
       converter.SetFilePassword(query["password"]);
       converter.SetAnnotationOutput(query["annotationOutput"]);

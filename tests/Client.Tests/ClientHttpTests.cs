@@ -247,6 +247,31 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ViewerConversionPromotesTheFileTokenAndStopsAtTheLicence()
+		{
+			const string ns = "http://schemas.datacontract.org/2004/07/Aras.AuthenticationBroker";
+			const string fileId = "F1000000000000000000000000000001";
+			var envelope = "<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><GetFileDownloadToken xmlns=\"http://tempuri.org/\">"
+				+ "<param><fileId xmlns=\"" + ns + "\">" + fileId + "</fileId><dbName xmlns=\"" + ns + "\">InnovatorSolutions</dbName></param></GetFileDownloadToken></soap:Body></soap:Envelope>";
+			var request = new HttpRequestMessage(HttpMethod.Post, "../Server/AuthenticationBroker.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+			request.Headers.Add("SOAPAction", "\"http://tempuri.org/GetFileDownloadToken\"");
+			request.Headers.Add("AUTHUSER", "admin");
+			request.Headers.Add("AUTHPASSWORD", "607920b64fe136f9ab2389e371852af2");
+			request.Headers.Add("DATABASE", "InnovatorSolutions");
+			var token = System.Text.RegularExpressions.Regex.Match(Text(_client.SendAsync(request).Result), "<GetFileDownloadTokenResult>(\\w+)<").Groups[1].Value;
+
+			// No session cookie yet: the handler takes the session it is joined to. The promoted user token gets past the login, the licence call is refused.
+			var fileUrl = "/Vault/VaultServer.aspx?dbName=InnovatorSolutions&fileId=" + fileId + "&fileName=a.pdf&token=" + token;
+			var stopped = Text(Get("XODConverter.ashx?cmd=GetPageCount&fileUrl=" + Uri.EscapeDataString(fileUrl)));
+			Assert.Contains("License for Aras.PDFTron was not consumed", stopped);
+			Assert.Contains("FeatureHasNoLicensesException", stopped);
+
+			var noCommand = Get("XODConverter.ashx");
+			Assert.Equal(HttpStatusCode.BadRequest, noCommand.StatusCode);
+			Assert.Contains("Unknown command.", Text(noCommand));
+		}
+
+		[Fact]
 		public void ViewNamesOutsideTheViewFoldersAreRefused()
 		{
 			Assert.Equal(HttpStatusCode.NotFound, Get("Modules/aras.innovator.TDF/~Schemes").StatusCode);
