@@ -92,6 +92,7 @@ namespace Aras.Server.Core
 					BaseXml.AppendNewNode(user, "database").InnerText = _context.DatabaseName;
 					return outDom;
 				case "LogOff":
+				case "Logoff":
 					Soap.CreateResult(outDom);
 					return outDom;
 				case "ApplyItem":

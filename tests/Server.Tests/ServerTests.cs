@@ -181,5 +181,26 @@ namespace Server.Tests
 			Assert.Contains("<ItemId>A1000000000000000000000000000002</ItemId>", response);
 			Assert.Contains("<RuleName>unique number</RuleName>", response);
 		}
+
+		[Fact]
+		public void NotificationProxy_RelaysGetNotificationsAndLogoffWithAToken()
+		{
+			var form = new System.Collections.Specialized.NameValueCollection { { "grant_type", "password" }, { "client_id", "IOMApp" }, { "username", "admin" },
+				{ "password", Innovator.ScalcMD5("innovator") }, { "database", Database }, { "scope", "openid Innovator" } };
+			var tokenAnswer = Encoding.UTF8.GetString(new WebClient().UploadValues(BaseUrl + "../oauthserver/connect/token", form));
+			var bearer = new[] { "Authorization", "Bearer " + System.Text.RegularExpressions.Regex.Match(tokenAnswer, "\"access_token\":\"([^\"]+)\"").Groups[1].Value };
+			var title = Guid.NewGuid().ToString("N");
+			var added = Login().applyAML("<AML><Item type='Message' action='add'><title>" + title + "</title><user_id>30B991F927274FA3829655F50C99472E</user_id><expiration_date>2099-01-01T00:00:00</expiration_date></Item>"
+				+ "<Item type='Message' action='add'><title>expired " + title + "</title><user_id>30B991F927274FA3829655F50C99472E</user_id><expiration_date>2000-01-01T00:00:00</expiration_date></Item></AML>");
+			Assert.False(added.isError(), added.getErrorString());
+
+			var notifications = Post("ProxyPage.aspx", "GetNotifications", "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body><GetNotifications><Parameters>"
+				+ "<CurrentUserID>30B991F927274FA3829655F50C99472E</CurrentUserID><DateTime>2026-01-01T00:00:00</DateTime></Parameters></GetNotifications></SOAP-ENV:Body></SOAP-ENV:Envelope>", bearer);
+			Assert.Contains("<title>" + title + "</title>", notifications);
+			Assert.DoesNotContain("expired " + title, notifications);
+
+			var logoff = Post("ProxyPage.aspx", "Logoff", "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body><Logoff/></SOAP-ENV:Body></SOAP-ENV:Envelope>", bearer);
+			Assert.Contains("<SOAP-ENV:Body><Result /></SOAP-ENV:Body>", logoff);
+		}
 	}
 }
