@@ -97,6 +97,14 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void FormModuleHasItsPage()
+		{
+			var response = Get(FormUrl + "Index");
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			Assert.Contains("<div id=\"formContainer\"", Text(response));
+		}
+
+		[Fact]
 		public void FieldIsRenderedOnItsOwn()
 		{
 			const string jsInfo = "<js_info><formId>F1</formId><mode>edit_form</mode></js_info>";
@@ -177,6 +185,16 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void SvgFilesAreBundledAsSymbols()
+		{
+			var response = Get("javascript/include.aspx?svg=blank,icons/placeholder");
+			Assert.Equal("image/svg+xml", response.Content.Headers.ContentType.MediaType);
+			var svg = Text(response);
+			Assert.Contains("<symbol id=\"svg-blank\" viewBox=\"0 0 16 16\">", svg);
+			Assert.Contains("<symbol id=\"svg-icons/placeholder\" viewBox=\"0 0 24 24\">", svg);
+		}
+
+		[Fact]
 		public void UpdateNotificationsWithoutAValidSignatureAreRefused()
 		{
 			const string envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
@@ -189,6 +207,23 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ImageBrowserListsAFolderInTreeDetailsAndIconsViews()
+		{
+			Func<string, string> call = operation =>
+			{
+				var envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+					+ "<" + operation + " xmlns=\"http://notifications.example/Notifications\"><path>images</path></" + operation + "></soap:Body></soap:Envelope>";
+				var request = new HttpRequestMessage(HttpMethod.Post, "InnovatorClientService.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+				request.Headers.Add("SOAPAction", "\"http://notifications.example/Notifications/" + operation + "\"");
+				return Text(_client.SendAsync(request).Result);
+			};
+			Assert.Contains("<node id=\"Images\" label=\"Images\"><node id=\"Images/icons\" label=\"icons\" /></node>", call("GetXmlForImageBrowserDirectoryViewer"));
+			var files = call("GetDataForImageViewer");
+			Assert.Contains("<tr id=\"../../images/blank.svg\"><td>blank.svg</td><td>SVG</td>", files);
+			Assert.Contains("<BodyHtml>&lt;div class=\"icon\" title=\"blank.svg\"&gt;&lt;img src=\"../../images/blank.svg\"", files);
+		}
+
+		[Fact]
 		public void SaltedUrlsAreServedWithOneYearPublicCaching()
 		{
 			var salted = Get("X-salt=std_0.0.0.0-X/TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=UTC");
@@ -196,6 +231,44 @@ namespace Client.Tests
 			Assert.True(salted.Headers.CacheControl.Public);
 			Assert.InRange(salted.Headers.CacheControl.MaxAge.Value.TotalDays, 364, 366);
 			Assert.False(Get("TimeZone/GetOlsonTimeZoneName?windowsTimeZoneName=UTC").Headers.CacheControl?.Public ?? false);
+		}
+
+		[Fact]
+		public void SaltedStaticFilesAreCachedAndSaltedLoginPagesRedirected()
+		{
+			var script = Get("X-salt=std_0.0.0.0-X/javascript/dojo/cldr/nls/gregorian.js");
+			Assert.Equal(HttpStatusCode.OK, script.StatusCode);
+			Assert.True(script.Headers.CacheControl.Public);
+
+			var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) };
+			var login = client.GetAsync("X-salt=std_0.0.0.0-X/scripts/Login.aspx").Result;
+			Assert.Equal(HttpStatusCode.TemporaryRedirect, login.StatusCode);
+			Assert.Equal("/Client/scripts/Login.aspx", login.Headers.Location.OriginalString);
+		}
+
+		[Fact]
+		public void ViewerConversionPromotesTheFileTokenAndStopsAtTheLicence()
+		{
+			const string ns = "http://schemas.datacontract.org/2004/07/Aras.AuthenticationBroker";
+			const string fileId = "F1000000000000000000000000000001";
+			var envelope = "<?xml version=\"1.0\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><GetFileDownloadToken xmlns=\"http://tempuri.org/\">"
+				+ "<param><fileId xmlns=\"" + ns + "\">" + fileId + "</fileId><dbName xmlns=\"" + ns + "\">InnovatorSolutions</dbName></param></GetFileDownloadToken></soap:Body></soap:Envelope>";
+			var request = new HttpRequestMessage(HttpMethod.Post, "../Server/AuthenticationBroker.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+			request.Headers.Add("SOAPAction", "\"http://tempuri.org/GetFileDownloadToken\"");
+			request.Headers.Add("AUTHUSER", "admin");
+			request.Headers.Add("AUTHPASSWORD", "607920b64fe136f9ab2389e371852af2");
+			request.Headers.Add("DATABASE", "InnovatorSolutions");
+			var token = System.Text.RegularExpressions.Regex.Match(Text(_client.SendAsync(request).Result), "<GetFileDownloadTokenResult>(\\w+)<").Groups[1].Value;
+
+			// No session cookie yet: the handler takes the session it is joined to. The promoted user token gets past the login, the licence call is refused.
+			var fileUrl = "/Vault/VaultServer.aspx?dbName=InnovatorSolutions&fileId=" + fileId + "&fileName=a.pdf&token=" + token;
+			var stopped = Text(Get("XODConverter.ashx?cmd=GetPageCount&fileUrl=" + Uri.EscapeDataString(fileUrl)));
+			Assert.Contains("License for Aras.PDFTron was not consumed", stopped);
+			Assert.Contains("FeatureHasNoLicensesException", stopped);
+
+			var noCommand = Get("XODConverter.ashx");
+			Assert.Equal(HttpStatusCode.BadRequest, noCommand.StatusCode);
+			Assert.Contains("Unknown command.", Text(noCommand));
 		}
 
 		[Fact]
