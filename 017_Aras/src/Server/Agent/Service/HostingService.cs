@@ -139,8 +139,14 @@ namespace Aras.Server.Agent.Service
 
 		public bool Quit()
 		{
-			HostingService.Instance.Stop();
-			HostingService.Instance = null;
+			// The stop closes the endpoint this call answers on, and the reply is written after this
+			// method returns: the stop is queued and waits a second, so the call answers first.
+			ThreadPool.QueueUserWorkItem(state =>
+			{
+				Thread.Sleep(1000);
+				HostingService.Instance.Stop();
+				HostingService.Instance = null;
+			});
 			return true;
 		}
 
