@@ -16,8 +16,9 @@ namespace Aras.ConversionFramework.Processing
 {
     /// <summary>
     /// Takes the pending conversion tasks of one rule from the PLM server, every Interval ms once
-    /// started, and has each converted by the conversion server its converter type names; the task
-    /// ends Succeeded with a ConversionTaskResult per converted file, or Error with the message.
+    /// started; has each converted by the conversion server its rule's converter type names (when the
+    /// rule has one), then runs its OnConvert and OnAfterConvert event handlers; the task ends Succeeded
+    /// with a ConversionTaskResult per converted file, or Error with the message.
     /// </summary>
     public class ConversionTaskProcessingCycle
     {
@@ -116,10 +117,8 @@ namespace Aras.ConversionFramework.Processing
             Item rule = innovator.newItem("ConversionRule", "get");
             if (!string.IsNullOrEmpty(ProcessingCycleConfig.ConversionRuleName))
                 rule.setProperty("name", ProcessingCycleConfig.ConversionRuleName);
-            Item converterType = innovator.newItem("ConverterType", "get");
-            converterType.setPropertyItem("conversion_server", innovator.newItem("ConversionServer", "get"));
-            rule.setPropertyItem("converter_type", converterType);
             query.setPropertyItem("rule_id", rule);
+            query.addRelationship(innovator.newItem("ConversionTaskEventHandler", "get"));
             return query.apply();
         }
 
@@ -130,23 +129,47 @@ namespace Aras.ConversionFramework.Processing
             CheckResult(update.apply());
             try
             {
-                ConverterType converterType = task.Rule.ConverterType;
-                IList<FileConversionResult> results = ConversionServerClient.Convert(converterType.ConversionServerUrl, task.Item.node.OuterXml,
-                    ProcessingCycleConfig.DB, ProcessingCycleConfig.User, ProcessingCycleConfig.Password);
                 update = NewUpdate(innovator, task, ConversionTaskStatusType.Succeeded, string.Empty);
-                foreach (FileConversionResult result in results)
+                if (!string.IsNullOrEmpty(task.Rule.Item.getProperty("converter_type")))
                 {
-                    Item resultItem = innovator.newItem("ConversionTaskResult", "add");
-                    resultItem.setProperty("file_id", result.VaultFileId);
-                    resultItem.setProperty("status", result.Status);
-                    update.addRelationship(resultItem);
+                    ConverterType converterType = task.Rule.ConverterType;
+                    IList<FileConversionResult> results = ConversionServerClient.Convert(converterType.ConversionServerUrl, task.Item.node.OuterXml,
+                        ProcessingCycleConfig.DB, ProcessingCycleConfig.User, ProcessingCycleConfig.Password);
+                    foreach (FileConversionResult result in results)
+                    {
+                        Item resultItem = innovator.newItem("ConversionTaskResult", "add");
+                        resultItem.setProperty("file_id", result.VaultFileId);
+                        resultItem.setProperty("status", result.Status);
+                        update.addRelationship(resultItem);
+                    }
                 }
+                RunEventHandlers(innovator, task, ConversionTaskEventType.OnConvert);
+                RunEventHandlers(innovator, task, ConversionTaskEventType.OnAfterConvert);
                 CheckResult(update.apply());
             }
             catch (Exception ex)
             {
                 Trace.WriteLine(ex.ToString(), "ConversionTaskProcessingCycle");
                 CheckResult(NewUpdate(innovator, task, ConversionTaskStatusType.Error, ex.Message).apply());
+            }
+        }
+
+        /// <summary>
+        /// Runs the task's handlers of the event as the server methods their user data names, and stores
+        /// each handler's status (Succeed or Failed); a failed handler's message is thrown.
+        /// </summary>
+        private static void RunEventHandlers(Innovator innovator, ConversionTask task, ConversionTaskEventType eventType)
+        {
+            foreach (ConversionTaskEventHandler handler in task.ConversionTaskEventHandlers)
+            {
+                if (handler.EventType != eventType)
+                    continue;
+                Item result = task.Item.apply(handler.UserData);
+                Item status = innovator.newItem("ConversionTaskEventHandler", "edit");
+                status.setID(handler.Item.getID());
+                status.setProperty("status", (result.isError() ? ConversionTaskHandlerStatusType.Failed : ConversionTaskHandlerStatusType.Succeed).ToString());
+                CheckResult(status.apply());
+                CheckResult(result);
             }
         }
 
