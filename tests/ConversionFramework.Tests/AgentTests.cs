@@ -13,12 +13,12 @@ namespace ConversionFramework.Tests
 	/// The agent program (017) from its start in console mode, beside its exe a conversion.config with one
 	/// cycle; it logs in to /Server with an impersonation token and converts the pending tasks of its rule.
 	/// </summary>
+	[Collection("TestReport")]
 	public class AgentTests
 	{
 		[Fact]
-		public void TheAgentInConsoleModeRunsItsCycleAndAnswersStatusAndNotificationOnItsEndpoint()
+		public void TheAgentInConsoleModeRunsItsCycleAndAnswersStatusNotificationAndQuitOnItsEndpoint()
 		{
-			Web.PlaceTestConverter();
 			var items = new ConversionItems();
 			var rule = items.AddRule("TestReport");
 			var task = items.AddTask(rule, "agent");
@@ -58,9 +58,11 @@ namespace ConversionFramework.Tests
 					}
 					Assert.Equal("Succeeded", status);
 
-					agent.StandardInput.WriteLine("q");
-					agent.StandardInput.Flush();
-					Assert.True(agent.WaitForExit(20000), "The agent did not stop on a key.");
+					// Quit answers, then the agent stops: its console loop ends once input has ended.
+					Assert.Contains("<QuitResult>true</QuitResult>", CallAgent(endpoint, "Quit", ""));
+					agent.StandardInput.Close();
+					Assert.True(agent.WaitForExit(20000), "The agent did not stop after Quit.");
+					Assert.Equal(0, agent.ExitCode);
 				}
 				finally
 				{
