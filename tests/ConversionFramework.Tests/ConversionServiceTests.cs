@@ -5,14 +5,10 @@ using Xunit;
 
 namespace ConversionFramework.Tests
 {
-	/// <summary>/ConversionServer's ConversionService.asmx over SOAP, with the tests' converter configured as TestReport.</summary>
+	/// <summary>/ConversionServer's ConversionService.asmx over SOAP, with the tests' converter registered as TestReport.</summary>
+	[Collection("TestReport")]
 	public class ConversionServiceTests
 	{
-		public ConversionServiceTests()
-		{
-			Web.PlaceTestConverter();
-		}
-
 		[Fact]
 		public void ConvertRunsTheRulesConverterLoggedInAsTheHeadersUserInASandboxFolder()
 		{

@@ -7,13 +7,13 @@ using Xunit;
 namespace ConversionFramework.Tests
 {
 	/// <summary>The processing cycle against /Server, its tasks converted by /ConversionServer.</summary>
+	[Collection("TestReport")]
 	public class ProcessingCycleTests
 	{
 		private readonly ConversionItems _items;
 
 		public ProcessingCycleTests()
 		{
-			Web.PlaceTestConverter();
 			_items = new ConversionItems();
 		}
 

@@ -6,7 +6,7 @@ using Aras.IOM;
 namespace ConversionFramework.TestConverter
 {
 	/// <summary>
-	/// The tests' converter, configured in /ConversionServer's web.config as "TestReport" and put in its
+	/// The tests' converter, registered in /ConversionServer's web.config as "TestReport" and put in its
 	/// bin/ by the tests: it reports the task's file name read through the server connection it was
 	/// given, whether its sandbox folder exists, and the task's user data.
 	/// </summary>

@@ -18,6 +18,7 @@ namespace ConversionFramework.Tests
 
 		private static readonly object CopyLock = new object();
 		private static bool _converterPlaced;
+		private static string _webConfig;
 
 		internal static Innovator Login()
 		{
@@ -47,9 +48,15 @@ namespace ConversionFramework.Tests
 			}
 		}
 
+		private static string WebConfig
+		{
+			get { return Path.Combine(WebFolder, "ConversionServer", "web.config"); }
+		}
+
 		/// <summary>
-		/// Puts this assembly (with the TestReport converter) in /ConversionServer's bin/ and waits until the
-		/// service can create that converter (a new assembly in bin/ may restart the application).
+		/// Puts this assembly (with the TestReport converter) in /ConversionServer's bin/, registers the converter
+		/// in its web.config (the shipped one names no test class) and waits until the service can create that
+		/// converter (a new assembly in bin/ or a changed web.config restarts the application).
 		/// </summary>
 		internal static void PlaceTestConverter()
 		{
@@ -61,6 +68,8 @@ namespace ConversionFramework.Tests
 				var target = Path.Combine(WebFolder, "ConversionServer", "bin", Path.GetFileName(source));
 				if (!File.Exists(target) || !FilesEqual(source, target))
 					File.Copy(source, target, true);
+				_webConfig = File.ReadAllText(WebConfig);
+				File.WriteAllText(WebConfig, _webConfig.Replace("<Converters>", "<Converters>\n      <Converter name=\"TestReport\" type=\"ConversionFramework.TestConverter.ReportConverter, ConversionFramework.Tests\" />"));
 				var probe = TaskAml("PROBE" + Guid.NewGuid().ToString("N"), "TestReport", "F1000000000000000000000000000001", "probe");
 				string response = null;
 				for (var i = 0; i < 30; i++)
@@ -74,6 +83,18 @@ namespace ConversionFramework.Tests
 					Thread.Sleep(1000);
 				}
 				throw new InvalidOperationException("The conversion server does not run the test converter: " + response);
+			}
+		}
+
+		/// <summary>Gives /ConversionServer its shipped web.config back.</summary>
+		internal static void RemoveTestConverter()
+		{
+			lock (CopyLock)
+			{
+				if (_webConfig != null)
+					File.WriteAllText(WebConfig, _webConfig);
+				_webConfig = null;
+				_converterPlaced = false;
 			}
 		}
 
@@ -126,6 +147,25 @@ namespace ConversionFramework.Tests
 			using (response)
 			using (var reader = new StreamReader(response.GetResponseStream()))
 				return reader.ReadToEnd();
+		}
+	}
+
+	/// <summary>The tests that convert with TestReport: it is registered before the first of them and unregistered after the last.</summary>
+	[CollectionDefinition("TestReport")]
+	public class TestReportCollection : ICollectionFixture<TestReportRegistration>
+	{
+	}
+
+	public sealed class TestReportRegistration : IDisposable
+	{
+		public TestReportRegistration()
+		{
+			Web.PlaceTestConverter();
+		}
+
+		public void Dispose()
+		{
+			Web.RemoveTestConverter();
 		}
 	}
 }
