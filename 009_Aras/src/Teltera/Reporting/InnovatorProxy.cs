@@ -202,6 +202,9 @@ namespace Aras.Teltera.Reporting
         }
         public void NoLicenseDataAction()
         {
+            // The session's config was stored before the licence was asked for: dropped, later
+            // requests of the session without a token are refused as well.
+            HttpContext.Current.Session.Remove(Config.SessionConfigKey);
             HttpContext.Current.Response.Clear();
             // Redirect ends the response, so nothing after this call in the request is expected to
             // run.
