@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -14,7 +15,9 @@ using Aras.OAuth.Configuration;
 using Aras.OAuth.Model;
 using Aras.OAuth.TokenValidation;
 using Aras.Teltera.Reporting;
+using Mono.Data.Sqlite;
 using Teltera.AdHoc;
+using Teltera.AdHoc.Database;
 using Xunit;
 
 namespace SelfServiceReporting.Tests
@@ -38,6 +41,7 @@ namespace SelfServiceReporting.Tests
 			// turns the configuration over to the web host, which the test process has not.
 			AdminToken = Token();
 			System.Diagnostics.Trace.WriteLine("trace settings read");
+			HttpRuntime.Cache.Insert("cache settings read", "", null, DateTime.UtcNow.AddMinutes(1), System.Web.Caching.Cache.NoSlidingExpiration);
 		}
 
 		public SelfServiceReportingTests()
@@ -96,10 +100,55 @@ namespace SelfServiceReporting.Tests
 			}
 		}
 
-		private static HttpWebResponse Get(string page, string token)
+		/// <summary>
+		/// 009's driver with SQLite in the place of MS SQL Server: its queries run on tables named as those of the
+		/// schemas INFORMATION_SCHEMA and innovator. The constraints query reads SQL Server's catalogue: none here.
+		/// </summary>
+		private sealed class SqliteDriver : Aras.Teltera.Reporting.Driver
+		{
+			private readonly string _file = Path.Combine(Path.GetTempPath(), "ssr-" + Guid.NewGuid().ToString("N") + ".db");
+
+			public SqliteDriver(Config config) : base(config, "")
+			{
+			}
+
+			public override string ConnectionString
+			{
+				get { return "Data Source=" + _file; }
+				set { }
+			}
+
+			public override IDbConnection CreateConnection()
+			{
+				return new SqliteConnection(ConnectionString);
+			}
+
+			public override IDbCommand CreateCommand(string sql)
+			{
+				return base.CreateCommand(sql.Replace("INFORMATION_SCHEMA.", "").Replace("innovator.", ""));
+			}
+
+			public override IDbDataAdapter CreateDataAdapter(IDbCommand command)
+			{
+				return new SqliteDataAdapter((SqliteCommand)command);
+			}
+
+			public override IDataParameter CreateParameter(string name, object value)
+			{
+				return new SqliteParameter(ParameterName(name), value);
+			}
+
+			public override Teltera.AdHoc.Database.Constraint[] GetConstraints(DatabaseSchema schema)
+			{
+				return new Teltera.AdHoc.Database.Constraint[0];
+			}
+		}
+
+		private static HttpWebResponse Get(string page, string token, CookieContainer cookies = null)
 		{
 			var request = (HttpWebRequest)WebRequest.Create(BaseUrl + "/SelfServiceReporting/" + page);
 			request.AllowAutoRedirect = false;
+			request.CookieContainer = cookies;
 			if (token != null)
 				request.Headers["Authorization"] = "Bearer " + token;
 			try
@@ -152,6 +201,56 @@ namespace SelfServiceReporting.Tests
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.EndsWith("/Client/Modules/aras.innovator.Teltera/Views/GetLicense.html", response.Headers["Location"]);
 			}
+		}
+
+		[Fact]
+		public void LicencePage_IsServed()
+		{
+			using (var response = (HttpWebResponse)WebRequest.Create(BaseUrl + "/Client/Modules/aras.innovator.Teltera/Views/GetLicense.html").GetResponse())
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Contains("licence", Body(response));
+			}
+		}
+
+		[Fact]
+		public void RefusedSession_StaysRefused_WithoutAToken()
+		{
+			var cookies = new CookieContainer();
+			using (var response = Get("rs.aspx", AdminToken, cookies))
+				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal(1, cookies.GetCookies(new Uri(BaseUrl + "/SelfServiceReporting/")).Count);
+
+			foreach (var page in new[] { "rs.aspx", "rs.aspx?wscmd=GetReportListDataLite", "ReportViewer.aspx", "ReportDesigner.aspx" })
+				using (var response = Get(page, null, cookies))
+					Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+		}
+
+		[Fact]
+		public void SchemaLoad_KeepsTheItemTypeTables_WithTheirPropertyColumns()
+		{
+			HttpContext.Current.Session[Config.SessionConfigKey] = _config;
+			StaticSharedStorage.Activate();
+			var driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
+			AdHocContext.Driver = driver;
+			using (var command = driver.CreateCommand(@"CREATE TABLE INFORMATION_SCHEMA.TABLES (TABLE_SCHEMA, TABLE_NAME, TABLE_TYPE);
+					CREATE TABLE INFORMATION_SCHEMA.COLUMNS (TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, DATA_TYPE, ORDINAL_POSITION);
+					CREATE TABLE INFORMATION_SCHEMA.ROUTINES (ROUTINE_SCHEMA, ROUTINE_NAME, CREATED, ROUTINE_TYPE);
+					CREATE TABLE innovator.ITEMTYPE (ID, NAME, LABEL, INSTANCE_DATA);
+					CREATE TABLE innovator.PROPERTY (ID, SOURCE_ID, NAME, DATA_TYPE, DATA_SOURCE, FOREIGN_PROPERTY, LABEL_en);
+					INSERT INTO INFORMATION_SCHEMA.TABLES VALUES ('innovator', 'PART', 'BASE TABLE'), ('innovator', 'SYSTEM_LOG', 'BASE TABLE');
+					INSERT INTO INFORMATION_SCHEMA.COLUMNS VALUES ('innovator', 'PART', 'ID', 'char', 1), ('innovator', 'PART', 'NAME', 'nvarchar', 2),
+						('innovator', 'PART', 'COST', 'decimal', 3), ('innovator', 'PART', 'KEYED_NAME', 'nvarchar', 4), ('innovator', 'SYSTEM_LOG', 'MESSAGE', 'nvarchar', 1);
+					INSERT INTO innovator.ITEMTYPE VALUES ('IT1', 'Part', 'Part', 'PART');
+					INSERT INTO innovator.PROPERTY VALUES ('P1', 'IT1', 'id', 'string', NULL, NULL, 'Id'), ('P2', 'IT1', 'name', 'string', NULL, NULL, 'Name'),
+						('P3', 'IT1', 'cost', 'decimal', NULL, NULL, 'Cost')"))
+			using (command.Connection = driver.ConnectionOpened)
+				command.ExecuteNonQuery();
+
+			// The table without item type metadata is left out before its columns are read; the other keeps its properties' columns.
+			var schema = driver.ExctractSchema();
+			Assert.Equal(new[] { "[innovator].[PART]" }, schema.Tables.AllKeys);
+			Assert.Equal(new[] { "ID", "NAME", "COST" }, schema.Tables["[innovator].[PART]"].Columns.AllKeys);
 		}
 
 		[Fact]

@@ -732,6 +732,16 @@ ON
         }
 
         /// <summary>
+        /// Only tables with item type metadata are read: the engine fills their columns through
+        /// GetColumns as it reads them, which needs the metadata.
+        /// </summary>
+        protected override List<Table> PullTablesFromDb(List<string> toPullNoAlias, HashSet<string> addedDatasources)
+        {
+            var itemTypesProperties = InnovatorAdHocSettings.ItemTypeProperties;
+            return base.PullTablesFromDb(toPullNoAlias, addedDatasources).Where(table => itemTypesProperties.ContainsKey(table.Name)).ToList();
+        }
+
+        /// <summary>
         /// Drops tables with no item type metadata and renames the rest to upper case. Removing or
         /// re-adding at the index skips the increment, since the collection has shifted.
         /// </summary>
