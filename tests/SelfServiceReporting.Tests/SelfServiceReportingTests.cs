@@ -226,11 +226,28 @@ namespace SelfServiceReporting.Tests
 					Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
 		}
 
-		[Fact]
-		public void SchemaLoad_KeepsTheItemTypeTables_WithTheirPropertyColumns()
+		/// <summary>A page of the app: the engine keeps the session's driver and report set in the page's session.</summary>
+		private sealed class SessionPage : IHttpHandler, IRequiresSessionState
 		{
+			public bool IsReusable
+			{
+				get { return false; }
+			}
+
+			public void ProcessRequest(HttpContext context)
+			{
+			}
+		}
+
+		/// <summary>
+		/// The user's session in the engine, as InitializeReporting leaves it, with the driver over SQLite holding the table of
+		/// item type Part and a table of no item type.
+		/// </summary>
+		private SqliteDriver EngineSession(string query)
+		{
+			NewContext("rs.aspx", query).Handler = new SessionPage();
 			HttpContext.Current.Session[Config.SessionConfigKey] = _config;
-			StaticSharedStorage.Activate();
+			AdHocSettings.AdHocConfig = _config;
 			var driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
 			AdHocContext.Driver = driver;
 			using (var command = driver.CreateCommand(@"CREATE TABLE INFORMATION_SCHEMA.TABLES (TABLE_SCHEMA, TABLE_NAME, TABLE_TYPE);
@@ -238,19 +255,41 @@ namespace SelfServiceReporting.Tests
 					CREATE TABLE INFORMATION_SCHEMA.ROUTINES (ROUTINE_SCHEMA, ROUTINE_NAME, CREATED, ROUTINE_TYPE);
 					CREATE TABLE innovator.ITEMTYPE (ID, NAME, LABEL, INSTANCE_DATA);
 					CREATE TABLE innovator.PROPERTY (ID, SOURCE_ID, NAME, DATA_TYPE, DATA_SOURCE, FOREIGN_PROPERTY, LABEL_en);
+					CREATE TABLE innovator.PART (ID, NAME, THUMBNAIL, KEYED_NAME);
 					INSERT INTO INFORMATION_SCHEMA.TABLES VALUES ('innovator', 'PART', 'BASE TABLE'), ('innovator', 'SYSTEM_LOG', 'BASE TABLE');
 					INSERT INTO INFORMATION_SCHEMA.COLUMNS VALUES ('innovator', 'PART', 'ID', 'char', 1), ('innovator', 'PART', 'NAME', 'nvarchar', 2),
-						('innovator', 'PART', 'COST', 'decimal', 3), ('innovator', 'PART', 'KEYED_NAME', 'nvarchar', 4), ('innovator', 'SYSTEM_LOG', 'MESSAGE', 'nvarchar', 1);
+						('innovator', 'PART', 'THUMBNAIL', 'nvarchar', 3), ('innovator', 'PART', 'KEYED_NAME', 'nvarchar', 4), ('innovator', 'SYSTEM_LOG', 'MESSAGE', 'nvarchar', 1);
 					INSERT INTO innovator.ITEMTYPE VALUES ('IT1', 'Part', 'Part', 'PART');
 					INSERT INTO innovator.PROPERTY VALUES ('P1', 'IT1', 'id', 'string', NULL, NULL, 'Id'), ('P2', 'IT1', 'name', 'string', NULL, NULL, 'Name'),
-						('P3', 'IT1', 'cost', 'decimal', NULL, NULL, 'Cost')"))
+						('P3', 'IT1', 'thumbnail', 'image', NULL, NULL, 'Thumbnail');
+					INSERT INTO innovator.PART VALUES ('1', 'P-1', 'vault:///?fileid=F1', 'P-1')"))
 			using (command.Connection = driver.ConnectionOpened)
 				command.ExecuteNonQuery();
+			return driver;
+		}
 
+		[Fact]
+		public void SchemaLoad_KeepsTheItemTypeTables_WithTheirPropertyColumns()
+		{
 			// The table without item type metadata is left out before its columns are read; the other keeps its properties' columns.
-			var schema = driver.ExctractSchema();
+			var schema = EngineSession("").ExctractSchema();
 			Assert.Equal(new[] { "[innovator].[PART]" }, schema.Tables.AllKeys);
-			Assert.Equal(new[] { "ID", "NAME", "COST" }, schema.Tables["[innovator].[PART]"].Columns.AllKeys);
+			Assert.Equal(new[] { "ID", "NAME", "THUMBNAIL" }, schema.Tables["[innovator].[PART]"].Columns.AllKeys);
+		}
+
+		[Fact]
+		public void ReportRows_PostProcessedByTheSessionConfig()
+		{
+			// A report of the request's report item: its image field's file references become links into the client.
+			var driver = EngineSession("ITEMID=" + new string('A', 32) + "&CLIENTURL=" + HttpUtility.UrlEncode("http://plm.example/Client"));
+			var report = new Report();
+			report.Fields.Add(new Field("[innovator].[PART].[THUMBNAIL]") { Url = "__REPLACE_TEXT_WITH_CLICKABLE_IMAGE20x20__" });
+			var reportSet = new ReportSet();
+			reportSet["Detail"] = report;
+			AdHocContext.CurrentReportSet = reportSet;
+
+			var rows = driver.GetDataTable(report, driver.CreateCommand("SELECT THUMBNAIL FROM innovator.PART")).Rows;
+			Assert.Equal("AdHocLink(\"vault:///?fileid=F1\",\"http://plm.example/Client/scripts/Innovator.aspx?__REPLACE_TEXT_WITH_CLICKABLE_IMAGE20x20__&StartItem=File:F1\",\"_blank\")", rows[0][0]);
 		}
 
 		[Fact]
