@@ -10,6 +10,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using Aras.IOM;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.Model;
@@ -63,7 +65,11 @@ namespace SelfServiceReporting.Tests
 		/// <summary>A request of the app with a session, as the pages have it.</summary>
 		private static HttpContext NewContext(string page, string query)
 		{
-			var context = new HttpContext(new HttpRequest(page, BaseUrl + "/SelfServiceReporting/" + page, query), new HttpResponse(TextWriter.Null));
+			return NewContext(new HttpContext(new HttpRequest(page, BaseUrl + "/SelfServiceReporting/" + page, query), new HttpResponse(TextWriter.Null)));
+		}
+
+		private static HttpContext NewContext(HttpContext context)
+		{
 			SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
 				new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
 			HttpContext.Current = context;
@@ -243,9 +249,9 @@ namespace SelfServiceReporting.Tests
 		/// The user's session in the engine, as InitializeReporting leaves it, with the driver over SQLite holding the table of
 		/// item type Part and a table of no item type.
 		/// </summary>
-		private SqliteDriver EngineSession(string query)
+		private SqliteDriver EngineSession(HttpContext context)
 		{
-			NewContext("rs.aspx", query).Handler = new SessionPage();
+			context.Handler = new SessionPage();
 			HttpContext.Current.Session[Config.SessionConfigKey] = _config;
 			AdHocSettings.AdHocConfig = _config;
 			var driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
@@ -272,7 +278,7 @@ namespace SelfServiceReporting.Tests
 		public void SchemaLoad_KeepsTheItemTypeTables_WithTheirPropertyColumns()
 		{
 			// The table without item type metadata is left out before its columns are read; the other keeps its properties' columns.
-			var schema = EngineSession("").ExctractSchema();
+			var schema = EngineSession(NewContext("rs.aspx", "")).ExctractSchema();
 			Assert.Equal(new[] { "[innovator].[PART]" }, schema.Tables.AllKeys);
 			Assert.Equal(new[] { "ID", "NAME", "THUMBNAIL" }, schema.Tables["[innovator].[PART]"].Columns.AllKeys);
 		}
@@ -281,7 +287,7 @@ namespace SelfServiceReporting.Tests
 		public void ReportRows_PostProcessedByTheSessionConfig()
 		{
 			// A report of the request's report item: its image field's file references become links into the client.
-			var driver = EngineSession("ITEMID=" + new string('A', 32) + "&CLIENTURL=" + HttpUtility.UrlEncode("http://plm.example/Client"));
+			var driver = EngineSession(NewContext("rs.aspx", "ITEMID=" + new string('A', 32) + "&CLIENTURL=" + HttpUtility.UrlEncode("http://plm.example/Client")));
 			var report = new Report();
 			report.Fields.Add(new Field("[innovator].[PART].[THUMBNAIL]") { Url = "__REPLACE_TEXT_WITH_CLICKABLE_IMAGE20x20__" });
 			var reportSet = new ReportSet();
@@ -290,6 +296,58 @@ namespace SelfServiceReporting.Tests
 
 			var rows = driver.GetDataTable(report, driver.CreateCommand("SELECT THUMBNAIL FROM innovator.PART")).Rows;
 			Assert.Equal("AdHocLink(\"vault:///?fileid=F1\",\"http://plm.example/Client/scripts/Innovator.aspx?__REPLACE_TEXT_WITH_CLICKABLE_IMAGE20x20__&StartItem=File:F1\",\"_blank\")", rows[0][0]);
+		}
+
+		/// <summary>The designer of ReportDesigner.aspx, its Data Sources control at hand.</summary>
+		private sealed class Designer : InnovatorAdHocReportDesigner
+		{
+			public Designer(Page page)
+			{
+				Page = page;
+			}
+
+			public ControlCollection DataSources
+			{
+				get
+				{
+					EnsureChildControls();
+					return JoinedTables.Controls;
+				}
+			}
+		}
+
+		/// <summary>A request of the app whose files are those of web/SelfServiceReporting.</summary>
+		private sealed class AppRequest : System.Web.Hosting.SimpleWorkerRequest
+		{
+			private static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../web/SelfServiceReporting"));
+
+			public AppRequest(string page) : base("/SelfServiceReporting", Folder, page, "", TextWriter.Null)
+			{
+			}
+
+			public override string MapPath(string path)
+			{
+				return Folder + path.Substring("/SelfServiceReporting".Length);
+			}
+		}
+
+		[Fact]
+		public void Designer_ShowsTheItemTypesTab()
+		{
+			HttpContext.Current = null;
+			var page = new Page();
+			// The application's path, as the host sets it: the designer reads its file under it.
+			AppDomain.CurrentDomain.SetData(".appVPath", "/SelfServiceReporting");
+			try
+			{
+				EngineSession(NewContext(new HttpContext(new AppRequest("ReportDesigner.aspx"))));
+				var tab = new Designer(page).DataSources.OfType<Literal>().Single(c => c.ID == "innItemTypesTab");
+				Assert.Contains("Item types", tab.Text);
+			}
+			finally
+			{
+				AppDomain.CurrentDomain.SetData(".appVPath", null);
+			}
 		}
 
 		[Fact]
