@@ -252,7 +252,7 @@ namespace SelfServiceReporting.Tests
 		private SqliteDriver EngineSession(HttpContext context)
 		{
 			context.Handler = new SessionPage();
-			HttpContext.Current.Session[Config.SessionConfigKey] = _config;
+			context.Session[Config.SessionConfigKey] = _config;
 			AdHocSettings.AdHocConfig = _config;
 			var driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
 			AdHocContext.Driver = driver;
