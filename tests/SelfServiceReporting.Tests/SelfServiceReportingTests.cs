@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,12 +10,16 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using Aras.IOM;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.Model;
 using Aras.OAuth.TokenValidation;
 using Aras.Teltera.Reporting;
+using Mono.Data.Sqlite;
 using Teltera.AdHoc;
+using Teltera.AdHoc.Database;
 using Xunit;
 
 namespace SelfServiceReporting.Tests
@@ -38,6 +43,7 @@ namespace SelfServiceReporting.Tests
 			// turns the configuration over to the web host, which the test process has not.
 			AdminToken = Token();
 			System.Diagnostics.Trace.WriteLine("trace settings read");
+			HttpRuntime.Cache.Insert("cache settings read", "", null, DateTime.UtcNow.AddMinutes(1), System.Web.Caching.Cache.NoSlidingExpiration);
 		}
 
 		public SelfServiceReportingTests()
@@ -59,7 +65,11 @@ namespace SelfServiceReporting.Tests
 		/// <summary>A request of the app with a session, as the pages have it.</summary>
 		private static HttpContext NewContext(string page, string query)
 		{
-			var context = new HttpContext(new HttpRequest(page, BaseUrl + "/SelfServiceReporting/" + page, query), new HttpResponse(TextWriter.Null));
+			return NewContext(new HttpContext(new HttpRequest(page, BaseUrl + "/SelfServiceReporting/" + page, query), new HttpResponse(TextWriter.Null)));
+		}
+
+		private static HttpContext NewContext(HttpContext context)
+		{
 			SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
 				new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
 			HttpContext.Current = context;
@@ -96,10 +106,55 @@ namespace SelfServiceReporting.Tests
 			}
 		}
 
-		private static HttpWebResponse Get(string page, string token)
+		/// <summary>
+		/// 009's driver with SQLite in the place of MS SQL Server: its queries run on tables named as those of the
+		/// schemas INFORMATION_SCHEMA and innovator. The constraints query reads SQL Server's catalogue: none here.
+		/// </summary>
+		private sealed class SqliteDriver : Aras.Teltera.Reporting.Driver
+		{
+			private readonly string _file = Path.Combine(Path.GetTempPath(), "ssr-" + Guid.NewGuid().ToString("N") + ".db");
+
+			public SqliteDriver(Config config) : base(config, "")
+			{
+			}
+
+			public override string ConnectionString
+			{
+				get { return "Data Source=" + _file; }
+				set { }
+			}
+
+			public override IDbConnection CreateConnection()
+			{
+				return new SqliteConnection(ConnectionString);
+			}
+
+			public override IDbCommand CreateCommand(string sql)
+			{
+				return base.CreateCommand(sql.Replace("INFORMATION_SCHEMA.", "").Replace("innovator.", ""));
+			}
+
+			public override IDbDataAdapter CreateDataAdapter(IDbCommand command)
+			{
+				return new SqliteDataAdapter((SqliteCommand)command);
+			}
+
+			public override IDataParameter CreateParameter(string name, object value)
+			{
+				return new SqliteParameter(ParameterName(name), value);
+			}
+
+			public override Teltera.AdHoc.Database.Constraint[] GetConstraints(DatabaseSchema schema)
+			{
+				return new Teltera.AdHoc.Database.Constraint[0];
+			}
+		}
+
+		private static HttpWebResponse Get(string page, string token, CookieContainer cookies = null)
 		{
 			var request = (HttpWebRequest)WebRequest.Create(BaseUrl + "/SelfServiceReporting/" + page);
 			request.AllowAutoRedirect = false;
+			request.CookieContainer = cookies;
 			if (token != null)
 				request.Headers["Authorization"] = "Bearer " + token;
 			try
@@ -151,6 +206,147 @@ namespace SelfServiceReporting.Tests
 			{
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.EndsWith("/Client/Modules/aras.innovator.Teltera/Views/GetLicense.html", response.Headers["Location"]);
+			}
+		}
+
+		[Fact]
+		public void LicencePage_IsServed()
+		{
+			using (var response = (HttpWebResponse)WebRequest.Create(BaseUrl + "/Client/Modules/aras.innovator.Teltera/Views/GetLicense.html").GetResponse())
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Contains("licence", Body(response));
+			}
+		}
+
+		[Fact]
+		public void RefusedSession_StaysRefused_WithoutAToken()
+		{
+			var cookies = new CookieContainer();
+			using (var response = Get("rs.aspx", AdminToken, cookies))
+				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+			Assert.Equal(1, cookies.GetCookies(new Uri(BaseUrl + "/SelfServiceReporting/")).Count);
+
+			foreach (var page in new[] { "rs.aspx", "rs.aspx?wscmd=GetReportListDataLite", "ReportViewer.aspx", "ReportDesigner.aspx" })
+				using (var response = Get(page, null, cookies))
+					Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+		}
+
+		/// <summary>A page of the app: the engine keeps the session's driver and report set in the page's session.</summary>
+		private sealed class SessionPage : IHttpHandler, IRequiresSessionState
+		{
+			public bool IsReusable
+			{
+				get { return false; }
+			}
+
+			public void ProcessRequest(HttpContext context)
+			{
+			}
+		}
+
+		/// <summary>
+		/// The user's session in the engine, as InitializeReporting leaves it, with the driver over SQLite holding the table of
+		/// item type Part and a table of no item type.
+		/// </summary>
+		private SqliteDriver EngineSession(HttpContext context)
+		{
+			context.Handler = new SessionPage();
+			context.Session[Config.SessionConfigKey] = _config;
+			AdHocSettings.AdHocConfig = _config;
+			var driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
+			AdHocContext.Driver = driver;
+			using (var command = driver.CreateCommand(@"CREATE TABLE INFORMATION_SCHEMA.TABLES (TABLE_SCHEMA, TABLE_NAME, TABLE_TYPE);
+					CREATE TABLE INFORMATION_SCHEMA.COLUMNS (TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, DATA_TYPE, ORDINAL_POSITION);
+					CREATE TABLE INFORMATION_SCHEMA.ROUTINES (ROUTINE_SCHEMA, ROUTINE_NAME, CREATED, ROUTINE_TYPE);
+					CREATE TABLE innovator.ITEMTYPE (ID, NAME, LABEL, INSTANCE_DATA);
+					CREATE TABLE innovator.PROPERTY (ID, SOURCE_ID, NAME, DATA_TYPE, DATA_SOURCE, FOREIGN_PROPERTY, LABEL_en);
+					CREATE TABLE innovator.PART (ID, NAME, THUMBNAIL, KEYED_NAME);
+					INSERT INTO INFORMATION_SCHEMA.TABLES VALUES ('innovator', 'PART', 'BASE TABLE'), ('innovator', 'SYSTEM_LOG', 'BASE TABLE');
+					INSERT INTO INFORMATION_SCHEMA.COLUMNS VALUES ('innovator', 'PART', 'ID', 'char', 1), ('innovator', 'PART', 'NAME', 'nvarchar', 2),
+						('innovator', 'PART', 'THUMBNAIL', 'nvarchar', 3), ('innovator', 'PART', 'KEYED_NAME', 'nvarchar', 4), ('innovator', 'SYSTEM_LOG', 'MESSAGE', 'nvarchar', 1);
+					INSERT INTO innovator.ITEMTYPE VALUES ('IT1', 'Part', 'Part', 'PART');
+					INSERT INTO innovator.PROPERTY VALUES ('P1', 'IT1', 'id', 'string', NULL, NULL, 'Id'), ('P2', 'IT1', 'name', 'string', NULL, NULL, 'Name'),
+						('P3', 'IT1', 'thumbnail', 'image', NULL, NULL, 'Thumbnail');
+					INSERT INTO innovator.PART VALUES ('1', 'P-1', 'vault:///?fileid=F1', 'P-1')"))
+			using (command.Connection = driver.ConnectionOpened)
+				command.ExecuteNonQuery();
+			return driver;
+		}
+
+		[Fact]
+		public void SchemaLoad_KeepsTheItemTypeTables_WithTheirPropertyColumns()
+		{
+			// The table without item type metadata is left out before its columns are read; the other keeps its properties' columns.
+			var schema = EngineSession(NewContext("rs.aspx", "")).ExctractSchema();
+			Assert.Equal(new[] { "[innovator].[PART]" }, schema.Tables.AllKeys);
+			Assert.Equal(new[] { "ID", "NAME", "THUMBNAIL" }, schema.Tables["[innovator].[PART]"].Columns.AllKeys);
+		}
+
+		[Fact]
+		public void ReportRows_PostProcessedByTheSessionConfig()
+		{
+			// A report of the request's report item: its image field's file references become links into the client.
+			var driver = EngineSession(NewContext("rs.aspx", "ITEMID=" + new string('A', 32) + "&CLIENTURL=" + HttpUtility.UrlEncode("http://plm.example/Client")));
+			var report = new Report();
+			report.Fields.Add(new Field("[innovator].[PART].[THUMBNAIL]") { Url = "__REPLACE_TEXT_WITH_CLICKABLE_IMAGE20x20__" });
+			var reportSet = new ReportSet();
+			reportSet["Detail"] = report;
+			AdHocContext.CurrentReportSet = reportSet;
+
+			var rows = driver.GetDataTable(report, driver.CreateCommand("SELECT THUMBNAIL FROM innovator.PART")).Rows;
+			Assert.Equal("AdHocLink(\"vault:///?fileid=F1\",\"http://plm.example/Client/scripts/Innovator.aspx?__REPLACE_TEXT_WITH_CLICKABLE_IMAGE20x20__&StartItem=File:F1\",\"_blank\")", rows[0][0]);
+		}
+
+		/// <summary>The designer of ReportDesigner.aspx, its Data Sources control at hand.</summary>
+		private sealed class Designer : InnovatorAdHocReportDesigner
+		{
+			public Designer(Page page)
+			{
+				Page = page;
+			}
+
+			public ControlCollection DataSources
+			{
+				get
+				{
+					EnsureChildControls();
+					return JoinedTables.Controls;
+				}
+			}
+		}
+
+		/// <summary>A request of the app whose files are those of web/SelfServiceReporting.</summary>
+		private sealed class AppRequest : System.Web.Hosting.SimpleWorkerRequest
+		{
+			private static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../web/SelfServiceReporting"));
+
+			public AppRequest(string page) : base("/SelfServiceReporting", Folder, page, "", TextWriter.Null)
+			{
+			}
+
+			public override string MapPath(string path)
+			{
+				return Folder + path.Substring("/SelfServiceReporting".Length);
+			}
+		}
+
+		[Fact]
+		public void Designer_ShowsTheItemTypesTab()
+		{
+			HttpContext.Current = null;
+			var page = new Page();
+			// The application's path, as the host sets it: the designer reads its file under it.
+			AppDomain.CurrentDomain.SetData(".appVPath", "/SelfServiceReporting");
+			try
+			{
+				EngineSession(NewContext(new HttpContext(new AppRequest("ReportDesigner.aspx"))));
+				var tab = new Designer(page).DataSources.OfType<Literal>().Single(c => c.ID == "innItemTypesTab");
+				Assert.Contains("Item types", tab.Text);
+			}
+			finally
+			{
+				AppDomain.CurrentDomain.SetData(".appVPath", null);
 			}
 		}
 
