@@ -34,6 +34,7 @@ namespace SelfServiceReporting.Tests
 
 		private readonly InnovatorProxy _proxy;
 		private readonly Config _config;
+		private SqliteDriver _driver;
 
 		private static readonly string AdminToken;
 
@@ -60,6 +61,8 @@ namespace SelfServiceReporting.Tests
 		{
 			_proxy.Logout();
 			HttpContext.Current = null;
+			if (_driver != null)
+				File.Delete(_driver.File);
 		}
 
 		/// <summary>A request of the app with a session, as the pages have it.</summary>
@@ -112,7 +115,7 @@ namespace SelfServiceReporting.Tests
 		/// </summary>
 		private sealed class SqliteDriver : Aras.Teltera.Reporting.Driver
 		{
-			private readonly string _file = Path.Combine(Path.GetTempPath(), "ssr-" + Guid.NewGuid().ToString("N") + ".db");
+			internal readonly string File = Path.Combine(Path.GetTempPath(), "ssr-" + Guid.NewGuid().ToString("N") + ".db");
 
 			public SqliteDriver(Config config) : base(config, "")
 			{
@@ -120,7 +123,7 @@ namespace SelfServiceReporting.Tests
 
 			public override string ConnectionString
 			{
-				get { return "Data Source=" + _file; }
+				get { return "Data Source=" + File; }
 				set { }
 			}
 
@@ -254,7 +257,7 @@ namespace SelfServiceReporting.Tests
 			context.Handler = new SessionPage();
 			context.Session[Config.SessionConfigKey] = _config;
 			AdHocSettings.AdHocConfig = _config;
-			var driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
+			var driver = _driver = new SqliteDriver(_config) { NoNeedToCheckLimitations = true };
 			AdHocContext.Driver = driver;
 			using (var command = driver.CreateCommand(@"CREATE TABLE INFORMATION_SCHEMA.TABLES (TABLE_SCHEMA, TABLE_NAME, TABLE_TYPE);
 					CREATE TABLE INFORMATION_SCHEMA.COLUMNS (TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME, DATA_TYPE, ORDINAL_POSITION);
