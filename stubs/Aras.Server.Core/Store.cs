@@ -298,4 +298,18 @@ namespace Aras.Server.Core
 		}
 		#endregion
 	}
+
+	/// <summary>
+	/// The T-SQL date functions that item analysis lets into a where (GETDATE, GETUTCDATE): the store's time, which it
+	/// keeps in UTC as its items' dates. Mono.Data.Sqlite binds the SqliteFunction classes of the loaded assemblies to a connection when it opens.
+	/// </summary>
+	[SqliteFunction(Name = "GETDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
+	[SqliteFunction(Name = "GETUTCDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
+	internal sealed class StoreDateFunction : SqliteFunction
+	{
+		public override object Invoke(object[] args)
+		{
+			return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+		}
+	}
 }

@@ -170,6 +170,15 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void ItemAnalysis_AllowedDateFunctionsRunInTheWhere()
+		{
+			var innovator = Login();
+			var past = innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].created_on &lt;= GETDATE() AND [PART].item_number = 'P-1000'\"/></AML>");
+			Assert.Equal("Frame", past.getProperty("name"));
+			Assert.True(innovator.applyAML("<AML><Item type='Part' action='get' where=\"[PART].created_on &gt; GETUTCDATE()\"/></AML>").isEmpty());
+		}
+
+		[Fact]
 		public void ConflictDetection_FindsOtherItemsWithTheRuleProperties()
 		{
 			var response = Post("ConflictDetectionWebService.asmx", "\"http://www.aras.com/CheckForConflicts\"",
