@@ -59,7 +59,8 @@ namespace Aras.Server.Core
 					return;
 				case "delete":
 				case "purge":
-					Delete(NewGet().GetItemType(item), FindTargets(item));
+					// A delete by where that matches nothing has nothing to do; by id, a missing item faults.
+					Delete(NewGet().GetItemType(item), FindTargets(item, string.IsNullOrEmpty(item.GetAttribute("where"))));
 					return;
 				default:
 					if (_context == null || !MethodRegistry.Contains(action))

@@ -165,6 +165,17 @@ namespace DerivedRelationships.Tests
 		}
 
 		[Fact]
+		public void PromoteBackToPreliminary_WithoutTasks()
+		{
+			using (var family = Family.Create(Family.Active))
+			{
+				Family.Ok(family.Promote("Preliminary"));
+
+				Assert.Equal("Preliminary", family.State);
+			}
+		}
+
+		[Fact]
 		public void DomainDefinitionAndFamily_KeepEachOtherActive()
 		{
 			using (var family = Family.Create(Family.Preliminary))
