@@ -1,6 +1,6 @@
 // Stand-in for the PLM client API (IOM): the session's locale, language and corporate time offset
-// that part 009 reads. The stand-in's corporate time is UTC (the store keeps UTC) and the session's
-// locale and time zone are those of the machine the session runs on.
+// that part 009 reads. The stand-in's corporate time is UTC (the store keeps UTC); the session's locale
+// and time zone are those its connection was made with, else those of the machine the session runs on.
 using System;
 using System.Globalization;
 
@@ -10,7 +10,7 @@ namespace Aras.IOM
 	{
 		public string GetLocale()
 		{
-			var name = CultureInfo.CurrentCulture.Name;
+			var name = string.IsNullOrEmpty(_locale) ? CultureInfo.CurrentCulture.Name : _locale;
 			return string.IsNullOrEmpty(name) ? "en-US" : name;
 		}
 
@@ -29,7 +29,8 @@ namespace Aras.IOM
 		/// <summary>Minutes to add to a corporate (UTC) time to get the session's local time.</summary>
 		public int GetCorporateToLocalOffset()
 		{
-			return (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes;
+			var zone = string.IsNullOrEmpty(_timeZone) ? TimeZoneInfo.Local : TimeZoneInfo.FindSystemTimeZoneById(_timeZone);
+			return (int)zone.GetUtcOffset(DateTime.UtcNow).TotalMinutes;
 		}
 	}
 }

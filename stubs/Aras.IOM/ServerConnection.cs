@@ -187,6 +187,16 @@ namespace Aras.IOM
 
 		public bool AutoReloginOnSessionTimeout { get; set; }
 
+		internal string Locale
+		{
+			get { return _locale; }
+		}
+
+		internal string TimeZoneName
+		{
+			get { return _timeZoneName; }
+		}
+
 		public HttpServerConnection(string serverUrl, string database, IAuthenticator authenticator)
 			: this(serverUrl, database, authenticator, null, null)
 		{

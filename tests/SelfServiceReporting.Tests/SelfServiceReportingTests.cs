@@ -1,12 +1,10 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using System.Web.SessionState;
 using Aras.IOM;
@@ -43,11 +41,16 @@ namespace SelfServiceReporting.Tests
 		public SelfServiceReportingTests()
 		{
 			NewContext("ReportViewer.aspx", "");
-			_proxy = new InnovatorProxy(BaseUrl + "/Server/InnovatorServer.aspx",
+			_proxy = NewProxy(null, null);
+			_config = new ProxyConfig(_proxy);
+		}
+
+		private static InnovatorProxy NewProxy(string locale, string timeZone)
+		{
+			return new InnovatorProxy(BaseUrl + "/Server/InnovatorServer.aspx",
 				new TokenValidationInfo("admin", Database, AdminToken, new[] { "Innovator" }, ProtocolType.Standard),
 				new ClientConfiguration { Id = "IOMApp", Secret = "stand-in-client-secret", ServerLocationUrl = BaseUrl + "/oauthserver" },
-				null, 15, null, null);
-			_config = new ProxyConfig(_proxy);
+				null, 15, locale, timeZone);
 		}
 
 		public void Dispose()
@@ -206,13 +209,14 @@ namespace SelfServiceReporting.Tests
 		[Fact]
 		public void FieldLabels_InTheSessionLanguage_ElseEnglish()
 		{
-			HttpContext.Current.Session[Config.SessionConfigKey] = _config;
+			// The session's language and time zone: those its connection was made with.
+			var proxy = NewProxy("de-DE", "Europe/Berlin");
+			HttpContext.Current.Session[Config.SessionConfigKey] = new ProxyConfig(proxy);
 			InnovatorAdHocSettings.FieldAliasesDictionary["en"] = new System.Collections.Specialized.NameValueCollection { { "[innovator].[PART].[COST]", "Cost" }, { "[innovator].[PART].[NAME]", "Name" } };
 			InnovatorAdHocSettings.FieldAliasesDictionary["de"] = new System.Collections.Specialized.NameValueCollection { { "[innovator].[PART].[COST]", "Kosten" } };
-			var culture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
-				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal("Europe/Berlin", proxy.getI18NSessionContext().GetTimeZone());
 				Assert.Equal("Kosten", InnovatorAdHocSettings.FieldAliasesCustom["[innovator].[PART].[COST]"]);
 				Assert.Equal("Name", InnovatorAdHocSettings.FieldAliasesCustom["[innovator].[PART].[NAME]"]);
 				InnovatorAdHocSettings.FieldAliasesDictionary.Remove("en");
@@ -220,7 +224,7 @@ namespace SelfServiceReporting.Tests
 			}
 			finally
 			{
-				Thread.CurrentThread.CurrentCulture = culture;
+				proxy.Logout();
 				InnovatorAdHocSettings.FieldAliasesDictionary.Clear();
 			}
 		}
