@@ -22,10 +22,10 @@ namespace Vault.Tests
 		private static readonly HttpClient Client = new HttpClient();
 
 		/// <summary>The vault's file store, as its config names it.</summary>
-		private static string LocalPath()
+		private static string LocalPath(string app = "Vault")
 		{
 			var config = new XmlDocument();
-			config.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../web/Vault/VaultServerConfig.xml"));
+			config.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../web/" + app + "/VaultServerConfig.xml"));
 			return config.SelectSingleNode("/VaultServer/LocalPath").InnerText;
 		}
 
@@ -121,18 +121,18 @@ namespace Vault.Tests
 		}
 
 		/// <summary>Runs AML on /Server as admin; the SOAP answer.</summary>
-		internal static XmlDocument Server(string aml)
+		internal static XmlDocument Server(string aml, string action = "ApplyItem")
 		{
-			var request = Request(HttpMethod.Post, BaseUrl + "/Server/InnovatorServer.aspx", "ApplyItem");
+			var request = Request(HttpMethod.Post, BaseUrl + "/Server/InnovatorServer.aspx", action);
 			request.Content = new StringContent(aml, Encoding.UTF8, "text/xml");
 			var doc = new XmlDocument();
 			doc.LoadXml(Text(Send(request)));
 			return doc;
 		}
 
-		internal static string[] StoredFiles(string fileId)
+		internal static string[] StoredFiles(string fileId, string app = "Vault")
 		{
-			var folder = Path.Combine(LocalPath(), Database, fileId.Substring(0, 1), fileId.Substring(1, 2), fileId.Substring(3));
+			var folder = Path.Combine(LocalPath(app), Database, fileId.Substring(0, 1), fileId.Substring(1, 2), fileId.Substring(3));
 			return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
 		}
 
@@ -165,6 +165,27 @@ namespace Vault.Tests
 			Assert.Equal("note.txt", answer.SelectSingleNode("//Result/Item/filename")?.InnerText);
 			Assert.Equal("text/plain", answer.SelectSingleNode("//Result/Item/mimetype")?.InnerText);
 			Assert.Equal("67BBB9204FE84A8981ED8313049BA06C", answer.SelectSingleNode("//Item[@type='Located']/related_id")?.InnerText);
+		}
+
+		[Fact]
+		public void ReplicationQueue_TargetVaultFetchesTheFile_OrTheTransactionFails()
+		{
+			const string source = "67BBB9204FE84A8981ED8313049BA06C", target = "9D2C4B6A8E0F41A3B5C7D9E1F3A5B7C9";
+			var fileId = Upload("replicate me");
+			// A File item whose content no vault holds: the source vault refuses it.
+			var missingId = Server("<Item type='File' action='add'><filename>note.txt</filename></Item>").SelectSingleNode("//Result/Item/@id").Value;
+			Func<string, string> queue = id => Server("<Item type='ReplicationTxn' action='add'><file_id>" + id + "</file_id><from_vault>" + source + "</from_vault><to_vault>" + target
+				+ "</to_vault><replication_type>Copy</replication_type><replication_status>Pending</replication_status></Item>").SelectSingleNode("//Result/Item/@id").Value;
+			var copied = queue(fileId);
+			var refused = queue(missingId);
+
+			Assert.Equal("OK", Server("<Item max_batch='25' vault_timeout='30000'/>", "ProcessReplicationQueue").SelectSingleNode("//Result")?.InnerText);
+
+			Func<string, XmlNode> txn = id => Server("<Item type='ReplicationTxn' action='get' id='" + id + "'/>").SelectSingleNode("//Result/Item");
+			Assert.Equal("Completed", txn(copied)["replication_status"].InnerText);
+			Assert.Equal("replicate me", File.ReadAllText(StoredFiles(fileId, "Vault2").Single()));
+			Assert.Equal("Failed", txn(refused)["replication_status"].InnerText);
+			Assert.Contains("Failed to download file from the source vault", txn(refused)["error_msg"].InnerText);
 		}
 
 		[Fact]

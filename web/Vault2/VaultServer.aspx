@@ -1,0 +1,1 @@
+../Vault/VaultServer.aspx
