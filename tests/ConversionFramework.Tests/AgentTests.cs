@@ -100,6 +100,11 @@ namespace ConversionFramework.Tests
 		[Fact]
 		public void AnEnabledReplicationNodeGetsAThreadThatLogsInAndSendsItsQueueRequest()
 		{
+			// A transaction of a File whose content no vault holds, from the default vault to the second one.
+			var innovator = Web.Login();
+			var file = innovator.applyAML("<AML><Item type='File' action='add'><filename>none.txt</filename></Item></AML>").getID();
+			var txn = innovator.applyAML("<AML><Item type='ReplicationTxn' action='add'><file_id>" + file + "</file_id><from_vault>67BBB9204FE84A8981ED8313049BA06C</from_vault>"
+				+ "<to_vault>9D2C4B6A8E0F41A3B5C7D9E1F3A5B7C9</to_vault><replication_type>Copy</replication_type><replication_status>Pending</replication_status></Item></AML>").getID();
 			string endpoint;
 			var folder = PrepareFolder(out endpoint);
 			File.WriteAllText(Path.Combine(folder, "replication.config"), "<replication status=\"enabled\"><rnode db=\"" + Web.Database + "\" user=\"admin\" interval=\"1\"/></replication>");
@@ -107,15 +112,14 @@ namespace ConversionFramework.Tests
 			{
 				try
 				{
-					var log = Path.Combine(folder, "Log", "error.replication." + Web.Database + ".log");
-					var text = "";
-					for (var i = 0; i < 30 && !text.Contains("ProcessReplicationQueue"); i++)
+					var status = "Pending";
+					for (var i = 0; i < 30 && status == "Pending"; i++)
 					{
 						Thread.Sleep(1000);
-						text = ReadShared(log);
+						status = innovator.getItemById("ReplicationTxn", txn).getProperty("replication_status");
 					}
-					// The core stand-in keeps no replication queue: it names the action it was sent in its refusal.
-					Assert.Contains("ProcessReplicationQueue", text);
+					// The server had the target vault carry the queue out: the source vault has no such file.
+					Assert.Equal("Failed", status);
 					Assert.Contains("<thread name=\"Vault Replication - " + Web.Database + "\"", WebUtility.HtmlDecode(CallAgent(endpoint, "Status", "<task>Replication</task>")));
 				}
 				finally
@@ -125,20 +129,6 @@ namespace ConversionFramework.Tests
 					agent.WaitForExit(10000);
 					Directory.Delete(folder, true);
 				}
-			}
-		}
-
-		private static string ReadShared(string file)
-		{
-			try
-			{
-				using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-				using (var reader = new StreamReader(stream))
-					return reader.ReadToEnd();
-			}
-			catch (IOException)
-			{
-				return "";
 			}
 		}
 
