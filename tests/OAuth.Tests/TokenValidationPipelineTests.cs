@@ -119,7 +119,7 @@ namespace OAuth.Tests
 		public void CachedResultLastsNoLongerThanTheTokensExpiry()
 		{
 			var cache = new AuthenticateResultCache(TimeSpan.FromMinutes(10), new MemoryCache("test"));
-			var soon = DateTimeOffset.UtcNow.AddSeconds(1).ToUnixTimeSeconds();
+			var soon = DateTimeOffset.UtcNow.AddSeconds(2).ToUnixTimeSeconds();
 			cache.Add("t", new AuthenticateResult(new ClaimsIdentity(new[] { new Claim("exp", soon.ToString()) }, "JWT"), null));
 
 			Assert.NotNull(cache.Get("t"));
