@@ -11,6 +11,8 @@ using System.Xml.Linq;
 using MySqlConnector;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Teltera.Tests.ReportingJobsTests;
+using static Teltera.Tests.RequestDispatchTests;
 
 namespace Teltera.Tests
 {
@@ -22,8 +24,6 @@ namespace Teltera.Tests
     [Collection("OrderReports")]
     public class EngineServicesTests
     {
-        private static readonly string BaseUrl = (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Reporting/";
-
         private readonly OrderReports reports;
 
         public EngineServicesTests(OrderReports reports)
@@ -38,32 +38,6 @@ namespace Teltera.Tests
                 command.ExecuteNonQuery();
             }
             reports.Get("clear=1");
-        }
-
-        private static HttpClient NewSession()
-        {
-            return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
-        }
-
-        private static string GetOk(HttpClient client, string path)
-        {
-            using (var response = client.GetAsync(path).Result)
-            {
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                return response.Content.ReadAsStringAsync().Result;
-            }
-        }
-
-        private static string PostOk(HttpClient client, string path, params string[] nameValues)
-        {
-            var fields = new List<KeyValuePair<string, string>>();
-            for (int i = 0; i < nameValues.Length; i += 2)
-                fields.Add(new KeyValuePair<string, string>(nameValues[i], nameValues[i + 1]));
-            using (var response = client.PostAsync(path, new FormUrlEncodedContent(fields)).Result)
-            {
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                return response.Content.ReadAsStringAsync().Result;
-            }
         }
 
         private static string[] Lines(string text)
@@ -81,7 +55,7 @@ namespace Teltera.Tests
             {
                 Assert.Contains("\"name\":\"tlte_archive\"", GetOk(client, "rs.aspx?wscmd=GetSchema&wsarg0=true"));
                 string visibility = "[{\"Id\":\"[" + reports.Database + "].[tltb_orders]\",\"Vi\":1},{\"Id\":\"[" + reports.Database + "].[tlte_archive]\",\"Vi\":0}]";
-                Assert.Contains("<Value>OK</Value>", PostOk(client, "AdHocManager.asmx/UpdateVisibility", "visibilityJson", visibility, "forFields", "false"));
+                Assert.Contains("<Value>OK</Value>", Post(client, "AdHocManager.asmx/UpdateVisibility", "visibilityJson", visibility, "forFields", "false"));
 
                 var schema = GetOk(client, "rs.aspx?wscmd=GetSchema&wsarg0=true");
                 Assert.Contains("\"name\":\"tltb_orders\"", schema);
@@ -158,7 +132,7 @@ namespace Teltera.Tests
                 var assignations = templates.Select(t => new JArray((string)t["Id"],
                     "[" + reports.Database + "].[tlte_archive].[" + ((int)t["TypeGroup"] == 0 ? "Amount" : "Customer") + "]", "0"));
                 var launch = new JObject { ["ReportName"] = "TltbOrdersOver50", ["Assignations"] = new JArray(assignations) };
-                Assert.Contains("\"Value\":\"OK\"", PostOk(client, "rs.aspx?wscmd=LaunchReport", "wsarg0", launch.ToString()));
+                Assert.Contains("\"Value\":\"OK\"", Post(client, "rs.aspx?wscmd=LaunchReport", "wsarg0", launch.ToString()));
 
                 Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Ernst\",\"300\"" }, Lines(GetOk(client, "rs.aspx?output=CSV")));
             }
@@ -186,7 +160,7 @@ namespace Teltera.Tests
         {
             using (var client = NewSession())
             {
-                var csv = PostOk(client, "WebServiceProxy.aspx?wscmd=WebService&serviceName=ReportRenderer&method=ExportReportSet&output=CSV", "reportName", "TltbOrdersOver50", "output", "CSV");
+                var csv = Post(client, "WebServiceProxy.aspx?wscmd=WebService&serviceName=ReportRenderer&method=ExportReportSet&output=CSV", "reportName", "TltbOrdersOver50", "output", "CSV");
                 Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"", "\"Chop-suey\",\"75.25\"" }, Lines(csv));
             }
         }

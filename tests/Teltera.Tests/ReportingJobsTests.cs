@@ -28,12 +28,12 @@ namespace Teltera.Tests
             this.reports = reports;
         }
 
-        private static HttpClient NewSession()
+        internal static HttpClient NewSession()
         {
             return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
         }
 
-        private static string GetOk(HttpClient client, string path)
+        internal static string GetOk(HttpClient client, string path)
         {
             using (var response = client.GetAsync(path).Result)
             {

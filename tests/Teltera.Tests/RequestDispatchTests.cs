@@ -10,6 +10,7 @@ using System.Text;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Teltera.Tests.ReportingJobsTests;
 
 namespace Teltera.Tests
 {
@@ -21,8 +22,6 @@ namespace Teltera.Tests
     [Collection("OrderReports")]
     public class RequestDispatchTests
     {
-        private static readonly string BaseUrl = (Environment.GetEnvironmentVariable("PLM_BASE_URL") ?? "http://127.0.0.1:8780").TrimEnd('/') + "/Reporting/";
-
         private readonly OrderReports reports;
 
         public RequestDispatchTests(OrderReports reports)
@@ -30,21 +29,7 @@ namespace Teltera.Tests
             this.reports = reports;
         }
 
-        private static HttpClient NewSession()
-        {
-            return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
-        }
-
-        private static string GetOk(HttpClient client, string path)
-        {
-            using (var response = client.GetAsync(path).Result)
-            {
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                return response.Content.ReadAsStringAsync().Result;
-            }
-        }
-
-        private static string Post(HttpClient client, string path, params string[] namesAndValues)
+        internal static string Post(HttpClient client, string path, params string[] namesAndValues)
         {
             var form = Enumerable.Range(0, namesAndValues.Length / 2).Select(i => new KeyValuePair<string, string>(namesAndValues[2 * i], namesAndValues[2 * i + 1]));
             using (var response = client.PostAsync(path, new FormUrlEncodedContent(form)).Result)
