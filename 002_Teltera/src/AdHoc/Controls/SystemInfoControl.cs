@@ -523,7 +523,7 @@ namespace AdHoc.Controls
 				string message = "Erroneous processing of request to resources provider page. Initial url is " +
 					Teltera.AdHoc.Toolkits.RequestToolkit.GetCurrentRawUrl();
 				Log.WriteError( message, null );
-				Controls.Add( new LiteralControl( message ) );
+				Controls.Add( new LiteralControl( Teltera.AdHoc.Toolkits.StringToolkit.HttpUtilityHtmlEncode( message ) ) );
 				return;
 			}
 
