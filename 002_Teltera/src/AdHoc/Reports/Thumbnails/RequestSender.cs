@@ -18,7 +18,9 @@ namespace AdHoc.Reports.Thumbnails
             {
                 using (var wc = new WebClientWithCookie())
                 {
-                    wc.OpenRead(new Uri(Url));
+                    using (wc.OpenRead(new Uri(Url)))
+                    {
+                    }
                 }
             }
             catch (Exception ex)
