@@ -107,13 +107,13 @@ namespace AdHoc.Toolkits
 
     /// <summary>
     /// A custom file path from Utility takes priority over the embedded resource. The file is
-    /// opened with default sharing, and the caller must dispose the returned stream.
+    /// opened read-only with shared read access, and the caller must dispose the returned stream.
     /// </summary>
     public static Stream GetResourceStream(string name, bool dllResourceCheck = true)
     {
       var customDllPath = Teltera.AdHoc.Toolkits.StaticResourceToolkit.GetDllResourcePath(name, false, dllResourceCheck);
       if (!string.IsNullOrEmpty(customDllPath))
-        return File.Open(customDllPath, FileMode.Open);
+        return File.Open(customDllPath, FileMode.Open, FileAccess.Read, FileShare.Read);
 
       // Embedded resource names are prefixed with "AdHoc."; this returns null when no such
       // resource exists.
