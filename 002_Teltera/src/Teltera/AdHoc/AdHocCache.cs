@@ -48,7 +48,10 @@ namespace Teltera.AdHoc
 
             set
             {
-                _cache[name] = value;
+                lock (_cache.SyncRoot)
+                {
+                    _cache[name] = value;
+                }
             }
         }
 
@@ -57,7 +60,10 @@ namespace Teltera.AdHoc
         /// </summary>
         private void Remove(string name)
         {
-            _cache.Remove(name);
+            lock (_cache.SyncRoot)
+            {
+                _cache.Remove(name);
+            }
         }
 
         /// <summary>
