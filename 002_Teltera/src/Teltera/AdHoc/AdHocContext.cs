@@ -275,11 +275,13 @@ namespace Teltera.AdHoc
         /// <summary>
         /// Key = "CurrentReportSet" + unified name + izpid + anpid, so the same report opened with
         /// different pid parameters gets separate entries. With UseReportID an id is mapped to its
-        /// name, keeping the id if no name is found.
+        /// name, keeping the id if no name is found. Outside a web request the name is empty in
+        /// static-memory mode; in storage mode ReportName throws there, and that throw is what
+        /// sends the getters to the console-app slot.
         /// </summary>
         internal static string GetCrsKey(string rnValue = null)
         {
-            var rn = rnValue == null ? ReportName
+            var rn = rnValue == null ? (StoreInStaticMemory && HttpContext.Current == null ? "" : ReportName)
                 : (AdHocSettings.UseReportID ? (AdHocSettings.AdHocConfig.GetReportNameById(rnValue) ?? rnValue)
                 : rnValue);
             var izpid = "" + RequestToolkit.GetPidParameterWithDelimiterCached("izpid");
@@ -623,7 +625,7 @@ namespace Teltera.AdHoc
         /// provider instance, instead of per-session storage.
         /// </summary>
         public static bool StoreInStaticMemory = false;
-        private static readonly Hashtable ReportSets = new Hashtable();
+        private static readonly Hashtable ReportSets = Hashtable.Synchronized(new Hashtable());
         public static bool SchedulerExecuting
         {
             get
