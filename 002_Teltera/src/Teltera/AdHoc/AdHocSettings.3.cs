@@ -214,9 +214,9 @@ namespace Teltera.AdHoc
 								builder.Append(" ");
 							}
 							displayedException[0] = builder.ToString();
-							// Hashtable.Add throws if the same bad name is already in the table,
+							// The indexer replaces any entry already in the table for the same name,
 							// including entries loaded from storage.
-							badSettings.Add(attrName, displayedException);
+							badSettings[attrName] = displayedException;
 						}
 					}
 
