@@ -559,7 +559,7 @@ namespace Teltera.AdHoc
                     // The World entry uses NaN for every bound, so no fixed numeric extent is
                     // given for it.
                     ret.Add("World", new MapInfo("World", double.NaN, double.NaN, double.NaN, double.NaN, double.NaN, double.NaN));
-                    ret.Add("Europe", new MapInfo("Europe", -12, 47, 47, 55, -96, 35));
+                    ret.Add("Europe", new MapInfo("Europe", -12, 47, 47, 55, 17.5, 51));
                     ret.Add("USA", new MapInfo("USA", -128, -64, 20, 50, -96, 35));
                     ret.Add("Australia", new MapInfo("Australia", 112, 160, -55, -10, 136, -32.5));
                     // The defaults are stored with SetValueInternal, so filling them in does not
@@ -925,6 +925,7 @@ namespace Teltera.AdHoc
                             readMore = (read > 0);
                         }
 
+                        memory.Position = 0;
                         Image img = Image.FromStream(memory);
                         // The decoded image is cached under the separate key "ReportHeaderImage",
                         // so it does not have to be downloaded again on each use.
