@@ -621,7 +621,7 @@ public partial class AdHocSettings : Settings
             {
                 throw new Exception("Fusion Extension Required.");
             }
-            var minutes = (int)Math.Round(DateTime.Now.Subtract(value).TotalMinutes);
+            var minutes = (int)Math.Round(value.Subtract(DateTime.Now).TotalMinutes);
             if (minutes <= 0)
                 return;
             DataCacheInterval = minutes;
