@@ -375,11 +375,13 @@ namespace Teltera.AdHoc
                 FunctionKey == StandardAggregateFunctionKey.AVG)
             {
                 // Booleans are cast to int so that SUM counts true values and AVG gives their
-                // share. This path returns early and skips the rounding applied below.
+                // share. SUM returns early and skips the rounding applied below; AVG continues
+                // to the arithmetic preparation.
                 if (type == SqlType.Boolean)
                 {
                     innerExpression = String.Format("CAST({0} AS int)", innerExpression);
-                    return driver.GetAggregateFunction(FunctionKey, innerExpression);
+                    if (FunctionKey != StandardAggregateFunctionKey.AVG)
+                        return driver.GetAggregateFunction(FunctionKey, innerExpression);
                 }
             }
 
