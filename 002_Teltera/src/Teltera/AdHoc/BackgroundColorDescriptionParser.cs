@@ -321,7 +321,7 @@ namespace Teltera.AdHoc
                     {
                         string word;
                         // A quoted word is put back from the vocabulary before use as a word rule.
-                        if (vocabulary.TryGetValue(parts[0], out word))
+                        if (vocabulary.TryGetValue(parts[0].Trim(), out word))
                             parts[0] = word;
 
                         // make world value from the first part
@@ -385,6 +385,7 @@ namespace Teltera.AdHoc
         private static Color ParseColor(string value)
         {
             // "#RRGGBB" gives an opaque RGB colour; anything else is looked up by colour name.
+            if (value != null) value = value.Trim();
             if (!string.IsNullOrEmpty(value) && value[0] == '#')
             {
                 Match match = Regex.Match(value.Substring(1),
@@ -493,14 +494,14 @@ namespace Teltera.AdHoc
 
             int pos1 = s.IndexOf('\"');
             // A quoted span is replaced only when it starts a descriptor (just spaces before it
-            // back to ';' or the start) and is followed, after spaces, by ':'.
+            // back to ';', '|' or the start) and is followed, after spaces, by ':'.
             while (pos1 >= 0 && pos1 < (s.Length - 1))
             {
                 int pos2 = s.IndexOf('\"', pos1 + 1);
                 if (pos2 < 0) break;
 
                 bool colon = true;
-                for (int i = pos1 - 1; colon && i >= 0 && s[i] != ';'; i--)
+                for (int i = pos1 - 1; colon && i >= 0 && s[i] != ';' && s[i] != '|'; i--)
                 {
                     colon = (s[i] == ' ');
                 }
