@@ -53,7 +53,7 @@ namespace Teltera.AdHoc
 						string stringValue;
 						// Range rules compare numbers, or date ticks when the value is not
 						// numeric; values that are neither never match.
-						stringValue = ((IConvertible)value).ToString(null);
+						stringValue = value == null ? null : ((IConvertible)value).ToString(null);
 
 						double doubleValue;
 						try
@@ -95,7 +95,7 @@ namespace Teltera.AdHoc
 					case RangeDescriptorType.WORD:
                         // Word rules compare case-insensitively, since both sides are upper-cased
                         // with the invariant culture.
-                        var val = ((IConvertible)value).ToString(null);
+                        var val = value == null ? null : ((IConvertible)value).ToString(null);
                         if (val != null)
                             result = val.ToUpper(CultureInfo.InvariantCulture) == WordValue;
 						break;
