@@ -437,6 +437,10 @@ namespace Teltera.AdHoc
 										{
 											text3 = adHocDataRow[num8].ToString();
 										}
+										if (preventCSVInjection)
+										{
+											text3 = StringToolkit.PreventCSVInjection(text3);
+										}
 										WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(text3) : text3, encoding);
 										if (num8 < fieldCount - 1)
 										{
