@@ -27,9 +27,9 @@ namespace Teltera.AdHoc
     {
         Paragraph p = new Paragraph();
         p.Add(title);
-        // The title is rendered into the cell, and the child renderer wraps a new paragraph
-        // holding it.
-        Render(title);
+        // A new paragraph holding the title is rendered into the cell, and the child renderer
+        // wraps it.
+        Render(p);
         return new ParagraphRenderer(p, this);
     }
 
