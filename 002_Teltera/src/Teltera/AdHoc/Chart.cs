@@ -163,8 +163,8 @@ namespace Teltera.AdHoc
 					rg.DrawImage(correctionBitmap, 0, 0);
 				}
 
-				// The logo is drawn onto the scratch graphics after the copy has been made, so it
-				// does not appear in the returned bitmap.
+				// The logo is drawn onto the returned bitmap after the copy has been made, so it
+				// appears over the chart.
 				if (logo != null)
 				{
 					//режем меньшую сторону
@@ -195,7 +195,8 @@ namespace Teltera.AdHoc
 
 					Rectangle srcRectangle;
 					srcRectangle = new Rectangle(0, 0, logo.Width, logo.Height);
-					g.DrawImage(logo, points, srcRectangle, GraphicsUnit.Pixel, imgAttributes);
+					using (Graphics lg = Graphics.FromImage(returnBitmap))
+						lg.DrawImage(logo, points, srcRectangle, GraphicsUnit.Pixel, imgAttributes);
 				}
 			}
 			
