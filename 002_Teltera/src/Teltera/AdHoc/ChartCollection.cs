@@ -39,6 +39,17 @@ namespace Teltera.AdHoc
         /// </summary>
         protected ChartCollection(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            foreach (SerializationEntry entry in info)
+            {
+                if (entry.Name == "Chart")
+                    chart = (Chart) entry.Value;
+            }
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Chart", chart);
         }
 
         public Chart this[string key]
