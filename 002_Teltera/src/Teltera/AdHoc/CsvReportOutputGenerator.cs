@@ -103,6 +103,9 @@ namespace Teltera.AdHoc
 						if (newLineCreated)
 							stringBuilder.Append(Delimiter);	//insert shift over column delimiter
 
+						if (AdHocSettings.PreventCSVInjection)
+							newString = StringToolkit.PreventCSVInjection(newString);
+
 						if (!isArrayedRow || newLineCreated)
 							stringBuilder.Append(useQuotes ? StringToolkit.QuoteCSVString(newString) : newString);
 						else
