@@ -93,5 +93,16 @@ namespace Teltera.AdHoc.Database
 		{
 			return List.Contains(value);
 		}
+
+		protected override void OnClearComplete()
+		{
+			existingKeys = null;
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			if (existingKeys != null)
+				existingKeys.Remove(((Constraint)value).Key);
+		}
 	}
 }
