@@ -53,6 +53,12 @@ namespace Teltera.AdHoc.Database
             {
                 colType = typeof(double);
             }
+            // A character LOB's value is text, so its column holds strings rather than bytes.
+            if (sourceCol.DataType == typeof(OracleLob) && sourceCol.Table.Rows.Cast<DataRow>().Select(r => r[sourceCol] as OracleLob)
+                    .Any(lob => lob != null && !lob.IsNull && (lob.LobType == OracleType.Clob || lob.LobType == OracleType.NClob)))
+            {
+                colType = typeof(string);
+            }
             DataColumn ret = new DataColumn(sourceColName, colType);
             return ret;
         }
@@ -141,11 +147,11 @@ namespace Teltera.AdHoc.Database
                     }
                     else if (sourceTbl.Columns[j].DataType == typeof(OracleLob))
                     {
-                        byte[] blob;
+                        object blob;
                         try
                         {
                             // An unreadable LOB leaves the cell null instead of failing the table.
-                            blob = (byte[])((OracleLob)sourceTbl.Rows[i][j]).Value;
+                            blob = ((OracleLob)sourceTbl.Rows[i][j]).Value;
                         }
                         catch
                         {
