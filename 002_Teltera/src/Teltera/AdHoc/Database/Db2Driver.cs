@@ -249,10 +249,9 @@ namespace Teltera.AdHoc.Database
 
 			if (!string.IsNullOrEmpty(datePartExpression) && !string.IsNullOrEmpty(datePartExpression2))
 			{
-			    // The month text and the quarter are joined here. The quarter is (month-1)/3+1
+			    // The quarter is (month-1)/3+1
 			    // using integer division, so month 8 gives 3.
-			    string fDB2FStr = GetToStringExpression(datePartExpression2) + "+ '-' +"
-					+ GetToStringExpression(string.Format("(({0}-1)/3+1)", datePartExpression));
+			    string fDB2FStr = string.Format("(({0}-1)/3+1)", datePartExpression);
 			    return fDB2FStr;
 			}
 			return ""; 
@@ -537,8 +536,8 @@ namespace Teltera.AdHoc.Database
 							if (!(tablesToMeet.TryGetValue(tableKey1, out t1) && tablesToMeet.TryGetValue(tableKey2, out t2)))
 								continue;
 							
-							string fieldKey1 = string.Format("{0}.[{1}]", tableKey1, ((string)reader["PK_COLNAMES"]).Trim());
-							string fieldKey2 = string.Format("{0}.[{1}]", tableKey2, ((string)reader["FK_COLNAMES"]).Trim());
+							string fieldKey1 = string.Format("{0}.[{1}]", tableKey1, ((string)reader["FK_COLNAMES"]).Trim());
+							string fieldKey2 = string.Format("{0}.[{1}]", tableKey2, ((string)reader["PK_COLNAMES"]).Trim());
 
 							// The same column pair can appear more than once, and only the first
 							// one is kept.
