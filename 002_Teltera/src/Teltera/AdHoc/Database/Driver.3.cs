@@ -120,7 +120,7 @@ namespace Teltera.AdHoc.Database
             // any additional field's column name matches the regex. A match on any of them
             // suppresses the subtotal.
             bool passesSubCalculationFilter = string.IsNullOrEmpty(AdHocSettings.SubCalculationFilterRegex)
-                || !(System.Text.RegularExpressions.Regex.IsMatch(field.DbColumn.Name, AdHocSettings.SubCalculationFilterRegex) || (hasAdditionalFields && field.AdditionalFields.Any(f => System.Text.RegularExpressions.Regex.IsMatch(f.DbColumn.Name, AdHocSettings.SubCalculationFilterRegex))));
+                || !((field.DbColumn != null && System.Text.RegularExpressions.Regex.IsMatch(field.DbColumn.Name, AdHocSettings.SubCalculationFilterRegex)) || (hasAdditionalFields && field.AdditionalFields.Any(f => System.Text.RegularExpressions.Regex.IsMatch(f.DbColumn.Name, AdHocSettings.SubCalculationFilterRegex))));
 
             bool isNotSelected = field.SubtotalFunctionKey == (string)SpecialFunctionKey.NOT_SELECTED;
             bool isDefault = field.SubtotalFunctionKey == (string)SpecialFunctionKey.DEFAULT;
@@ -202,10 +202,10 @@ namespace Teltera.AdHoc.Database
                 //if we must remove statements like use etc
                 var pos = sql.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal);
                 // The new position is the index just past the line break that ends the marker
-                // line. If no break follows, IndexOf returns -1 and pos becomes 1, so the check
-                // below never fails and the prefix is then only the first character.
-                pos = sql.IndexOf("\r\n", pos, StringComparison.Ordinal) + 2;
-                if (pos >= 0)
+                // line. If no break follows, IndexOf returns -1 and pos becomes 0, so no prefix
+                // is split off.
+                pos = sql.IndexOf("\n", pos, StringComparison.Ordinal) + 1;
+                if (pos > 0)
                 {
                     prefix = sql.Substring(0, pos);
                     sql = sql.Substring(pos);
