@@ -176,9 +176,9 @@ namespace Teltera.AdHoc.Database
                         {
                             shortSpExec = !report.Fields[i].DbColumn.Name.StartsWith("PARAM_");
                             // Report fields are compared with procedure columns by position, so
-                            // field i is matched to column i. This assumes the procedure has at
-                            // least as many columns as the report has fields.
-                            columnsReorderingRequired = columnsReorderingRequired || (report.Fields[i].DbColumn.FullName != sProcedure.Columns[i].FullName);
+                            // field i is matched to column i. A field beyond the procedure's last
+                            // column counts as needing reordering.
+                            columnsReorderingRequired = columnsReorderingRequired || i >= sProcedure.Columns.Count || (report.Fields[i].DbColumn.FullName != sProcedure.Columns[i].FullName);
                             // HashSet.Add returns false on a duplicate. A column selected twice
                             // cannot be served by direct execution, so both flags are reset and
                             // the loop stops.
