@@ -24,11 +24,14 @@ namespace Teltera.AdHoc.Database
         {
             internal readonly int Index;
             internal string Value;
+            private static int _nextOrder;
+            private readonly int _order;
 
             internal AdInsertValue(int index, string value)
             {
                 Index = index;
                 Value = value;
+                _order = System.Threading.Interlocked.Increment(ref _nextOrder);
             }
 
             /// <summary>
@@ -36,7 +39,9 @@ namespace Teltera.AdHoc.Database
             /// </summary>
             public int CompareTo(object obj)
             {
-                return ((AdInsertValue)obj).Index < Index ? 1 : -1;
+                var other = (AdInsertValue)obj;
+                int result = Index.CompareTo(other.Index);
+                return result != 0 ? result : _order.CompareTo(other._order);
             }
         }
 
