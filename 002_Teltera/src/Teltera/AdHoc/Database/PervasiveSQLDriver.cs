@@ -344,7 +344,7 @@ namespace Teltera.AdHoc.Database
 
         public override string GetStringConst(string stringConst)
         {
-            return "'" + stringConst.Replace("'", "`") + "'";
+            return "'" + stringConst.Replace("'", "''") + "'";
         }
 
         public override string StringToSqlName(string str)
@@ -410,7 +410,7 @@ namespace Teltera.AdHoc.Database
         public override string GetQuarterNumberExpresion(string expression)
         {
             string month = GetDatePartExpression("MONTH", expression);
-            string year = GetDatePartExpression("MONTH", expression);
+            string year = GetDatePartExpression("YEAR", expression);
             if (!string.IsNullOrEmpty(month) && !string.IsNullOrEmpty(year))
                 return GetToStringExpression(year) + "+ '-' +" + GetToStringExpression(String.Format("(({0}-1)/3+1)", month));
             else
