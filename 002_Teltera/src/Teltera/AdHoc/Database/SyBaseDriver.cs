@@ -179,12 +179,11 @@ Select
 		}
 
 		/// <summary>
-		/// Single quotes are replaced with backticks, not doubled, so a value such as O'Neil is
-		/// stored as O`Neil.
+		/// Single quotes are doubled, so a value such as O'Neil is kept as O'Neil.
 		/// </summary>
 		public override string GetStringConst(string stringConst)
 		{
-			return "'" + stringConst.Replace("'","`") + "'";
+			return "'" + stringConst.Replace("'","''") + "'";
 		}
 
 		public override string StringToSqlName(string str)
@@ -609,7 +608,9 @@ Select
 			"\t\t\t\t\tprim_idx_cols.\"order\" = ref_idx_cols.\"order\" and\r\n" +
 			"\r\n" +
 			"\t\t\t\t\tprim_idx_cols.index_id = fkeys.primary_index_id and\r\n" +
+			"\t\t\t\t\tprim_idx_cols.table_id = fkeys.primary_table_id and\r\n" +
 			"\t\t\t\t\tref_idx_cols.index_id = fkeys.foreign_index_id and\r\n" +
+			"\t\t\t\t\tref_idx_cols.table_id = fkeys.foreign_table_id and\r\n" +
 			"\r\n" +
 			"\t\t\t\t\tprim_cols.table_id = fkeys.primary_table_id and\r\n" +
 			"\t\t\t\t\tprim_cols.column_id = prim_idx_cols.column_id and\r\n" +
