@@ -80,7 +80,7 @@ namespace Teltera.AdHoc.Database
                     {
                         //find "(aa) ..." part
                         string statment1 = s.Substring(0, stopIndex + 1);
-                        string rest = s.Substring(stopIndex + 1).Trim();
+                        string rest = s.Substring(stopIndex + 1);
                         int restIndex = IndexOfAny(rest, separator);
                         if (restIndex > -1)
                         {
@@ -90,9 +90,9 @@ namespace Teltera.AdHoc.Database
                                 throw new Exception(String.Format("cannot parse \"{0}\"", s));
 
                             int ln;
-                            // rest is trimmed, so the operator starts at restIndex with no leading
-                            // space. ln is the operator's length.
-                            if (rest[restIndex] == 'O')
+                            // restIndex points at the leading space, so the operator letter is one
+                            // position further. ln is the operator's length.
+                            if (rest[restIndex + 1] == 'O')
                             {
                                 ln = 2;
                                 oper = "OR";
@@ -103,10 +103,10 @@ namespace Teltera.AdHoc.Database
                                 oper = "AND";
                             }
 
-                            // The operator characters are appended to the left text, so the left
-                            // leaf keeps them, for example "(a) AND".
-                            leftPart = new WhereParser(statment1 + rest.Substring(0, ln));
-                            rightPart = new WhereParser(rest.Substring(ln));
+                            // Any text before the operator is appended to the left text; the
+                            // operator itself belongs to neither leaf.
+                            leftPart = new WhereParser(statment1 + rest.Substring(0, restIndex));
+                            rightPart = new WhereParser(rest.Substring(restIndex + ln + 1));
                         }
                         else
                         {
