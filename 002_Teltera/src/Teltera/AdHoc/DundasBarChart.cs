@@ -717,9 +717,9 @@ namespace Teltera.AdHoc
 
             // set the secondary y-axis to a 0-100 percent scale with an interval of 25
             chart.ChartAreas[chartAreaPareto].AxisY2.Maximum = 100;
-            // Points are added as 0 to 100, but format "P0" multiplies by 100 when it displays
-            // them.
-            chart.ChartAreas[chartAreaPareto].AxisY2.LabelStyle.Format = "P0";
+            // Points are added as 0 to 100, so the format appends a literal percent sign without
+            // scaling them.
+            chart.ChartAreas[chartAreaPareto].AxisY2.LabelStyle.Format = "0'%'";
             chart.ChartAreas[chartAreaPareto].AxisY2.Interval = 25;
             chart.ChartAreas[chartAreaPareto].AxisX.LabelStyle.ShowEndLabels = false;
             chart.ChartAreas[chartAreaPareto].AxisY2.MajorGrid.LineColor = Color.Gainsboro;
