@@ -32,6 +32,7 @@ namespace Teltera.AdHoc
             using(var ms = new MemoryStream())
             {
                 chart.Save(ms, ChartImageFormat.Png);
+                ms.Position = 0;
                 
                 // The image is read while the stream is still open; GDI+ images built from a
                 // stream need that stream for their lifetime.
@@ -260,9 +261,9 @@ namespace Teltera.AdHoc
                             // Stops once adding this slice would reach the threshold, so "Other"
                             // always stays below it. With CombineBottom 10 and slices 1, 2, 3, 94
                             // (total 100, threshold 10), 1 and 2 and 3 are merged (total 6); 94 is
-                            // not. If every slice fits under the threshold, i2 runs past the end
-                            // of points and indexing throws.
-                            if (otherTotal + Math.Abs(points[i2].Value) >= threshold) break;
+                            // not. If every slice fits under the threshold, the loop stops at the
+                            // end of points.
+                            if (i2 >= points.Length || otherTotal + Math.Abs(points[i2].Value) >= threshold) break;
 
                             // add bottom value to "Other" slice and set it to NaN so that the slice does not appear in chart
                             otherTotal += Math.Abs(points[i2].Value);
