@@ -256,8 +256,7 @@ namespace Teltera.AdHoc
         /// <summary>
         /// Shapes whose row has an empty shading value are painted grey and lose their link and
         /// area attributes. The empty cell is also set to DBNull so the value-based rule skips it.
-        /// Shape names have to be unique within the table: a second row for the same shape makes
-        /// Add throw.
+        /// Several rows may name the same shape; that shape is greyed once.
         /// </summary>
         private static void GreyEmptyShapes(AdHocDataTable dataTable, int shapeFieldIndex, int shadingFieldIndex, ShapeCollection shapeCollection)
         {
@@ -268,9 +267,9 @@ namespace Teltera.AdHoc
                 if (string.IsNullOrEmpty(GetRowStringValue(row, shadingFieldIndex)))
                 {
                     row[shadingFieldIndex] = DBNull.Value;
-                    // The cast assumes the shape column holds strings. Duplicate shape names throw
-                    // here.
-                    hasValue.Add((string)row[shapeFieldIndex], 0);
+                    // The cast assumes the shape column holds strings. Duplicate shape names share
+                    // one entry.
+                    hasValue[(string)row[shapeFieldIndex]] = 0;
                 }
             }
 
@@ -652,7 +651,7 @@ namespace Teltera.AdHoc
             string relative = baseUri.AbsoluteUri.Substring(baseUri.AbsoluteUri.IndexOf(baseUri.Authority) + baseUri.Authority.Length + 1);
             string target = targetUri.AbsoluteUri.Substring(targetUri.AbsoluteUri.IndexOf(targetUri.Authority) + targetUri.Authority.Length + 1);
 
-            string[] posDirs = relative.Substring(0, relative.LastIndexOf("/")).ToLower().Split('/');
+            string[] posDirs = (relative.LastIndexOf("/") < 0) ? new string[0] : relative.Substring(0, relative.LastIndexOf("/")).ToLower().Split('/');
             for (int j = 0; j < posDirs.Length; j++)
             {
                 path += "../";
@@ -1086,7 +1085,7 @@ namespace Teltera.AdHoc
                         MapPt dotCoords = null;
 
                         // Looking for city
-                        if (cityFieldInd >= 0)
+                        if (resCityFieldInd >= 0)
                         {
                             MapPt city = null;
                             float longOffset = 0;
@@ -1096,7 +1095,7 @@ namespace Teltera.AdHoc
                             if (resStateFieldInd >= 0)
                                 dotState = GetRowStringValue(row, resStateFieldInd);
 
-                            string dotCity = GetRowStringValue(row, cityFieldInd);
+                            string dotCity = GetRowStringValue(row, resCityFieldInd);
                             if (!string.IsNullOrEmpty(dotCity))
                             {
                                 string dotCityNorm = dotCity.ToLower();
@@ -1517,9 +1516,9 @@ namespace Teltera.AdHoc
 
                 for (int rowNum = 0; rowNum < formatResult.Rows.Count; rowNum++)
                 {
-                    // The row is read by the binding field's name. This throws if no binding rule
-                    // field was set, which happens for shading without a state or country column.
-                    string shadingKey = formatResult.Rows[rowNum][bindingRule.BindingField].ToString();
+                    // The row is read by the binding field's name. The key is empty if no binding
+                    // rule field was set, which happens for shading without a state or country column.
+                    string shadingKey = canBind ? formatResult.Rows[rowNum][bindingRule.BindingField].ToString() : "";
                     string shadingValue = (formatResult.Rows[rowNum][resShadingFieldInd].GetType() != typeof(DBNull)) ?
                                             formatResult.Rows[rowNum][resShadingFieldInd].ToString() : "";
 
