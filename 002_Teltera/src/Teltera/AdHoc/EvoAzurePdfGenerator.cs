@@ -85,8 +85,8 @@ namespace Teltera.AdHoc
       }
 
       /// <summary>
-      /// Conversion errors are logged, not thrown, so the file can be null. It is still archived
-      /// and returned as content, so the caller gets empty output instead of an exception.
+      /// Conversion errors are logged and rethrown, so no empty file is archived or returned
+      /// as content; the caller gets the exception instead.
       /// </summary>
       public override IContentGenerator GenerateOutput(ReportSet reportSet)
       {
@@ -99,6 +99,8 @@ namespace Teltera.AdHoc
          catch (Exception e)
          {
             Log.WriteError("EvoAzurePdfGenerator::GenerateOutput", e);
+            reportSet.RemoveVolatileOption(StandardVolatileOption.PrintTo);
+            throw;
          }
          // Recipients are split on both commas and semicolons.
          AdHocSettings.AdHocConfig.ArchiveReportOutput(reportSet, reportSet.Recipients.Split(new char[] { ',', ';' }), FileExtension, file);
@@ -151,6 +153,7 @@ namespace Teltera.AdHoc
          {
             ret = null;
             Log.WriteError("EvoAzurePdfGenerator::ConvertHtmlToPdf", e);
+            throw;
          }
          return ret;
       }
