@@ -141,6 +141,7 @@ namespace Teltera.AdHoc
             {
             	result = null;
             	Log.WriteError("EvoPdfGenerator::ConvertHtmlToPdf", err);
+            	throw;
             }
             
 			return result;
