@@ -842,7 +842,7 @@ namespace Teltera.AdHoc
                 }
 
                 var type = DatabaseToolkit.GetExptectedDataType(this.DbColumn, this.AggregateFunctionKey);
-                if (type.FullName == "System.DateTime" && this.AdditionalFields.Length > 0 && this.AdditionalFields[0].DbColumn.Type.FullName == "System.DateTime")
+                if (type.FullName == "System.DateTime" && this.AdditionalFields.Length > 0 && this.AdditionalFields[0].DbColumn != null && this.AdditionalFields[0].DbColumn.Type.FullName == "System.DateTime")
                 {
                     type = typeof(Int32);
                 }
@@ -2287,7 +2287,7 @@ namespace Teltera.AdHoc
                     if (endSymbol != ' ')
                     {
                         funcNameWithoutEscaping = funcName.Substring(0, funcName.Length - 1); 
-                        funcNameWithoutEscaping = funcNameWithoutEscaping.Substring(funcName.LastIndexOf(endSymbol));
+                        funcNameWithoutEscaping = funcNameWithoutEscaping.Substring(funcNameWithoutEscaping.LastIndexOf(endSymbol));
                     }
                     else
                     {
@@ -2450,7 +2450,7 @@ namespace Teltera.AdHoc
                 }
             }
             
-            if (joinedTables.Count > 0)
+            if (joinedTables != null && joinedTables.Count > 0)
             {
                 if (!String.IsNullOrEmpty(resString))
                 {
