@@ -1129,23 +1129,23 @@ namespace Teltera.AdHoc
                             }
                             first = false;
                             strtemp = driver.GetConcatStringsExpression("'%'", value.ToString().Replace("%", "[%]"), "'%'");
-                            strbuilder.AppendFormat(driver.GetLikeExpression(columnSql, strtemp));
+                            strbuilder.Append(driver.GetLikeExpression(columnSql, strtemp));
                         }
                         strbuilder.Append(")");
                     }
                     else
                     {
                         strtemp = driver.GetConcatStringsExpression("'%'", sqlValueF == null ? "" : sqlValueF.ToString().Replace("%", "[%]"), "'%'");
-                        strbuilder.AppendFormat(driver.GetLikeExpression(columnSql, strtemp));
+                        strbuilder.Append(driver.GetLikeExpression(columnSql, strtemp));
                     }
                     break;
                 case OperatorTypes.BeginsWith:
                     strtemp = driver.GetConcatStringsExpression(sqlValueF == null ? "" : sqlValueF.ToString().Replace("%", "[%]"), "'%'");
-                    strbuilder.AppendFormat(driver.GetLikeExpression(columnSql, strtemp));
+                    strbuilder.Append(driver.GetLikeExpression(columnSql, strtemp));
                     break;
                 case OperatorTypes.EndsWith:
                     strtemp = driver.GetConcatStringsExpression("'%'", sqlValueF == null ? "" : sqlValueF.ToString().Replace("%", "[%]"));
-                    strbuilder.AppendFormat(driver.GetLikeExpression(columnSql, strtemp));
+                    strbuilder.Append(driver.GetLikeExpression(columnSql, strtemp));
                     break;
                 case OperatorTypes.Between:
                 case OperatorTypes.BetweenTwoDates:
@@ -1753,6 +1753,8 @@ namespace Teltera.AdHoc
             Required = bool.Parse(required??bool.FalseString);
             DisplayFormatString = reader.GetAttribute("DisplayFormatString");
             Alias = reader.GetAttribute("Alias");
+            string sqlOverrideAttr = reader.GetAttribute("SqlOverride");
+            string calcSqlOverrideAttr = reader.GetAttribute("CalcSqlOverride");
             if (this.Operator == OperatorTypes.Between || this.Operator == OperatorTypes.In || this.Operator == OperatorTypes.BetweenTwoDates)
             {
                 ArrayList list = new ArrayList();
@@ -1780,14 +1782,14 @@ namespace Teltera.AdHoc
 
             try
             {
-                string sqlOverride = reader.GetAttribute("SqlOverride");
+                string sqlOverride = sqlOverrideAttr;
                 if (!string.IsNullOrEmpty(sqlOverride))
                     SqlOverride = Encoding.UTF8.GetString(Convert.FromBase64String(sqlOverride));
             }
             catch
             { SqlOverride = null; }
 
-            CalcSqlOverride = reader.GetAttribute("CalcSqlOverride");
+            CalcSqlOverride = calcSqlOverrideAttr;
 
             reader.Skip();
         }
@@ -1966,6 +1968,8 @@ namespace Teltera.AdHoc
             copy.isDDFilter = this.isDDFilter;
             copy.Not = this.Not;
             copy.Or = this.Or;
+            copy.ParensBefore = this.ParensBefore;
+            copy.ParensAfter = this.ParensAfter;
             copy.OrIsBlank = this.OrIsBlank;
             copy.Parameter = this.Parameter;
             copy.SqlOverride = this.SqlOverride;
