@@ -330,6 +330,7 @@ namespace Teltera.AdHoc
 							prevHFilter.GenerateSQL(includeParams, "param" + notHiddenFilters.Count.ToString() + i.ToString(), useCalcFieldsByRef, out sql_res, out param_res);
 							if (!string.IsNullOrEmpty(sql_res))
 							{
+								bool closeHiddenGroup = false;
 								// A run of hidden filters joined by Or is opened with " (" and
 								// combined with OR. The group is closed when a filter without Or
 								// follows, or after the loop ends.
@@ -358,7 +359,8 @@ namespace Teltera.AdHoc
 									if (wasHiddenCriteria)
 									{
 										wasHiddenCriteria = false;
-										hsql += ")";
+										closeHiddenGroup = true;
+										hsql += " OR ";
 									}
 									else
 									{
@@ -375,6 +377,10 @@ namespace Teltera.AdHoc
 								}
 
 								hsql += "(" + sql_res + ")";
+								if (closeHiddenGroup)
+								{
+									hsql += ")";
+								}
 							}
 						}
 					}
