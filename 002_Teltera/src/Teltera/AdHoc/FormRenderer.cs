@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Drawing;
+using System.Globalization;
 using Teltera.AdHoc.Toolkits;
 using Teltera.AdHoc.Database;
 
@@ -89,7 +90,7 @@ namespace Teltera.AdHoc
 				sb.Append("[");
 				for (int j = 0; j < table.Rows.Count; j++)
 				{
-					sb.Append(table.Rows[j][i]);
+					sb.Append(JsValue(table.Rows[j][i]));
 					if (j < table.Rows.Count - 1)
 						sb.Append(",");
 				}
@@ -99,6 +100,14 @@ namespace Teltera.AdHoc
 			}
 			sb.Append("];");
 			return sb.ToString();
+		}
+
+		//Numeric values are written as-is, anything else as a quoted JavaScript string
+		private static string JsValue(object value)
+		{
+			string s = Convert.ToString(value);
+			if (string.IsNullOrEmpty(s) || decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal d)) return s;
+			return "'" + HttpUtility.JavaScriptStringEncode(s) + "'";
 		}
 
 		//Fill the field names which will be replaced in further on rendering stage		
@@ -220,7 +229,7 @@ namespace Teltera.AdHoc
 			while (i >= 0)
 			{
 				res = res.Substring(0, i) + colData + res.Substring(i + fieldToken.Length);
-				i = res.ToLower().IndexOf(fieldToken);
+				i = res.ToLower().IndexOf(fieldToken, i + colData.Length);
 			}
             
             return res;
