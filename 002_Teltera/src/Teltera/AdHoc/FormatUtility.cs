@@ -142,6 +142,10 @@ namespace Teltera.AdHoc
         internal static object FormatValue(object value, Report report, ChartField chartField)
         {
             int fieldIndex = GetFieldIndex(report, chartField);
+            if (fieldIndex < 0)
+            {
+                return value;
+            }
 
             AdHocDataTable table = new AdHocDataTable();
             for (int i = 0; i < report.Fields.Count; i++)
@@ -151,7 +155,7 @@ namespace Teltera.AdHoc
             }
 
             table.Rows.Add(table.NewRow());
-            // Assumes the chart field was found; an index of -1 would fail here.
+            // The chart field was found above, so the index is valid here.
             table.Rows[0][fieldIndex] = value;
 
             IFormatter formatter = GetPreparedFormatter(report, chartField, table, ReportOutputOptions.Default);
