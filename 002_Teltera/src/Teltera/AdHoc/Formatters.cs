@@ -539,7 +539,7 @@ namespace Teltera.AdHoc
 		/// </summary>
 		protected override void GetRange(out double min, out double max, int rowNumber, int columnNumber, AdHocDataTable table, out bool isPower10)
 		{
-			isPower10 = true;
+			isPower10 = false;
 			object objMin = table.Rows[rowNumber][columnNumber + 1];
 			object objMax = table.Rows[rowNumber][columnNumber + 2];
 			var valueMin = objMin as IConvertible;
