@@ -243,8 +243,10 @@ namespace Teltera.AdHoc
 				}
 			}
 
+			bool hasReportSetFilters = false;
 			foreach (Filter filter in rs.Filters)
 			{
+				hasReportSetFilters = true;
                 // SQL overrides and hidden filters are not fully reflected in the XML, so they are
                 // added with distinct prefixes to make any change alter the hash.
                 signatureSourceBuilder.Append("*0rso#" + filter.SqlOverride);
@@ -267,6 +269,24 @@ namespace Teltera.AdHoc
 						}
 					}
                 }
+			}
+
+			// Without report-set filters the loop above appends no report filters, so they are
+			// appended here once.
+			if (!hasReportSetFilters)
+			{
+				foreach (Report report in rs.Reports.All)
+				{
+					foreach (Filter reportFilter in report.Filters)
+					{
+						signatureSourceBuilder.Append("*1rso#" + reportFilter.SqlOverride);
+						signatureSourceBuilder.Append("*1rsoc#" + reportFilter.CalcSqlOverride);
+						if (reportFilter.Hidden)
+						{
+							signatureSourceBuilder.Append("*1**" + reportFilter.WriteXml(false));
+						}
+					}
+				}
 			}
 
 			foreach (Report report in rs.Reports.All.Where(r => r.Fields != null))
