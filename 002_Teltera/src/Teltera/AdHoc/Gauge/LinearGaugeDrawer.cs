@@ -149,7 +149,7 @@ namespace Teltera.AdHoc.Gauge
                     value = value / 1000;
                     // For 0, each division leaves a value below 1, so the index is undone and the
                     // label stays "0".
-                    if (value < 1)
+                    if (Math.Abs(value) < 1)
                         pfIndex--;
                     continue;
                 }
@@ -234,13 +234,13 @@ namespace Teltera.AdHoc.Gauge
 
                     if (min < 0 && max < 0)
                     {
-                        sliderXOffset = scaleWidth - scaleWidth * value;
+                        sliderXOffset = scaleWidth * value;
                         sliderWidth = scaleWidth;
                     }
 
                     if (min < 0 && max >= 0)
                     {
-                        if (value >= 0.5)
+                        if (value >= (0 - min) / (max - min))
                         {
                             sliderXOffset = scaleWidth * (0 - min) / (max - min);
                             sliderWidth = scaleWidth * value;
@@ -285,6 +285,8 @@ namespace Teltera.AdHoc.Gauge
                         {
                             foreach(var color2 in intervals)
                             {
+                                if (max == min)
+                                    break;
                                 var offset=(color2.StartValue-min)*scaleWidth/(max-min);
                                 var offset2 = (color2.FinishValue - min) * scaleWidth / (max - min);
 
