@@ -183,6 +183,12 @@ namespace Teltera.AdHoc.Gauge
                 onlyNegative = true;
                 isNegative = false;
                 max = Math.Abs(max);
+                if (min > max)
+                {
+                    double swap = min;
+                    min = max;
+                    max = swap;
+                }
             }
 
             Bitmap bmp = new Bitmap(AdHocSettings.GaugeWidth, AdHocSettings.GaugeHeight);
@@ -213,8 +219,8 @@ namespace Teltera.AdHoc.Gauge
                     // Counts decade ticks: with min 10 and max 1000, tmp goes 10, 100, 1000 and
                     // separatorCount ends at 3, giving two decades. The 0.999 factor keeps
                     // rounding error from adding an extra decade. A min of zero or below never
-                    // grows, so the loop relies on min being positive.
-                    while(tmp < max * 0.999)
+                    // grows, so the loop stops at once in that case.
+                    while(tmp > 0 && tmp < max * 0.999)
                     {
                         tmp *= 10;
                         separatorCount++;
