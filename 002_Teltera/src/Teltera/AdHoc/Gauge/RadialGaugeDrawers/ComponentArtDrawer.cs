@@ -106,8 +106,8 @@ namespace Teltera.AdHoc.Gauge.RadialGaugeDrawers
                     // Where intervals overlap, the later one is clipped so it starts where the
                     // previous one finishes. An interval that ends up inverted is dropped; a
                     // zero-length one is kept until the final pass.
-                    if (array[i].StartValue < array[i - 1].FinishValue)
-                        array[i].StartValue = array[i - 1].FinishValue;
+                    if (array[i].StartValue < intervals[intervals.Count - 1].FinishValue)
+                        array[i].StartValue = intervals[intervals.Count - 1].FinishValue;
 
                     if (array[i].FinishValue >= array[i].StartValue)
                     {
