@@ -120,7 +120,7 @@ namespace Teltera.AdHoc.Gauge.RadialGaugeDrawers
 
             // Read by the page to animate the needle and print the value itself. Numbers use two
             // decimals and the bounds come from the scale after it was set.
-            additionalAttrs = string.Format("dynamicGauge='1' currentValue='{0:f2}' minValue='{1:f2}' maxValue='{2:f2}' formattedCurrentValue={3}",
+            additionalAttrs = string.Format("dynamicGauge='1' currentValue='{0:f2}' minValue='{1:f2}' maxValue='{2:f2}' formattedCurrentValue='{3}'",
                 value, circularGauge1.Scales["Default"].Minimum, circularGauge1.Scales["Default"].Maximum, formattedValue);
 
             if (AdHocSettings.ShowGaugePercentage) additionalAttrs += (" percentageValue='") + Math.Round(100 * value / sum, 3).ToString("N") + "%" + "'";
