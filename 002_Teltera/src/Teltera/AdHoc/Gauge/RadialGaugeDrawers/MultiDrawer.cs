@@ -114,9 +114,9 @@ namespace Teltera.AdHoc.Gauge.RadialGaugeDrawers
                 // Overlaps are resolved by trimming the later interval's start to the earlier
                 // one's finish; an interval swallowed entirely ends up with finish below start and
                 // is dropped.
-                if (intervals[i].StartValue < intervals[i - 1].FinishValue)
+                if (intervals[i].StartValue < colorIntervalList[colorIntervalList.Count - 1].FinishValue)
                 {
-                    intervals[i].StartValue = intervals[i - 1].FinishValue;
+                    intervals[i].StartValue = colorIntervalList[colorIntervalList.Count - 1].FinishValue;
                 }
                 if (intervals[i].FinishValue >= intervals[i].StartValue)
                 {
