@@ -58,7 +58,8 @@ namespace Teltera.AdHoc
                 using (MemoryStream ms = new MemoryStream(_azureConverter.ConvertHtml(
                         html, null, EvoPdf.HtmlToPdfClient.ImageType.Png
                 )))
-                    result = Image.FromStream(ms);
+                using (Image decoded = Image.FromStream(ms))
+                    result = new Bitmap(decoded);
             }
             else
             {
