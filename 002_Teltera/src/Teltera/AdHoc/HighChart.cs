@@ -47,7 +47,7 @@ namespace Teltera.AdHoc
 
         /// <summary>
         /// Draws the chart image at the origin and returns; when no image id comes back, the error
-        /// text is drawn into a separate 300x200 bitmap instead of into g.
+        /// text is drawn into a separate 300x200 bitmap, which is then drawn onto g.
         /// </summary>
         public override void Render(Report report, Graphics g)
         {
@@ -97,6 +97,7 @@ namespace Teltera.AdHoc
                     Font f = new Font("Arial", 10);
                     c.DrawString(errorStr, f, p.Brush, 5, 5);
                 }
+                g.DrawImage(manual, new Point(0, 0));
             }
         }
 
