@@ -62,7 +62,7 @@ namespace Teltera.AdHoc
 
             foreach (BarData bd in trendDataGenerator.BarDataArray)
             {
-                bd.BarName = bd.BarName.Replace("'", "\\'");
+                if (bd.BarName != null) bd.BarName = bd.BarName.Replace("'", "\\'");
             }
 
             double? rotation = null;
