@@ -335,7 +335,7 @@ namespace Teltera.AdHoc
         List<Series> CreateValueSeries(BarChartDataGenerator barChartDataGenerator, Report report, HashSet<string> allSerieNames, out bool avoidDecimals)
         {
             bool isStacked = Utility.GetBool(GetChartProperty(report, "Stacked"));
-            bool hasMultipleValueFields = barChartDataGenerator.BarDataArray(ChartField.Value).Length != 1;
+            bool hasMultipleValueFields = barChartDataGenerator.ContainsColumn(ChartField.Value) && barChartDataGenerator.BarDataArray(ChartField.Value).Length != 1;
             var labels = ((string[])barChartDataGenerator.Labels.ToArray(typeof(string)));
             labels = AdHocSettings.AdHocConfig.PostProcessHighChartLabels(report, labels);
 
@@ -390,7 +390,7 @@ namespace Teltera.AdHoc
         List<Series> CreateLineSeries(BarChartDataGenerator barChartDataGenerator, Report report, HashSet<string> allSerieNames)
         {
             bool shadeAreaUnderLine = Utility.GetBool(GetChartProperty(report, "ShadeAreaUnderLine"));
-            bool hasMultipleValueFields = barChartDataGenerator.BarDataArray(ChartField.Value).Length != 1;
+            bool hasMultipleValueFields = barChartDataGenerator.ContainsColumn(ChartField.Value) && barChartDataGenerator.BarDataArray(ChartField.Value).Length != 1;
 
             List<Series> result = new List<Series>();
             if (!barChartDataGenerator.ContainsColumn(ChartField.LineValue))
@@ -428,7 +428,7 @@ namespace Teltera.AdHoc
                 series.Name = seriesName;
                 // "1" points to the second entry in the axis array Render builds. That is the line
                 // axis when bar series exist.
-                series.YAxis = "1";
+                series.YAxis = barChartDataGenerator.ContainsColumn(ChartField.Value) && barChartDataGenerator.BarDataArray(ChartField.Value).Length > 0 ? "1" : "0";
                 series.Type = shadeAreaUnderLine ? ChartTypes.Area : ChartTypes.Spline;
 
                 object[] values = new object[barDataArray[i].Values.Length];
@@ -457,7 +457,7 @@ namespace Teltera.AdHoc
             foreach (Series series in valueSeriesList)
             {
                 Series resultSeries = new Series();
-                resultSeries.YAxis = "1";
+                resultSeries.YAxis = barChartDataGenerator.ContainsColumn(ChartField.LineValue) && barChartDataGenerator.BarDataArray(ChartField.LineValue).Length > 0 ? "2" : "1";
                 resultSeries.Name = series.Name + " pareto";
                 resultSeries.Type = ChartTypes.Spline;
                 resultSeries.PlotOptionsSpline = new PlotOptionsSpline();
@@ -531,11 +531,11 @@ namespace Teltera.AdHoc
             cats = AdHocSettings.AdHocConfig.PostProcessHighChartLabels(report, cats);
             for (int i = 0; i < cats.Length; i++)
             {
-                var tmp = cats[i].Replace(@"\'", "'");
+                var tmp = cats[i]?.Replace(@"\'", "'");
                 if (string.IsNullOrEmpty(tmp))
                     tmp = string.Empty;
                 tmp = tmp.Replace("\r\n", " ");
-                cats[i] = tmp.Replace("'", @"\'");
+                cats[i] = tmp.Replace(@"\", @"\\").Replace("'", @"\'");
             }
             xAxis.Categories = cats;
             config.SetXAxis(xAxis);
