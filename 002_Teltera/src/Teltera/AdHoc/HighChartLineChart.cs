@@ -92,8 +92,8 @@ namespace Teltera.AdHoc
 
 			foreach (var barData in dataArray)
 			{
-				// Escapes apostrophes in series names for the same reason.
-				barData.BarName = barData.BarName.Replace("'", @"\'");
+				// Escapes apostrophes in series names and HTML-encodes them, for the same reason.
+				barData.BarName = StringToolkit.XssHtmlEncode(barData.BarName.Replace("'", @"\'"));
 			}
 
 			// Handle group_by_week
