@@ -183,6 +183,7 @@ namespace Teltera.AdHoc
             }
             EO.Pdf.HtmlToPdf.Options.RepeatTableHeaderAndFooter = RepeatTableHeaderAndFooter;
 
+            EO.Pdf.HtmlToPdf.Options.FooterHtmlFormat = null;
             var renderingHtml = html;
             if (RepeatTableHeaderAndFooter)
             {
