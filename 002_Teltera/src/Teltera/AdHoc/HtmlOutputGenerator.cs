@@ -159,7 +159,7 @@ namespace Teltera.AdHoc
                         renderer.Options = ReportOutputOptions.Graphics | ReportOutputOptions.VisualGroups | ReportOutputOptions.Html | ReportOutputOptions.Links | ReportOutputOptions.EmbeddedReports;
                     }
 
-                    if (applyExportLimit)
+                    if (applyExportLimit && (reportSet.Top <= 0 || reportSet.Top > AdHocSettings.ExportLimit))
                     {
                         // Caps the number of result rows at the export limit.
                         reportSet.Top = AdHocSettings.ExportLimit;

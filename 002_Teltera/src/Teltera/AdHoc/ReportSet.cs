@@ -2909,7 +2909,9 @@ namespace Teltera.AdHoc
 
         internal string RenderHtml(bool withoutThumbnails, bool preserveJs, bool applyExportLimit, bool forPrint, int width, int height)
         {
-			if (!forPrint && !((HttpContext.Current != null) && (HttpContext.Current.Request.Params["wscmd"] == "renderedreportpart")) &&
+			// An export-limited render leaves an unset Top alone; GenerateHtml then sets it to the
+			// export limit, while a Top the set was saved with stays as it is.
+			if (!forPrint && !applyExportLimit && !((HttpContext.Current != null) && (HttpContext.Current.Request.Params["wscmd"] == "renderedreportpart")) &&
 					(Top == int.MinValue) && (this.ReportSetType == ReportSetType.ReportDesigner))
 			{
 				Top = AdHocSettings.ReportViewerDefaultPreviewResults;
