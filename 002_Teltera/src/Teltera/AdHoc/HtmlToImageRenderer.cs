@@ -21,7 +21,7 @@ namespace Teltera.AdHoc
         private static Thread WorkerThread;
         /// <summary>
         /// Set to 1 just before the worker parks in an infinite sleep; ResumeTasksProcessing
-        /// interrupts the worker only while this is nonzero.
+        /// interrupts the worker only if it takes this from 1 to 0, so one sleep gets one interrupt.
         /// </summary>
         private static int WorkerThreadSleeps;
         /// <summary>
@@ -34,6 +34,14 @@ namespace Teltera.AdHoc
         /// abort resets it to null.
         /// </summary>
         private static GenericHtmlToImageConverter Converter;
+        /// <summary>
+        /// Guards creation of the worker thread.
+        /// </summary>
+        private static readonly object WorkerStartLock = new object();
+        /// <summary>
+        /// Guards switching CurrentPlannedTask against TryAbandonTask's check-and-abort.
+        /// </summary>
+        private static readonly object CurrentTaskLock = new object();
 
         /// <summary>
         /// Leaves CurrentPlannedTask non-null; blocks in Thread.Sleep(-1) until an Interrupt
@@ -45,6 +53,7 @@ namespace Teltera.AdHoc
                 "HtmlToImageRenderer", "GetTaskOrSleep");
             // TryDequeue already yields null on failure; the explicit reset keeps the loop
             // condition obvious.
+            lock (CurrentTaskLock)
             if (!Queue.TryDequeue(out CurrentPlannedTask))
                 CurrentPlannedTask = null;
             Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddVariableBaseDesc,
@@ -57,15 +66,21 @@ namespace Teltera.AdHoc
                     Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddSimpleMessage,
                         "Sending working thread to sleep...");
                     // Raised before sleeping so a producer that enqueues right now will interrupt;
-                    // an Interrupt issued before Sleep starts still wakes it.
-                    WorkerThreadSleeps = 1;
-                    Thread.Sleep(-1);
+                    // an Interrupt issued before Sleep starts still wakes it. The queue is checked
+                    // again after raising, for a producer that enqueued just before; the flag is
+                    // then taken back, unless a producer took it first and so will interrupt.
+                    Interlocked.Exchange(ref WorkerThreadSleeps, 1);
+                    if (Queue.IsEmpty || Interlocked.CompareExchange(ref WorkerThreadSleeps, 0, 1) == 0)
+                        Thread.Sleep(-1);
+                    else
+                        throw new ThreadInterruptedException();
                 }
                 catch(ThreadInterruptedException)
                 {
                     WorkerThreadSleeps = 0;
                     Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddSimpleMessage,
                         "Working thread was awakened");
+                    lock (CurrentTaskLock)
                     if (!Queue.TryDequeue(out CurrentPlannedTask))
                         CurrentPlannedTask = null;
                     Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddVariableBaseDesc,
@@ -180,6 +195,7 @@ namespace Teltera.AdHoc
         {
             Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddMethodCallNote,
                 "HtmlToImageRenderer", "ResumeTasksProcessing");
+            lock (WorkerStartLock)
             if (WorkerThread == null)
             {
                 Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddSimpleMessage,
@@ -189,7 +205,7 @@ namespace Teltera.AdHoc
                 WorkerThread.SetApartmentState(ApartmentState.STA);
                 WorkerThread.Start();
             }
-            else if (WorkerThreadSleeps != 0)
+            else if (Interlocked.CompareExchange(ref WorkerThreadSleeps, 0, 1) != 0)
             {
                 Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddSimpleMessage,
                     "Awakening worker thread...");
@@ -260,6 +276,7 @@ namespace Teltera.AdHoc
             {
                 Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddVariableBaseDesc,
                     "CurrentPlannedTask", CurrentPlannedTask, false);
+                lock (CurrentTaskLock)
                 if(CurrentPlannedTask != null)
                 {
                     Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddVariableBaseDesc,
