@@ -114,7 +114,7 @@ namespace Teltera.AdHoc
                     if (!File.Exists(fileName))
                         return null;
 
-                    using (var file = new FileStream(fileName, FileMode.Open))
+                    using (var file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                     using (var reader = new BinaryReader(file))
                     {
                         // The "IMG" tag marks files written by StoreContentToDisk; anything else
