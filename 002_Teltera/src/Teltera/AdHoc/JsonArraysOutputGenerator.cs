@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 using Teltera.Controls;
 using Teltera.AdHoc.Database;
@@ -24,6 +25,17 @@ namespace Teltera.AdHoc
         private static string ToJsString(object value)
         {
             return JsonConvert.ToString(Convert.ToString(value), '\'');
+        }
+
+        private static string ToJsValue(object value)
+        {
+            string text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            double number;
+            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number) && !double.IsNaN(number) && !double.IsInfinity(number))
+            {
+                return text;
+            }
+            return ToJsString(value);
         }
 
         private static IContentGenerator GenerateErrorMessageOutput(string error, ReportSet reportSet)
@@ -74,7 +86,7 @@ namespace Teltera.AdHoc
             sb.Append("var funnelData = [");
             for (int i = 0; i < data.Rows.Count; i++)
             {
-                sb.Append("[" + ToJsString(data.Rows[i][0]) + "," + data.Rows[i][1] + "]");
+                sb.Append("[" + ToJsString(data.Rows[i][0]) + "," + ToJsValue(data.Rows[i][1]) + "]");
                 if (i < data.Rows.Count - 1)
                 {
                     sb.Append(",");
@@ -113,7 +125,7 @@ namespace Teltera.AdHoc
                 sb.Append("[");
                 for (int k = 0; k < data.Rows.Count; k++)
                 {
-                    sb.Append(data.Rows[k][i]);
+                    sb.Append(ToJsValue(data.Rows[k][i]));
                     if (k < data.Rows.Count - 1)
                     {
                         sb.Append(",");
