@@ -376,7 +376,7 @@ namespace Teltera.AdHoc
                     // character + "Q1".
                     ReportInfo reportInfo = new ReportInfo(
                         StringHelper.TrimEnd(fiFullName.Substring(basePathFullName.Length 
-                                        + (basePathFullName.EndsWith(categoryStringForSplit) ? 0 : 1))
+                                        + (basePathFullName.EndsWith(Path.DirectorySeparatorChar.ToString()) ? 0 : 1))
                             , ".xml")
                         .Replace(Path.DirectorySeparatorChar, categoryCharacter), isReadOnly
                         , fi.CreationTime, fi.LastWriteTime
@@ -985,14 +985,13 @@ namespace Teltera.AdHoc
             Log.WriteToLog(LogArea.Caching, LogCommand.AddMethodCallNote, "ListReportsCache", "DeleteReportSet"
                 , LogCommand.AddReportInfoData, "reportInfo", reportInfo, false);
             int riIndex;
-            if (!TryGetIndexByReportInfo(reportInfo, out riIndex))
-            {
-                Log.WriteToLog(LogArea.Caching, LogCommand.AddMethodExitNote, "ListReportsCache", "DeleteReportSet");
-                return;
-            }
-
             using (WriteLock)
             {
+                if (!TryGetIndexByReportInfo(reportInfo, out riIndex))
+                {
+                    Log.WriteToLog(LogArea.Caching, LogCommand.AddMethodExitNote, "ListReportsCache", "DeleteReportSet");
+                    return;
+                }
                 // Removal copies the parts before and after the index. For example, removing index
                 // 2 from 5 entries copies [0,1] to [0,1] and [3,4] to [2,3].
                 ReportInfo[] newReportRecordCacheInfos = new ReportInfo[reportRecordCacheInfos.Length - 1];
