@@ -264,7 +264,7 @@ namespace Teltera.AdHoc
             if (e == null)
                 extraMessage = "Exception={{NULL, custom stacktrace={{{0}}}}};";
             else
-                extraMessage = "Exception={{.Message={{" + e.Message + "}} .Stacktrace={{{0}}}}};";
+                extraMessage = "Exception={{.Message={{" + (e.Message ?? "").Replace("{", "{{").Replace("}", "}}") + "}} .Stacktrace={{{0}}}}};";
 
             var composedMsg = " ERROR Teltera msg={" + msg + "}; " + string.Format(extraMessage, stacktraceData);
 
