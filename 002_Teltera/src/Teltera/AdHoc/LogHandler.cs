@@ -14,23 +14,22 @@ namespace Teltera.AdHoc
 
       /// <summary>
       /// Read on every call and not cached, so logging can be turned on or off while running.
-      /// However, if the handler was built while logging was disabled, LoggerObject stays null.
+      /// However, if the handler was built while logging was disabled, LoggerObject stays null and calls do nothing.
       /// </summary>
       private bool LoggerAvailable
       {
-         get { return !AdHocContext.DisableLogging; }
+         get { return !AdHocContext.DisableLogging && LoggerObject != null; }
       }
 
       /// <summary>
-      /// The repository passed in is used to look up the logger, while configuration goes to a
-      /// repository created under a fixed name. A second CreateRepository with the same name makes
-      /// log4net throw.
+      /// The repository passed in is configured and used to look up the logger; it is created
+      /// only if it does not exist yet.
       /// </summary>
       public LogHandler(string repository, string name, FileInfo configFile)
       {
-         if (!LoggerAvailable)
+         if (AdHocContext.DisableLogging)
             return;
-         Repository = log4net.LogManager.CreateRepository("TelteraRepository");
+         Repository = GetOrCreateRepository(repository);
          log4net.Config.XmlConfigurator.Configure((log4net.Repository.ILoggerRepository)Repository, configFile);
          LoggerObject = log4net.LogManager.GetLogger(repository, name);
       }
@@ -40,11 +39,19 @@ namespace Teltera.AdHoc
       /// </summary>
       public LogHandler(string repository, string name, XmlElement element)
       {
-         if (!LoggerAvailable)
+         if (AdHocContext.DisableLogging)
             return;
-         Repository = log4net.LogManager.CreateRepository("TelteraRepository");
+         Repository = GetOrCreateRepository(repository);
          log4net.Config.XmlConfigurator.Configure((log4net.Repository.ILoggerRepository)Repository, element);
          LoggerObject = log4net.LogManager.GetLogger(repository, name);
+      }
+
+      private static log4net.Repository.ILoggerRepository GetOrCreateRepository(string repository)
+      {
+         foreach (log4net.Repository.ILoggerRepository existing in log4net.LogManager.GetAllRepositories())
+            if (existing.Name == repository)
+               return existing;
+         return log4net.LogManager.CreateRepository(repository);
       }
 
       /// <summary>
