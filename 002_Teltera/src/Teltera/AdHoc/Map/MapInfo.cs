@@ -64,7 +64,7 @@ namespace Teltera.AdHoc.Map
                         // The resource layout is an Int32 pair count, then for each pair two
                         // strings. Each string is an Int32 byte length followed by that many UTF-8
                         // bytes.
-                        gZip.Read(buffer, 0, 4);
+                        ReadFully(gZip, buffer, 4);
                         var count = BitConverter.ToInt32(buffer, 0);
                         var dataSize = 0;
                         string name0;
@@ -72,22 +72,22 @@ namespace Teltera.AdHoc.Map
                         
                         for (var i = 0; i < count; i++)
                         {
-                            gZip.Read(buffer, 0, 4);
+                            ReadFully(gZip, buffer, 4);
                             dataSize = BitConverter.ToInt32(buffer, 0);
 
                             if (dataSize > data.Length)
                                 throw new Exception("Not enough memory.");
 
-                            gZip.Read(data, 0, dataSize);
+                            ReadFully(gZip, data, dataSize);
                             name0 = Encoding.UTF8.GetString(data, 0, dataSize);
 
-                            gZip.Read(buffer, 0, 4);
+                            ReadFully(gZip, buffer, 4);
                             dataSize = BitConverter.ToInt32(buffer, 0);
 
                             if (dataSize > data.Length)
                                 throw new Exception("Not enough memory.");
 
-                            gZip.Read(data, 0, dataSize);
+                            ReadFully(gZip, data, dataSize);
                             name1 = Encoding.UTF8.GetString(data, 0, dataSize);
 
                             // Pairs go into a Dictionary, so a duplicate first name throws.
@@ -105,6 +105,17 @@ namespace Teltera.AdHoc.Map
                 }
 
                 return this.shapeCollection;
+            }
+        }
+
+        private static void ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            var offset = 0;
+            while (offset < count)
+            {
+                var read = stream.Read(buffer, offset, count - offset);
+                if (read == 0) break;
+                offset += read;
             }
         }
 
