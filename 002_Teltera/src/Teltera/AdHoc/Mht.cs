@@ -38,10 +38,13 @@ namespace Teltera.AdHoc
 			
 			foreach (string url in urls)
 			{
-				// The type is the text after the last dot, upper-cased, so "a.png" gives "PNG". If
-				// there is no dot, typeIndex is -1 and the whole URL is used.
+				// The type is the text after the last dot, upper-cased, so "a.png" gives "PNG". For a
+				// base64 data URL it is the image subtype, so "data:image/png;base64,..." gives "PNG".
+				// Otherwise, if there is no dot, typeIndex is -1 and the whole URL is used.
 				int typeIndex = url.LastIndexOf('.');
-				string type = url.Substring(typeIndex + 1, url.Length - typeIndex - 1).ToUpper();
+				string type = IsBase64Image(url)
+					? url.Substring(11, url.IndexOf(';') - 11).ToUpper()
+					: url.Substring(typeIndex + 1, url.Length - typeIndex - 1).ToUpper();
 
 				builder.AppendResourceBlock(url, type);
 			}
