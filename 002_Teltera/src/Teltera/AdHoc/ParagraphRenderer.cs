@@ -22,14 +22,15 @@ namespace Teltera.AdHoc
 		{
 			Paragraph newParagraph = new Paragraph();
 			newParagraph.Add(title);
-			// The title goes into this paragraph as well as into the child's paragraph.
-			Render(title);
 
 			return new ParagraphRenderer(newParagraph, this);
 		}
 
 		public void CloseChildRenderer(ISectionRenderer renderer)
 		{
+			// The child's paragraph, starting with the title, goes into this paragraph once the
+			// child is closed, because adding a paragraph copies what it holds at that moment.
+			Render(((ParagraphRenderer)renderer).paragraph);
 		}
 
 		public void Render(IElement element)
