@@ -60,9 +60,9 @@ namespace Teltera.AdHoc
         protected Image getImage(string url)
         {
             Uri uri;
-            if (Uri.TryCreate(url, UriKind.Absolute, out uri)
-                && uri.Scheme != Uri.UriSchemeHttp
-                && uri.Scheme != Uri.UriSchemeHttps)
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri)
+                || (uri.Scheme != Uri.UriSchemeHttp
+                && uri.Scheme != Uri.UriSchemeHttps))
             {
                 return null;
             }
@@ -147,6 +147,10 @@ namespace Teltera.AdHoc
                             }
 
                             sb.Append(first.Substring(firstPart));
+                        }
+                        else
+                        {
+                            sb.Append(first);
                         }
                     }
                     sb.Append("data:image/").Append(extension).Append(";base64,").Append(imgContent);
