@@ -24,7 +24,7 @@ namespace Teltera.AdHoc
         public static readonly PdfPageSize B0 = new PdfPageSize(39.37, 55.67);
         public static readonly PdfPageSize B1 = new PdfPageSize(27.83, 39.37);
         public static readonly PdfPageSize B2 = new PdfPageSize(19.69, 27.83);
-        public static readonly PdfPageSize B3 = new PdfPageSize(13.9, 16.96);
+        public static readonly PdfPageSize B3 = new PdfPageSize(13.9, 19.69);
         public static readonly PdfPageSize B4 = new PdfPageSize(9.84, 13.9);
         public static readonly PdfPageSize B5 = new PdfPageSize(6.93, 9.84);
         public static readonly PdfPageSize Note = new PdfPageSize(8.5, 11.0);
