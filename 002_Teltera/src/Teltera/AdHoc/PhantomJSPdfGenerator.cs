@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
@@ -234,14 +235,23 @@ namespace Teltera.AdHoc
             try
             {
                 var proc = Process.Start(startInfo);
+                var outputBuilder = new StringBuilder();
+                var errorBuilder = new StringBuilder();
+                proc.OutputDataReceived += (sender, args) => { if (args.Data != null) { lock (outputBuilder) { outputBuilder.AppendLine(args.Data); } } };
+                proc.ErrorDataReceived += (sender, args) => { if (args.Data != null) { lock (errorBuilder) { errorBuilder.AppendLine(args.Data); } } };
+                proc.BeginOutputReadLine();
+                proc.BeginErrorReadLine();
                 proc.WaitForExit(30000 * 60); // wait max 30 min
                 if (!proc.HasExited)
                 {
                     proc.Kill();
                 }
+                proc.WaitForExit();
 
-                var output = proc.StandardOutput.ReadToEnd();
-                var error = proc.StandardError.ReadToEnd();
+                string output;
+                string error;
+                lock (outputBuilder) { output = outputBuilder.ToString(); }
+                lock (errorBuilder) { error = errorBuilder.ToString(); }
 
                 if (!String.IsNullOrEmpty(output))
                 {
