@@ -1017,8 +1017,8 @@ namespace Teltera.AdHoc {
 					} else if (name == "VisualizationReportSet") {
 						VisualizationReportSet = val;
 					}
-					reader.Skip();
 				}
+				reader.Skip();
 			}
 			// CombineBottom always gets a value, defaulting to "0".
 			if (!ChartProperties.ContainsKey("CombineBottom")) {
@@ -2384,7 +2384,8 @@ namespace Teltera.AdHoc {
 			if (visualGroupTitles.Length > 0 && visualGroupTitles[0] != null) {
 				maxTitles = visualGroupTitles[0].Count;
 			}
-			int[] pos = null;
+			formattedSortedTables = new AdHocDataTable[maxTitles + 1];
+			int[] pos = new int[maxTitles + 1];
 			int formattedPos;
 			AdHocDataTable table2;
 			int extra = 0;
