@@ -356,12 +356,11 @@ namespace Teltera.AdHoc
 
             if (ReportSet.ReportSetType != ReportSetType.DashboardDesigner)
             {
-                // The arrays are sized by Count but indexed over ReportOrder, which assumes
-                // ReportOrder has no more entries than the collection.
-                int[] weights = new int[Count];
-                int[] positions = new int[Count];
-
+                // The arrays are sized by the larger of Count and the ReportOrder entry count,
+                // so every ReportOrder entry has a slot.
                 StringCollection orders = ReportSet.ReportOrder;
+                int[] weights = new int[Math.Max(Count, orders.Count)];
+                int[] positions = new int[Math.Max(Count, orders.Count)];
                 for (int i = 0; i < orders.Count; i++)
                 {
                     weights[i] = GetWeight(orders[i], reportOrders);
