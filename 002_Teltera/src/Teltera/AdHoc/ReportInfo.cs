@@ -220,7 +220,7 @@ namespace Teltera.AdHoc
             if (useReportId)
             {
                 // With report IDs, fullName may be an ID, so it is resolved back to a name first.
-                nameToSet = GetFullNameByReportId(fullName);
+                nameToSet = GetFullNameByReportId(fullName, config);
             }
 
             this.SetFullName(nameToSet, useReportId, categoryCharacter, config);
