@@ -79,8 +79,11 @@ namespace Teltera.AdHoc {
 
         public void Remove(int index) {
             Locker.AcquireWriterLock(int.MaxValue);
-            BaseRemoveAt(index);
-            Locker.ReleaseWriterLock();
+            try {
+                BaseRemoveAt(index);
+            } finally {
+                Locker.ReleaseWriterLock();
+            }
         }
 
         public void Clear() {
@@ -96,8 +99,13 @@ namespace Teltera.AdHoc {
         public void Change(string key, ReportOutputGenerator value, bool createIfNotExists) {
             string upperCaseKey = key.ToUpper(CultureInfo.InvariantCulture);
 
-            if (AllKeys.Cast<string>().Contains(upperCaseKey) || createIfNotExists) {
-                BaseSet(upperCaseKey, value);
+            Locker.AcquireWriterLock(int.MaxValue);
+            try {
+                if (BaseGetAllKeys().Cast<string>().Contains(upperCaseKey) || createIfNotExists) {
+                    BaseSet(upperCaseKey, value);
+                }
+            } finally {
+                Locker.ReleaseWriterLock();
             }
         }
     }
