@@ -357,11 +357,14 @@ namespace Teltera.AdHoc.ReportOutputGenerators.Datainterpolation
             int i = 0;
             int j = 0;
 
+            for (; (j < table.Rows.Count) && (table.Rows[j][columnInd] is DBNull); j++)
+                ;
+
             for (; i < metadata.InterpolationValues.Count; i++)
             {
                 // A row is inserted at j when the table has run out or the row at j does not hold
                 // the expected value.
-                if ((j >= table.Rows.Count) || ((int)table.Rows[j][columnInd] != metadata.InterpolationValues[i]))
+                if ((j >= table.Rows.Count) || (table.Rows[j][columnInd] is DBNull) || ((int)table.Rows[j][columnInd] != metadata.InterpolationValues[i]))
                 {
                     // Inserting new row
 
@@ -381,7 +384,7 @@ namespace Teltera.AdHoc.ReportOutputGenerators.Datainterpolation
 
                 // Skips every row with the current value, including the one just inserted, so
                 // duplicate group values are stepped over together.
-                for (; (j < table.Rows.Count) && ((int)table.Rows[j][columnInd] == metadata.InterpolationValues[i]); j++)
+                for (; (j < table.Rows.Count) && !(table.Rows[j][columnInd] is DBNull) && ((int)table.Rows[j][columnInd] == metadata.InterpolationValues[i]); j++)
                     ;
             }
 
