@@ -877,7 +877,7 @@ namespace Teltera.AdHoc
 				foreach (string s in Visibility.Split(','))
 					hashtable[s] = hashtable;
 			}
-			if ((UserName == "") | currentUserIsAdmin)
+			if ((UserName == currentUserName) | currentUserIsAdmin)
                 return true;
 
 			if (hashtable.Contains(currentUserName))
@@ -2246,6 +2246,7 @@ namespace Teltera.AdHoc
 					reader.ReadWhitespaceXmlElement();
 					while (reader.IsStartElement("ReportOrderItem"))
 					{
+						reader.Skip();
 						reader.ReadWhitespaceXmlElement();
 					}
 					reader.ReadEndElement();
@@ -2753,7 +2754,7 @@ namespace Teltera.AdHoc
 			if (description == null)
 			{
 				int index = fieldName.LastIndexOf(".");
-				description = fieldName.Substring(index);
+				description = fieldName.Substring(index + 1);
 				description = Utility.Humanize(description);
 			}
 			field = new Field(fieldName, description, formatString, width);
