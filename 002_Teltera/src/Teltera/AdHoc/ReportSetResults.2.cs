@@ -89,7 +89,8 @@ namespace Teltera.AdHoc
 			if (this.Values != null)
 				foreach (List<ReportQueryExecuteResult> ListedResults in this.Values)
 					foreach (ReportQueryExecuteResult results in ListedResults)
-						results.Dispose();
+						if (results != null)
+							results.Dispose();
 			this.Clear();
 		}
 
