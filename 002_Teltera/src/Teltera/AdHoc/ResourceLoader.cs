@@ -58,9 +58,9 @@ namespace Teltera.AdHoc
 
 			var webClient = WebToolkit.GetVolatileWebClient("ResourceLoader");
 			
-			// The proxy is created only when all five values are set and no credential exists yet.
-			// Once credential is set, later calls skip this block.
-			if (credential == null && proxyLogin != null && proxyPassword != null && domain != null && hostName != null && port != null)
+			// The proxy is created only when all five values are set.
+			// Each call applies it to its fresh web client.
+			if (proxyLogin != null && proxyPassword != null && domain != null && hostName != null && port != null)
 			{
 				credential = new NetworkCredential(proxyLogin, proxyPassword, domain);
 				WebProxy proxy = new WebProxy(hostName + ":" + port);
