@@ -99,9 +99,9 @@ namespace Teltera.AdHoc
                 case "ru":
                     langScriptName = "ext-lang-ru";
                     break;
-                // Cultures other than en and ru use the ru ext locale.
+                // Cultures other than en and ru use the en ext locale.
                 default:
-                    langScriptName = "ext-lang-ru";
+                    langScriptName = "ext-lang-en";
                     break;
             }
             // The language script is registered under its chosen name only, so exactly one
