@@ -406,7 +406,7 @@ namespace Teltera.AdHoc
 			public void Reset() 
 			{
 				requiredByItems.Clear();
-				parent = null;
+				Parent = null;
 				Processed = false;
 			}
 
