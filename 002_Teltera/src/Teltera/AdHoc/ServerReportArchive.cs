@@ -229,12 +229,12 @@ namespace Teltera.AdHoc
         paths = listPaths.ToArray();
 
         for (int i = 0; i < paths.Length; i++)
-          paths[i] = paths[i].Replace("\\", "\\\\");
+          paths[i] = HttpUtility.JavaScriptStringEncode(paths[i]);
 
         string[] reportsStrings = new string[reports.Length];
 
         for (int i = 0; i < reports.Length; i++)
-          reportsStrings[i] = string.Format("{0}|{1}", reports[i].First.Replace("\\", "\\\\"), reports[i].Second);
+          reportsStrings[i] = string.Format("{0}|{1}", HttpUtility.JavaScriptStringEncode(reports[i].First), reports[i].Second);
 
         string reportScript = string.Format(
           @"
