@@ -127,11 +127,17 @@ namespace Teltera.AdHoc
         {
           string key = shareValue.ToString();
           string rights = rightsValue.ToString();
-          if (key != "..." && rights != "...")
-            hashtable.Add((object) key, (object) rights);
+          // A target picked in several rows keeps the highest of its rights, as ReportClassifiers does.
+          if (key != "..." && rights != "..." && (!hashtable.ContainsKey((object) key) || SharingControl.GetRightLevel(rights) >= SharingControl.GetRightLevel((string) hashtable[(object) key])))
+            hashtable[(object) key] = (object) rights;
         }
       }
       return hashtable;
+    }
+
+    private static int GetRightLevel(string rights)
+    {
+      return Array.IndexOf(new string[4]{ "locked", "read only", "view only", "full access" }, rights.ToLowerInvariant());
     }
 
     public string GenerateDropDownItem(string name, string selected)
