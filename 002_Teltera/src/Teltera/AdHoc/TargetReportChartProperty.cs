@@ -33,7 +33,7 @@ namespace Teltera.AdHoc
             {
                 foreach (ListItem item in targetReports)
                 {
-                    html.AppendFormat("<option value=\"{0}\" {1}>{2}</option>", item.Value, item.Value == (string)value ? "selected" : "", item.Text);
+                    html.AppendFormat("<option value=\"{0}\" {1}>{2}</option>", System.Web.HttpUtility.HtmlEncode(item.Value), item.Value == (string)value ? "selected" : "", System.Web.HttpUtility.HtmlEncode(item.Text));
                 }
             }
             html.Append("</select>");
