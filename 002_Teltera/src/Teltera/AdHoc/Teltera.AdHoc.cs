@@ -32,7 +32,7 @@ namespace Teltera.AdHoc
         /// <param name="altText">The alt text.</param>
         protected override void DrawChart(Report report, Dundas.Charting.WebControl.Chart chart, out string altText)
         {
-            var autoScale = GetChartProperty(report, "Auto-Scale").ToString() == "true";
+            var autoScale = GetChartProperty(report, "Auto-Scale").ToString().ToLowerInvariant() == "true";
             // Plots with more than 1000 labels are refused rather than drawn.
             if (((PlotChartDataGenerator)DataGenerator).Labels.Count > 1000)
             {
