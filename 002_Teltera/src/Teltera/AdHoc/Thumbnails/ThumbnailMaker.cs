@@ -169,7 +169,12 @@ namespace Teltera.AdHoc.Thumbnails
                     Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddSimpleMessage, "Sending working thread to sleep...");
                     // The flag is set before sleeping so that the enqueuer knows an interrupt is
                     // needed to wake the thread.
-                    WorkerThreadSleeps = 1;
+                    Interlocked.Exchange(ref WorkerThreadSleeps, 1);
+                    if (Queue.TryDequeue(out CurrentPlannedTask))
+                    {
+                        WorkerThreadSleeps = 0;
+                        continue;
+                    }
                     Thread.Sleep(Timeout.Infinite);
 
                 }
@@ -283,6 +288,7 @@ namespace Teltera.AdHoc.Thumbnails
         private static void ResumeTasksProcessing()
         {
             Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddMethodCallNote, "ThumbnailMaker", "ResumeTasksProcessing");
+            lock (Queue)
             if (WorkerThread == null)
             {
                 Log.WriteToLog(LogArea.Thumbnails, LogCommand.AddSimpleMessage, "Instantiating worker thread...");
