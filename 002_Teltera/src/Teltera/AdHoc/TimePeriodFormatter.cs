@@ -26,12 +26,12 @@ namespace Teltera.AdHoc
             else if (value is decimal)
             {
                 // Convert.ToInt32 rounds to nearest, so 1.6 gives 2 days and a negative fraction;
-                // the fraction times 60 is passed as minutes, not hours.
+                // the fraction is converted to minutes of a day.
                 var days = Convert.ToInt32(value);
-                var dhours = ((decimal)value-days)*60;
+                var dhours = ((decimal)value-days)*24*60;
                 var dminutes = Convert.ToInt32(dhours);
                 var dseconds = Convert.ToInt32((dhours - dminutes) * 60);
-                ts = new TimeSpan(days, dminutes, dseconds);
+                ts = new TimeSpan(days, 0, dminutes, dseconds);
             }
             else
             {
@@ -39,7 +39,7 @@ namespace Teltera.AdHoc
                 // Other types count only when their text is a whole number of days; anything else
                 // is returned as is.
                 if (Int32.TryParse(value.ToString(), out fulldays))
-                    ts = new TimeSpan(fulldays, 0, 0);
+                    ts = new TimeSpan(fulldays, 0, 0, 0);
                 else return value;
             }
                 
