@@ -114,10 +114,9 @@ namespace Teltera.AdHoc
                     {
                         foreach (var rule in tz.GetAdjustmentRules())
                         {
-                            // Transitions are computed for the current year, not the source's
-                            // year, so the shift only matches dates whose month and day fall
-                            // inside this year's DST window.
-                            DateTime now = DateTime.Now;
+                            // Transitions are computed for the source's year, so the shift
+                            // matches dates inside that year's DST window.
+                            DateTime now = source;
                             DateTime StartTime = GetTransitionTimeDateTime(now.Year, rule.DaylightTransitionStart);
                             DateTime EndTime = GetTransitionTimeDateTime(now.Year, rule.DaylightTransitionEnd);
                             if (source >= StartTime && source <= EndTime)
