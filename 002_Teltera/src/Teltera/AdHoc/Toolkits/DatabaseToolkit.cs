@@ -231,7 +231,7 @@ namespace Teltera.AdHoc.Toolkits
           if (nodesLimit > 0 && candidatesForResult.Count + 1 == nodesLimit)
           {
             candidatesForResult.Add(s.Substring(i + 1));
-            i = s.Length; //to avoided appendidng last a,d
+            return candidatesForResult.ToArray(); //to avoided appendidng last a,d
           }
         }
       }
