@@ -153,6 +153,7 @@ namespace Teltera.AdHoc.Toolkits
         {
             var key = ci.Name + "\u0007" + monthName;
             int monthNumber;
+            lock (MonthNumbers)
             if (!MonthNumbers.TryGetValue(key, out monthNumber))
             {
                 var abbreviatedMonthNames = ci.DateTimeFormat.AbbreviatedMonthNames;
