@@ -1105,8 +1105,8 @@ namespace Teltera.AdHoc.Toolkits
 
             string[] parts1 = DatabaseToolkit.SplitEntityName(f1.Column, new string[] { "].[", "\".\"", "`.`" });
             string columnName1 = StringToolkit.RemoveSubstrings(parts1[parts1.Length - 1], new string[] { "[", "]", "\"", "`" });
-            string tableName2 = StringToolkit.RemoveSubstrings(DatabaseToolkit.SplitEntityName(f2.Column, new string[] { "].[", "\".\"", "`.`" })[parts1.Length - 2], new string[] { "[", "]", "\"", "`" });
-            return columnName1 == tableName2;
+            string columnName2 = StringToolkit.RemoveSubstrings(DatabaseToolkit.SplitEntityName(f2.Column, new string[] { "].[", "\".\"", "`.`" }).Last(), new string[] { "[", "]", "\"", "`" });
+            return columnName1 == columnName2;
         }
 
         [Tested]
