@@ -44,7 +44,7 @@ namespace Teltera.AdHoc.Toolkits
                 {
                     node.ParentNode.InsertBefore(HtmlAgilityPack.HtmlNode.CreateNode("[repeater]"), node);
                     node.ParentNode.InsertAfter(HtmlAgilityPack.HtmlNode.CreateNode("[/repeater]"), node);
-                    node.ParentNode.ReplaceChild(HtmlAgilityPack.HtmlNode.CreateNode(node.InnerHtml), node);
+                    node.ParentNode.RemoveChild(node, true);
                 }
             }
 
