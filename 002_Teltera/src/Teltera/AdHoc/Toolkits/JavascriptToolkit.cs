@@ -979,8 +979,8 @@ namespace Teltera.AdHoc.Toolkits
             // one is rejected, and a later sign overrides an earlier one only if exactly one is
             // present.
             if ((GetSign(m.Groups[signG + "ls"].Value, '+', ref positive) ? 1 : 0)
-                + (GetSign(m.Groups[signG + "l"].Value, signG[0], ref positive) ? 1 : 0) +
-                (GetSign(m.Groups[signG].Value, signG[0], ref positive) ? 1 : 0) > 1)
+                + (GetSign(m.Groups[signG + "l"].Value, signG == "we" ? 'e' : signG[0], ref positive) ? 1 : 0) +
+                (GetSign(m.Groups[signG].Value, signG == "we" ? 'e' : signG[0], ref positive) ? 1 : 0) > 1)
             {
                 //More than one sign given, e.g. "+-" or "-+" cases
                 return false;
