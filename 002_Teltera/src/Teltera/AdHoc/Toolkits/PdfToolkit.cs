@@ -58,6 +58,7 @@ namespace Teltera.AdHoc.Toolkits
                     html = html.Replace("<tr  class='VisualGroup'", "<tr class='VisualGroup'");
 
                     html = html.Replace(String.Format("<tr class='ReportHeader PivotsPageSeparator' style='{0}'>", GetPageBreakStyle(AdHocSettings.PdfPrintMode)), "</table><table class=\"ReportTable\" cellspacing=\"0\" name=\"reportTable\" border=\"0\" style=\"width:100%;border-collapse:collapse;page-break-before:always;border:none; border-width:0px;\"><tr class='ReportHeader PivotsPageSeparator' style=\"background-color:transparent !important;\">");
+                    processedHTML = html;
                     headerTag = html.IndexOf("<tr class=\"reportheader\">", StringComparison.OrdinalIgnoreCase);
                     if (headerTag >= 0)
                         headerTag = html.IndexOf("</tr><tr", headerTag, StringComparison.OrdinalIgnoreCase);
