@@ -679,7 +679,7 @@ namespace Teltera.AdHoc.Toolkits
 					shouldCache = false;
 				}
 				var jsRes = GetAllJs(jsKey);
-				string cacheString = "";
+				string cacheString = jsKey.Contains(JsToAttachJsResources) ? "\a" + AdHocSettings.CurrentCultureCode : "";
 				if (jsKey.ToLower().Contains("izendalocalization"))
 				{
 					jsRes = AttachLocalizationResources(jsRes);
@@ -689,6 +689,7 @@ namespace Teltera.AdHoc.Toolkits
 				{
 					var jqBuffer = GetAllJs("jQuery.jq");
 					jsRes = string.Format("{0} \r\n var resposeServerUrl = '{1}'; \r\n {2}", jqBuffer, request.Url.GetLeftPart(UriPartial.Path), jsRes);
+					cacheString += "\a" + request.Url.GetLeftPart(UriPartial.Path);
 				}
 				if (jsKey.ToLower().Contains("langpack"))
 				{
@@ -901,7 +902,7 @@ namespace Teltera.AdHoc.Toolkits
 		internal static byte[] GetImageResourceByReference(WebClientWithCookie client, string src, out string fixedSrc, out string imgExt)
 		{
 			var ctx = HttpContext.Current;
-			var req = ctx.Request;
+			var req = ctx != null ? ctx.Request : null;
 			Log.WriteToLog(LogArea.All, LogCommand.AddStringValue, "src", src);
 			var srcKey = src.ToLowerInvariant();
 			if (!srcKey.StartsWith("http:") && !srcKey.StartsWith("https:"))
@@ -1060,7 +1061,7 @@ namespace Teltera.AdHoc.Toolkits
 				{
 					imageData = Convert.FromBase64String(result);
 				}
-				if (null == imageData && !srcKey.StartsWith("http://") && !srcKey.StartsWith("https://"))
+				if (null == imageData && null != req && !srcKey.StartsWith("http://") && !srcKey.StartsWith("https://"))
 				{
 					result =
 						loader.Load(string.Format("{0}://{1}{2}", req.Url.Scheme, req.Url.Authority, (src.StartsWith("/") ? "" : "/") + src), true);
