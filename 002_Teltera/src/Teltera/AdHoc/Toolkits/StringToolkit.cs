@@ -127,20 +127,23 @@ namespace Teltera.AdHoc.Toolkits
         {
             const string indent = "indent";
             // The indent group matches only horizontal whitespace on the line that holds the
-            // pattern; the regex picks the first such line, which is the same occurrence IndexOf
-            // finds.
+            // pattern; the regex is matched from the start of the line holding the occurrence
+            // IndexOf finds.
             Regex reg = GetRegex(@"^(?<" + indent + @">[^\S(\r\n?|\n)]*).*" + pattern, RegexOptions.Multiline, true);
 
             int patternIndex;
-            // Loops until no occurrence is left, so a replacement that itself contains the pattern
-            // never ends.
-            while ((patternIndex = value.IndexOf(pattern, StringComparison.Ordinal)) > -1)
+            int start = 0;
+            // Each search starts after the previous replacement, so text inserted by a replacement
+            // is not searched again.
+            while ((patternIndex = value.IndexOf(pattern, start, StringComparison.Ordinal)) > -1)
             {
-                Match m = reg.Match(value);
+                Match m = reg.Match(value, value.LastIndexOf('\n', patternIndex) + 1);
                 string indentation = m.Success ? m.Groups[indent].Value : "";
                 // The first replacement line is not indented because it lands where the pattern
                 // stood, after the indentation already present on that line.
-                value = value.Substring(0, patternIndex) + Indent(replacement, indentation, true) + value.Substring(patternIndex + pattern.Length);
+                string indented = Indent(replacement, indentation, true);
+                value = value.Substring(0, patternIndex) + indented + value.Substring(patternIndex + pattern.Length);
+                start = patternIndex + indented.Length;
             }
 
             return value;
@@ -552,7 +555,7 @@ namespace Teltera.AdHoc.Toolkits
             if (c != null && c.InvokeRequired)
             {
                 // The control's own thread runs the action with the control passed in.
-                c.Invoke(new Action<T>(a => action(c)));
+                c.Invoke(new MethodInvoker(() => action(c)));
                 return;
             }
             if (action != null)
@@ -727,9 +730,9 @@ namespace Teltera.AdHoc.Toolkits
                     {
                         continue;
                     }
-                    // Replace swaps every occurrence of the name in one go, and it also hits
-                    // longer names that start with it, e.g. replacing "@id" also changes "@id2".
-                    command.CommandText = command.CommandText.Replace(matchedName, "?");
+                    // Replace swaps every occurrence of the name in one go, but not longer names
+                    // that start with it, e.g. replacing "@id" leaves "@id2" alone.
+                    command.CommandText = Regex.Replace(command.CommandText, Regex.Escape(matchedName) + @"(?!\w)", "?");
                     // The index suffix keeps new names distinct when one name is bound several
                     // times.
                     var newP = AdHocContext.Driver.CreateParameter(param.ParameterName + i, param.Value, param.DbType);
