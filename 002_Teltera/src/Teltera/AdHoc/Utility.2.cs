@@ -216,9 +216,9 @@ namespace Teltera.AdHoc
             }
 
             // Path.Combine returns its second argument when that argument is rooted. If
-            // baseRelativePath is absolute, the result then starts with it; otherwise the rooted
-            // app path is the prefix, and this test returns null.
-            if (!result.StartsWith(baseRelativePath, StringComparison.InvariantCultureIgnoreCase))
+            // baseRelativePath is absolute, the result then starts with it; otherwise it starts
+            // with the app path joined to the base folder.
+            if (!result.StartsWith(Path.Combine(rootAppPath, baseRelativePath), StringComparison.InvariantCultureIgnoreCase))
             {
                 return null;
             }
@@ -820,10 +820,9 @@ namespace Teltera.AdHoc
 
                     if (showItem)
                     {
-                        // Every generic setting is exported only when "VisibleDataSources" is
-                        // allowed to change. Its flag gates the whole section, not just that one
-                        // setting.
-                        if (changeProperty["VisibleDataSources"] == null || (bool)changeProperty["VisibleDataSources"] == true)
+                        // Each generic setting is exported only when that setting is allowed to
+                        // change.
+                        if (changeProperty[property.Name] == null || (bool)changeProperty[property.Name] == true)
                         {
                             string typeKind = TypeToString(property.PropertyType);
                             object defaultPropertyValue = Settings.GetPropertyDefaultValue(property.Name);
