@@ -100,7 +100,7 @@ namespace Teltera.AdHoc
             {
                 // Response.Redirect(string) ends the response, so the license check below is only
                 // reached for users who are logged in.
-                context.Response.Redirect(RequestToolkit.AppendUrlDelimiter(AdHocSettings.LoginUrl) + "ReturnUrl=" + context.Request.RawUrl);
+                context.Response.Redirect(RequestToolkit.AppendUrlDelimiter(AdHocSettings.LoginUrl) + "ReturnUrl=" + HttpUtility.UrlEncode(context.Request.RawUrl));
             }
             if (SecurityToolkit.IsLicenseKeyInvalid)
             {
