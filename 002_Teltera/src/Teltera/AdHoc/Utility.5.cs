@@ -366,6 +366,8 @@ namespace Teltera.AdHoc {
             string domain = address.Trim();
             if (domain.ToUpperInvariant().StartsWith("HTTP:")) {
                 domain = domain.Substring(5);
+            } else if (domain.ToUpperInvariant().StartsWith("HTTPS:")) {
+                domain = domain.Substring(6);
             }
 
             // Strips every leading back or forward slash, so "//host/path" and "\\host\share" both
