@@ -194,9 +194,8 @@ namespace Teltera.AdHoc
             }
 
             var currentRow = new object[columnsCount];
-            // A single deltaRow array is reused for every iteration and added to every delta row,
-            // so all delta rows share it and anything left from an earlier row stays in it.
-            // Whether AdHocDataRow copies the array is not visible here.
+            // deltaRow is re-created for every source row below, so each delta row gets its own
+            // array and nothing from an earlier row is carried over.
             var deltaRow = new object[columnsCount];
             object[] prevRow = new object[columnsCount];
 
@@ -217,6 +216,7 @@ namespace Teltera.AdHoc
 
                 object[] pr = new object[columnsCount];
                 percents[cnt - 1] = pr;
+                deltaRow = new object[columnsCount];
 
                 for (int i = 0; i < columnsCount; i++)
                 {
