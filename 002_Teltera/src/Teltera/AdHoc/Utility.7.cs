@@ -177,13 +177,13 @@ namespace Teltera.AdHoc
 			string s;
 			string serverProtocol = HttpContext.Current.Request.ServerVariables["SERVER_PROTOCOL"];
 			// SERVER_PROTOCOL has a form such as "HTTP/1.1", so it is compared case-insensitively.
-			if (serverProtocol.ToLower().StartsWith("http"))
-			{
-				s = "http://";
-			}
-			else if (serverProtocol.ToLower().StartsWith("https"))
+			if (HttpContext.Current.Request.IsSecureConnection)
 			{
 				s = "https://";
+			}
+			else if (serverProtocol.ToLower().StartsWith("http"))
+			{
+				s = "http://";
 			}
 			else
 			{
@@ -508,6 +508,10 @@ namespace Teltera.AdHoc
 		{
 			// Reads the current request's referrer rather than the parameter. Returns the text
 			// after the first "rn=", up to the next '&', without URL decoding.
+			if (HttpContext.Current.Request.UrlReferrer == null)
+			{
+				return "";
+			}
 			string[] arr = HttpContext.Current.Request.UrlReferrer.AbsoluteUri.Split(new string[] { "rn=" }, StringSplitOptions.None);
 			if (arr.Length < 2)
 			{
@@ -614,7 +618,7 @@ namespace Teltera.AdHoc
 				int linkIndex = quoteIndex + 1;
 				int linkLastIndex = fixed2.IndexOf("\"", linkIndex) - 1;
 				string link = fixed2.Substring(linkIndex, linkLastIndex - linkIndex + 1);
-				if (!link.ToLower().StartsWith("http://"))
+				if (!link.ToLower().StartsWith("http://") && !link.ToLower().StartsWith("https://"))
 				{
 					link = path + link;
 					fixed2 = fixed2.Substring(0, linkIndex) + link + fixed2.Substring(linkLastIndex + 1);
