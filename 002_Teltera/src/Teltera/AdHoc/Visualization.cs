@@ -26,8 +26,9 @@ namespace Teltera.AdHoc {
 			if (customBaseUrl != null) {
 				customBaseUrlKey = customBaseUrl;
 			}
-			// Caches are instance fields without locks, and shared instances come from
+			// Caches are instance fields guarded by a lock, and shared instances come from
 			// VisualizationsStorage.
+			lock (processedHtmlData) {
 			if (!processedHtmlData.ContainsKey(customBaseUrlKey)) {
 				var doc = new HtmlAgilityPack.HtmlDocument();
 				doc.LoadHtml(HtmlData);
@@ -102,6 +103,7 @@ catch (e) {
 				processedHtmlData[customBaseUrlKey],
 				processedAuxScripts.Select(p => new Pair<string, string>(p.First, p.Second)).ToList(),
 				processedJsonValues.ToDictionary(kvp => kvp.Key, kvp => kvp.Value));
+			}
 		}   
 	}
 }
