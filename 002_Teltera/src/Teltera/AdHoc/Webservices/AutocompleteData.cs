@@ -112,6 +112,11 @@ namespace Teltera.AdHoc.Webservices
 
                             newGuiName = newGuiName + " (" + StringToolkit.RemoveSubstrings(parts[parts.Length - 2], new string[] { "[", "]" }) + ")";
                             newGuiNameLower = newGuiName.ToLower();
+                            if (guiNames.ContainsKey(newGuiNameLower) && parts.Length > 2)
+                            {
+                                newGuiName = StringToolkit.RemoveSubstrings(parts[parts.Length - 1], new string[] { "[", "]" }) + " (" + StringToolkit.RemoveSubstrings(parts[parts.Length - 3] + "." + parts[parts.Length - 2], new string[] { "[", "]" }) + ")";
+                                newGuiNameLower = newGuiName.ToLower();
+                            }
                         }
 
                         guiNames.Add(newGuiNameLower, datasourcePart);
@@ -176,6 +181,11 @@ namespace Teltera.AdHoc.Webservices
 
                         newGuiName = newGuiName + " (" + StringToolkit.RemoveSubstrings(parts[parts.Length - 2], new string[] { "[", "]" }) + ")";
                         newGuiNameLower = newGuiName.ToLower();
+                        if (guiNames.ContainsKey(newGuiNameLower) && parts.Length > 2)
+                        {
+                            newGuiName = StringToolkit.RemoveSubstrings(parts[parts.Length - 1], new string[] { "[", "]" }) + " (" + StringToolkit.RemoveSubstrings(parts[parts.Length - 3] + "." + parts[parts.Length - 2], new string[] { "[", "]" }) + ")";
+                            newGuiNameLower = newGuiName.ToLower();
+                        }
                     }
 
                     guiNames.Add(newGuiNameLower, datasourcePart);
