@@ -159,11 +159,10 @@ namespace Teltera.AdHoc.Webservices
                     && (sourceReportSet.DateModified > reportSet.DateModified || this._updateFromSource)) {
                     var di = new DashboardItem("", targetReportFullName, targetReportPartName, targetReport.Top, true);
                     var origin = AdHocSettings.AdHocConfig.LoadReport(di, 1, false);
-                    if (origin == null) {
-                        continue;// unable to load report
+                    if (origin != null) {// keep existing tile if unable to load report
+                        origin.Position = report.Position;
+                        tilesToReplace.Add(reportFullName, origin);
                     }
-                    origin.Position = report.Position;
-                    tilesToReplace.Add(reportFullName, origin);
                 }
 
                 var tileJson = new JsonObject();
