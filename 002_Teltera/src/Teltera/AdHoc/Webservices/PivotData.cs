@@ -28,7 +28,7 @@ namespace Teltera.AdHoc.Webservices
             var arr = new string[source.Count];
             var cnt = 0;
             var usedNames = new Dictionary<string, int>();
-            foreach (var jt in rs.JoinedTables)
+            foreach (var jt in source)
             {
                 // A table and alias that appears more than once gets a numbered suffix, so Orders,
                 // Orders, Orders becomes Orders, Orders*2, Orders*3.
@@ -183,7 +183,7 @@ namespace Teltera.AdHoc.Webservices
             var report = rs != null ? rs.ExistingDetailOrNull : null;
             if (rs != null && report != null && report.ExtraColumn != null)
             {
-                CurrentField = report.ExtraColumn.DbColumn.FullName;
+                CurrentField = report.ExtraColumn.DbColumn != null ? report.ExtraColumn.DbColumn.FullName : "";
                 CurrentFunction = report.ExtraColumn.AggregateFunctionKey;
 
                 var lists1 = GetFields(rs);
