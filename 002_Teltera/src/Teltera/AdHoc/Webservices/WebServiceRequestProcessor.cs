@@ -1186,7 +1186,7 @@ namespace Teltera.AdHoc.Webservices
 			}
 
 			bool forPrinting = false;
-			if (wsArgs.Count > 5)
+			if (wsArgs.Count > 6)
 			{
 				forPrinting = wsArgs[6].ToLowerInvariant() == "true";
 			}
@@ -1478,7 +1478,7 @@ namespace Teltera.AdHoc.Webservices
 			}
 
 			bool forPrinting = false;
-			if (wsArgs.Count > 5)
+			if (wsArgs.Count > 6)
 			{
 				forPrinting = wsArgs[6].ToLowerInvariant() == "true";
 			}
@@ -2969,11 +2969,12 @@ namespace Teltera.AdHoc.Webservices
 			ReportSet rs = AdHocContext.CurrentReportSet;
 			Report detailInfo = rs.ExistingDetailOrNull;
 
-			var usedDataSources = new string[(detailInfo != null && detailInfo.JoinedTables.Count > 0 ? detailInfo.JoinedTables : rs.JoinedTables).Count];
+			var usedJoinedTables = detailInfo != null && detailInfo.JoinedTables.Count > 0 ? detailInfo.JoinedTables : rs.JoinedTables;
+			var usedDataSources = new string[usedJoinedTables.Count];
 			int usedDataSourceIter = 0;
 			var usedTables = new Dictionary<string, int>();
 
-			foreach (JoinedTable joinedTable in rs.JoinedTables)
+			foreach (JoinedTable joinedTable in usedJoinedTables)
 			{
 				int count = 1;
 				string tableName = joinedTable.TableName + joinedTable.AliasWithSeparatorOrEmpty;
