@@ -275,7 +275,7 @@ namespace Teltera.AdHoc
 									{
 										foreach (AdHocDataRow row in dataTable.Rows)
 										{
-											dataSet.Tables[0].Rows.Add(new object[] { row.Items });
+											dataSet.Tables[0].Rows.Add(row.Items.ToArray());
 										}
 									}
 								}
@@ -286,7 +286,7 @@ namespace Teltera.AdHoc
 								}
 								foreach (Field field in result.Report.Fields)
 								{
-									if (!field.Visible && dataSet.Tables[0].Columns.Contains(field.ColumnName))
+									if (!field.Visible && dataSet.Tables[0].Columns.Contains(ConvertName(field.ColumnName)))
 									{
 										dataSet.Tables[0].Columns.Remove(ConvertName(field.ColumnName));
 									}
