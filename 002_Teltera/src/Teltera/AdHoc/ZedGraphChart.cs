@@ -78,8 +78,8 @@ namespace Teltera.AdHoc
         /// </summary>
         public override Control Render(Report report, string mwSet)
         {
-            Bitmap bmp = Render(report);
             byte[] bmpBytes;
+            using (Bitmap bmp = Render(report))
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 bmp.Save(memoryStream, ImageFormat.Png);
