@@ -46,7 +46,7 @@ namespace Teltera.AdHoc
 
       double[] localDataX = new double[labels.Count];
 
-      if (labels[0].GetType() == typeof(double))
+      if (labels.Count == 0 || labels[0].GetType() == typeof(double))
       {
         localDataX = (double[])labels.ToArray(typeof(double));
       }
@@ -70,7 +70,7 @@ namespace Teltera.AdHoc
           line.MakeUnique();
       }
 
-      if (labels[0].GetType() == typeof(DateTime))
+      if (labels.Count > 0 && labels[0].GetType() == typeof(DateTime))
         Pane.XAxis.Type = AxisType.Date;
       if (showMonth)
       {
