@@ -756,10 +756,9 @@ else
                 // processed-output path.
                 if (image == null && Content != null)
 				{
-					using (System.IO.MemoryStream ms = new System.IO.MemoryStream(Content))
-					{
-						image = System.Drawing.Image.FromStream(ms);
-					}
+					// The stream stays open: the image reads from it for as long as it lives.
+					System.IO.MemoryStream ms = new System.IO.MemoryStream(Content);
+					image = System.Drawing.Image.FromStream(ms);
 				}
 				return image;
 			}
@@ -901,6 +900,7 @@ else
 
 				if (generator != null)
 				{
+					byte[] content = generator.Content;
 					context.Response.ContentType = generator.Type;
 					if (generator.OutputFileName != null)
 					{
@@ -908,7 +908,7 @@ else
 						string disp = "Attachment; Filename=\"" + generator.OutputFileName + "\"";
 						context.Response.AppendHeader("Content-Disposition", disp); 
 					}
-					context.Response.BinaryWrite(generator.Content);
+					context.Response.BinaryWrite(content);
 				}
 			}
 			context.Response.End();
