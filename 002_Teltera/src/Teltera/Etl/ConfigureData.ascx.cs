@@ -86,7 +86,7 @@ namespace Teltera.Etl
                                 {
                                     try 
                                     {
-                                        this.Controls.Add(new LiteralControl(((string[])Ers.ReportData.GetValue(i))[x].Replace("##COMMA##", ",")));
+                                        this.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(((string[])Ers.ReportData.GetValue(i))[x].Replace("##COMMA##", ","))));
                                     }
                                     catch
                                     { }
