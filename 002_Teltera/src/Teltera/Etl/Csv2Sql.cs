@@ -153,17 +153,17 @@ namespace Teltera.Etl
                                                        "MMMM-yyyy",
                                                        "MMMM,yy",
                                                        "MMMM-yy",
-                                                       "yyyy-mm-ddHH:mm:ss",
-                                                       "yyyy-m-dHH:mm:ss",
-                                                       "yyyy-mm-ddH:m:ss",
-                                                       "yyyy-m-dH:m:ss",
-                                                       "yyyy-mm-dd",
-                                                       "yyyy-mm-ddhh:mm:ss",
-                                                       "yyyy-m-dhh:mm:ss",
-                                                       "yyyy-mm-ddh:m:ss",
-                                                       "yyyy-m-dh:m:ss",
-                                                       "yyyy-mm-ddhh:mm:ss",
-                                                       "yyyy-mm-ddhh:mm:ss"
+                                                       "yyyy-MM-ddHH:mm:ss",
+                                                       "yyyy-M-dHH:mm:ss",
+                                                       "yyyy-MM-ddH:m:ss",
+                                                       "yyyy-M-dH:m:ss",
+                                                       "yyyy-MM-dd",
+                                                       "yyyy-MM-ddhh:mm:ss",
+                                                       "yyyy-M-dhh:mm:ss",
+                                                       "yyyy-MM-ddh:m:ss",
+                                                       "yyyy-M-dh:m:ss",
+                                                       "yyyy-MM-ddhh:mm:ss",
+                                                       "yyyy-MM-ddhh:mm:ss"
                                                    };
                 return dateFormats;
             }
@@ -281,7 +281,7 @@ namespace Teltera.Etl
 
             for(int i=0; i < ers.Fields.Count; i++ )
             {
-                if(((Field)ers.Fields[i]).Name == "" || ValidEntries.ContainsValue(((Field)ers.Fields[i]).Name) )
+                if(((Field)ers.Fields[i]).Name == "" || ValidEntries.ContainsValue(FriendlyName(((Field)ers.Fields[i]).Name)) )
                 {
                     Errors.Add(FriendlyName(((Field)ers.Fields[i]).Name));
                     continue;
@@ -313,7 +313,11 @@ namespace Teltera.Etl
             catch (Exception ex)
             {
                 string s = ex.Message;
-
+                throw;
+            }
+            finally
+            {
+                cn.Close();
             }
             
             #region append records
@@ -347,7 +351,7 @@ namespace Teltera.Etl
                     for(int j = 0; j < ers.Fields.Count; j++)
                     {
                         //nothing to add. next colum
-                        if(Errors.Contains(FriendlyName(((Field)ers.Fields[j]).Name)))
+                        if(!ValidEntries.ContainsKey(j))
                             continue;
 
                         try
@@ -501,6 +505,17 @@ namespace Teltera.Etl
             createTable.Length = createTable.Length - 2;
             createTable.Append(")");
 
+            SqlCommand createCmd = new SqlCommand(createTable.ToString(), dbConn);
+            dbConn.Open();
+            try
+            {
+                createCmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                dbConn.Close();
+            }
+
             #region append records
 
             SqlCommand clearTable = new SqlCommand("SELECT * FROM " + TableName, dbConn);
@@ -530,7 +545,7 @@ namespace Teltera.Etl
                 for(int j = 0; j < data.Length; j++)
                 {
                     //nothing to add. next colum
-                    if(Errors.Contains(headerStrings[j]))
+                    if(!ValidEntries.ContainsKey(j))
                         continue;
 
                     try
@@ -583,6 +598,10 @@ namespace Teltera.Etl
                     catch (System.FormatException)
                     {
                         //cannot parse. insert NULL
+                        rowdata[j] = System.DBNull.Value;
+                    }
+                    catch (System.OverflowException)
+                    {
                         rowdata[j] = System.DBNull.Value;
                     }
 
