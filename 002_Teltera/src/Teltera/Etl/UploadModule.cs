@@ -165,6 +165,11 @@ namespace Teltera.Etl
         {
             // Read configuration settings.
             ConfigurationManager.GetSection(configSection);
+            if (app.Application[bufferSizeKey] == null)
+            {
+                app.Application[bufferSizeKey] = 1024;
+                app.Application[pagesKey] = new string[] { "" };
+            }
             // Set up events.
             app.BeginRequest += new EventHandler(context_BeginRequest);
             app.Error += new EventHandler(context_Error);
@@ -198,7 +203,7 @@ namespace Teltera.Etl
                 // with the request (since the limitation
                 // of ISAPI, we cannot reliably read this
                 // form from the raw request again).
-                byte[] bytes = request.GetPreloadedEntityBody();
+                byte[] bytes = request.GetPreloadedEntityBody() ?? new byte[0];
 
                 // Write it to our local buffer.
                 ms.Write(bytes, 0, bytes.Length);
@@ -220,6 +225,8 @@ namespace Teltera.Etl
                     this.CurrentSize = total;
 
                     read = request.ReadEntityBody(bytes, bufferSize);
+                    if (read == 0)
+                        break;
                     total += read;
 
                     // Write what we got to our buffer.
