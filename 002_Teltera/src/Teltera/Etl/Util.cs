@@ -419,7 +419,7 @@ namespace Teltera.Etl
 				cmd.ExecuteNonQuery();
 
 			}
-			catch{}
+			catch{ throw; }
 			finally
 			{
 				cn.Close();
