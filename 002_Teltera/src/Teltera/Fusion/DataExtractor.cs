@@ -147,9 +147,8 @@ namespace Teltera.Fusion
         {
             get
             {
-                // Reads underlyingDriver directly and does not fall back to AdHocContext.Driver
-                // the way UnderlyingOrContextDriver does.
-                return underlyingDriver.UseFourNodesNotation;
+                // Reads the underlying driver, or the AdHocContext driver when there is none.
+                return UnderlyingOrContextDriver.UseFourNodesNotation;
             }
         } //UseFourNodesNotation
 
