@@ -922,9 +922,15 @@ namespace Teltera.Fusion
             if (requestFormat == RequestFormat.Base64)
             {
                 Log.WriteToLog(LogArea.Database, LogCommand.AddMethodExitNote, "FusionConnection", "GetMetaData");
-                var responseStream = request.GetResponse().GetResponseStream();
-                if (responseStream == null) return new string[0];
-                return new[] { new StreamReader(responseStream).ReadToEnd() };
+                using (var response = request.GetResponse())
+                using (var responseStream = response.GetResponseStream())
+                {
+                    if (responseStream == null) return new string[0];
+                    using (var reader = new StreamReader(responseStream))
+                    {
+                        return new[] { reader.ReadToEnd() };
+                    }
+                }
             }
             else
             {
