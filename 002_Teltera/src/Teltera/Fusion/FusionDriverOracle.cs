@@ -711,7 +711,7 @@ namespace Teltera.Fusion
         }
 
         /// <summary>
-        /// Unlike the other helpers, the URL is logged without ConcealString.
+        /// Like the other helpers, the URL is logged through ConcealString.
         /// </summary>
         public static void AddODataConnection(string alias, string url)
         {
@@ -726,7 +726,7 @@ namespace Teltera.Fusion
                     nameof(alias),
                     alias,
                     nameof(url),
-                    url
+                    Utility.ConcealString(url)
                 });
 
             FusionDriverOracle.InitializeFromExistingDriver();
