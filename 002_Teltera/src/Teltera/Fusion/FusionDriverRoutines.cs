@@ -71,7 +71,7 @@ namespace Teltera.Fusion
         {
             Log.WriteToLog(LogArea.Database, LogCommand.AddMethodCallNote, "FusionDriverRoutines", "PickupConnectionByTableName", LogCommand.AddStringValue, "schema", schema, LogCommand.AddStringValue, "table", table);
             
-            List<FusionConnection> connectionsFound = PickupConnectionsByEntityNamePart(driver, table);
+            List<FusionConnection> connectionsFound = new List<FusionConnection>(PickupConnectionsByEntityNamePart(driver, table));
 
             List<string> schemes = new List<string>();
 
