@@ -49,17 +49,17 @@ namespace Teltera.Fusion
                 i++;
 
             string searchValue = string.Format("<d:{0}>", nodeName.ToLower());
-            while (i < response.Length)
+            while (i + 1 < response.Length)
             {
                 // The index is advanced before being read, so a reply that ends without "</feed",
-                // "</entry" or "</m:properties" reads past the array and throws.
+                // "</entry" or "</m:properties" simply ends the scan at the last line.
                 i++;
                 if (response[i].Trim().ToLower().StartsWith("</feed"))
                     break;
 
                 if (response[i].Trim().ToLower().StartsWith("<entry"))
                 {
-                    while (i < response.Length)
+                    while (i + 1 < response.Length)
                     {
                         i++;
                         var trimmedNode = response[i].Trim().ToLower();
@@ -68,7 +68,7 @@ namespace Teltera.Fusion
 
                         if (trimmedNode.StartsWith("<m:properties"))
                         {
-                            while (i < response.Length)
+                            while (i + 1 < response.Length)
                             {
                                 i++;
                                 var trimmed = response[i].Trim();
@@ -155,7 +155,7 @@ namespace Teltera.Fusion
                     break;
             }
 
-            while (i < metadata.Length)
+            while (i + 1 < metadata.Length)
             {
                 i++;
                 if (metadata[i].Trim().ToLower().StartsWith("</feed"))
@@ -171,7 +171,7 @@ namespace Teltera.Fusion
                 string tableType = "";
 
                 var columns = new List<Col>();
-                while (i < metadata.Length)
+                while (i + 1 < metadata.Length)
                 {
                     i++;
                     var entryItemTrimmedLower = metadata[i].Trim().ToLower();
@@ -191,7 +191,7 @@ namespace Teltera.Fusion
                         // "</feed" ends the inline scan, not the outer feed.
                         while (i < metadata.Length && !metadata[i].Trim().ToLower().StartsWith("<feed"))
                             i++;
-                        while (i < metadata.Length)
+                        while (i + 1 < metadata.Length)
                         {
                             i++;
                             if (metadata[i].Trim().ToLower().StartsWith("</feed"))
@@ -204,7 +204,7 @@ namespace Teltera.Fusion
                                 i++;
 
                             Col col = new Col();
-                            while (i < metadata.Length)
+                            while (i + 1 < metadata.Length)
                             {
                                 i++;
                                 if (metadata[i].Trim().ToLower().StartsWith("</m:properties"))
@@ -227,7 +227,7 @@ namespace Teltera.Fusion
                     }
                     else if (entryItemTrimmedLower.StartsWith("<m:properties"))
                     {
-                        while (i < metadata.Length)
+                        while (i + 1 < metadata.Length)
                         {
                             i++;
                             if (metadata[i].Trim().ToLower().StartsWith("</m:properties"))
@@ -297,7 +297,7 @@ namespace Teltera.Fusion
                     break;
             }
 
-            while (i < metadata.Length)
+            while (i + 1 < metadata.Length)
             {
                 i++;
                 if (metadata[i].Trim().ToLower().StartsWith("</feed"))
@@ -313,7 +313,7 @@ namespace Teltera.Fusion
                 string foreignTable = "";
                 string foreignColumn = "";
 
-                while (i < metadata.Length)
+                while (i + 1 < metadata.Length)
                 {
                     i++;
                     var entryTrimmedLower = metadata[i].Trim().ToLower();
@@ -322,7 +322,7 @@ namespace Teltera.Fusion
 
                     if (!entryTrimmedLower.StartsWith("<m:properties")) continue;
                     
-                    while (i < metadata.Length)
+                    while (i + 1 < metadata.Length)
                     {
                         i++;
                         if (metadata[i].Trim().ToLower().StartsWith("</m:properties"))
