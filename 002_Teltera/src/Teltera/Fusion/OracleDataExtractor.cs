@@ -43,10 +43,10 @@ namespace Teltera.Fusion
 
                     //we need to queue like ALL_TABLES because of usual condition of table scheme (for oracle it's schema of attached user -- system)
                     var tableSchemaCommand = OracleClassesFactory.InstantiateOracleCommand(connection);
-                    // Only TABLE_NAME is upper-cased, so p1 must be passed already upper-case to
-                    // match; OWNER is compared as given.
+                    // TABLE_NAME and p1 are both upper-cased, so the name matches in any case;
+                    // OWNER is compared as given.
                     tableSchemaCommand.CommandText = "SELECT TABLE_NAME,OWNER FROM ALL_TABLES WHERE UPPER(TABLE_NAME)=:p1 AND OWNER=:p2";
-                    tableSchemaCommand.Parameters.Add(driver.CreateParameter("p1", tableName, DbType.Object));
+                    tableSchemaCommand.Parameters.Add(driver.CreateParameter("p1", tableName.ToUpperInvariant(), DbType.Object));
                     var strippedTableSchema = StringToolkit.StripDatabaseNodeFromSchema(tableSchema);
                     tableSchemaCommand.Parameters.Add(driver.CreateParameter("p2", strippedTableSchema, DbType.Object));
                     SqlToolkit.FillAndDispose(OracleClassesFactory.InstantiateOracleDataAdapter(tableSchemaCommand, false), dataSet);
