@@ -10,11 +10,21 @@ namespace Teltera.Fusion
     {
         private static string ExtractAttributeValue(string node, string attributeName)
         {
-            // When the attribute is missing, IndexOf returns -1, so the start becomes the name
-            // length plus 1 and not -1. For "name" that gives 5, and the range checks below are
-            // what reject it. The match is case-insensitive, and a longer attribute ending in the
-            // same text, such as "parentname" for "name", can match first.
-            int attributeStart = node.ToLower().IndexOf(attributeName.ToLower() + "=\"") + attributeName.Length + 2;
+            // When the attribute is missing, an empty string is returned. The match is
+            // case-insensitive, and only a match preceded by whitespace counts, so a longer
+            // attribute ending in the same text, such as "parentname" for "name", is skipped.
+            string lowerNode = node.ToLower();
+            string search = attributeName.ToLower() + "=\"";
+            int matchIndex = lowerNode.IndexOf(search);
+            while (matchIndex > 0 && !char.IsWhiteSpace(lowerNode[matchIndex - 1]))
+            {
+                matchIndex = lowerNode.IndexOf(search, matchIndex + 1);
+            }
+            if (matchIndex < 0)
+            {
+                return "";
+            }
+            int attributeStart = matchIndex + search.Length;
             int attributeEnd = node.IndexOf("\"", attributeStart);
             if (attributeStart > -1 && attributeStart < node.Length && attributeEnd > -1 && attributeEnd < node.Length && attributeStart < attributeEnd)
             {
