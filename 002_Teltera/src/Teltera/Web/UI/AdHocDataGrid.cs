@@ -195,7 +195,7 @@ namespace Teltera.Web.UI
                     .Where((t, i) => i % 2 != 0)
                     .ToArray();
                 output = string.Format(@"{0}<tr class='VisualGroup' data-vg-raw-title='{3}'><td style='font-size:16px !important;' colspan={1}><br></td></tr><tr style=""border-width:0px;border-style: none;border: none;""><td colspan={1} style=""border-width:0px;border-style: none;border: none;"">{2}</td></tr><tr class='VisualGroup' data-vg-raw-title='{3}' style='height: 10px;'><td style='font-size:16px !important;' colspan={1}></td></tr>", 
-                    additionalTableTag, Colspan, output, string.Join(((char)7).ToString(), allData));
+                    additionalTableTag, Colspan, output, HttpUtility.HtmlAttributeEncode(string.Join(((char)7).ToString(), allData)));
             }
             else
             {
