@@ -3,15 +3,15 @@ namespace Teltera.Web.UI
     internal class AdHocTableCell : System.Web.UI.WebControls.TableCell
     {
 	/// <summary>
-	/// One static bag backs every cell, so view state values are shared by all instances.
+	/// Each cell has its own bag, so view state values are not shared between instances.
 	/// </summary>
-	private static System.Web.UI.StateBag vs = new System.Web.UI.StateBag();
+	private System.Web.UI.StateBag vs = new System.Web.UI.StateBag();
 	protected override System.Web.UI.StateBag ViewState { get { return vs; } }
 
 	internal string RealText;
 	public override string Text
 	{
-	    // Reads the field rather than base.Text, so the shared bag never supplies the value.
+	    // Reads the field rather than base.Text, so the bag never supplies the value.
 	    get { return RealText; }
 	    set
 	    {
