@@ -193,6 +193,8 @@ namespace Teltera.Web.UI
 
 			bool isDashboardDesigner = AdHocContext.CurrentReportSet.ReportSetType == ReportSetType.DashboardDesigner;
 			Teltera.AdHoc.ReportOutputGeneratorCollection.Locker.AcquireReaderLock(int.MaxValue);
+			try
+			{
 			ReportOutputGeneratorCollection generatorCollection = Teltera.AdHoc.Utility.Clone(AdHocSettings.OutputTypes);
 			foreach (string key in generatorCollection)
 			{
@@ -246,7 +248,7 @@ namespace Teltera.Web.UI
 					htmlButton.HRef = string.Format("javascript:TB_ShowUnsupportedImagePopup('{0}')", AdHocSettings.ResponseServerWithDelimiter + "fid=" + imgTokem);
 					htmlButton.AutoPostback = false;
 				}
-				else if (AdHocSettings.UseNonPostbackExport)
+				else if (AdHocSettings.UseNonPostbackExport && form != null)
 				{
 					htmlButton.AutoPostback = false;
 					//HTML exports should be opened in the same browser tab
@@ -260,7 +262,11 @@ namespace Teltera.Web.UI
 				} 
 			}
 
-		    Teltera.AdHoc.ReportOutputGeneratorCollection.Locker.ReleaseReaderLock();
+			}
+			finally
+			{
+				Teltera.AdHoc.ReportOutputGeneratorCollection.Locker.ReleaseReaderLock();
+			}
         }
 
         public void RemoveButton(string button)
@@ -313,13 +319,13 @@ namespace Teltera.Web.UI
 			if (!Utility.PageIsPostBack(Page))
 			{
 				//This is the first report run
-				referrer = Microsoft.Security.Application.Encoder.UrlEncode(Page.Request.ServerVariables["HTTP_REFERER"]);
+				referrer = Page.Request.ServerVariables["HTTP_REFERER"];
 				if (referrer != null && Page.Request.Url.AbsoluteUri.Split('?')[0] == referrer.Split('?')[0])
 				{
 					referrer = global::AdHoc.DataStorage.StorageUtility.GetStringValue("GoBackPage");
 				}
 			}
-			else referrer = Microsoft.Security.Application.Encoder.UrlEncode(Page.Request.Params["GoBackPage"]); //this is a report form post back, get the referrer from URL.
+			else referrer = Page.Request.Params["GoBackPage"]; //this is a report form post back, get the referrer from URL.
 
 			ToolbarButton backButton = null;
 			ToolbarSeparator backSeparator = null;
@@ -473,7 +479,7 @@ namespace Teltera.Web.UI
 													"p=htmlreport" : 
 													AdHocSettings.ReportNameParameterName + Utility.ReportNameToWebName(currentReportName));
 				_webReportButton.RedirectUrl = Utility.AppendIzPidParameter(_webReportButton.RedirectUrl);
-				if (AdHocSettings.UseNonPostbackExport)
+				if (AdHocSettings.UseNonPostbackExport && form != null)
 				{
 					_webReportButton.AutoPostback = false;
 					_webReportButton.HRef = string.Format("javascript:responseServer.OpenUrl('{0}', '{1}', '{2}');",
@@ -540,7 +546,7 @@ namespace Teltera.Web.UI
 			{
 				ToolbarButton publishRdlButton = new ToolbarButton();
 				publishRdlButton.AutoPostback = false;
-				publishRdlButton.HRef = string.Format(string.Format("javascript:TB_PublishRdlNoPostback('{0}');", currentReportName));
+				publishRdlButton.HRef = string.Format("javascript:TB_PublishRdlNoPostback('{0}');", Utility.ReportNameToInternalJavascriptName(currentReportName));
 				publishRdlButton.ToolTip = ManagedResources.Instance["PublishRdl"];
 				publishRdlButton.ID = "PublishRdlButton";
 				publishRdlButton.ImageUrl = Utility.GetImageUrl("rdl-publish.gif");
