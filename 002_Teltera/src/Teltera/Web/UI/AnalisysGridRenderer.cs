@@ -911,7 +911,7 @@ namespace Teltera.Web.UI
                     else if (!_isDataTableEmpty)
                     {
                         // NOTE: LAST GROUP "SUMMARY" (one before last we have the SIMPLE FIELDS).
-                        var tableRowIdx = _table.Rows.Count >= skippedParts ? _table.Rows.Count - 1 : skippedParts;
+                        var tableRowIdx = _table.Rows.Count - 1;
                         var subsum = _table.Rows[tableRowIdx];
 
                         var colStart = subsum.Items.Count;
@@ -962,7 +962,7 @@ namespace Teltera.Web.UI
                             colStart--;
                             totalsColumnIdx++;
                         }
-                        _table.Rows.RemoveAt(_table.Rows.Count >= skippedParts ? _table.Rows.Count - 1 : skippedParts);
+                        _table.Rows.RemoveAt(tableRowIdx);
                     }
                 }
                 // START: Add group row info
@@ -1126,7 +1126,7 @@ namespace Teltera.Web.UI
                 bodyRow.Attributes["class"] = currentLevel > 0 ? "AlternatingItemAG" : "AlternatingItemAGLvl0";
             }
 
-            if (_context.AgPivotGroupNum > 0 && _rowsVisibility.Length <= _context.RowNumber + 1)
+            if (_context.AgPivotGroupNum > 0 && (_rowsVisibility ?? string.Empty).Length <= _context.RowNumber + 1)
             {
                 _context.RowNumber = 0;
             }
