@@ -150,6 +150,15 @@ namespace Teltera.Web.UI
             var pickerFrom = new ComponentArt.Web.UI.Calendar {SelectedDate = DateTime.Now, ID = "PickerFrom_CaCal" + index};
             var calendFrom = new ComponentArt.Web.UI.Calendar {SelectedDate = DateTime.Now, ID = "CalendarFrom_CaCal" + index};
 
+            // Both controls are parented here so that ClientID reflects the naming container; the
+            // Add calls further down move them to their final positions.
+            try
+            {
+                ph.Controls.Add(pickerFrom);
+                ph.Controls.Add(calendFrom);
+            }
+            catch { }
+
             // The table ID is built from the calendar's ClientID plus "_StartDate", and the
             // selection handlers pass the same string to CC_CaCalDateChanged, so the two must stay
             // in step.
@@ -257,6 +266,13 @@ namespace Teltera.Web.UI
             // table suffix.
             var pickerTo = new ComponentArt.Web.UI.Calendar {SelectedDate = DateTime.Now, ID = "PickerTo_CaCal" + index};
             var calendTo = new ComponentArt.Web.UI.Calendar {SelectedDate = DateTime.Now, ID = "CalendarTo_CaCal" + index};
+
+            try
+            {
+                ph.Controls.Add(pickerTo);
+                ph.Controls.Add(calendTo);
+            }
+            catch { }
 
             ph.Controls.Add(
                 new LiteralControl("<table name=\"EndDate\" id=\"" + calendTo.ClientID + "_EndDate\" cellspacing=\"0\" cellpadding=\"0\" border=\"0\"><tr><td onmouseup=\"CC_ButtonTo_OnMouseUp(event," + calendTo.ClientID + "," + pickerTo.ClientID + ")\">"));
