@@ -555,7 +555,7 @@ namespace Teltera.Web.UI
 
 				// Create a container div that will display or hide
 				var cont = new LiteralControl(string.Format("<div id='{0}'><div id='{1}' ALIGN='left'>",
-				                                            repContName, repDivName));
+				                                            HttpUtility.HtmlAttributeEncode(repContName), HttpUtility.HtmlAttributeEncode(repDivName)));
 				div.Controls.Add(cont);
 
 				// Create editors
@@ -616,7 +616,7 @@ namespace Teltera.Web.UI
 				b = new HtmlButton();
 				b.InnerText = "OK";
 				b.Attributes["type"] = "button";
-				b.Attributes["onclick"] = String.Format("javascript:DD_HideDesigner('{0}')", repDivName);
+				b.Attributes["onclick"] = String.Format("javascript:DD_HideDesigner('{0}')", HttpUtility.JavaScriptStringEncode(repDivName));
 				div.Controls.Add(tabbedControl);
 				div.Controls.Add(b);
 
