@@ -387,7 +387,7 @@ namespace Teltera.Web.UI {
         }
 
         private static LiteralControl GetTextboxControl(string controlId, string value, string style) {
-            return new LiteralControl(String.Format("<input type=\"textbox\" name=\"{0}_TextBox\" value=\"{1}\" style=\"width:250px;{2}\"> ", controlId, value ?? "", style));
+            return new LiteralControl(String.Format("<input type=\"textbox\" name=\"{0}_TextBox\" value=\"{1}\" style=\"width:250px;{2}\"> ", controlId, HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(value ?? "")), style));
         }
 
         private static LiteralControl GetRecordCountDropDownControl(int controlNumber, int selected, string style, bool allowScrollBar) {
