@@ -5,12 +5,12 @@ namespace Teltera.Web.UI {
 			while (a != 0) {
 				r = b % a;
 
-				int tmp = b / a;
+				int tmp = b % a;
 
 				b = a;
 				a = tmp;
 			}
-			return r;
+			return b;
 		}
 	}
 }
