@@ -193,21 +193,26 @@ function ChangeOptionDays(Which, DateFormat)
                         hour = string.IsNullOrEmpty(hourVal) ? 0 : int.Parse(hourVal);
                         minute = string.IsNullOrEmpty(minuteVal) ? 0 : int.Parse(minuteVal);
 
-                        // A missing AM/PM field makes ampm null, so this line throws, and so does
-                        // any other value; either way the catch block keeps the earlier time.
-                        if (ampm.ToLowerInvariant() != "am" && ampm.ToLowerInvariant() != "pm")
+                        // A missing AM/PM field (time not shown) keeps the current time of day;
+                        // any other unexpected value throws, and the catch block keeps the earlier time.
+                        if (ampm == null)
+                        {
+                            hour = Value.Hour;
+                            minute = Value.Minute;
+                        }
+                        else if (ampm.ToLowerInvariant() != "am" && ampm.ToLowerInvariant() != "pm")
                         {
                             throw new Exception("Unexpected AmPm flag value");
                         }
 
                         // Converts the 12-hour entry to 24-hour: 12 AM becomes 0, 12 PM becomes
                         // 12, 3 PM becomes 15.
-                        if (hour == 12)
+                        if (ampm != null && hour == 12)
                         {
                             hour = 0;
                         }
 
-                        if (ampm.ToLowerInvariant() == "pm")
+                        if (ampm != null && ampm.ToLowerInvariant() == "pm")
                         {
                             hour += 12;
                         }
