@@ -43,7 +43,13 @@ namespace Teltera.Web.UI
 		/// </summary>
 		private void GetRepots()
 		{
-			Utility.GetReports(out allReports, out targetReports);
+			Dictionary<ReportInfo, ReportSet> loadedAll;
+			ListItemCollection loadedTarget;
+			Utility.GetReports(out loadedAll, out loadedTarget);
+			if (allReports == null)
+				allReports = loadedAll;
+			if (targetReports == null)
+				targetReports = loadedTarget;
 		}
 
 		public ListItemCollection TargetReports
@@ -390,8 +396,12 @@ namespace Teltera.Web.UI
 		}
 		protected LiteralControl CreateHidableSelectCell(string name, Unit width, string value, string visibilityMode, string onchange, bool hide, ListItemCollection content)
 		{
-			Hashtable data = new Hashtable();
-			data.Add("", content);
+			Hashtable data = null;
+			if (content != null)
+			{
+				data = new Hashtable();
+				data.Add("", content);
+			}
 
 			return CreateTableCell(CreateHidableSelect(name, width, value, visibilityMode, onchange, hide, data));
 		}
@@ -646,7 +656,9 @@ namespace Teltera.Web.UI
 		}
 		protected LiteralControl CreateHeaderCellTh(string text, string tooltip, bool visible, bool centred, string visibiltyMode, string additionalStyleAttributes)
 		{
-			return CreateHeaderCell(text, tooltip, visible, centred, visibiltyMode, additionalStyleAttributes, "");
+			LiteralControl newControl = CreateHeaderCell(text, tooltip, visible, centred, visibiltyMode, additionalStyleAttributes, "");
+			newControl.Text = newControl.Text.Replace("<td", "<th").Replace("</td>", "</th>");
+			return newControl;
 		}
 		protected LiteralControl CreateHeaderCellTh(string text, string tooltip, bool visible, bool centred, string visibiltyMode, string additionalStyleAttributes, string attributes)
 		{
