@@ -449,7 +449,7 @@ namespace Teltera.Web.UI
             string displayFormat = (f == null) ? "..." : f.DisplayFormatString;
             string aliasStr = (f == null) ? "" : f.Alias;
             bool orIsBlank = false;
-            bool parameter = true;
+            bool parameter = (f == null) || f.Parameter;
             bool required = false;
             string equalsDateJQ = "";
             string bcStartDateJQ = "";
