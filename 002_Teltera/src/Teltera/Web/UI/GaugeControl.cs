@@ -653,7 +653,7 @@ namespace Teltera.Web.UI
             {
                 foreach (ListItem item in TargetReports)
                 {
-                    sb.AppendFormat("<option value=\"{0}\" {1}>{2}</option>", item.Value, item.Value == fieldValue ? "selected" : "", item.Text);
+                    sb.AppendFormat("<option value=\"{0}\" {1}>{2}</option>", HttpUtility.HtmlEncode(item.Value), item.Value == fieldValue ? "selected" : "", HttpUtility.HtmlEncode(item.Text));
                     if (string.IsNullOrEmpty(item.Value) == false)
                         found |= (item.Value == fieldValue);
                 }
