@@ -67,10 +67,10 @@ namespace Teltera.Web.UI.HighCharts
         protected override string GenerateInitializationScript()
         {
             var generatedOptions = ChartOptions.GetOptions();
-            // Every literal rotation: 0 in the options text is replaced with the script variable
-            // rotationValue, so the serialized text must use exactly that spacing for the swap to
-            // apply.
-            generatedOptions = generatedOptions.Replace(@"rotation: 0", @"rotation: rotationValue");
+            // Every literal rotation: 0 in the options text is replaced with a getter that reads the
+            // script variable rotationValue, so the serialized text must use exactly that spacing for
+            // the swap to apply.
+            generatedOptions = generatedOptions.Replace(@"rotation: 0", @"get rotation() { return rotationValue; }");
             string initScript = @"
 				(function () {
 					if (typeof htmlChartColors == 'undefined' || htmlChartColors == null || htmlChartColors.length == 0) {
