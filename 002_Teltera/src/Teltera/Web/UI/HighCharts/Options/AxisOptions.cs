@@ -47,7 +47,7 @@ namespace Teltera.Web.UI.HighCharts.Options {
         public bool opposite = false;
         public object plotBands;
         public object plotLines;
-        public bool reversed = true;
+        public bool reversed = false;
         public bool showEmpty = true;
         public bool showFirstLabel = true;
         public bool showLastLabel = false;
@@ -105,7 +105,7 @@ namespace Teltera.Web.UI.HighCharts.Options {
                     {"opposite", false},
                     {"plotBands", null},
                     {"plotLines", null},
-                    {"reversed", true},
+                    {"reversed", false},
                     {"showEmpty", true},
                     {"showFirstLabel", true},
                     {"showLastLabel", false},
