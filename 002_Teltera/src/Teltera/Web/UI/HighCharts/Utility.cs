@@ -71,19 +71,19 @@ namespace Teltera.Web.UI.HighCharts
                 Dictionary<string, object> dict2 = (Dictionary<string, object>)o2;
                 return IsDictionariesEquals(dict1, dict2);
             }
-            // The elements must be of reference type: covariance lets string[] pass as object[],
-            // but casting an int[] throws InvalidCastException.
+            // Elements are read through System.Array, so arrays of value types such as int[]
+            // are compared element by element as well.
             if (t1.IsArray)
             {
-                object[] array1 = (object[])o1;
-                object[] array2 = (object[])o2;
+                System.Array array1 = (System.Array)o1;
+                System.Array array2 = (System.Array)o2;
                 if (array1.Length != array2.Length)
                 {
                     return false;
                 }
                 for (int i = 0; i < array1.Length; i++)
                 {
-                    if (!IsObjectsEquals(array1[i], array2[i]))
+                    if (!IsObjectsEquals(array1.GetValue(i), array2.GetValue(i)))
                     {
                         return false;
                     }
