@@ -318,7 +318,7 @@ namespace Teltera.Web.UI
             bool forExport = false;
             bool isLayoutPreparation = false;
 
-            string queryStrinOutput = HttpContext.Current.Request.Params["output"];
+            string queryStrinOutput = HttpContext.Current == null ? null : HttpContext.Current.Request.Params["output"];
             if (!string.IsNullOrEmpty(queryStrinOutput))
             {
                 output = queryStrinOutput.ToLower();
@@ -329,7 +329,7 @@ namespace Teltera.Web.UI
                 forExport = true;
             }
 
-            if ((!string.IsNullOrEmpty(HttpContext.Current.Request.Url.AbsolutePath))
+            if (HttpContext.Current != null && (!string.IsNullOrEmpty(HttpContext.Current.Request.Url.AbsolutePath))
                 && HttpContext.Current.Request.Url.AbsolutePath.ToLower().Contains(AdHocSettings.ReportDesignerUrl.ToLower()))
             {
                 isLayoutPreparation = true;
@@ -1120,21 +1120,22 @@ namespace Teltera.Web.UI
         {
             bool useHtmlCache = false;
             // drill-down
-            string ddkValue = FiltersToolkit.GetDdkValue(HttpContext.Current.Request.Params, "ddkvalue", false);
+            NameValueCollection requestParams = HttpContext.Current == null ? new NameValueCollection() : HttpContext.Current.Request.Params;
+            string ddkValue = FiltersToolkit.GetDdkValue(requestParams, "ddkvalue", false);
             paginationKey.Append(reportSet.Top).Append("###")
                 .Append(output).Append("###")
                 .Append(ddkValue).Append("###")
-                .Append(HttpContext.Current.Request.Params["master"]);
+                .Append(requestParams["master"]);
 
             //contend id
-            var contentId = HttpContext.Current.Request.Params["contentId"];
+            var contentId = requestParams["contentId"];
             if (!string.IsNullOrEmpty(contentId))
             {
                 paginationKey.Append("###").Append(contentId);
             }
 
             //raw url
-            var rawUrl = HttpContext.Current.Request.RawUrl;
+            var rawUrl = HttpContext.Current == null ? "" : HttpContext.Current.Request.RawUrl;
             if (rawUrl.Contains("/"))
             {
                 rawUrl = rawUrl.Substring(rawUrl.LastIndexOf("/") + 1);
@@ -1160,7 +1161,7 @@ namespace Teltera.Web.UI
                 paginationKey.Append("###").Append(AdHocContext.Driver.CombinedConnectionStrings);
             }
 
-            var agrows = HttpContext.Current.Request.Params["agrows"];
+            var agrows = requestParams["agrows"];
             if (!string.IsNullOrEmpty(agrows))
             {
                 paginationKey.Append("###").Append(StringToolkit.LZW.Decode(Uri.UnescapeDataString(agrows)));
@@ -3042,7 +3043,7 @@ namespace Teltera.Web.UI
                     if (isDashBoard)
                     {
                         string reportName = report.Name.Split('@')[1];
-                        bool viewerMode = HttpContext.Current.Request.Url.Query.Contains("wscmd=renderedreportpart");
+                        bool viewerMode = HttpContext.Current != null && HttpContext.Current.Request.Url.Query.Contains("wscmd=renderedreportpart");
                         control.Controls.Add(new LiteralControl(string.Format("<div class='{1}' style='{0}'><table style='width:100%;border:none;border-width:0;border-spacing:0;border-collapse:collapse;'><tr {2}><td style='padding: 0;'>",
                                                                                  !RenderingOptions.PrintManual && report.DashScrollBar && !RenderingOptions.ForHtml2PdfPrint ? "height:250px;" : "",
                                                                                   report.IsChart ? "DashPartBodyNoScroll" : "DashPartBody",
