@@ -54,13 +54,17 @@ namespace Teltera.Web.UI
 					{
 						try
 						{
-							Graphics graphic = Graphics.FromImage(image);
-							// Integer division, so a 1500 by 900 image against a 500 by 500 limit
-							// gives 3 and 1, and a scale of 1.
-							int width = image.Width / AdHocSettings.MaxImageSize.Width;
-							int height = image.Height / AdHocSettings.MaxImageSize.Height;
+							// The smaller ratio wins, so a 1500 by 900 image against a 500 by 500 limit
+							// gives 1/3 and 5/9, and a scale of 1/3.
+							float width = (float)AdHocSettings.MaxImageSize.Width / image.Width;
+							float height = (float)AdHocSettings.MaxImageSize.Height / image.Height;
 							float single = Math.Min(width, height);
-							graphic.ScaleTransform(single, single);
+							Bitmap bitmap = new Bitmap(Math.Max(1, (int)(image.Width * single)), Math.Max(1, (int)(image.Height * single)));
+							using (Graphics graphic = Graphics.FromImage(bitmap))
+							{
+								graphic.DrawImage(image, 0, 0, bitmap.Width, bitmap.Height);
+							}
+							image = bitmap;
 						}
 						catch
 						{
