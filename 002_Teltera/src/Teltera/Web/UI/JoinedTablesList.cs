@@ -863,14 +863,14 @@ namespace Teltera.Web.UI
             {
                 set[this.ReportName].Distinct = this.Distinct;
 
-                //automatically building default joins if no conditions set
+                //automatically building default joins if no cross-joins defined and no conditions set
                 var hasJoinParams = true;
                 var k = 0;
                 var lst = new List<string>();
                 foreach (JoinedTable item in Items)
                 {
                     lst.Add(item.TableName);
-                    if ((k != 0 && HasJoinParams(item)))
+                    if ((k != 0 && HasJoinParams(item)) || item.JoinType == JoinType.CROSS_JOIN)
                     {
                         hasJoinParams = false;
                     }
