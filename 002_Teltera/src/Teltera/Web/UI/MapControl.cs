@@ -202,10 +202,10 @@ namespace Teltera.Web.UI
                             break;
                         }
                     }
-                    // With no posted value, the saved setting is kept. Its string form
+                    // When this control's form was not posted, the saved setting is kept. Its string form
                     // ("True"/"False") is converted by GetBool, which returns false if the value
                     // is missing.
-                    if (val == null)
+                    if (val == null && Page.Request.Params.Get(ClientID + "_MapType") == null)
                     {
                         autoZoom = CurrentReportValues["AutoZoom"];
                     }
@@ -214,7 +214,7 @@ namespace Teltera.Web.UI
                         autoZoom = false;
                         // "on" is the value browsers post for a checked checkbox that has no value
                         // attribute. Any other posted value counts as unchecked.
-                        if (val.ToLower() == "on")
+                        if (val != null && val.ToLower() == "on")
                         {
                             autoZoom = true;
                         }
@@ -1288,14 +1288,17 @@ namespace Teltera.Web.UI
                     }
                     // Map values are stored unformatted, and the description "ShadingValue" is the
                     // key that CurrentReportValues later uses to read it back.
-                    shadingField.ShouldBeFormatted = false;
-                    shadingField.Description = "ShadingValue";
-                    if (IsSelectedValue(ShadingTargetReport))
+                    if (shadingField != null)
                     {
-                        shadingField.TargetReport = ShadingTargetReport;
-                    }
+                        shadingField.ShouldBeFormatted = false;
+                        shadingField.Description = "ShadingValue";
+                        if (IsSelectedValue(ShadingTargetReport))
+                        {
+                            shadingField.TargetReport = ShadingTargetReport;
+                        }
 
-                    report.Fields.Add(shadingField);
+                        report.Fields.Add(shadingField);
+                    }
                 }
                 
                 if (IsSelectedValue(DotSizeValue))
@@ -1323,16 +1326,19 @@ namespace Teltera.Web.UI
                             shadingField.AggregateFunctionKey = DotFunction;
                         }                            
                     }
-                    shadingField.ShouldBeFormatted = false;
-                    // "DotSizeValue" is the description CurrentReportValues uses to restore this
-                    // column and its DotFunction.
-                    shadingField.Description = "DotSizeValue";
-                    if (IsSelectedValue(ValueTargetReport))
+                    if (shadingField != null)
                     {
-                        shadingField.TargetReport = ValueTargetReport;
+                        shadingField.ShouldBeFormatted = false;
+                        // "DotSizeValue" is the description CurrentReportValues uses to restore this
+                        // column and its DotFunction.
+                        shadingField.Description = "DotSizeValue";
+                        if (IsSelectedValue(ValueTargetReport))
+                        {
+                            shadingField.TargetReport = ValueTargetReport;
+                        }
+                        report.Fields.Add(shadingField);
+                        hasDotsize = true;
                     }
-                    report.Fields.Add(shadingField);
-                    hasDotsize = true;
                 }
                 if (IsSelectedValue(ShadingEffect))
                 {
