@@ -685,7 +685,10 @@ namespace Teltera.Web.UI
             }
             else
             {
-                Visibility = "Multiple";
+                if (AdHocSettingsNew.ShowMultipleVisibility)
+                    Visibility = "Multiple";
+                else
+                    visibility = "Multiple";
                 visibilityTextBox.Text = reportSet.Visibility;
                 visibleTo.Style["visibility"] = "visible";
                 visibilityTextBox.Style["visibility"] = "visible";
