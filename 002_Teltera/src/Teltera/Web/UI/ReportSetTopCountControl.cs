@@ -171,9 +171,14 @@ namespace Teltera.Web.UI
         {
             // On postback the posted selection overrides the default row count before the list is
             // rebuilt, so the user's choice survives the round trip.
-            if (Page != null && Utility.PageIsPostBack(Page) && ddlTopCount != null && ddlTopCount.SelectedItem != null)
+            if (Page != null && Utility.PageIsPostBack(Page) && ddlTopCount != null)
             {
-                rowCount = Int32.Parse(ddlTopCount.SelectedItem.Value);
+                ddlTopCount.ID = "ddlTopCount";
+                string postedValue = Page.Request.Form[ddlTopCount.UniqueID];
+                if (!string.IsNullOrEmpty(postedValue))
+                {
+                    rowCount = Int32.Parse(postedValue);
+                }
             }
         }
 
@@ -184,10 +189,10 @@ namespace Teltera.Web.UI
         /// </summary>
         protected override void CreateChildControls()
         {
+            Controls.Add(ddlTopCount);
             // Must run before Initialize so the posted value decides which item is selected and
             // what Top is set to.
             PrepareRowCount();
-            Controls.Add(ddlTopCount);
 
             Initialize();
             AdHocContext.CurrentReportSet.Top = rowCount;
