@@ -685,7 +685,7 @@ namespace Teltera.Web.UI
                 toolBar1.Items.Add("addFieldHolder", addField);
                 resultHolder.Controls.Add(panel);
 
-                string[] streams = new string[(detail.JoinedTables.Count != 0 ? detail.JoinedTables : reportSet.JoinedTables).Count];
+                string[] streams = new string[reportSet.JoinedTables.Count];
                 int streamCount = 0;
                 Dictionary<string, int> joinedDictionary = new Dictionary<string, int>();
                 foreach (JoinedTable join in reportSet.JoinedTables)
@@ -835,7 +835,7 @@ namespace Teltera.Web.UI
             }
             else if (detail != null && !AdHocSettings.LockViewer && !reportSet.IsLocked)
             {
-                string[] streams = new string[(detail.JoinedTables.Count != 0 ? detail.JoinedTables : reportSet.JoinedTables).Count];
+                string[] streams = new string[reportSet.JoinedTables.Count];
                 int streamCount = 0;
                 Dictionary<string, int> joinedDictionary = new Dictionary<string, int>();
                 foreach (JoinedTable join in reportSet.JoinedTables)
@@ -1048,7 +1048,7 @@ namespace Teltera.Web.UI
             }
             if (Page.Request.Params["rid"] != null)
             {
-                if (Page.Request.Params["rn"] != null)
+                if (Page.Request.Params["rn"] != null || baseDesignerUrl == AdHocSettings.ReportDesignerUrlWithDelimiter)
                 {
                     url += AdHocSettings.UrlParametersSeparator;
                 }
