@@ -71,7 +71,7 @@ namespace Teltera.Web.UI
 				DirectoryInfo directoryInfo = new DirectoryInfo(this.ReportPath);
 				if (directoryInfo.Exists)
 				{
-					string fullPath = Path.GetFullPath(directoryInfo.FullName);
+					string fullPath = Path.GetFullPath(directoryInfo.FullName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 					ArrayList arrayLists = new ArrayList();
 					this.GetAllXmlFiles(directoryInfo, arrayLists);
 					FileInfo[] fileInfoArray = (FileInfo[])arrayLists.ToArray(typeof(FileInfo));
