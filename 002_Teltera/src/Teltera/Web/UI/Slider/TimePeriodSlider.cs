@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -44,12 +45,17 @@ namespace Teltera.Web.UI.Slider
         }
 
         /// <summary>
-        /// ParseExact throws FormatException unless the text matches the culture's short date
-        /// pattern exactly.
+        /// Parses the culture's short date pattern first, then any format the culture accepts;
+        /// text that cannot be read as a date yields MinDate.
         /// </summary>
         private DateTime StringToDate(string value)
         {
-            return DateTime.ParseExact(value, Teltera.AdHoc.AdHocSettings.Culture.DateTimeFormat.ShortDatePattern, Teltera.AdHoc.AdHocSettings.Culture.DateTimeFormat);
+            DateTime result;
+            if (DateTime.TryParseExact(value, Teltera.AdHoc.AdHocSettings.Culture.DateTimeFormat.ShortDatePattern, Teltera.AdHoc.AdHocSettings.Culture.DateTimeFormat, DateTimeStyles.None, out result))
+                return result;
+            if (DateTime.TryParse(value, Teltera.AdHoc.AdHocSettings.Culture.DateTimeFormat, DateTimeStyles.None, out result))
+                return result;
+            return MinDate;
         }
         #endregion
 
@@ -198,9 +204,9 @@ namespace Teltera.Web.UI.Slider
             {
                 if ((Page != null) && Teltera.AdHoc.Utility.PageIsPostBack(Page))
                 {
-                    // An empty end value also yields MinDate, not MaxDate.
+                    // An empty end value yields MaxDate.
                     if (string.IsNullOrEmpty(NewValue2))
-                        return MinDate;
+                        return MaxDate;
                     _endDate = GetDateByValue(NewValue2);
                     int year = _endDate.Year;
                     int month = _endDate.Month;
