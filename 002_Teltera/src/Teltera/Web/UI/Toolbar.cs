@@ -490,6 +490,7 @@ namespace Teltera.Web.UI
         /// New check boxes default to checked unless the constructor says otherwise.
         /// </summary>
         private bool _checked = true;
+        private System.Web.UI.WebControls.CheckBox box;
 
         public event EventHandler CheckChange;
 
@@ -514,8 +515,15 @@ namespace Teltera.Web.UI
         }
         public bool Checked
         {
-            get { return _checked; }
-            set { _checked = value; }
+            get { return box != null ? box.Checked : _checked; }
+            set
+            {
+                _checked = value;
+                if (box != null)
+                {
+                    box.Checked = value;
+                }
+            }
         }
 
         public ToolbarCheckBox(string text, bool _checked, bool autoPostback)
@@ -545,14 +553,15 @@ namespace Teltera.Web.UI
             trow.Cells.Add(boxCell);
             boxCell.Attributes["class"] = "teltera-toolbar";
 
-            System.Web.UI.WebControls.CheckBox box = new System.Web.UI.WebControls.CheckBox();
+            box = new System.Web.UI.WebControls.CheckBox();
+            box.AutoPostBack = AutoPostback;
             // The change handler is attached only for AutoPostback, so otherwise CheckChange is
             // never raised.
             if (AutoPostback)
             {
                 box.CheckedChanged += new System.EventHandler(box_CheckedChanged);
             }
-            box.Checked = Checked;
+            box.Checked = _checked;
             boxCell.Controls.Add(box);
 
             trow.Cells.Add(titleCell);
