@@ -103,7 +103,7 @@ namespace Teltera.Web.UI
 						if (tCurrent != (string)initial)
 						{
 							if (tCurrent != null)
-								code.AppendFormat("{0}{1} = \"{2}\"", prefix, name, tCurrent);
+								code.AppendFormat("{0}{1} = \"{2}\"", prefix, name, vb ? tCurrent.Replace("\"", "\"\"") : tCurrent.Replace("\\", "\\\\").Replace("\"", "\\\""));
 							else
 								code.AppendFormat("{0}{1} = {2}", prefix, name, nullString);
 							valueWasModified = true;
@@ -178,7 +178,7 @@ namespace Teltera.Web.UI
 			System.Collections.Specialized.NameValueCollection parameters = HttpContext.Current.Request.Params;
 			foreach (PropertyInfo property in properties)
 			{
-				if (property.CanRead && property.CanWrite)
+				if (property.CanRead && property.CanWrite && Attribute.GetCustomAttribute(property, typeof(ObsoleteAttribute)) == null)
 				{
 					string strValue = parameters[property.Name];
 					Object current = property.GetValue(null, null);
