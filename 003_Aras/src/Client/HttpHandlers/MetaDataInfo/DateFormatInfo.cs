@@ -751,17 +751,22 @@ namespace Aras.Client.HttpHandlers.MetaDataInfo
 			// ahead of "t". Walking forward would turn "dddd" into "EEEd" and "tt" into "aa". The
 			// order also runs "z" before "K", so the "z" inside K's output "vz" is not rewritten
 			// again to "Z".
-			foreach (KeyValuePair <string, string> pair in FormatCharMappingStorage.Reverse())
+			// Text between single quotes is a literal, so only the even segments are rewritten.
+			string[] segments = format.Split('\'');
+			for (int index = 0; index < segments.Length; index += 2)
 			{
-				// Each pass works on the output of the earlier passes. A new mapping whose value
-				// contains a key that is replaced later would be rewritten twice. Example: "dddd,
-				// MMMM d, yyyy" becomes "EEEE, MMMM d, yyyy", and "h:mm:ss tt" becomes "h:mm:ss
-				// a". Repeated letters are replaced one at a time, so "fff" becomes "SSS" and
-				// "zzz" becomes "ZZZ".
-				format = format.Replace(pair.Key, pair.Value);
+				foreach (KeyValuePair <string, string> pair in FormatCharMappingStorage.Reverse())
+				{
+					// Each pass works on the output of the earlier passes. A new mapping whose value
+					// contains a key that is replaced later would be rewritten twice. Example: "dddd,
+					// MMMM d, yyyy" becomes "EEEE, MMMM d, yyyy", and "h:mm:ss tt" becomes "h:mm:ss
+					// a". Repeated letters are replaced one at a time, so "fff" becomes "SSS" and
+					// "zzz" becomes "ZZZ".
+					segments[index] = segments[index].Replace(pair.Key, pair.Value);
+				}
 			}
 
-			return format;
+			return string.Join("'", segments);
 		}
 
 		#endregion
