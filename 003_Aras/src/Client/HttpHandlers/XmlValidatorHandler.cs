@@ -75,7 +75,16 @@ namespace Aras.Client.HttpHandlers
 
         XmlDocument xmlDoc = XmlHelper.CreateXmlDocument();
         xmlDoc.Schemas = _shemaSet;
-        XmlHelper.LoadXml(xmlDoc, _xml);
+        try
+        {
+          XmlHelper.LoadXml(xmlDoc, _xml);
+        }
+        catch (XmlException exception)
+        {
+          _isValid = false;
+          _errorMessage = exception.Message;
+          return _isValid;
+        }
 
         var eventHandler = new ValidationEventHandler(ValidationEventHandler);
         // With a handler, schema errors do not throw; each one is recorded, so only the last
