@@ -285,7 +285,7 @@ namespace Aras.CMF.PublicAPI
 
                     // This reuses an item FillBindings already added for the same property, so no
                     // duplicate relationship is created and the request value wins.
-                    var existingPropertyItem = GetPropertyItem(containerItem, property.Name, existingProperty.Id);
+                    var existingPropertyItem = GetPropertyItem(containerItem, existingProperty.TypeName, existingProperty.Id);
                     var propertyItem = existingPropertyItem ??
                                        this.innovator.newItem(property.TypeName, "update");
                     propertyItem.setProperty("value", property.Value);
