@@ -135,14 +135,13 @@ namespace Aras.Cmf.Publishing.Core
             // always starts at column 1.
             if (columnGroups.Count != 0 && columnGroups[0].start != 1)
             {
-                // With a single configured group, the filler's end is the total column count.
-                // Otherwise it ends one column before the first configured group. For example,
+                // The filler ends one column before the first configured group. For example,
                 // with groups starting at 4 and 8, the filler covers columns 1 to 3.
                 item = new ColumnGroup
                 {
                     level = 2,
                     start = 1,
-                    end = columnGroups.Count == 1 ? spreadSheetColumns.Count : columnGroups[0].start - 1,
+                    end = columnGroups[0].start - 1,
                     label = string.Empty
                 };
                 columnGroups.Insert(0, item);
