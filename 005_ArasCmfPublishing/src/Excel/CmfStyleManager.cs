@@ -125,12 +125,11 @@ namespace Aras.Cmf.Publishing.Excel
             bool applyBorder = borderIndex != 0;
             foreach (CellFormat cellFormat in allCellFormats)
             {
-                // ApplyFont, ApplyFill, ApplyNumberFormat and ApplyBorder are read with .Value, so
-                // an existing cell format lacking any of these attributes throws here.
-                if ((uint)cellFormat.FontId == fontIndex && cellFormat.ApplyFont.Value &&
-                     (uint)cellFormat.FillId == fillIndex && cellFormat.ApplyFill.Value == applyFill &&
-                     (uint)cellFormat.NumberFormatId == numberFormatId && cellFormat.ApplyNumberFormat.Value == applyNumberFormat &&
-                     (uint)cellFormat.BorderId == borderIndex && cellFormat.ApplyBorder.Value == applyBorder &&
+                // A missing apply flag counts as false; a cell format lacking an id is not reused.
+                if (cellFormat.FontId != null && (uint)cellFormat.FontId == fontIndex && cellFormat.ApplyFont != null && cellFormat.ApplyFont.Value &&
+                     cellFormat.FillId != null && (uint)cellFormat.FillId == fillIndex && (cellFormat.ApplyFill != null && cellFormat.ApplyFill.Value) == applyFill &&
+                     cellFormat.NumberFormatId != null && (uint)cellFormat.NumberFormatId == numberFormatId && (cellFormat.ApplyNumberFormat != null && cellFormat.ApplyNumberFormat.Value) == applyNumberFormat &&
+                     cellFormat.BorderId != null && (uint)cellFormat.BorderId == borderIndex && (cellFormat.ApplyBorder != null && cellFormat.ApplyBorder.Value) == applyBorder &&
                      cellFormat.Alignment != null && cellFormat.Alignment.Horizontal != null && cellFormat.Alignment.Horizontal.Value == horiAlign)
                     return formatIndex;
                 formatIndex++;
@@ -193,7 +192,7 @@ namespace Aras.Cmf.Publishing.Excel
             if (!string.IsNullOrEmpty(cmfStyle.fontFamily))
                 font.FontName = new FontName { Val = cmfStyle.fontFamily };
             if (!string.IsNullOrEmpty(cmfStyle.fontSize))
-                font.FontSize = new FontSize { Val = int.Parse(cmfStyle.fontSize, CultureInfo.InvariantCulture) };
+                font.FontSize = new FontSize { Val = double.Parse(cmfStyle.fontSize, CultureInfo.InvariantCulture) };
             if (cmfStyle.fontWeight == "bold")
                 font.Bold = new Bold { Val = true };
             if (cmfStyle.textDecoration == "underline")
