@@ -89,9 +89,9 @@ namespace Aras.Cmf.Publishing.Excel
                  * otherwise will caused error when open document.
                  */
                 
-                if (worksheet.Elements<CustomSheetView>().Any())
+                if (worksheet.Elements<CustomSheetViews>().Any())
                 {
-                    worksheet.InsertAfter(mergeCells, worksheet.Elements<CustomSheetView>().First());
+                    worksheet.InsertAfter(mergeCells, worksheet.Elements<CustomSheetViews>().First());
                 }
                 else if (worksheet.Elements<DataConsolidate>().Any())
                 {
