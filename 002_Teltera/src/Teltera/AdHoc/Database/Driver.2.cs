@@ -96,12 +96,12 @@ namespace Teltera.AdHoc.Database
                 }
                 else
                 {
-                    // Takes everything before the marker, minus the two characters in front of it,
-                    // taken as the line break that ends the preamble.
-                    firstSQL = cmd.CommandText.Substring(0, cmd.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal) - 2);
-                    // Skips the 16-character marker plus the two characters after it, taken as the
-                    // line break that follows, so the body starts on the next line.
-                    secondSQL = cmd.CommandText.Substring(cmd.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal) + 18);
+                    // Takes everything before the marker, minus the line break ("\r\n" or a bare
+                    // "\n") that ends the preamble.
+                    firstSQL = cmd.CommandText.Substring(0, cmd.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal)).TrimEnd('\r', '\n');
+                    // Skips the 16-character marker and the line break after it, so the body
+                    // starts on the next line.
+                    secondSQL = cmd.CommandText.Substring(cmd.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal) + 16).TrimStart('\r', '\n');
                 }
 
                 if (string.IsNullOrEmpty(firstSQL))
