@@ -1,3 +1,4 @@
+using System.Drawing;
 using Teltera.AdHoc;
 using Xunit;
 
@@ -25,6 +26,19 @@ namespace TelteraModels.Tests
             Assert.Null(ReportFormatter.BuildRangeValueDescriptor(null, null,
                 new FieldRangeValueInfo("example: 0 to 10:Under 10;10 to 100:10-100;100 to 10000:100+")));
             Assert.Null(ReportFormatter.BuildRangeValueDescriptor(null, null, null));
+        }
+
+        /// <summary>
+        /// A quoted word after "; " and a hex colour after ": " colour the cells they name.
+        /// </summary>
+        [Fact]
+        public void HighlightWithSpacesColoursTheQuotedWord()
+        {
+            var rules = new FieldHighlightInfo { HighlightDescription = "\"Speedy\": Red; \"United\": #0000FF" }.ParsedHighlightDescription;
+
+            var united = rules[1].ToRangeColorDescriptor();
+            Assert.True(united.IsInRange("United"));
+            Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), united.Color.ToArgb());
         }
     }
 }
