@@ -106,9 +106,7 @@ namespace Teltera.AdHoc.Database
 
 		public override string GetStringConst(string stringConst)
 		{
-			// Single quotes are turned into backticks rather than doubled, so the stored text
-			// differs from the input wherever it contained a quote.
-			return "'" + stringConst.Replace("'", "`") + "'";
+			return "'" + stringConst.Replace("'", "''") + "'";
 		}
 
 		public override string StringToSqlName(string str)
