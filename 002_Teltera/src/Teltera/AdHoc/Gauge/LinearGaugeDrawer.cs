@@ -80,11 +80,11 @@ namespace Teltera.AdHoc.Gauge
 
             for (var i = 1; i < ranges1.Length; i++)
             {
-                // A band that overlaps the one before is cut to start where that one ends. It is
-                // dropped if nothing is left, e.g. [0,50] then [30,40] becomes [50,40] and is
+                // A band that overlaps the last band kept is cut to start where that one ends. It
+                // is dropped if nothing is left, e.g. [0,50] then [30,40] becomes [50,40] and is
                 // dropped.
-                if (ranges1[i].StartValue < ranges1[i - 1].FinishValue)
-                    ranges1[i].StartValue = ranges1[i - 1].FinishValue;
+                if (ranges1[i].StartValue < ranges0[ranges0.Count - 1].FinishValue)
+                    ranges1[i].StartValue = ranges0[ranges0.Count - 1].FinishValue;
                 if (ranges1[i].FinishValue >= ranges1[i].StartValue)
                     ranges0.Add(ranges1[i]);
             }
