@@ -101,11 +101,11 @@ namespace Teltera.AdHoc.Gauge
             }
             for (int i = 1; i < intervalArray.Length; i++)
             {
-                // An interval overlapping the previous one is trimmed to start where the previous
+                // An interval overlapping the last one kept is trimmed to start where that one
                 // ends; it is dropped if trimming leaves it reversed.
-                if (intervalArray[i].StartValue < intervalArray[i - 1].FinishValue)
+                if (intervalArray[i].StartValue < intervals[intervals.Count - 1].FinishValue)
                 {
-                    intervalArray[i].StartValue = intervalArray[i - 1].FinishValue;
+                    intervalArray[i].StartValue = intervals[intervals.Count - 1].FinishValue;
                 }
                 if (intervalArray[i].FinishValue >= intervalArray[i].StartValue)
                 {
