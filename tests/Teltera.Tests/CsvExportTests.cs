@@ -187,5 +187,50 @@ namespace Teltera.Tests
             string refused = reports.Post("cmd=testConnectioString&ServerType=MySql", "ConnectionString", wrongPassword.ConnectionString);
             Assert.Contains("Access denied", refused);
         }
+
+        /// <summary>
+        /// A Like filter with several values puts each value into the SQL text; one with a curly
+        /// brace is taken as it is and matches nothing here.
+        /// </summary>
+        [Fact]
+        public void LikeFilterWithSeveralValuesTakesACurlyBrace()
+        {
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"" },
+                CsvOfOrdersWith("TltbOrdersLikeTwo", "<Criterias><Criteria Column=\"[" + reports.Database + "].[tltb_orders].[Customer]\" Operator=\"Like\" Value=\"fred,{North}\" /></Criterias>"));
+        }
+
+        /// <summary>
+        /// An In filter stored with an SQL override is read back with it: the override, not the
+        /// listed values, picks the rows.
+        /// </summary>
+        [Fact]
+        public void StoredInFilterKeepsItsSqlOverride()
+        {
+            string sqlOverride = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("`tltb_orders`.`Amount` > 50"));
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"", "\"Chop-suey\",\"75.25\"" },
+                CsvOfOrdersWith("TltbOrdersInOverride", "<Criterias><Criteria Column=\"[" + reports.Database + "].[tltb_orders].[Customer]\" Operator=\"In\" SqlOverride=\"" + sqlOverride
+                    + "\"><Values><Value>Alfreds</Value><Value>Bottom-Dollar</Value></Values></Criteria></Criterias>"));
+        }
+
+        /// <summary>
+        /// The TltbOrders report set stored under another name with the given criteria, exported
+        /// as CSV and deleted again.
+        /// </summary>
+        string[] CsvOfOrdersWith(string name, string criterias)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "web", "Reporting", "rs.aspx")))
+                dir = dir.Parent;
+            string folder = Path.Combine(dir.FullName, "web", "Reporting", "Reports");
+            File.WriteAllText(Path.Combine(folder, name + ".xml"), File.ReadAllText(Path.Combine(folder, "TltbOrders.xml")).Replace("<ReportSet>", "<ReportSet>" + criterias));
+            try
+            {
+                return reports.Csv(name);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(folder, name + ".xml"));
+            }
+        }
     }
 }
