@@ -49,5 +49,18 @@ namespace TelteraModels.Tests
             config.SetSeries(new Series { Name = "value" });
             Assert.Contains("series: [{ name: 'value' }]", config.GetOptions());
         }
+
+        /// <summary>
+        /// A logarithmic gauge whose scale starts at zero is drawn, and the drawing ends.
+        /// </summary>
+        [Fact]
+        public void LogarithmicGaugeFromZeroIsDrawn()
+        {
+            string attrs = null;
+            var drawing = System.Threading.Tasks.Task.Run(() => new Teltera.AdHoc.Gauge.LogarithmicGaugeDrawer().GetGauge(5, 0, 100, "Logarithmic", 5, false, null, out attrs, new System.Collections.Hashtable()));
+
+            Assert.True(drawing.Wait(20000), "the gauge was not drawn within 20 seconds");
+            Assert.NotNull(drawing.Result);
+        }
     }
 }
