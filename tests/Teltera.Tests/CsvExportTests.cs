@@ -218,10 +218,7 @@ namespace Teltera.Tests
         /// </summary>
         string[] CsvOfOrdersWith(string name, string criterias)
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "web", "Reporting", "rs.aspx")))
-                dir = dir.Parent;
-            string folder = Path.Combine(dir.FullName, "web", "Reporting", "Reports");
+            string folder = ReportingJobsTests.ReportsFolder();
             File.WriteAllText(Path.Combine(folder, name + ".xml"), File.ReadAllText(Path.Combine(folder, "TltbOrders.xml")).Replace("<ReportSet>", "<ReportSet>" + criterias));
             try
             {
@@ -230,6 +227,50 @@ namespace Teltera.Tests
             finally
             {
                 File.Delete(Path.Combine(folder, name + ".xml"));
+            }
+        }
+
+        /// <summary>
+        /// A chart property saved without a name is passed over: the report set still loads and
+        /// exports all its rows.
+        /// </summary>
+        [Fact]
+        public void UnnamedChartPropertyIsPassedOverOnLoad()
+        {
+            string folder = ReportingJobsTests.ReportsFolder();
+            string file = Path.Combine(folder, "TltbOrdersUnnamedProperty.xml");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(folder, "TltbOrders.xml"))
+                .Replace("</Selections></Report>", "</Selections><ChartProperties><Property Value=\"1\" /></ChartProperties></Report>"));
+            try
+            {
+                Assert.Equal(reports.Csv("TltbOrders"), reports.Csv("TltbOrdersUnnamedProperty"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The report HTML (wscmd=GetReportHtml) of a set saved with a row count holds only that
+        /// many rows: the export limit caps the count, it does not raise it.
+        /// </summary>
+        [Fact]
+        public void ReportHtmlKeepsTheSetsRowCount()
+        {
+            string folder = ReportingJobsTests.ReportsFolder();
+            string file = Path.Combine(folder, "TltbOrdersTopTwo.xml");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(folder, "TltbOrdersByAmount.xml")).Replace("<ReportSet>", "<ReportSet TopCount=\"2\">"));
+            try
+            {
+                string html = reports.Get("wscmd=GetReportHtml&wsarg0=TltbOrdersTopTwo");
+                Assert.Contains("Alfreds", html);
+                Assert.Contains("Chop-suey", html);
+                Assert.DoesNotContain("Bottom-Dollar", html);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }
