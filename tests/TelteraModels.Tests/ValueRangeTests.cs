@@ -40,5 +40,17 @@ namespace TelteraModels.Tests
             Assert.True(united.IsInRange("United"));
             Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), united.Color.ToArgb());
         }
+
+        /// <summary>
+        /// The engine's error log takes an exception whose message holds braces, such as quoted
+        /// JSON, without failing itself.
+        /// </summary>
+        [Fact]
+        public void ErrorWithBracesInItsMessageIsLogged()
+        {
+            var error = new System.FormatException("Unexpected value in {\"Amount\": \"ten\"}");
+
+            Assert.Null(Record.Exception(() => Log.WriteError("reading the saved report", error)));
+        }
     }
 }
