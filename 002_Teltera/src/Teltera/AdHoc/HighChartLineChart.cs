@@ -77,10 +77,10 @@ namespace Teltera.AdHoc
 				if (label != null)
 				{
 					var stringLabel = label as string;
-					// Strings have apostrophes escaped and are HTML-encoded, because labels end up
-					// in script and markup. Labels that are not strings are only converted with
-					// ToString.
-					dataGenerator.Labels[i] = stringLabel != null ? StringToolkit.XssHtmlEncode(stringLabel.Replace("'", @"\'")) : label.ToString();
+					// Strings have backslashes and apostrophes escaped and are HTML-encoded, because
+					// labels end up in script and markup. Labels that are not strings are only
+					// converted with ToString.
+					dataGenerator.Labels[i] = stringLabel != null ? StringToolkit.XssHtmlEncode(stringLabel.Replace(@"\", @"\\").Replace("'", @"\'")) : label.ToString();
 				}
 			}
 		}
