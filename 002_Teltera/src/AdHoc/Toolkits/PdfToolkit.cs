@@ -101,6 +101,7 @@ namespace AdHoc.Toolkits
           html = html.Replace("<tr class='VisualGroup' style=\"page-break-before:always;", replacementPB);
           // Each group row starts a new table so its header can repeat on every PDF page.
           html = html.Replace("<tr class='VisualGroup'", replacement);
+          worked = html;
 
           ixThead = html.ToLower().IndexOf("<tr class=\"reportheader\">");
           if (ixThead >= 0)
