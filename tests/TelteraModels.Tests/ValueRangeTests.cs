@@ -52,5 +52,34 @@ namespace TelteraModels.Tests
 
             Assert.Null(Record.Exception(() => Log.WriteError("reading the saved report", error)));
         }
+
+        /// <summary>
+        /// A time period column shows whole days, with the time of day as a fraction of a day.
+        /// </summary>
+        [Fact]
+        public void TimePeriodShowsDaysAndTheFractionOfADay()
+        {
+            var data = new System.Data.DataTable();
+            data.Columns.Add("Period", typeof(object));
+            data.Rows.Add(3m);
+            data.Rows.Add(1.5m);
+            data.Rows.Add("5");
+            var table = new AdHocDataTable(data);
+            var formatter = new TimePeriodFormatter();
+
+            Assert.Equal("3", formatter.Format(table, 0, 0, null, null, null));
+            Assert.Equal("1", formatter.Format(table, 1, 0, null, null, null));
+            Assert.Equal("5", formatter.Format(table, 2, 0, null, null, null));
+            int places = AdHocSettings.DateArithmeticDecimalPlaces;
+            AdHocSettings.DateArithmeticDecimalPlaces = 2;
+            try
+            {
+                Assert.Equal("1.50", formatter.Format(table, 1, 0, null, null, null));
+            }
+            finally
+            {
+                AdHocSettings.DateArithmeticDecimalPlaces = places;
+            }
+        }
     }
 }
