@@ -81,5 +81,20 @@ namespace TelteraModels.Tests
                 AdHocSettings.DateArithmeticDecimalPlaces = places;
             }
         }
+
+        /// <summary>
+        /// A report set exposed as a data source is read without a schema up to its sharing list,
+        /// past the report order.
+        /// </summary>
+        [Fact]
+        public void ExposedReportSetIsReadPastItsReportOrder()
+        {
+            var reportSet = new ReportSet();
+            var read = System.Threading.Tasks.Task.Run(() => reportSet.ReadXml("<ReportSet ExposeAsDatasource=\"True\" UserName=\"u1\"><ReportOrder><ReportOrderItem>Detail</ReportOrderItem></ReportOrder><ReportVisibility><Property SharedWith=\"Everyone\" Rights=\"Read Only\" /></ReportVisibility></ReportSet>", new ReportListAuxData((Teltera.AdHoc.Database.DatabaseSchema)null)));
+
+            Assert.True(read.Wait(System.TimeSpan.FromSeconds(20)));
+            Assert.Equal("u1", reportSet.UserName);
+            Assert.Equal("Read Only", reportSet.ReportVisibility["Everyone"]);
+        }
     }
 }
