@@ -96,5 +96,18 @@ namespace TelteraModels.Tests
             Assert.Equal("u1", reportSet.UserName);
             Assert.Equal("Read Only", reportSet.ReportVisibility["Everyone"]);
         }
+
+        /// <summary>
+        /// A report's file lies under the application root joined to the reports folder, which
+        /// may be given relative to that root.
+        /// </summary>
+        [Fact]
+        public void ReportFileLiesUnderARelativeReportsFolder()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tltm-app");
+
+            Assert.Equal(System.IO.Path.Combine(root, "Reports", "Sales", "North.xml"),
+                Utility.GetReportAuxiliaryFilePath("Reports", "Sales", "North", "_global_", null, "xml", false, "_global_", root));
+        }
     }
 }
