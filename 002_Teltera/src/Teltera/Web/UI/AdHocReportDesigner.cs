@@ -785,7 +785,7 @@ namespace Teltera.Web.UI
 					{
 						if (SecurityToolkit.IsRedirectionPossible && !AdHocSettings.IsMVCApp)
 						{
-							context.Response.Redirect(RequestToolkit.AppendUrlDelimiter(AdHocSettings.LoginUrl) + "ReturnUrl=" + context.Request.RawUrl);
+							context.Response.Redirect(RequestToolkit.AppendUrlDelimiter(AdHocSettings.LoginUrl) + "ReturnUrl=" + HttpUtility.UrlEncode(context.Request.RawUrl));
 						}
 						else
 						{
