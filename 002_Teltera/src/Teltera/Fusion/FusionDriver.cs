@@ -570,7 +570,7 @@ namespace Teltera.Fusion
         public static void AddODataConnection(string alias, string url)
         {
             Log.WriteToLog(LogArea.Database, LogCommand.AddMethodCallNote, "FusionDriver",
-                "AddODataConnection", LogCommand.AddStringValues, new[] { "alias", alias, "url", url });
+                "AddODataConnection", LogCommand.AddStringValues, new[] { "alias", alias, "url", Teltera.AdHoc.Utility.ConcealString(url) });
 
             InitializeFromExistingDriver();
 
