@@ -647,7 +647,7 @@ namespace Teltera.Fusion
 		{
 			Log.WriteToLog(
 				LogArea.Database, LogCommand.AddMethodCallNote, "FusionDriverMySql", "AddODataConnection",
-				LogCommand.AddStringValues, new[] { "alias", alias, "url", url }
+				LogCommand.AddStringValues, new[] { "alias", alias, "url", AdHoc.Utility.ConcealString(url) }
 				);
 
 			InitializeFromExistingDriver();
