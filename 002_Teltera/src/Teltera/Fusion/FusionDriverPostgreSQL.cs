@@ -580,7 +580,7 @@ namespace Teltera.Fusion
 		public static void AddODataConnection(string alias, string url)
 		{
 			Log.WriteToLog(LogArea.Database, LogCommand.AddMethodCallNote, "FusionDriverPostgreSQL", "AddODataConnection"
-				, LogCommand.AddStringValues, new string[] { "alias", alias, "url", url });
+				, LogCommand.AddStringValues, new string[] { "alias", alias, "url", Utility.ConcealString(url) });
 
 			InitializeFromExistingDriver();
 			if (!(AdHocContext.Driver is IFusionDriver))
