@@ -205,10 +205,8 @@ namespace Teltera.AdHoc
 
 		public void Render(Report report, System.IO.Stream stream, ImageFormat format)
 		{
-			// The bitmap produced here is neither disposed nor returned, so it stays alive until
-			// garbage collected.
-			var img = Render(report);
-			img.Save(stream, format);
+			using (var img = Render(report))
+				img.Save(stream, format);
 		}
 
 		/// <summary>
