@@ -124,5 +124,35 @@ namespace TelteraModels.Tests
             Assert.Contains("\"Speedy\",\"Heavy\"", csv);
             Assert.Contains("\"United\",\"Light\"", csv);
         }
+
+        /// <summary>
+        /// A field-value report exports each record as its own element, with every value under
+        /// its own Value element.
+        /// </summary>
+        [Fact]
+        public void FieldValueReportExportsEveryRecordAsXml()
+        {
+            const string fieldValueReportName = "TelteraModelsShipmentCards";
+            string appFolder = ReportingAppFolder();
+            string database = new MySqlConnectionStringBuilder(ConnectionString(appFolder)).Database;
+            const string selection = "<Selection ColumnName=\"[{1}].[tltc_shipments].[{0}]\" Description=\"{0}\" Visible=\"True\" />";
+            string path = Path.Combine(appFolder, "Reports", fieldValueReportName + ".xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "<ReportSet Title=\"Shipments\"><Report Name=\"Detail\"><Options FieldValue=\"True\" /><Position X=\"0\" Y=\"0\" />"
+                + "<JoinedTables><JoinedTable Name=\"[" + database + "].[tltc_shipments]\" JoinType=\"INNER\" /></JoinedTables>"
+                + "<Selections>" + string.Format(selection, "Carrier", database) + string.Format(selection, "Weight", database) + "</Selections></Report></ReportSet>");
+            try
+            {
+                string xml = Export(fieldValueReportName, "XML");
+
+                Assert.Contains("<Value0>Speedy</Value0>", xml);
+                Assert.Contains("<Value0>United</Value0>", xml);
+                Assert.Contains("<Value1>3.25</Value1>", xml);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
