@@ -62,11 +62,11 @@ namespace Teltera.Web.UI.HighCharts
 		{
 			var scriptOptions = this.ChartOptions.GetOptions();
 
-			// Swaps the literal angle in the serialized options for the script variable
-			// rotationValue, which the script sets to 270 when the container is under 550 pixels
-			// wide. Only the exact text "rotation: 0" is matched, so other spacing or values pass
-			// through unchanged.
-			scriptOptions = scriptOptions.Replace("rotation: 0", "rotation: rotationValue");
+			// Swaps the literal angle in the serialized options for a getter that reads the script
+			// variable rotationValue, which the script sets to 270 when the container is under 550
+			// pixels wide. Only the exact text "rotation: 0" is matched, so other spacing or values
+			// pass through unchanged.
+			scriptOptions = scriptOptions.Replace("rotation: 0", "get rotation() { return rotationValue; }");
 
 			// Only this first segment is interpolated, so its script braces are doubled. The
 			// segments joined with + are plain verbatim strings, so their braces stay single.
