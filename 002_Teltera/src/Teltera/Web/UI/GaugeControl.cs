@@ -44,7 +44,12 @@ namespace Teltera.Web.UI
             get
             {
                 if (_targetReports == null)
-                    Teltera.AdHoc.Utility.GetReports(out _allReports, out _targetReports);
+                {
+                    Dictionary<ReportInfo, ReportSet> loadedAll;
+                    Teltera.AdHoc.Utility.GetReports(out loadedAll, out _targetReports);
+                    if (_allReports == null)
+                        _allReports = loadedAll;
+                }
                 return _targetReports;
             }
             set { _targetReports = value; }
@@ -55,7 +60,12 @@ namespace Teltera.Web.UI
             get
             {
                 if (_allReports == null)
-                    Teltera.AdHoc.Utility.GetReports(out _allReports, out _targetReports);
+                {
+                    ListItemCollection loadedTarget;
+                    Teltera.AdHoc.Utility.GetReports(out _allReports, out loadedTarget);
+                    if (_targetReports == null)
+                        _targetReports = loadedTarget;
+                }
                 return _allReports;
             }
             set { _allReports = value; }
