@@ -531,8 +531,12 @@ namespace Teltera.Web.UI
                 if (targetReports == null)
                 {
                     // A single GetReports call fills both allReports and targetReports. Whichever
-                    // of the two properties is read first also loads the other.
-                    Utility.GetReports(out allReports, out targetReports);
+                    // of the two properties is read first also loads the other, unless that one
+                    // was set explicitly.
+                    Dictionary<ReportInfo, ReportSet> loadedAll;
+                    Utility.GetReports(out loadedAll, out targetReports);
+                    if (allReports == null)
+                        allReports = loadedAll;
                 }
                 return targetReports;
             }
@@ -547,7 +551,10 @@ namespace Teltera.Web.UI
             {
                 if (allReports == null)
                 {
-                    Utility.GetReports(out allReports, out targetReports);
+                    ListItemCollection loadedTarget;
+                    Utility.GetReports(out allReports, out loadedTarget);
+                    if (targetReports == null)
+                        targetReports = loadedTarget;
                 }
                 return allReports;
             }
