@@ -273,5 +273,31 @@ namespace Teltera.Tests
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// An OData connection's test reads the answer of a server whose reply stops before the
+        /// closing tags of its properties, entry and feed.
+        /// </summary>
+        [Fact]
+        public void ODataConnectionTestReadsAReplyCutShortOfItsClosingTags()
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/odata/";
+            port.Stop();
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                var answer = server.GetContextAsync().ContinueWith(request =>
+                {
+                    using (var writer = new StreamWriter(request.Result.Response.OutputStream))
+                        writer.Write("<feed>\n<entry>\n<m:properties>\n<d:TestConnection>OK</d:TestConnection>\n");
+                });
+
+                Assert.Equal("OK", new global::Teltera.Fusion.ODataFusionConnection("Remote", url).Test());
+                answer.Wait();
+            }
+        }
     }
 }
