@@ -245,5 +245,22 @@ namespace Teltera.Tests
             }
             throw new DirectoryNotFoundException("web/Reporting/Reports");
         }
+
+        /// <summary>
+        /// The viewer page keeps a filter that is not a parameter of the report out of sight: its
+        /// row is still sent, hidden, so the filter goes on applying.
+        /// </summary>
+        [Fact]
+        public void ViewerHidesAFilterThatIsNotAParameter()
+        {
+            using (var client = NewSession())
+            {
+                var html = GetOk(client, "ReportViewer.aspx?rn=TltbOrdersOver50");
+                int row = html.IndexOf("<tr style='display:none'>");
+                Assert.True(row >= 0);
+                Assert.Contains("<option value=\"GreaterThan\" selected", html.Substring(row, html.IndexOf("</tr>", row) - row));
+                Assert.DoesNotContain("<tr class=\"teltera-field iz-row-even\">", html);
+            }
+        }
     }
 }
