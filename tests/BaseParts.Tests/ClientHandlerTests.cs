@@ -85,5 +85,21 @@ namespace BaseParts.Tests
 			Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
 			Assert.Contains("zoneinfo/web.config", response.Content.ReadAsStringAsync().Result);
 		}
+
+		[Fact]
+		public void XmlValidatorReportsAMalformedTargetDocument()
+		{
+			string result = Validate("<n xmlns=\"urn:t\">12");
+
+			Assert.StartsWith("<Result><isvalid>false</isvalid><errorMessage>", result);
+		}
+
+		[Fact]
+		public void DateFormatKeepsQuotedLiteralsAsTheyAre()
+		{
+			string json = Web.Get("/Client/LocalizationDataFormat.ashx?type=Date&locale=lv-LV").Content.ReadAsStringAsync().Result;
+
+			Assert.Contains("\"dateFormat-long\":\"EEEE, yyyy. 'gada' d. MMMM\"", json);
+		}
 	}
 }
