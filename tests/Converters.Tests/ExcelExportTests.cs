@@ -76,5 +76,31 @@ namespace Converters.Tests
 				Assert.Equal("admin", property.VTLPWSTR.Text);
 			}
 		}
+
+		[Fact]
+		public void AFractionalFontSizeIsWrittenToTheHeaderFont()
+		{
+			var file = Path.Combine(Path.GetTempPath(), Web.NewId() + ".xlsx");
+			using (var blank = typeof(ExcelExport).Assembly.GetManifestResourceStream("Aras.Cmf.Publishing.Excel.blank.xlsx"))
+			using (var target = File.Create(file))
+				blank.CopyTo(target);
+
+			var settings = new ExcelExportSettings();
+			settings.SpreadsheetExportSettings.Add(new SpreadsheetExportSetting { ViewId = "v1", SpreadsheetName = "Parts", FirstRow = 2 });
+			var view = View("v1");
+			view.columnGroupCollection.DefaultHeaderStyle = new CmfStyle { fontSize = "10.5" };
+			new ExcelExport(null).Export(file, new[] { view }, settings);
+
+			using (var document = SpreadsheetDocument.Open(file, false))
+			{
+				var workbook = document.WorkbookPart;
+				var sheet = ((WorksheetPart)workbook.GetPartById(workbook.Workbook.Sheets.Elements<Sheet>().Single().Id)).Worksheet;
+				var header = sheet.Descendants<Cell>().Single(c => c.CellReference == "A2");
+				var stylesheet = workbook.WorkbookStylesPart.Stylesheet;
+				var format = stylesheet.CellFormats.Elements<CellFormat>().ElementAt((int)header.StyleIndex.Value);
+				var font = stylesheet.Fonts.Elements<Font>().ElementAt((int)format.FontId.Value);
+				Assert.Equal(10.5, font.FontSize.Val.Value);
+			}
+		}
 	}
 }
