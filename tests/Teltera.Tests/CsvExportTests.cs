@@ -187,5 +187,117 @@ namespace Teltera.Tests
             string refused = reports.Post("cmd=testConnectioString&ServerType=MySql", "ConnectionString", wrongPassword.ConnectionString);
             Assert.Contains("Access denied", refused);
         }
+
+        /// <summary>
+        /// A Like filter with several values puts each value into the SQL text; one with a curly
+        /// brace is taken as it is and matches nothing here.
+        /// </summary>
+        [Fact]
+        public void LikeFilterWithSeveralValuesTakesACurlyBrace()
+        {
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"" },
+                CsvOfOrdersWith("TltbOrdersLikeTwo", "<Criterias><Criteria Column=\"[" + reports.Database + "].[tltb_orders].[Customer]\" Operator=\"Like\" Value=\"fred,{North}\" /></Criterias>"));
+        }
+
+        /// <summary>
+        /// An In filter stored with an SQL override is read back with it: the override, not the
+        /// listed values, picks the rows.
+        /// </summary>
+        [Fact]
+        public void StoredInFilterKeepsItsSqlOverride()
+        {
+            string sqlOverride = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("`tltb_orders`.`Amount` > 50"));
+            Assert.Equal(new[] { "\"Customer\",\"Amount\"", "\"Alfreds\",\"120.5\"", "\"Chop-suey\",\"75.25\"" },
+                CsvOfOrdersWith("TltbOrdersInOverride", "<Criterias><Criteria Column=\"[" + reports.Database + "].[tltb_orders].[Customer]\" Operator=\"In\" SqlOverride=\"" + sqlOverride
+                    + "\"><Values><Value>Alfreds</Value><Value>Bottom-Dollar</Value></Values></Criteria></Criterias>"));
+        }
+
+        /// <summary>
+        /// The TltbOrders report set stored under another name with the given criteria, exported
+        /// as CSV and deleted again.
+        /// </summary>
+        string[] CsvOfOrdersWith(string name, string criterias)
+        {
+            string folder = ReportingJobsTests.ReportsFolder();
+            File.WriteAllText(Path.Combine(folder, name + ".xml"), File.ReadAllText(Path.Combine(folder, "TltbOrders.xml")).Replace("<ReportSet>", "<ReportSet>" + criterias));
+            try
+            {
+                return reports.Csv(name);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(folder, name + ".xml"));
+            }
+        }
+
+        /// <summary>
+        /// A chart property saved without a name is passed over: the report set still loads and
+        /// exports all its rows.
+        /// </summary>
+        [Fact]
+        public void UnnamedChartPropertyIsPassedOverOnLoad()
+        {
+            string folder = ReportingJobsTests.ReportsFolder();
+            string file = Path.Combine(folder, "TltbOrdersUnnamedProperty.xml");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(folder, "TltbOrders.xml"))
+                .Replace("</Selections></Report>", "</Selections><ChartProperties><Property Value=\"1\" /></ChartProperties></Report>"));
+            try
+            {
+                Assert.Equal(reports.Csv("TltbOrders"), reports.Csv("TltbOrdersUnnamedProperty"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The report HTML (wscmd=GetReportHtml) of a set saved with a row count holds only that
+        /// many rows: the export limit caps the count, it does not raise it.
+        /// </summary>
+        [Fact]
+        public void ReportHtmlKeepsTheSetsRowCount()
+        {
+            string folder = ReportingJobsTests.ReportsFolder();
+            string file = Path.Combine(folder, "TltbOrdersTopTwo.xml");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(folder, "TltbOrdersByAmount.xml")).Replace("<ReportSet>", "<ReportSet TopCount=\"2\">"));
+            try
+            {
+                string html = reports.Get("wscmd=GetReportHtml&wsarg0=TltbOrdersTopTwo");
+                Assert.Contains("Alfreds", html);
+                Assert.Contains("Chop-suey", html);
+                Assert.DoesNotContain("Bottom-Dollar", html);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// An OData connection's test reads the answer of a server whose reply stops before the
+        /// closing tags of its properties, entry and feed.
+        /// </summary>
+        [Fact]
+        public void ODataConnectionTestReadsAReplyCutShortOfItsClosingTags()
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/odata/";
+            port.Stop();
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                var answer = server.GetContextAsync().ContinueWith(request =>
+                {
+                    using (var writer = new StreamWriter(request.Result.Response.OutputStream))
+                        writer.Write("<feed>\n<entry>\n<m:properties>\n<d:TestConnection>OK</d:TestConnection>\n");
+                });
+
+                Assert.Equal("OK", new global::Teltera.Fusion.ODataFusionConnection("Remote", url).Test());
+                answer.Wait();
+            }
+        }
     }
 }

@@ -77,10 +77,10 @@ namespace Teltera.AdHoc
 				if (label != null)
 				{
 					var stringLabel = label as string;
-					// Strings have apostrophes escaped and are HTML-encoded, because labels end up
-					// in script and markup. Labels that are not strings are only converted with
-					// ToString.
-					dataGenerator.Labels[i] = stringLabel != null ? StringToolkit.XssHtmlEncode(stringLabel.Replace("'", @"\'")) : label.ToString();
+					// Strings have backslashes and apostrophes escaped and are HTML-encoded, because
+					// labels end up in script and markup. Labels that are not strings are only
+					// converted with ToString.
+					dataGenerator.Labels[i] = stringLabel != null ? StringToolkit.XssHtmlEncode(stringLabel.Replace(@"\", @"\\").Replace("'", @"\'")) : label.ToString();
 				}
 			}
 		}
@@ -92,8 +92,8 @@ namespace Teltera.AdHoc
 
 			foreach (var barData in dataArray)
 			{
-				// Escapes apostrophes in series names for the same reason.
-				barData.BarName = barData.BarName.Replace("'", @"\'");
+				// Escapes apostrophes in series names and HTML-encodes them, for the same reason.
+				barData.BarName = StringToolkit.XssHtmlEncode(barData.BarName.Replace("'", @"\'"));
 			}
 
 			// Handle group_by_week

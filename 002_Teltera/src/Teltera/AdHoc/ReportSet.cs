@@ -877,7 +877,7 @@ namespace Teltera.AdHoc
 				foreach (string s in Visibility.Split(','))
 					hashtable[s] = hashtable;
 			}
-			if ((UserName == "") | currentUserIsAdmin)
+			if ((UserName == currentUserName) | currentUserIsAdmin)
                 return true;
 
 			if (hashtable.Contains(currentUserName))
@@ -2246,6 +2246,7 @@ namespace Teltera.AdHoc
 					reader.ReadWhitespaceXmlElement();
 					while (reader.IsStartElement("ReportOrderItem"))
 					{
+						reader.Skip();
 						reader.ReadWhitespaceXmlElement();
 					}
 					reader.ReadEndElement();
@@ -2753,7 +2754,7 @@ namespace Teltera.AdHoc
 			if (description == null)
 			{
 				int index = fieldName.LastIndexOf(".");
-				description = fieldName.Substring(index);
+				description = fieldName.Substring(index + 1);
 				description = Utility.Humanize(description);
 			}
 			field = new Field(fieldName, description, formatString, width);
@@ -2909,7 +2910,9 @@ namespace Teltera.AdHoc
 
         internal string RenderHtml(bool withoutThumbnails, bool preserveJs, bool applyExportLimit, bool forPrint, int width, int height)
         {
-			if (!forPrint && !((HttpContext.Current != null) && (HttpContext.Current.Request.Params["wscmd"] == "renderedreportpart")) &&
+			// An export-limited render leaves an unset Top alone; GenerateHtml then sets it to the
+			// export limit, while a Top the set was saved with stays as it is.
+			if (!forPrint && !applyExportLimit && !((HttpContext.Current != null) && (HttpContext.Current.Request.Params["wscmd"] == "renderedreportpart")) &&
 					(Top == int.MinValue) && (this.ReportSetType == ReportSetType.ReportDesigner))
 			{
 				Top = AdHocSettings.ReportViewerDefaultPreviewResults;

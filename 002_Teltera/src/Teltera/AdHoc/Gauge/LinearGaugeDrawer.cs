@@ -80,11 +80,11 @@ namespace Teltera.AdHoc.Gauge
 
             for (var i = 1; i < ranges1.Length; i++)
             {
-                // A band that overlaps the one before is cut to start where that one ends. It is
-                // dropped if nothing is left, e.g. [0,50] then [30,40] becomes [50,40] and is
+                // A band that overlaps the last band kept is cut to start where that one ends. It
+                // is dropped if nothing is left, e.g. [0,50] then [30,40] becomes [50,40] and is
                 // dropped.
-                if (ranges1[i].StartValue < ranges1[i - 1].FinishValue)
-                    ranges1[i].StartValue = ranges1[i - 1].FinishValue;
+                if (ranges1[i].StartValue < ranges0[ranges0.Count - 1].FinishValue)
+                    ranges1[i].StartValue = ranges0[ranges0.Count - 1].FinishValue;
                 if (ranges1[i].FinishValue >= ranges1[i].StartValue)
                     ranges0.Add(ranges1[i]);
             }
@@ -149,7 +149,7 @@ namespace Teltera.AdHoc.Gauge
                     value = value / 1000;
                     // For 0, each division leaves a value below 1, so the index is undone and the
                     // label stays "0".
-                    if (value < 1)
+                    if (Math.Abs(value) < 1)
                         pfIndex--;
                     continue;
                 }
@@ -234,13 +234,13 @@ namespace Teltera.AdHoc.Gauge
 
                     if (min < 0 && max < 0)
                     {
-                        sliderXOffset = scaleWidth - scaleWidth * value;
+                        sliderXOffset = scaleWidth * value;
                         sliderWidth = scaleWidth;
                     }
 
                     if (min < 0 && max >= 0)
                     {
-                        if (value >= 0.5)
+                        if (value >= (0 - min) / (max - min))
                         {
                             sliderXOffset = scaleWidth * (0 - min) / (max - min);
                             sliderWidth = scaleWidth * value;
@@ -285,6 +285,8 @@ namespace Teltera.AdHoc.Gauge
                         {
                             foreach(var color2 in intervals)
                             {
+                                if (max == min)
+                                    break;
                                 var offset=(color2.StartValue-min)*scaleWidth/(max-min);
                                 var offset2 = (color2.FinishValue - min) * scaleWidth / (max - min);
 

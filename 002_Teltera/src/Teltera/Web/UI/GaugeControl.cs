@@ -44,7 +44,12 @@ namespace Teltera.Web.UI
             get
             {
                 if (_targetReports == null)
-                    Teltera.AdHoc.Utility.GetReports(out _allReports, out _targetReports);
+                {
+                    Dictionary<ReportInfo, ReportSet> loadedAll;
+                    Teltera.AdHoc.Utility.GetReports(out loadedAll, out _targetReports);
+                    if (_allReports == null)
+                        _allReports = loadedAll;
+                }
                 return _targetReports;
             }
             set { _targetReports = value; }
@@ -55,7 +60,12 @@ namespace Teltera.Web.UI
             get
             {
                 if (_allReports == null)
-                    Teltera.AdHoc.Utility.GetReports(out _allReports, out _targetReports);
+                {
+                    ListItemCollection loadedTarget;
+                    Teltera.AdHoc.Utility.GetReports(out _allReports, out loadedTarget);
+                    if (_targetReports == null)
+                        _targetReports = loadedTarget;
+                }
                 return _allReports;
             }
             set { _allReports = value; }
@@ -653,7 +663,7 @@ namespace Teltera.Web.UI
             {
                 foreach (ListItem item in TargetReports)
                 {
-                    sb.AppendFormat("<option value=\"{0}\" {1}>{2}</option>", item.Value, item.Value == fieldValue ? "selected" : "", item.Text);
+                    sb.AppendFormat("<option value=\"{0}\" {1}>{2}</option>", HttpUtility.HtmlEncode(item.Value), item.Value == fieldValue ? "selected" : "", HttpUtility.HtmlEncode(item.Text));
                     if (string.IsNullOrEmpty(item.Value) == false)
                         found |= (item.Value == fieldValue);
                 }
