@@ -58,9 +58,8 @@ namespace Aras.Cmf.Publishing.Xps.DAL
             for (int i = 0; i < viewsItemCollection.getItemCount(); i++)
             {
                 Item item = viewsItemCollection.getItemByIndex(i);
-                // This reads the list without a null check, so a null list throws here once any
-                // view relation is returned.
-                if (tabularViewIdsList.Contains(item.getRelatedItemID()))
+                // Views are filtered only for a non-empty id list, matching the query above.
+                if (tabularViewIdsList == null || tabularViewIdsList.Count == 0 || tabularViewIdsList.Contains(item.getRelatedItemID()))
                 {
                     list.Add(viewsItemCollection.getItemByIndex(i));
                 }
