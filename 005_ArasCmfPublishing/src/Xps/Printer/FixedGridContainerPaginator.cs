@@ -460,7 +460,7 @@ namespace Aras.Cmf.Publishing.Xps.Printer
                 return;
             }
 
-            text.Measure(new Size(fullCellWidth, Double.PositiveInfinity));
+            text.Measure(new Size(fullCellWidth - secondCell.Padding[0] - secondCell.Padding[2], Double.PositiveInfinity));
 
             var requiredHeight = text.DesiredSize.Height;
             var availableHeight = rows.Skip(secondCell.Row).Take(secondCell.RowSpan).Sum() + (secondCell.RowSpan - 1) * template.BorderWidth;
