@@ -38,6 +38,10 @@ namespace Aras.DerivedRelationships
 				hasPermissions = _permissions.GrantIdentity(identity);
 
 				var result = item.apply("dr_GenerateDerivedRelationships");
+				if (result.isError())
+				{
+					throw new System.InvalidOperationException(result.getErrorString());
+				}
 				Soap.SetResult(outDom, result.ToString());
 			}
 			finally
