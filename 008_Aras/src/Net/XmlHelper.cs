@@ -61,7 +61,10 @@ namespace Aras.Net
             document.LoadXml("<outer>" + xmlValue + "</outer>");
             // Existing children are removed before the parse result is imported. A parse error
             // above leaves the node unchanged.
-            xmlNode.RemoveAll();
+            while (xmlNode.FirstChild != null)
+            {
+                xmlNode.RemoveChild(xmlNode.FirstChild);
+            }
 
             foreach (XmlNode node in document.DocumentElement.ChildNodes)
             {
