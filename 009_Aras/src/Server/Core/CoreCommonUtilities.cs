@@ -79,9 +79,8 @@ namespace Aras.Server.Core
             if (String.Equals(https, "off", StringComparison.OrdinalIgnoreCase))
             {
                 httpPrefixClient = "http://";
-                // With no port in HTTP_HOST this gives ":" alone, since only "80" or "443" is
-                // cleared.
-                if (String.Equals(httpPortClient, "80", StringComparison.OrdinalIgnoreCase))
+                // With no port in HTTP_HOST the port stays empty, as it does for "80" or "443".
+                if (String.Equals(httpPortClient, "80", StringComparison.OrdinalIgnoreCase) || httpPortClient.Length == 0)
                     httpPortClient = string.Empty;
                 else
                     httpPortClient = ":" + httpPortClient;
@@ -89,7 +88,7 @@ namespace Aras.Server.Core
             else
             {
                 httpPrefixClient = "https://";
-                if (String.Equals(httpPortClient, "443", StringComparison.OrdinalIgnoreCase))
+                if (String.Equals(httpPortClient, "443", StringComparison.OrdinalIgnoreCase) || httpPortClient.Length == 0)
                     httpPortClient = string.Empty;
                 else
                     httpPortClient = ":" + httpPortClient;
@@ -100,7 +99,7 @@ namespace Aras.Server.Core
             var indexOfLastSlash = -1;
             var scriptNameWork = scriptName;
             // Example: "/a/b/c.aspx" gives path "/a" and folder "/b"; "/b/c.aspx" gives empty path
-            // and folder "b" with no slash.
+            // and folder "/b".
             indexOfLastSlash = scriptNameWork.LastIndexOf("/", StringComparison.Ordinal);
             if (indexOfLastSlash > 0)
             {
@@ -114,7 +113,7 @@ namespace Aras.Server.Core
                 else
                 {
                     httpPathServer = string.Empty;
-                    httpFolderServer = scriptNameWork.Substring(1);
+                    httpFolderServer = scriptNameWork;
                 }
             }
             else
