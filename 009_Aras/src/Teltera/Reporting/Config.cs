@@ -375,11 +375,11 @@ namespace Aras.Teltera.Reporting
             if (!string.IsNullOrEmpty(joinTable.Alias))
             {
               string[] split = f.ColumnSql.Split(new char[] { '.' });
-              f.ColumnSql = InnovatorUtility.FormatInvariant("[{0}].{1} AS '{2}'", joinTable.Alias, split[2], f.Description);
+              f.ColumnSql = InnovatorUtility.FormatInvariant("[{0}].{1} AS '{2}'", joinTable.Alias, split[2], (f.Description ?? string.Empty).Replace("'", "''"));
             }
             else
             {
-              f.ColumnSql = InnovatorUtility.FormatInvariant("{0} AS '{1}'", f.ColumnSql, f.Description);
+              f.ColumnSql = InnovatorUtility.FormatInvariant("{0} AS '{1}'", f.ColumnSql, (f.Description ?? string.Empty).Replace("'", "''"));
             }
           }
         }
@@ -840,7 +840,7 @@ namespace Aras.Teltera.Reporting
     private Item GetReportItem(string itemId)
     {
       Item reportItem = this.InnovatorProxy.newItem(ReportItemTypeName, "get");
-      reportItem.setProperty("select", "name,locked_by_id");
+      reportItem.setAttribute("select", "name,locked_by_id");
       reportItem.setID(itemId);
       return reportItem.apply();
     }
