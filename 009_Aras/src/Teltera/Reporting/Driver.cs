@@ -476,12 +476,12 @@ namespace Aras.Teltera.Reporting
 
         /// <summary>
         /// Indexes ml_string, color, color list and list properties by
-        /// "[innovator].[ITEMTYPE].[PROP]" upper case. Dictionary.Add throws on a key already
-        /// present, so this expects an empty cached map.
+        /// "[innovator].[ITEMTYPE].[PROP]" upper case. The map is built locally and stored in the
+        /// cache only once it is complete.
         /// </summary>
         internal static Dictionary<string, PropertyInfo> GetSpecialPropertiesOfItemTypesFromCurrentDB()
         {
-            var dict = GetCacheOrCreate<Dictionary<string, PropertyInfo>>(SpecPropsKey);
+            var dict = new Dictionary<string, PropertyInfo>();
 
             List<string> datatypes = new List<string> { "ml_string", "color", "color list", "list" };
             List<PropertyInfo> specProps = new List<PropertyInfo>();
