@@ -30,6 +30,8 @@ namespace Aras.Teltera.Reporting
 
         private static Dictionary<String, List<PropertyInfo>> _itemTypeProperties;
 
+        private static readonly object ItemTypePropertiesLock = new object();
+
         /// <summary>
         /// Loads every item type property with one label column per language, grouping the
         /// properties by upper-cased INSTANCE_DATA. _itemTypeProperties must already be created;
@@ -128,14 +130,17 @@ namespace Aras.Teltera.Reporting
         {
             get
             {
-                // An empty map counts as not loaded, so item types with no properties cause a
-                // reload on every access.
-                if (_itemTypeProperties == null || _itemTypeProperties.Count == 0)
+                lock (ItemTypePropertiesLock)
                 {
-                    UpdateItemTypeProperties((Config)HttpContext.Current.Session["ReportingInitializationConfig"]);
-                }
+                    // An empty map counts as not loaded, so item types with no properties cause a
+                    // reload on every access.
+                    if (_itemTypeProperties == null || _itemTypeProperties.Count == 0)
+                    {
+                        UpdateItemTypeProperties((Config)HttpContext.Current.Session["ReportingInitializationConfig"]);
+                    }
 
-                return _itemTypeProperties;
+                    return _itemTypeProperties;
+                }
             }
         }
 
@@ -146,31 +151,34 @@ namespace Aras.Teltera.Reporting
 
         /// <summary>
         /// Replaces the whole property cache. The map is swapped in before FetchMetaInformation
-        /// fills it, so other threads can see it half filled.
+        /// fills it; readers going through ItemTypeProperties wait until the fill is done.
         /// </summary>
         internal static void UpdateItemTypeProperties(Config config)
         {
-            var innovatorProxy = config.InnovatorProxy;
-            
-            Item result = innovatorProxy.applyAML("<AML><Item type='Language' action='get' select='suffix, code' /></AML>"); // language codes are ISO 639-1 codes
-
-            _itemTypeProperties = new Dictionary<string, List<PropertyInfo>>();
-
-            var listOfColumnsTheLabelForEveryCreatedLanguageInInnovator = new List<string>();
-            var dictionaryLanguagesAndLanguageCodesForEveryCreatedLanguageInInnovator = new Dictionary<string, string>();
-
-            for (int i = 0; i < result.getItemCount(); ++i)
+            lock (ItemTypePropertiesLock)
             {
-                Item item = result.getItemByIndex(i);
+                var innovatorProxy = config.InnovatorProxy;
 
-                string suffix = item.getProperty("suffix");
-                listOfColumnsTheLabelForEveryCreatedLanguageInInnovator.Add(InnovatorUtility.FormatInvariant("prop.[LABEL{0}] AS [PROP_LABEL{0}]", (suffix ?? String.Empty).Replace("]", "]]")));
-                // Throws on two languages with the same code.
-                dictionaryLanguagesAndLanguageCodesForEveryCreatedLanguageInInnovator.Add(item.getProperty("code"), suffix);
+                Item result = innovatorProxy.applyAML("<AML><Item type='Language' action='get' select='suffix, code' /></AML>"); // language codes are ISO 639-1 codes
+
+                _itemTypeProperties = new Dictionary<string, List<PropertyInfo>>();
+
+                var listOfColumnsTheLabelForEveryCreatedLanguageInInnovator = new List<string>();
+                var dictionaryLanguagesAndLanguageCodesForEveryCreatedLanguageInInnovator = new Dictionary<string, string>();
+
+                for (int i = 0; i < result.getItemCount(); ++i)
+                {
+                    Item item = result.getItemByIndex(i);
+
+                    string suffix = item.getProperty("suffix");
+                    listOfColumnsTheLabelForEveryCreatedLanguageInInnovator.Add(InnovatorUtility.FormatInvariant("prop.[LABEL{0}] AS [PROP_LABEL{0}]", (suffix ?? String.Empty).Replace("]", "]]")));
+                    // Throws on two languages with the same code.
+                    dictionaryLanguagesAndLanguageCodesForEveryCreatedLanguageInInnovator.Add(item.getProperty("code"), suffix);
+                }
+
+                FetchMetaInformation(dictionaryLanguagesAndLanguageCodesForEveryCreatedLanguageInInnovator, listOfColumnsTheLabelForEveryCreatedLanguageInInnovator,
+                    AdHocContext.Driver as Driver, innovatorProxy);
             }
-
-            FetchMetaInformation(dictionaryLanguagesAndLanguageCodesForEveryCreatedLanguageInInnovator, listOfColumnsTheLabelForEveryCreatedLanguageInInnovator,
-                AdHocContext.Driver as Driver, innovatorProxy);
         }
 
         private static InnovatorNameValueCollection _fieldAliasesCustom;
