@@ -53,7 +53,8 @@ namespace Aras.OAuth.TokenValidation
             // example, with a 10-minute duration and a token that expires in 3 minutes, the entry
             // expires in 3 minutes.
             var cachedUntil = DateTimeOffset.UtcNow.Add(_cacheDuration);
-            // With a null result, no exp is read and the full duration applies.
+            // With a null result, no exp is read and nothing is stored, as Get already returns null
+            // for a token that is not cached.
             var expClaim = result?.Identity.Claims.FirstOrDefault(c => c.Type == "exp");
             long expValue;
             // An exp claim that is missing or not an integer leaves the plain cache duration in
@@ -69,7 +70,10 @@ namespace Aras.OAuth.TokenValidation
             }
 
             // ObjectCache.Add keeps any existing entry for the same token and does not replace it.
-            _cache.Add(token, result, cachedUntil);
+            if (result != null)
+            {
+                _cache.Add(token, result, cachedUntil);
+            }
         }
 
         /// <summary>
