@@ -60,9 +60,9 @@ namespace Aras.QueryBuilder.Cache.QueryDefinition
 			{
 				throw new InnovatorServerException(response);
 			}
-			var guidesToDependOn = response.SelectNodes("Item/id");
+			var guidesToDependOn = response.SelectNodes("//Item/id");
 			string[] dependsOnIds = null;
-			// Only top-level Item ids are selected here, not the ids of nested relationships.
+			// Ids of the top-level Item and of all nested relationship items are selected here.
 			if (guidesToDependOn != null)
 			{
 				dependsOnIds = new string[guidesToDependOn.Count];
