@@ -263,7 +263,7 @@ namespace Aras.QueryBuilder
                     var childKey = GetChildPropertyName(incomingReference);
                     var parents = executeArguments
                                     .ParentCollection
-                                    ?.GroupBy(i => i[parentKey])
+                                    ?.GroupBy(i => i[parentKey] ?? string.Empty)
                                     .ToDictionary(i => i.Key, i => i.ToList());
 
                     duplicatesCheckedStorage.Clear();
@@ -273,8 +273,9 @@ namespace Aras.QueryBuilder
                         var childId = result[childKey];
                         // Every child returned here is expected to be a key of parentIds and of
                         // the parent groups, because the IN restriction only returns such
-                        // children.
-                        foreach (var parentId in parentIds[childId])
+                        // children; a federated child with an empty or null key goes to the
+                        // parents whose key is empty or null (both grouped as empty).
+                        foreach (var parentId in string.IsNullOrEmpty(childId) && useSimpleJoin ? parents.Keys.Where(string.IsNullOrEmpty).ToList() : parentIds[childId])
                         {
                             foreach (var parent in parents[parentId])
                             {
