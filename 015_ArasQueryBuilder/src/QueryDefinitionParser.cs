@@ -89,6 +89,10 @@ namespace Aras.QueryBuilder
 						queryItemProperty.QueryItem = queryItem;
 					}
 
+					// The select set is built again, from a list: a set copied from a set keeps the hash codes
+					// taken before the back-links were set.
+					queryItem.SelectProperties = new HashSet<QueryItemProperty>(queryItem.SelectProperties.ToList());
+
 					return queryItem;
 				});
 
