@@ -26,6 +26,16 @@ namespace Aras.QueryBuilder
 			return string.Equals(this.RefId, other?.RefId, StringComparison.OrdinalIgnoreCase);
 		}
 
+		public override bool Equals(object obj)
+		{
+			return Equals(obj as QueryItem);
+		}
+
+		public override int GetHashCode()
+		{
+			return RefId == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(RefId);
+		}
+
 		/// <summary>
 		/// Shallow copy: Condition and AvailableProperties are shared, and the select, sort and
 		/// paging lists are new lists over the same elements. Outgoing references are recreated
