@@ -49,7 +49,7 @@ namespace Aras.QueryBuilder
 		{
 			unchecked
 			{
-				return ((this.Name != null ? this.Name.GetHashCode() : 0) * 397) ^ (this.QueryItem != null ? this.QueryItem.GetHashCode() : 0);
+				return ((this.Name != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(this.Name) : 0) * 397) ^ (this.QueryItem != null ? this.QueryItem.GetHashCode() : 0);
 			}
 		}
 	}
