@@ -35,8 +35,14 @@ namespace Aras.Server.ItemAnalysis
             }
 
             // Casts hold because the prefix fixes the statement shape; a clause that adds
-            // statements still parses and only the first is read.
-            return ((QuerySpecification) ((SelectStatement) ((TSqlScript) result).Batches[0].Statements[0]).QueryExpression).WhereClause;
+            // statements or set operations still parses and only the first query is read.
+            QueryExpression query = ((SelectStatement) ((TSqlScript) result).Batches[0].Statements[0]).QueryExpression;
+            while (query is BinaryQueryExpression)
+            {
+                query = ((BinaryQueryExpression) query).FirstQueryExpression;
+            }
+
+            return ((QuerySpecification) query).WhereClause;
         }
 
         internal static ICollection<ColumnReferenceExpression> FindColumnReferences(TSqlFragment fragment)
