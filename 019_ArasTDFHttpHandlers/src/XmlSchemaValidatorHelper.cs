@@ -279,10 +279,9 @@ namespace Aras.TDF.HttpHandlers
 
                 var validator = InitializeNewValidator(contextNodeName);
                 var candidates = validator.GetInsertCandidates(this, contextNode);
-                // A lone wildcard stands for any element, so it is replaced by every global
+                // A wildcard stands for any element, so it is replaced by every global
                 // element of the default schema.
-                if (candidates.Length == 1 && candidates[0] is XmlSchemaAny)
-                    candidates = GetAnyCandidates((XmlSchemaAny)candidates[0]);
+                candidates = ExpandAnyCandidates(candidates);
 
                 foreach (XmlSchemaElement candidate in candidates)
                 {
@@ -324,8 +323,7 @@ namespace Aras.TDF.HttpHandlers
             if ((nodeSchemaType & SchemaNodeDataTypes.Mixed) != 0)
                 xmlSchemaElements.Add(GetElementDescriptionJSON("#text"));
 
-            if (candidates.Length == 1 && candidates[0] is XmlSchemaAny)
-                candidates = GetAnyCandidates((XmlSchemaAny)candidates[0]);
+            candidates = ExpandAnyCandidates(candidates);
 
             foreach (XmlSchemaElement candidate in candidates)
             {
@@ -344,6 +342,22 @@ namespace Aras.TDF.HttpHandlers
                 xmlSchemaElements.Insert(0, GetElementDescriptionJSON("External Content"));
 
             return xmlSchemaElements.ToArray();
+        }
+
+        private XmlSchemaParticle[] ExpandAnyCandidates(XmlSchemaParticle[] candidates)
+        {
+            if (!candidates.Any(c => c is XmlSchemaAny))
+                return candidates;
+            var expanded = new List<XmlSchemaParticle>();
+            foreach (var candidate in candidates)
+            {
+                if (candidate is XmlSchemaAny)
+                    expanded.AddRange(GetAnyCandidates((XmlSchemaAny)candidate));
+                else
+                    expanded.Add(candidate);
+            }
+            // An element named beside the wildcard is also among its global elements; it is listed once.
+            return expanded.GroupBy(c => ((XmlSchemaElement)c).QualifiedName).Select(g => g.First()).ToArray();
         }
 
         /// <summary>
