@@ -177,7 +177,7 @@ public class PdfPublishingConverter : PublishingConverter
                 {
                     // The shared Resources folder is added only in Standalone mode, so the
                     // "./Resources" paths inside the archive resolve.
-                    zip.AddDirectory(this.ResourceDirectory.FullName, string.Empty);
+                    zip.AddDirectory(this.ResourceDirectory.FullName, "Resources");
                 }
 
                 zip.Save();
