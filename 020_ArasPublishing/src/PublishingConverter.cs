@@ -604,11 +604,11 @@ namespace Aras.Publishing {
 				// searched anywhere under aras:references.
 				bool relativeXpath = rootElementPath.Contains(":");
 				string[] pathParts = (relativeXpath ? rootElementPath.Replace(":", "/") : rootElementPath).Split('/');
-				// Loads each target document only once. New documents start with a count of 1 and
+				// Loads each target document only once. New documents start with a count of 0 and
 				// are resolved recursively before the link is applied.
 				DocumentConversionInfo info = (DocumentConversionInfo)ConversionGroup[documentId];
 				if (info == null) {
-					info = new DocumentConversionInfo(InnovatorInstance, documentId, ConversionSettings.LanguageCode, ConversionSettings, 1);
+					info = new DocumentConversionInfo(InnovatorInstance, documentId, ConversionSettings.LanguageCode, ConversionSettings, 0);
 					AddToConversionGroup(info);
 				}
 				if (!info.IsBlocked) {
@@ -680,6 +680,9 @@ namespace Aras.Publishing {
 									filterMatch = true;
 									break;
 								}
+							}
+							if (!filterMatch) {
+								break;
 							}
 						}
 					}
