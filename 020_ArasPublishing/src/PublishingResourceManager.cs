@@ -144,10 +144,9 @@ public class PublishingResourceManager
                     // "../images/a.png" becomes InnovatorClientUrl + "/images/a.png".
                     var aliasImgLocation = Converter.InnovatorClientUrl + "/" + resource.Substring("../".Length);
                     var id = Converter.GenerateFileId();
-                    // The extension is everything from the last dot of the whole URL. A URL
-                    // without a dot throws here, and a dot that sits only in the host part yields
-                    // a wrong extension.
-                    var extension = aliasImgLocation.Substring(aliasImgLocation.LastIndexOf(".", System.StringComparison.Ordinal));
+                    // The extension is taken from the resource path only, ignoring any query or
+                    // fragment; a path without a dot gets no extension.
+                    var extension = Path.GetExtension(resource.Substring("../".Length).Split('?', '#')[0]);
                     var targetFile = Converter.GenerateConversionFilePath("Resources", id, string.Empty, extension);
                     using (var client = new WebClient())
                     { 
