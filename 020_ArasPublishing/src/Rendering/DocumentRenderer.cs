@@ -162,9 +162,10 @@ public class DocumentRenderer
                     // Cached renderers are dropped for each document, since documents in a group
                     // may use different schemas.
                     this.ClearCache();
+                    this.Init(info);
 
-                    // This reads info.Xml directly and does not call Init, so the element factory
-                    // and validator stay as they were.
+                    // This reads info.Xml directly, after Init has set the element factory
+                    // and validator for this document.
                     XmlElement rootElement = info.Xml.DocumentElement;
                     ElementRenderer root = this.GetElementRenderer(rootElement);
                     this.NamespaceManager = info.NamespaceManager;
