@@ -50,8 +50,11 @@ namespace Aras.Publishing.Rendering
                 if (IsLinkNode(targetNode))
                 {
                     XmlAttribute urlAttr = targetNode.Attributes["url"];
-                    writer.WriteAttributeString("href", urlAttr.Value);
-                    targetNode.Attributes.Remove(urlAttr);
+                    if (urlAttr != null)
+                    {
+                        writer.WriteAttributeString("href", urlAttr.Value);
+                        targetNode.Attributes.Remove(urlAttr);
+                    }
                 }
 
                 base.RenderAttributes(targetNode, writer);
