@@ -180,12 +180,13 @@ namespace Aras.Publishing.Rendering
                     if (!DocumentationUtilities.IsDefaultNamespaceAttribute(targetNodeAttribute,
                                                                             this.documentRenderer.NamespaceManager))
                     {
-                        // A prefixed attribute is written with its prefix and a null namespace
-                        // URI, which leaves the writer to resolve the prefix against declarations
-                        // already in scope.
+                        // A prefixed attribute is written with its prefix and its own namespace
+                        // URI, so the writer can declare the prefix if it is not already in
+                        // scope.
                         if (!string.IsNullOrEmpty(targetNodeAttribute.Prefix))
                         {
-                            writer.WriteAttributeString(targetNodeAttribute.Prefix, targetNodeAttribute.LocalName, null,
+                            writer.WriteAttributeString(targetNodeAttribute.Prefix, targetNodeAttribute.LocalName,
+                                                        targetNodeAttribute.NamespaceURI,
                                                         targetNodeAttribute.Value);
                         }
                         else
