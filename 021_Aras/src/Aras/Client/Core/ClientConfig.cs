@@ -132,7 +132,7 @@ namespace Aras.Client.Core
         private void ParseUITailoringSection(XmlDocument xmlConfig)
         {
             var uiTailoringNode = (XmlElement)xmlConfig.SelectSingleNode(@"/Innovator/UI-Tailoring");
-            var bannerHeightAttrValue = uiTailoringNode.GetAttribute("banner_height");
+            var bannerHeightAttrValue = uiTailoringNode == null ? string.Empty : uiTailoringNode.GetAttribute("banner_height");
             if (string.IsNullOrEmpty(bannerHeightAttrValue))
             {
                 // A missing or empty banner_height defaults to 50; a non-numeric value throws.
@@ -142,7 +142,7 @@ namespace Aras.Client.Core
             {
                 this._bannerHeight = int.Parse(bannerHeightAttrValue, CultureInfo.InvariantCulture);
             }
-            this._bannerUrl = uiTailoringNode.GetAttribute("banner_url");
+            this._bannerUrl = uiTailoringNode == null ? string.Empty : uiTailoringNode.GetAttribute("banner_url");
         }
         
         /// <summary>
