@@ -24,12 +24,14 @@ namespace Aras.Client.Core
                 return SessionStateBehavior.Default;
             }
 
-            // Actions are found by name ignoring case; a name with several overloads makes
-            // GetMethod throw AmbiguousMatchException.
+            // Actions are found by name ignoring case; among several overloads, the first one
+            // carrying an ActionSessionStateAttribute is used.
             string actionName = requestContext.RouteData.Values["action"].ToString();
 
-            var actionMethod = controllerType.GetMethod(actionName,
-                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance);
+            var actionMethod = controllerType.GetMethods(
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance)
+                .Where(m => string.Equals(m.Name, actionName, StringComparison.OrdinalIgnoreCase))
+                .FirstOrDefault(m => m.IsDefined(typeof(ActionSessionStateAttribute), false));
 
             if (actionMethod != null)
             {
