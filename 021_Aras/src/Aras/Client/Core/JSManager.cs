@@ -190,7 +190,7 @@ namespace Aras.Client.Core
         {
           try
           {
-            isConditionTrue = float.Parse(this._browserInfo.Version, CultureInfo.InvariantCulture) <= float.Parse(maxVersionNodeAttr.Value, CultureInfo.InvariantCulture);
+            isConditionTrue = isConditionTrue && float.Parse(this._browserInfo.Version, CultureInfo.InvariantCulture) <= float.Parse(maxVersionNodeAttr.Value, CultureInfo.InvariantCulture);
           }
           catch (Exception)
           {
@@ -360,7 +360,7 @@ namespace Aras.Client.Core
           .FirstOrDefault(node => node.Attributes?["name"]?.Value == itemName);
         if (itemNode == null)
         {
-          return result;
+          continue;
         }
 
         bool isCssType = string.Equals(itemNode.ParentNode.Name, "CSSNamespace", StringComparison.OrdinalIgnoreCase);
