@@ -52,8 +52,8 @@ namespace Aras.Client.Core
         private List<JSModule> collectionOfModules = new List<JSModule>();
 
         /// <summary>
-        /// One lock object per bundle name, so builds of the same bundle run one at a time; these
-        /// dictionaries themselves are not locked.
+        /// One lock object per bundle name, so builds of the same bundle run one at a time; this
+        /// dictionary is locked on itself while read or extended.
         /// </summary>
         private static Dictionary<string, object> locksForCompiling = new Dictionary<string, object>();
         /// <summary>
@@ -75,9 +75,12 @@ namespace Aras.Client.Core
 
             // An unknown module name maps to the empty key, so all unknown names share a single
             // lock.
-            if (!locksForCompiling.ContainsKey(currentCompileModule.name))
+            lock (locksForCompiling)
             {
-                locksForCompiling.Add(currentCompileModule.name, new object());
+                if (!locksForCompiling.ContainsKey(currentCompileModule.name))
+                {
+                    locksForCompiling.Add(currentCompileModule.name, new object());
+                }
             }
         }
 
@@ -240,7 +243,11 @@ namespace Aras.Client.Core
 
         internal void Compile()
         {
-            var lockForSpecifyBundle = locksForCompiling[currentCompileModule.name];
+            object lockForSpecifyBundle;
+            lock (locksForCompiling)
+            {
+                lockForSpecifyBundle = locksForCompiling[currentCompileModule.name];
+            }
             lock (lockForSpecifyBundle)
             {
                 // Skips the build when it is up to date, the name is unknown, or Node.js is
@@ -276,10 +283,11 @@ namespace Aras.Client.Core
                     process.StartInfo.RedirectStandardOutput = true;
                     process.StartInfo.RedirectStandardError = true;
                     process.Start();
+                    // Stderr is read in the background while stdout is read, so neither pipe can
+                    // fill and stall the child.
+                    var stdErrorTask = process.StandardError.ReadToEndAsync();
                     stdOutput = process.StandardOutput.ReadToEnd();
-                    // Stdout is read completely before stderr; a child that fills stderr first can
-                    // stall here.
-                    stdError = process.StandardError.ReadToEnd();
+                    stdError = stdErrorTask.Result;
                     process.WaitForExit();
 
                     if (!string.IsNullOrEmpty(stdError))
