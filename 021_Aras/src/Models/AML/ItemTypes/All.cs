@@ -323,6 +323,10 @@ namespace Models.AML.ItemTypes
                     
                 }
 
+                // Step past the container's own end tag so the parent reads its next sibling.
+                if (rd.NodeType == XmlNodeType.EndElement && rd.Depth == targetDepth)
+                    rd.Read();
+
                 // Items is set only when the reader could move past the container; otherwise it
                 // keeps its earlier value.
                 this.Items = items;
