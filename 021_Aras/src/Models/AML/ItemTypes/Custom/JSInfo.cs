@@ -37,7 +37,7 @@ namespace Models.AML.ItemTypes.Custom
         /// minus allowed between; one character such as "5" passes and empty does not.
         /// </summary>
         [XmlElement("itemTypeLastModifiedDate")]
-        [RegularExpression(@"^(?:[a-zA-Z0-9][ \.a-zA-Z0-9:/+-]*)*[a-zA-Z0-9]$", ErrorMessage = ("Property 'mode' has invalid value"))]
+        [RegularExpression(@"^[a-zA-Z0-9](?:[ \.a-zA-Z0-9:/+-]*[a-zA-Z0-9])?$", ErrorMessage = ("Property 'mode' has invalid value"))]
         public string ItemTypeLastModifiedDate { get; set; }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Models.AML.ItemTypes.Custom
         public string LanguageCode { get; set; }
 
         [XmlElement("formLastModifiedDate")]
-        [RegularExpression(@"^(?:[a-zA-Z0-9][ \.a-zA-Z0-9:/+-]*)*[a-zA-Z0-9]$", ErrorMessage = ("Property 'mode' has invalid value"))]        
+        [RegularExpression(@"^[a-zA-Z0-9](?:[ \.a-zA-Z0-9:/+-]*[a-zA-Z0-9])?$", ErrorMessage = ("Property 'mode' has invalid value"))]        
         public string FormLastModifiedDate { get; set; }
 
         [XmlElement("mode")]
