@@ -254,7 +254,7 @@ namespace Models.Helpers
 				// The counter is bumped even when the event has no method code, so some numbers
 				// are skipped.
 				string text2 = "func$" + field.Id + "$_" + eventName + MethodsExUtils.functionsCount++;
-				if (current.RelatedId != null && !string.IsNullOrEmpty(current.RelatedId.Item.MethodCode))
+				if (current.RelatedId != null && current.RelatedId.Item != null && !string.IsNullOrEmpty(current.RelatedId.Item.MethodCode))
 				{
 					string text3 = current.RelatedId.Item.MethodCode;
 					text3 = MethodsExUtils.PrepareEventHandlerCode(current.RelatedId.Item.Name, text3, false);
