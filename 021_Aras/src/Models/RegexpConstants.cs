@@ -15,7 +15,7 @@ namespace Models
         /// <summary>
         /// Must start and end with a letter or digit, e.g. "2020-01-01 10:00".
         /// </summary>
-        internal const string DateTimeExp = @"^(?:[a-zA-Z0-9][ \.a-zA-Z0-9:/+-]*)*[a-zA-Z0-9]$";
+        internal const string DateTimeExp = @"^[a-zA-Z0-9](?:[ \.a-zA-Z0-9:/+-]*[a-zA-Z0-9])?$";
 
         internal const string ItemExp = @"^\s*<Item[\s\S]*</Item>\s*$";
 
