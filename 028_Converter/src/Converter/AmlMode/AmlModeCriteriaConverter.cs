@@ -43,7 +43,7 @@ namespace Converter.AmlMode
 
             List<string[]> result = (List<string[]>)каonvertor.Parse();
 
-            // No conditions yields null instead of "[]", which Serialize could not produce anyway.
+            // No conditions yields null instead of "[]".
             if (result.Count == 0)
             {
                 return null;

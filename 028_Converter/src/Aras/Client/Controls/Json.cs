@@ -9,8 +9,8 @@ namespace Aras.Client.Controls
 
         /// <summary>
         /// Only quotes and the listed control characters are escaped. The backslash is not doubled
-        /// here, so a backslash already in the input passes through as written. Bell, backspace and
-        /// vertical tab keep their raw character after the backslash.
+        /// here, so a backslash already in the input passes through as written. Bell and vertical
+        /// tab are written as \u escapes.
         /// </summary>
         private static string Escape(string str)
         {
@@ -18,31 +18,40 @@ namespace Aras.Client.Controls
             StringBuilder sb = new StringBuilder(str);
             foreach (char symbol in symbols)
             {
-                char newSymbol = symbol;
+                string newSymbol = symbol.ToString();
                 switch (symbol)
                 {
                     case '\n':
-                        newSymbol = 'n';
+                        newSymbol = "n";
                         break;
                     case '\r':
-                        newSymbol = 'r';
+                        newSymbol = "r";
                         break;
                     case '\t':
-                        newSymbol = 't';
+                        newSymbol = "t";
                         break;
                     case '\f':
-                        newSymbol = 'f';
+                        newSymbol = "f";
+                        break;
+                    case '\b':
+                        newSymbol = "b";
+                        break;
+                    case '\a':
+                        newSymbol = "u0007";
+                        break;
+                    case '\v':
+                        newSymbol = "u000b";
                         break;
                 }
-                sb.Replace(symbol.ToString(), @"\" + newSymbol.ToString());
+                sb.Replace(symbol.ToString(), @"\" + newSymbol);
             }
             return sb.ToString();
         }
 
         /// <summary>
         /// Writes a JSON array of string arrays, e.g. [["a","b"]] for one row holding a and b. A
-        /// null item is written as "" and never as null. An empty list or an empty row leaves a
-        /// malformed result, because the trailing-separator trimming assumes at least one item.
+        /// null item is written as "" and never as null. An empty row leaves a malformed result,
+        /// because the trailing-separator trimming assumes at least one item.
         /// </summary>
         public static string Serialize(List<string[]> list)
         {
@@ -70,7 +79,8 @@ namespace Aras.Client.Controls
                 criteriaAsJSON.Append("], ");
             }
             // Removes the comma of the final ", " and leaves its space, so two rows end as ...] ].
-            criteriaAsJSON = criteriaAsJSON.Remove(criteriaAsJSON.Length - 2, 1);
+            if (list.Count > 0)
+                criteriaAsJSON = criteriaAsJSON.Remove(criteriaAsJSON.Length - 2, 1);
             criteriaAsJSON.Append("]");
             return criteriaAsJSON.ToString();
         }
