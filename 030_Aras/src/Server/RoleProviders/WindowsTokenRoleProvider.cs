@@ -30,7 +30,12 @@ namespace Aras.Server.RoleProviders
 				return new string[0];
 
 			if (username == GetAppDomainOwnerName())
-				return new string[] { BuiltinRole };
+			{
+				string[] roles = base.GetRolesForUser(username);
+				System.Array.Resize(ref roles, roles.Length + 1);
+				roles[roles.Length - 1] = BuiltinRole;
+				return roles;
+			}
 
 			return base.GetRolesForUser(username);
 		}
