@@ -451,8 +451,10 @@ namespace Aras.Tools
 				return;
 			}
 			var initialize_session_request = new ProxyHttpWebRequest(initialize_session_provider, requestSender);
-			var response = (HttpWebResponse)initialize_session_request.GetResponse();
-			ProcessSetCookieHeader(response);
+			using (var response = (HttpWebResponse)initialize_session_request.GetResponse())
+			{
+				ProcessSetCookieHeader(response);
+			}
 			Session["InitializeProxySession"] = "initialized";
 		}
 
