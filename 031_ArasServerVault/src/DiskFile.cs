@@ -340,7 +340,7 @@ namespace Aras.Server.Vault
             get
             {
                 var container = GetContainerFromEnumeration(_currentLocation);
-                var file = GetFileFromDirectory(container);
+                var file = container.Exists ? GetFileFromDirectory(container) : null;
                 if (string.IsNullOrEmpty(Name) || !container.Exists || file == null)
                 {
                     return 0;
@@ -360,7 +360,7 @@ namespace Aras.Server.Vault
                     return false;
                 }
                 var container = GetContainerFromEnumeration(_currentLocation);
-                var file = GetFileFromDirectory(container);
+                var file = container.Exists ? GetFileFromDirectory(container) : null;
                 var expectedFileName = GetFilePath(container);
                 return file != null && string.CompareOrdinal(file.FullName, expectedFileName) == 0 && file.Exists;
             }
@@ -451,7 +451,7 @@ namespace Aras.Server.Vault
 
         /// <summary>
         /// Read uses the current container. Append always targets the transaction container. Write
-        /// creates the permanent folder but opens the file in the current container.
+        /// creates the permanent folder and opens the file there.
         /// </summary>
         public Stream GetFileStream(StreamMode mode)
         {
@@ -467,7 +467,7 @@ namespace Aras.Server.Vault
                     return _fileStreamFactory.GetFileStream(GetFilePath(_transaction), FileMode.Append, FileAccess.Write);
                 default:
                     CreateDirectoryIfNeeded(_container);
-                    return _fileStreamFactory.GetFileStream(GetFilePath(source), FileMode.Create, FileAccess.Write);
+                    return _fileStreamFactory.GetFileStream(GetFilePath(_container), FileMode.Create, FileAccess.Write);
             }
         }
 
