@@ -34,6 +34,8 @@ namespace Aras.Server.Vault.HttpMethodController
 				var httpFile = httpFileCollection.Get(fileId);
 				string httpFileName = httpFile.FileName;
 				string vaultFileName = httpFileName.Substring(httpFileName.LastIndexOf(@"\", StringComparison.Ordinal) + 1);
+				VaultServer.CheckFilePathComponent("fileID", fileId, default(HttpStatusCode));
+				VaultServer.CheckFilePathComponent("fileName", vaultFileName, default(HttpStatusCode));
 				var vaultFile = VaultFactory.CreateFile(Vault.DatabaseName, fileId, Vault, vaultFileName, Vault.Transaction.Id, true);
 				try
 				{
@@ -400,6 +402,10 @@ namespace Aras.Server.Vault.HttpMethodController
 				node = item.SelectSingleNode("new_file_name");
 				string newFileName = (node != null) ? node.InnerText : null;
 				if (newFileName == null) newFileName = oldFileName;
+				VaultServer.CheckFilePathComponent("oldId", oldId, default(HttpStatusCode));
+				VaultServer.CheckFilePathComponent("newId", newId, default(HttpStatusCode));
+				if (oldFileName != null) VaultServer.CheckFilePathComponent("oldFileName", oldFileName, default(HttpStatusCode));
+				if (newFileName != null) VaultServer.CheckFilePathComponent("newFileName", newFileName, default(HttpStatusCode));
 
 				IVaultFile newFile = VaultFactory.CreateFile(Vault.DatabaseName, newId, Vault, newFileName, null, true);
 				if (sourceVault != null && targetVault != null && sourceVault != targetVault)
@@ -409,7 +415,7 @@ namespace Aras.Server.Vault.HttpMethodController
 						throw (new ArgumentException("File name must be specified for downloading a file from another vault."));
 					}
 					Uri url = new Uri(string.Format(CultureInfo.InvariantCulture, "{0}?dbName={1}&fileId={2}&fileName={3}", sourceVault,
-						Vault.DatabaseName, oldId, oldFileName));
+						Vault.DatabaseName, oldId, Uri.EscapeDataString(oldFileName)));
 					try
 					{
                         Utils.Utils.DownloadFile(Vault.RequestSender, url, newFile, Vault.SetHeadersCallback, "GetReplicatedFile");
@@ -452,6 +458,7 @@ namespace Aras.Server.Vault.HttpMethodController
 			{
 				item = p;
 				id = item.GetAttribute("newId");
+				VaultServer.CheckFilePathComponent("fileID", id, default(HttpStatusCode));
 				var file = VaultFactory.CreateFile(Vault.DatabaseName, id, Vault, null, null, true);
 				try
 				{
