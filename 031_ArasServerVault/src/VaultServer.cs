@@ -1265,8 +1265,12 @@ namespace Aras.Server.Vault
                 var authSchemaSha256 = GetAuthSchemaFromCache();
                 if (authSchemaSha256 == null)
                 {
+                    // The check builds the sender with the current password; keep only a sender
+                    // that existed beforehand so a later one picks up the final password.
+                    var previousSender = Vault._requestSender;
                     authSchemaSha256 = IsAuthSchemaSHA256OnServer();
                     SetAuthSchemaIntoCache(authSchemaSha256.Value);
+                    Vault._requestSender = previousSender;
                 }
 
                 if (authSchemaSha256 == true)
