@@ -78,7 +78,7 @@ namespace Aras.Server.Vault
                 "</Item>",
                 string.Join(",", idlist),
                 NotificationEventHelper.EventName(notificationType),
-                vaultId);
+                System.Security.SecurityElement.Escape(vaultId));
 
             var cookieContainerProvider = CookieContainerProviderFactory.GetPerInstanceCookieContainerProvider();
             // The caller's cookies are forwarded so the request runs in the caller's session.
