@@ -165,7 +165,7 @@ namespace Aras.Vault.Core
                     }
                 }
 
-                if (defaultRestExtensionMimeType != null)
+                if (!foundMatch && defaultRestExtensionMimeType != null)
                 {
                     SetHeadersForMimeType(httpResponse, defaultRestExtensionMimeType);
                 }
