@@ -202,8 +202,8 @@ namespace Converter.AmlMode
                     DataXmlNode node4 = xmlNodes.Pop(); 
                     node4.Value = string.Empty;
                     string operationType = node4.Name.ToUpper(System.Globalization.CultureInfo.CurrentCulture);
-                    // An OR element stays on the stack so that state 11 can reduce it with its
-                    // children.
+                    // State 9 is an element without children, so an empty OR is dropped; an OR
+                    // with children is reduced by state 11.
                     if (operationType == "OR")
                     {
                         break;
