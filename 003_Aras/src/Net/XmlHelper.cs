@@ -83,7 +83,9 @@ namespace Aras.Net {
       xmlDoc.LoadXml("<outer>" + xmlValue + "</outer>");
 
       // inserting into current xmlNode
-      xmlNode.RemoveAll();
+      while (xmlNode.FirstChild != null) {
+        xmlNode.RemoveChild(xmlNode.FirstChild);
+      }
       // ImportNode is required because nodes from the temporary document cannot be appended to a
       // different owner document.
       foreach(XmlNode xmlChildNode in xmlDoc.DocumentElement.ChildNodes) {

@@ -77,9 +77,12 @@ namespace Aras.Net
             // is dropped when the children are copied.
             xmlDocument.LoadXml("<outer>" + xmlValue + "</outer>");
 #pragma warning restore 0618
-            // All existing children and attributes of the target are removed before the new
-            // content is added.
-            xmlNode.RemoveAll();
+            // All existing children of the target are removed before the new content is added;
+            // its attributes stay.
+            while (xmlNode.FirstChild != null)
+            {
+                xmlNode.RemoveChild(xmlNode.FirstChild);
+            }
             foreach (XmlNode childNode in xmlDocument.DocumentElement.ChildNodes)
             {   // Use '.OwnerDocument.ImportNode()' to transfer nodes between documents
                 xmlNode.AppendChild(xmlNode.OwnerDocument.ImportNode(childNode, true));

@@ -65,7 +65,10 @@ namespace Aras.Net
 			// document.
 			xmlElementNode.LoadXml("<outer>" + xmlValue + "</outer>");
 
-			xmlNode.RemoveAll();
+			while (xmlNode.FirstChild != null)
+			{
+				xmlNode.RemoveChild(xmlNode.FirstChild);
+			}
 			foreach (XmlNode childNode in xmlElementNode.DocumentElement.ChildNodes)
 			{
 				// Nodes must be imported into the target's owner document before they can be

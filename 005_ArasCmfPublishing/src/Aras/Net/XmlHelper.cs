@@ -75,7 +75,10 @@ namespace Aras.Net
 
             // The new content is parsed before the node is cleared, so malformed input throws with
             // the original content still in place.
-            xmlNode.RemoveAll();    // clear-up of the source node
+            while (xmlNode.FirstChild != null)    // clear-up of the source node's children
+            {
+                xmlNode.RemoveChild(xmlNode.FirstChild);
+            }
 
             foreach (XmlNode child in srcDoc.DocumentElement.ChildNodes)
             {

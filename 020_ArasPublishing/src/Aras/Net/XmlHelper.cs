@@ -145,8 +145,11 @@ namespace Aras.Net
             frag.LoadXml("<outer>" + xmlValue + "</outer>");
 
             // Existing content is cleared only after parsing succeeds, so bad input leaves the
-            // node unchanged. RemoveAll also removes the node's attributes.
-            xmlNode.RemoveAll();
+            // node unchanged. The node's attributes stay.
+            while (xmlNode.FirstChild != null)
+            {
+                xmlNode.RemoveChild(xmlNode.FirstChild);
+            }
 
             // Nodes are imported into the target's document, since nodes from another document
             // cannot be appended directly; the deep import copies whole subtrees.

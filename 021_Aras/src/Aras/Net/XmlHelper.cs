@@ -81,8 +81,9 @@ namespace Aras.Net
 			// Copies the target's whitespace setting so imported text keeps the same spacing.
 			doc.PreserveWhitespace = xmlNode.OwnerDocument.PreserveWhitespace;
 			doc.LoadXml("<outer>" + xmlValue + "</outer>");
-			// RemoveAll also drops the node's attributes, not only its children.
-			xmlNode.RemoveAll();
+			// Only the node's children are removed; its attributes stay.
+			while (xmlNode.FirstChild != null)
+				xmlNode.RemoveChild(xmlNode.FirstChild);
 			foreach (XmlNode n in doc.DocumentElement.ChildNodes)
 				xmlNode.AppendChild(xmlNode.OwnerDocument.ImportNode(n, true));
 		}

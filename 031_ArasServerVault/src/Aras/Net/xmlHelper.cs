@@ -68,9 +68,12 @@ namespace Aras.Net
             // parse as one document.
             xmlDoc.LoadXml("<outer>" + xmlValue + "</outer>");
 
-            // Existing children and attributes are removed before the parsed nodes are imported,
-            // so the content is replaced, not appended.
-            xmlNode.RemoveAll();
+            // Existing children are removed before the parsed nodes are imported, so the content
+            // is replaced, not appended; the node's attributes stay.
+            while (xmlNode.FirstChild != null)
+            {
+                xmlNode.RemoveChild(xmlNode.FirstChild);
+            }
             foreach (XmlNode currentNode in xmlDoc.DocumentElement.ChildNodes)
             {
                 // Nodes must be imported into the owner document before they can be appended to a
