@@ -93,21 +93,21 @@ namespace Aras.Server.Core
             if (string.Equals(https, "off", StringComparison.OrdinalIgnoreCase))
             {
                 portPrefixClient = "http://";
-                if (string.Equals(portHostClient, "80", StringComparison.OrdinalIgnoreCase))
+                // With no port in HTTP_HOST the client port stays empty, as it does for "80" or
+                // "443".
+                if (string.Equals(portHostClient, "80", StringComparison.OrdinalIgnoreCase) || portHostClient.Length == 0)
                 {
                     portHostClient = string.Empty;
                 }
                 else
                 {
-                    // With no port in HTTP_HOST the client port is still prefixed, so over http an
-                    // empty port becomes ":" rather than "".
                     portHostClient = ":" + portHostClient;
                 }
             }
             else
             {
                 portPrefixClient = "https://";
-                if (string.Equals(portHostClient, "443", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(portHostClient, "443", StringComparison.OrdinalIgnoreCase) || portHostClient.Length == 0)
                 {
                     portHostClient = string.Empty;
                 }
@@ -118,7 +118,7 @@ namespace Aras.Server.Core
             }
 
             // SCRIPT_NAME "/a/b/c.aspx" gives path "/a" and folder "/b"; "/b/c.aspx" gives path ""
-            // and folder "b" without a leading slash; a name with no inner slash gives path "/".
+            // and folder "/b"; a name with no inner slash gives path "/".
             int i = scriptName.LastIndexOf("/", StringComparison.Ordinal);
             if (i > 0)
             {
@@ -133,7 +133,7 @@ namespace Aras.Server.Core
                 else
                 {
                     pathServer = string.Empty;
-                    pathFolderServer = ss.Substring(1);
+                    pathFolderServer = ss;
                 }
             }
             else
