@@ -98,5 +98,25 @@ namespace Converters.Tests
 			Assert.Null(xml.SelectSingleNode("//*[local-name()='block']"));
 			Assert.Equal("Reused", xml.SelectSingleNode("/d:doc/d:para[last()]", ns).InnerText);
 		}
+
+		[Fact]
+		public void APrefixedAttributeWhoseNamespaceIsDeclaredAfterItIsWritten()
+		{
+			var innovator = new Innovator(Web.Connect());
+			var schemaId = AddSchema(innovator);
+			foreach (var renderer in new XmlDocumentRenderer[] { new XmlDocumentRenderer(innovator), new HtmlDocumentRenderer(innovator) })
+			{
+				var doc = new XmlDocument();
+				doc.LoadXml("<doc xmlns='urn:test:doc' xmlns:aras='urn:aras:tdf'><para x:note='n' xmlns:x='urn:test:x'>Text</para></doc>");
+				var output = new StringBuilder();
+				using (var writer = XmlWriter.Create(output, new XmlWriterSettings { OmitXmlDeclaration = true }))
+					renderer.Render(doc, schemaId, writer);
+
+				var result = new XmlDocument();
+				result.LoadXml(output.ToString());
+				Assert.Equal("n", ((XmlElement)result.SelectSingleNode("//*[@*[local-name()='note']]")).GetAttribute("note", "urn:test:x"));
+				Assert.Contains("Text", result.InnerText);
+			}
+		}
 	}
 }

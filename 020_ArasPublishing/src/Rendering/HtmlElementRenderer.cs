@@ -63,7 +63,7 @@ namespace Aras.Publishing.Rendering
                     {
                         if (!string.IsNullOrEmpty(attribute.Prefix))
                         {
-                            writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, null, attribute.Value);
+                            writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, attribute.NamespaceURI, attribute.Value);
                         }
                         else
                         {
@@ -134,7 +134,7 @@ namespace Aras.Publishing.Rendering
                     {
                         if (!string.IsNullOrEmpty(attribute.Prefix))
                         {
-                            writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, null, attribute.Value);
+                            writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, attribute.NamespaceURI, attribute.Value);
                         }
                         else
                         {
