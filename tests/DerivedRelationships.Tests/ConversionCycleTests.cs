@@ -58,5 +58,20 @@ namespace DerivedRelationships.Tests
 				Assert.Equal("Persisting", family.State);
 			}
 		}
+
+		[Fact]
+		public void ATaskWhoseGeneratorFails_EndsInError()
+		{
+			using (var family = Family.Create(Family.Persisting))
+			{
+				family.AddTask("Pending", "A");
+				// With its family deleted, the task's generator call answers with an error.
+				Family.Ok(Family.Apply(family.Innovator, "<Item type='dr_RelationshipFamily' id='" + family.Id + "' action='delete'/>"));
+
+				RunCycle(family);
+
+				Assert.Equal("Error", Family.Ok(family.Tasks()).getProperty("status"));
+			}
+		}
 	}
 }
