@@ -79,6 +79,13 @@ namespace BaseParts.Tests
 		}
 
 		[Fact]
+		public void UnionAfterTheConditionIsReported()
+		{
+			Assert.Equal(new[] { "[WhereAttribute] WhereAttribute uses not allowed sql token: UNION" },
+				Messages(Analyze("<Item type=\"Part\" action=\"get\" where=\"state = 'Released' UNION SELECT * FROM [PART]\"/>").Violations));
+		}
+
+		[Fact]
 		public void ActionAndSyntaxAreChecked()
 		{
 			Assert.Equal(new[] { "[NotSupportedAction] The action 'delete' is not supported." },
