@@ -54,6 +54,18 @@ namespace BaseParts.Tests
 		}
 
 		[Fact]
+		public void OffersANamedElementBesideAWildcardOnce()
+		{
+			// After the title comes para or any element of another namespace.
+			string schema = DocSchema.Replace("<xs:element ref=\"para\"/><xs:element ref=\"aras:block\"/><xs:element ref=\"list\"/>",
+				"<xs:element ref=\"para\"/><xs:any namespace=\"##other\" processContents=\"lax\"/>");
+			Assert.Equal(
+				"{\"append\":[{\"name\":\"External Content\",\"minOccurs\":0,\"schemaType\":0},{\"name\":\"para\",\"minOccurs\":0,\"schemaType\":34}]}",
+				Web.Post("/Client/XmlSchemaHelper.ashx", "action", "GetExpectedParticles", "defaultSchemaXml", schema,
+					"contextNodeXml", "<doc xmlns=\"urn:doc\"><title>T</title></doc>", "particlesType", "append", "childIndexInContextNode", "0"));
+		}
+
+		[Fact]
 		public void ChecksAnInsertion()
 		{
 			string context = "<doc xmlns=\"urn:doc\"><title>T</title></doc>";
