@@ -64,5 +64,17 @@ namespace BaseParts.Tests
 			MimeTypeModule.ApplyMimeTypeModuleConfigurationToResponse(text, section);
 			Assert.Equal("attachment;filename=a.txt", text.Headers.Get("Content-Disposition"));
 		}
+
+		[Fact]
+		public void CatchAllListedFirstIsNotAppliedToAnExactMatch()
+		{
+			var section = new Section("<mimeTypeModule><mimeType value=\"*\"><headers><add name=\"X-Content-Type-Options\" value=\"nosniff\"/></headers></mimeType>"
+				+ "<mimeType value=\"text/html\"><headers><add name=\"Content-Disposition\" value=\"attachment\"/></headers></mimeType></mimeTypeModule>");
+
+			var html = new Response { ContentType = "text/html" };
+			MimeTypeModule.ApplyMimeTypeModuleConfigurationToResponse(html, section);
+			Assert.Equal("attachment", html.Headers.Get("Content-Disposition"));
+			Assert.Null(html.Headers.Get("X-Content-Type-Options"));
+		}
 	}
 }
