@@ -71,6 +71,17 @@ namespace QueryBuilder.Tests
 			Assert.Equal(new[] { "property:name", "constant:Frame-$1", "eq", "property:id", "null", "not", "count:PB", "constant:0", "gt", "and" }, recorder.Visited);
 		}
 
+		[Fact]
+		public void SelectProperties_FindAnEqualProperty()
+		{
+			var definition = Parse(Item("P", "T1", "Part", null, new[] { "name" }), Item("B", "T2", "BOM", null, new[] { "id" }),
+				Reference("S", "", "P"), Reference("PB", "P", "B", ChildOfParent));
+
+			// Properties are equal by name in any letter case and by their item's ref id, so a copy's "ID" is "id".
+			var bom = definition.QueryItem.OutgoingReferences.Single().ChildQueryItem;
+			Assert.True(bom.SelectProperties.Contains(new QueryItemProperty { Name = "ID", QueryItem = bom.Clone() }));
+		}
+
 		public static IEnumerable<object[]> BadDefinitions()
 		{
 			// A tag outside the condition format, an unknown parameter,
