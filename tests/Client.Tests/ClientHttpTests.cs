@@ -185,6 +185,13 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void ScriptClassesAfterAnUnknownOneAreBundled()
+		{
+			var script = Text(Get("javascript/include.aspx?classes=dojo.cldr.none,dojo.cldr.number"));
+			Assert.Contains(@"/** dojo\cldr\nls\number.js **/", script);
+		}
+
+		[Fact]
 		public void SvgFilesAreBundledAsSymbols()
 		{
 			var response = Get("javascript/include.aspx?svg=blank,icons/placeholder");
