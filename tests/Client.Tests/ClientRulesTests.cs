@@ -40,6 +40,28 @@ namespace Client.Tests
 		}
 
 		[Fact]
+		public void FieldsAfterRelationshipsAreRead()
+		{
+			var field = SerializeUtils.GetItemFromAml<Field>("<Item type=\"Field\" id=\"F1\"><Relationships><Item type=\"Something Else\" id=\"S1\"><name>s</name></Item>"
+				+ "</Relationships><name>n</name><field_type>text</field_type></Item>");
+
+			Assert.Equal("S1", Assert.Single(field.Relationships.Items).Id);
+			Assert.Equal("n", field.Name);
+			Assert.Equal(FieldType.Text, field.FieldType);
+		}
+
+		[Fact]
+		public void FieldEventWhoseMethodIsGivenByIdIsSkipped()
+		{
+			var field = SerializeUtils.GetItemFromAml<Field>("<Item type=\"Field\" id=\"F1\"><name>n</name><Relationships>"
+				+ "<Item type=\"Field Event\" id=\"E1\"><field_event>onchange</field_event><related_id>M1</related_id></Item></Relationships></Item>");
+
+			var code = MethodsExUtils.GetEventHandlerCode(field, "onchange", false, "return true;");
+			Assert.DoesNotContain("(event) === false", code);
+			Assert.Contains("return true;", code);
+		}
+
+		[Fact]
 		public void JsonDictionariesReadTextAndAmlValues()
 		{
 			Assert.Equal("OK \"1\"", JsonDictionary<string>.ParseDictionary("{\"common.ok\":\"OK \\\"1\\\"\"}")["common.ok"]);
