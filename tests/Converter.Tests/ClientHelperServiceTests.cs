@@ -108,6 +108,14 @@ namespace Converter.Tests
 		}
 
 		[Fact]
+		public void ControlCharactersInAValueStayValidJson()
+		{
+			string rows = Convert("action", "AmlToAdvanced", "data", "<Item type=\"Part\"><name condition=\"eq\">a&#7;b&#8;c&#11;d</name></Item>");
+
+			Assert.Equal("a\u0007b\bc\u000bd", new JavaScriptSerializer().Deserialize<string[][]>(rows)[0][2]);
+		}
+
+		[Fact]
 		public void AmlBecomesSimpleRowsWithRangesFolded()
 		{
 			string aml = "<Item type=\"Part\" action=\"get\"><AND><cost condition=\"le\">9</cost><cost condition=\"ge\">3</cost></AND>"
