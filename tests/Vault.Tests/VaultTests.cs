@@ -309,6 +309,18 @@ namespace Vault.Tests
 			Assert.False(Directory.Exists(Path.Combine(LocalPath(), "VaultRecycleBin", Database, cloneId.Substring(0, 1), cloneId.Substring(1, 2), cloneId.Substring(3))));
 			Assert.Equal("cloned", Text(Download(fileId)));
 		}
+
+		[Fact]
+		public void AdminActions_CloneOntoARecycledFileStoresItInThePermanentContainer()
+		{
+			var recycledId = Upload("old");
+			Assert.Contains("<Result>Ok</Result>", AdminAction("PrepareDeleteFile", recycledId));
+			var sourceId = Upload("new");
+
+			Assert.Contains("<Result>Ok</Result>", AdminAction("CloneFile", "<Item type='File' oldId='" + sourceId + "' newId='" + recycledId
+				+ "'><old_file_name>note.txt</old_file_name></Item>", "vadmin", "vadmin", true));
+			Assert.Equal("new", File.ReadAllText(StoredFiles(recycledId).Single()));
+		}
 	
 		/// <summary>An access token of admin from the OAuth server.</summary>
 		private static string BearerToken()
