@@ -179,6 +179,23 @@ namespace Teltera.AdHoc
 			return fileName;
 		}
 
+		/// <summary>Appends the SQL overrides of every report filter, and the XML of the hidden ones.</summary>
+		private static void AppendReportFilters(ReportSet rs, StringBuilder signatureSourceBuilder)
+		{
+			foreach (Report report in rs.Reports.All)
+			{
+				foreach (Filter reportFilter in report.Filters)
+				{
+                    signatureSourceBuilder.Append("*1rso#" + reportFilter.SqlOverride);
+                    signatureSourceBuilder.Append("*1rsoc#" + reportFilter.CalcSqlOverride);
+                    if (reportFilter.Hidden)
+					{
+						signatureSourceBuilder.Append("*1**" + reportFilter.WriteXml(false));
+					}
+				}
+            }
+		}
+
 		/// <summary>
 		/// The signature must not change with dates, layout positions or generated SSAS ids, so
 		/// these are blanked or stripped before hashing and restored afterwards.
@@ -257,36 +274,14 @@ namespace Teltera.AdHoc
 				}
 				// This inner loop runs once for each report-set filter, so report filters are
 				// appended repeatedly; removing that repetition would change every signature.
-				foreach (Report report in rs.Reports.All)
-				{
-					foreach (Filter reportFilter in report.Filters)
-					{
-                        signatureSourceBuilder.Append("*1rso#" + reportFilter.SqlOverride);
-                        signatureSourceBuilder.Append("*1rsoc#" + reportFilter.CalcSqlOverride);
-                        if (reportFilter.Hidden)
-						{
-							signatureSourceBuilder.Append("*1**" + reportFilter.WriteXml(false));
-						}
-					}
-                }
+				AppendReportFilters(rs, signatureSourceBuilder);
 			}
 
 			// Without report-set filters the loop above appends no report filters, so they are
 			// appended here once.
 			if (!hasReportSetFilters)
 			{
-				foreach (Report report in rs.Reports.All)
-				{
-					foreach (Filter reportFilter in report.Filters)
-					{
-						signatureSourceBuilder.Append("*1rso#" + reportFilter.SqlOverride);
-						signatureSourceBuilder.Append("*1rsoc#" + reportFilter.CalcSqlOverride);
-						if (reportFilter.Hidden)
-						{
-							signatureSourceBuilder.Append("*1**" + reportFilter.WriteXml(false));
-						}
-					}
-				}
+				AppendReportFilters(rs, signatureSourceBuilder);
 			}
 
 			foreach (Report report in rs.Reports.All.Where(r => r.Fields != null))
