@@ -44,13 +44,20 @@ namespace Converters.Tests
 			return cell == null || cell.CellValue == null ? null : cell.CellValue.Text;
 		}
 
-		[Fact]
-		public void ViewsWithASettingBecomeSheetsWithHeadersValuesAndTheCustomProperties()
+		/// <summary>A copy of the export's blank workbook in the temp folder.</summary>
+		private static string BlankWorkbook()
 		{
 			var file = Path.Combine(Path.GetTempPath(), Web.NewId() + ".xlsx");
 			using (var blank = typeof(ExcelExport).Assembly.GetManifestResourceStream("Aras.Cmf.Publishing.Excel.blank.xlsx"))
 			using (var target = File.Create(file))
 				blank.CopyTo(target);
+			return file;
+		}
+
+		[Fact]
+		public void ViewsWithASettingBecomeSheetsWithHeadersValuesAndTheCustomProperties()
+		{
+			var file = BlankWorkbook();
 
 			var settings = new ExcelExportSettings();
 			settings.SpreadsheetExportSettings.Add(new SpreadsheetExportSetting { ViewId = "v1", SpreadsheetName = "Parts", FirstRow = 2 });
@@ -80,10 +87,7 @@ namespace Converters.Tests
 		[Fact]
 		public void AFractionalFontSizeIsWrittenToTheHeaderFont()
 		{
-			var file = Path.Combine(Path.GetTempPath(), Web.NewId() + ".xlsx");
-			using (var blank = typeof(ExcelExport).Assembly.GetManifestResourceStream("Aras.Cmf.Publishing.Excel.blank.xlsx"))
-			using (var target = File.Create(file))
-				blank.CopyTo(target);
+			var file = BlankWorkbook();
 
 			var settings = new ExcelExportSettings();
 			settings.SpreadsheetExportSettings.Add(new SpreadsheetExportSetting { ViewId = "v1", SpreadsheetName = "Parts", FirstRow = 2 });
