@@ -45,7 +45,7 @@ namespace Aras.Server.Agent.Configuration
                 var attribute = currentNode.Attributes["pwd"];
                 if (attribute != null)
                 {
-                    attribute.Value = DBUtil1.getpwd(attribute.Value);
+                    attribute.Value = DBUtil.getpwd(attribute.Value);
                 }
             }
 

@@ -9,7 +9,7 @@ namespace Aras.Server.Agent
     /// <summary>
     /// Represents the DBUtil class
     /// </summary>
-    public static class DBUtil1
+    public static class DBUtil
     {
         private static char ChrW(int CharCode)
         {
@@ -21,14 +21,14 @@ namespace Aras.Server.Agent
         }
 
 #pragma warning disable CA1062 // Validate arguments of public methods
-        private static string VignereXOR(string str, string Pass, bool flag)
+        private static string VignereXOR(string str, string Pass, bool encode)
         {
             var index = 0;
             var keyIndex = 0;
             var result = string.Empty;
             string[] parts = null;
             keyIndex = 0;
-            if (flag)
+            if (encode)
             {
                 index = 1;
                 while (index <= str.Length)
