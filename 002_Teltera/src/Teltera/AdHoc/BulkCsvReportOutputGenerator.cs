@@ -37,9 +37,9 @@ namespace Teltera.AdHoc
 		public override IContentGenerator GenerateOutput(ReportSet reportSet)
 		{
 			Log.WriteToLog(LogArea.Export, LogCommand.AddMethodCallNote, "BulkCsvReportOutputGenerator", "GenerateOutput", LogCommand.AddReportSetData, "reportSet", reportSet);
-			string text = Path.GetTempFileName();
+			string tempFileName = Path.GetTempFileName();
 			Encoding exportEncoding = AdHocSettings.ExportEncoding;
-			using (FileStream output = new FileStream(text, FileMode.Create))
+			using (FileStream output = new FileStream(tempFileName, FileMode.Create))
 			{
 				using (BinaryWriter binaryWriter = new BinaryWriter(output, exportEncoding))
 				{
@@ -58,43 +58,43 @@ namespace Teltera.AdHoc
 						WriteEncodedData(binaryWriter, reportSet.ProcessedDescription + "\r\n\r\n", exportEncoding);
 					}
 					Report existingDetailOrNull = reportSet.ExistingDetailOrNull;
-					List<int> list = new List<int>();
+					List<int> masterFieldIndices = new List<int>();
 					if (existingDetailOrNull != null)
 					{
 						// Master flags are cleared for the export and the original indices are
-						// kept in list so they can be restored after writing.
+						// kept in masterFieldIndices so they can be restored after writing.
 						for (int i = 0; i < existingDetailOrNull.Fields.Count; i++)
 						{
 							if (existingDetailOrNull.Fields[i].Master)
 							{
-								list.Add(i);
+								masterFieldIndices.Add(i);
 							}
 							existingDetailOrNull.Fields[i].Master = false;
 						}
 					}
-					// flag stays true when FilterValue matches no case here, for example None, so
+					// filtersSatisfied stays true when FilterValue matches no case here, for example None, so
 					// no filter is required.
-					bool flag = true;
+					bool filtersSatisfied = true;
 					FilterCollection filters = reportSet.Filters;
 					switch (reportSet.FilterValue)
 					{
 					case FilterValue.All:
-						foreach (Filter item in filters)
+						foreach (Filter filter in filters)
 						{
-							if (!(bool)item)
+							if (!(bool)filter)
 							{
-								flag = false;
+								filtersSatisfied = false;
 								break;
 							}
 						}
 						break;
 					case FilterValue.AtLeastOne:
-						flag = false;
-						foreach (Filter item2 in filters)
+						filtersSatisfied = false;
+						foreach (Filter filter in filters)
 						{
-							if ((bool)item2)
+							if ((bool)filter)
 							{
-								flag = true;
+								filtersSatisfied = true;
 								break;
 							}
 						}
@@ -102,37 +102,37 @@ namespace Teltera.AdHoc
 					case FilterValue.TheFirst:
 						// Short-circuit evaluation keeps filters[0] from being read when the
 						// collection is empty.
-						flag = (filters.Count > 0 && (bool)filters[0]);
+						filtersSatisfied = (filters.Count > 0 && (bool)filters[0]);
 						break;
 					case FilterValue.TheFirstTwo:
-						flag = (filters.Count > 1 && (bool)filters[0] && (bool)filters[1]);
+						filtersSatisfied = (filters.Count > 1 && (bool)filters[0] && (bool)filters[1]);
 						break;
 					}
-					string text2 = "";
-					if (!flag)
+					string messageText = "";
+					if (!filtersSatisfied)
 					{
 						// Example: TheFirstTwo becomes "Please select " plus the humanized,
 						// lower-cased name plus "filters".
-						text2 = "Please select parameters";
+						messageText = "Please select parameters";
 						if (reportSet.FilterValue != FilterValue.None)
 						{
 							FilterValue filterValue = reportSet.FilterValue;
-							text2 = "Please select " + Utility.Humanize(filterValue.ToString()).ToLowerInvariant() + " filter";
+							messageText = "Please select " + Utility.Humanize(filterValue.ToString()).ToLowerInvariant() + " filter";
 						}
 						if (reportSet.FilterValue == FilterValue.All || reportSet.FilterValue == FilterValue.TheFirstTwo)
 						{
-							text2 += "s";
+							messageText += "s";
 						}
 					}
 					// A missing or empty detail report replaces any filter message, because there
 					// is nothing to export.
 					if (existingDetailOrNull == null || existingDetailOrNull.Fields.Count == 0)
 					{
-						text2 = "Detail report not found";
+						messageText = "Detail report not found";
 					}
-					if (!string.IsNullOrEmpty(text2))
+					if (!string.IsNullOrEmpty(messageText))
 					{
-						WriteEncodedData(binaryWriter, text2, exportEncoding);
+						WriteEncodedData(binaryWriter, messageText, exportEncoding);
 					}
 					else
 					{
@@ -149,20 +149,20 @@ namespace Teltera.AdHoc
 					}
 					// Indices beyond the current field count are skipped when the Master flags are
 					// restored.
-					if (list.Count > 0 && existingDetailOrNull != null)
+					if (masterFieldIndices.Count > 0 && existingDetailOrNull != null)
 					{
-						for (int j = 0; j < list.Count; j++)
+						for (int j = 0; j < masterFieldIndices.Count; j++)
 						{
-							if (existingDetailOrNull.Fields.Count > list[j])
+							if (existingDetailOrNull.Fields.Count > masterFieldIndices[j])
 							{
-								existingDetailOrNull.Fields[list[j]].Master = true;
+								existingDetailOrNull.Fields[masterFieldIndices[j]].Master = true;
 							}
 						}
 					}
 				}
 			}
 			Log.WriteToLog(LogArea.Database, LogCommand.AddMethodExitNote, "BulkCsvReportOutputGenerator", "GenerateOutput");
-			return new FileContentGenerator(Guid.NewGuid().ToString(), text, GetOutputFileName(reportSet.ReportNameSafe), Utility.GetMIMEType(FileExtension.ToUpper()));
+			return new FileContentGenerator(Guid.NewGuid().ToString(), tempFileName, GetOutputFileName(reportSet.ReportNameSafe), Utility.GetMIMEType(FileExtension.ToUpper()));
 		}
 
 		/// <summary>
@@ -183,10 +183,10 @@ namespace Teltera.AdHoc
 				report.ClearExtraColumnList();
 				Report.AddPivotColumnsToReport(report, driver);
 			}
-			Driver driver2 = driver;
+			Driver queryDriver = driver;
 			List<DataSourceAssignation> dataSourceAssignations = new List<DataSourceAssignation>();
 			string fcacheModeSuffix = "";
-			bool flag = false;
+			bool singleConnection = false;
 			IFusionDriver fusionDriver = driver as IFusionDriver;
 			if (fusionDriver != null)
 			{
@@ -201,7 +201,7 @@ namespace Teltera.AdHoc
 				}
 				else
 				{
-					flag = true;
+					singleConnection = true;
 				}
 				if (fusionConnection == null)
 				{
@@ -213,29 +213,29 @@ namespace Teltera.AdHoc
 				{
 					throw new Exception("Error: Bulk csv export is called against odata (or other kind of not-direct) fusion connection, which is not supported.");
 				}
-				driver2 = fusionConnection.UnderlyingDriver;
+				queryDriver = fusionConnection.UnderlyingDriver;
 			}
-			List<Table> reportStoredProcedures = driver2.GetReportStoredProcedures(report);
+			List<Table> reportStoredProcedures = queryDriver.GetReportStoredProcedures(report);
 			if (reportStoredProcedures.Count > 0)
 			{
 				bool isSqlServerProcedures = false;
-				dbCommand = driver2.GetStoredProceduresCommand(report, reportStoredProcedures, dbCommand, DateTime.Now.Ticks.ToString(), true, ref isSqlServerProcedures, out bool _, out bool _);
+				dbCommand = queryDriver.GetStoredProceduresCommand(report, reportStoredProcedures, dbCommand, DateTime.Now.Ticks.ToString(), true, ref isSqlServerProcedures, out bool _, out bool _);
 			}
 			FormatContext formatContext = null;
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int recordCount = 0;
+			int progressMarker = 0;
+			int formatLevelCount = 0;
 			try
 			{
-				using (IDbConnection connection = driver2.CreateConnection())
+				using (IDbConnection connection = queryDriver.CreateConnection())
 				{
 					connection.Open();
-					// num2 records the progress marker that is written to the error log if an
+					// progressMarker records the progress marker that is written to the error log if an
 					// exception occurs.
-					num2 = -1;
+					progressMarker = -1;
 					if (fusionDriver != null)
 					{
-						if (!flag)
+						if (!singleConnection)
 						{
 							fusionDriver.ProcessMultipleConnectionsCommand(dbCommand, connection, dataSourceAssignations, fcacheModeSuffix);
 						}
@@ -244,94 +244,94 @@ namespace Teltera.AdHoc
 							dbCommand.CommandText = allConnection.StripAliases(dbCommand.CommandText);
 						}
 					}
-					num2 = 1;
+					progressMarker = 1;
 					dbCommand.Connection = connection;
-					num2 = 2;
+					progressMarker = 2;
 					// A timeout of zero means no timeout, since a bulk export can run for a long
 					// time.
 					dbCommand.CommandTimeout = 0;
-					num2 = 3;
+					progressMarker = 3;
 					dbCommand.CommandText = dbCommand.CommandText.Replace("_INTERNALDOTCHAR_", ".");
 					using (IDataReader dataReader = dbCommand.ExecuteReader())
 					{
 						// With MySQL stored procedures, preceding result sets are skipped until
 						// the reader passes the "next_main_result" marker set.
-						bool flag2 = driver2 is MySqlDriver && reportStoredProcedures.Count > 0;
-						while (flag2)
+						bool skipResultSet = queryDriver is MySqlDriver && reportStoredProcedures.Count > 0;
+						while (skipResultSet)
 						{
-							flag2 = dataReader.NextResult();
+							skipResultSet = dataReader.NextResult();
 							if (dataReader.FieldCount == 1 && dataReader.GetName(0) == "next_main_result")
 							{
-								flag2 = false;
+								skipResultSet = false;
 								dataReader.NextResult();
 							}
 						}
-						num2 = 4;
+						progressMarker = 4;
 						int fieldCount = dataReader.FieldCount;
-						int num4 = 0;
-						num2 = 5;
+						int fieldOffset = 0;
+						progressMarker = 5;
 						AdHocDataTable adHocDataTable = new AdHocDataTable();
 						DataTable dataTable = new DataTable();
-						bool flag3 = false;
+						bool headerWritten = false;
 						bool preventCSVInjection = AdHocSettings.PreventCSVInjection;
 						bool useQuotes = AdHocSettings.UseQuotesInCSV;
-						bool flag4 = report.ParentReportSet != null && !report.ParentReportSet.RemoveCsvHeaders;
+						bool writeHeaders = report.ParentReportSet != null && !report.ParentReportSet.RemoveCsvHeaders;
 						for (int i = 0; i < fieldCount; i++)
 						{
 							string clearHeader = GetClearHeader(dataReader.GetName(i), report);
-							// num4 holds the extra offset from AdditionalFields, because one field
+							// fieldOffset holds the extra offset from AdditionalFields, because one field
 							// in report.Fields can cover more than one entry.
-							Field field = report.Fields[i + num4];
-							if (field.Visible && flag4)
+							Field field = report.Fields[i + fieldOffset];
+							if (field.Visible && writeHeaders)
 							{
-								string text = clearHeader;
+								string header = clearHeader;
 								if (preventCSVInjection)
 								{
-									text = StringToolkit.PreventCSVInjection(clearHeader);
+									header = StringToolkit.PreventCSVInjection(clearHeader);
 								}
-								WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(text) : text, encoding);
+								WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(header) : header, encoding);
 								// The delimiter is written by column position, so a trailing
 								// delimiter appears when the last column is hidden.
 								if (i < fieldCount - 1)
 								{
 									WriteEncodedData(sw, Delimiter, encoding);
 								}
-								flag3 = true;
+								headerWritten = true;
 							}
 							adHocDataTable.Columns.Add(new AdHocDataColumn(clearHeader, dataReader.GetFieldType(i)));
 							dataTable.Columns.Add(clearHeader, dataReader.GetFieldType(i));
-							num4 += field.AdditionalFields.Length;
+							fieldOffset += field.AdditionalFields.Length;
 						}
 						// A single-row table is reused for every record, so only one row is
 						// formatted at a time.
 						adHocDataTable.Rows.Add(adHocDataTable.NewRow());
 						DataRow dataRow = dataTable.NewRow();
-						num2 = 6;
-						if (flag3)
+						progressMarker = 6;
+						if (headerWritten)
 						{
 							WriteEncodedData(sw, "\r\n", encoding);
 						}
 						AdHocConfig adHocConfig = AdHocSettings.AdHocConfig;
-						List<TableProcessingObject> list = null;
-						AdHocDataTable adHocDataTable2 = null;
+						List<TableProcessingObject> levelProcessors = null;
+						AdHocDataTable formattedTable = null;
 						while (dataReader.Read())
 						{
 							// Line breaks are written before each row after the first, so the file
 							// never ends with an empty line from the data.
-							if (num > 0)
+							if (recordCount > 0)
 							{
 								WriteEncodedData(sw, "\r\n", encoding);
 							}
-							num++;
-							num2 = 7;
-							int num5 = 0;
+							recordCount++;
+							progressMarker = 7;
+							int columnIndex = 0;
 							for (int j = 0; j < fieldCount; j++)
 							{
-								num2 = 8 + j;
+								progressMarker = 8 + j;
 								object value = dataReader[j];
-								bool flag5 = value == null || Convert.IsDBNull(value);
-								dataRow[num5] = (flag5 ? DBNull.Value : value);
-								num5++;
+								bool isNull = value == null || Convert.IsDBNull(value);
+								dataRow[columnIndex] = (isNull ? DBNull.Value : value);
+								columnIndex++;
 							}
 							adHocConfig.ProcessDataRow(dataRow, report, isTotals: false);
 							for (int k = 0; k < fieldCount; k++)
@@ -346,44 +346,44 @@ namespace Teltera.AdHoc
 								foreach (FieldFormatDescriptor formatDescriptor in formatContext.FieldFormatDescriptors)
 								{
 									ReplaceAggregateFormatsWithDefaultFormats(formatDescriptor);
-									// num3 is the largest formatter count across all fields, and
+									// formatLevelCount is the largest formatter count across all fields, and
 									// it sets the number of table processing levels.
-									num3 = ((formatDescriptor.Formatters.Count <= num3) ? num3 : formatDescriptor.Formatters.Count);
+									formatLevelCount = ((formatDescriptor.Formatters.Count <= formatLevelCount) ? formatLevelCount : formatDescriptor.Formatters.Count);
 									formatDescriptor.RangeValueDescriptor = ReportFormatter.BuildRangeValueDescriptor(formatContext, formatDescriptor, formatDescriptor.Field.ValueRanges);
 								}
 							}
-							if (list != null)
+							if (levelProcessors != null)
 							{
-								for (int l = 0; l < num3; l++)
+								for (int l = 0; l < formatLevelCount; l++)
 								{
-									list[l].OutputTable.Rows.Clear();
+									levelProcessors[l].OutputTable.Rows.Clear();
 								}
 							}
 							else
 							{
-								list = new List<TableProcessingObject>();
-								list.Add(ReportFormatter.PrepareForTableProcessing(formatContext, adHocDataTable, 0));
+								levelProcessors = new List<TableProcessingObject>();
+								levelProcessors.Add(ReportFormatter.PrepareForTableProcessing(formatContext, adHocDataTable, 0));
 								// Each level reads the output table of the previous level, so
 								// running the levels in order chains the formatters.
-								for (int m = 1; m < num3; m++)
+								for (int m = 1; m < formatLevelCount; m++)
 								{
-									TableProcessingObject item = ReportFormatter.PrepareForTableProcessing(formatContext, list[m - 1].OutputTable, m);
+									TableProcessingObject item = ReportFormatter.PrepareForTableProcessing(formatContext, levelProcessors[m - 1].OutputTable, m);
 									item.RowsFrom = 0;
 									item.RowsTo = 1;
-									list.Add(item);
+									levelProcessors.Add(item);
 								}
-								adHocDataTable2 = list[list.Count - 1].OutputTable;
+								formattedTable = levelProcessors[levelProcessors.Count - 1].OutputTable;
 							}
-							for (int n = 0; n < num3; n++)
+							for (int n = 0; n < formatLevelCount; n++)
 							{
-								ReportFormatter.ProcessTable(list[n]);
+								ReportFormatter.ProcessTable(levelProcessors[n]);
 							}
-							for (int num6 = 0; num6 < adHocDataTable2.Rows[0].Items.Count; num6++)
+							for (int column = 0; column < formattedTable.Rows[0].Items.Count; column++)
 							{
-								FieldFormatDescriptor fieldFormatDescriptor = (FieldFormatDescriptor)formatContext.FieldFormatDescriptors[num6];
+								FieldFormatDescriptor fieldFormatDescriptor = (FieldFormatDescriptor)formatContext.FieldFormatDescriptors[column];
 								if (fieldFormatDescriptor.UserVisible)
 								{
-									string text2 = adHocDataTable2.Rows[0][num6].ToString();
+									string cellText = formattedTable.Rows[0][column].ToString();
 									string rangeValue = null;
 									if (fieldFormatDescriptor.RangeValueDescriptor != null)
 									{
@@ -393,56 +393,56 @@ namespace Teltera.AdHoc
 									// formatted value.
 									if (!string.IsNullOrEmpty(rangeValue))
 									{
-										text2 = rangeValue;
+										cellText = rangeValue;
 									}
 									if (preventCSVInjection)
 									{
-										text2 = StringToolkit.PreventCSVInjection(text2);
+										cellText = StringToolkit.PreventCSVInjection(cellText);
 									}
-									WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(text2) : text2, encoding);
-									if (num6 < adHocDataTable2.Rows[0].Items.Count - 1)
+									WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(cellText) : cellText, encoding);
+									if (column < formattedTable.Rows[0].Items.Count - 1)
 									{
 										WriteEncodedData(sw, Delimiter, encoding);
 									}
 								}
 							}
-							num2 = 1000;
+							progressMarker = 1000;
 						}
 						// The grand totals query runs after the reader has finished, and it uses
-						// the original driver rather than driver2.
+						// the original driver rather than queryDriver.
 						if (report.AddGrandTotals)
 						{
 							Report.RemovePivotColumnsFromReport(report);
 							report.ClearExtraColumnList();
 							IDbCommand cmd = driver.GenerateTotalsCommand(ref report);
-							DataTable dataTable2 = driver.GetDataTable(report, cmd);
-							if (dataTable2 != null && dataTable2.Rows.Count != 0)
+							DataTable totalsTable = driver.GetDataTable(report, cmd);
+							if (totalsTable != null && totalsTable.Rows.Count != 0)
 							{
-								AdHocSettings.AdHocConfig.ProcessDataRow(dataTable2.Rows[0], report, isTotals: true);
-								AdHocDataTable initialOutput = new AdHocDataTable(dataTable2);
+								AdHocSettings.AdHocConfig.ProcessDataRow(totalsTable.Rows[0], report, isTotals: true);
+								AdHocDataTable initialOutput = new AdHocDataTable(totalsTable);
 								formatContext = ReportFormatter.InitializeFormatContext(report, initialOutput, totals: true, _formatOptions, summaryLine: false);
-								AdHocDataTable adHocDataTable3 = initialOutput;
-								for (int num7 = 0; num7 < num3; num7++)
+								AdHocDataTable totalsOutput = initialOutput;
+								for (int levelIndex = 0; levelIndex < formatLevelCount; levelIndex++)
 								{
-									adHocDataTable3 = ReportFormatter.BuildOutputForLevel(formatContext, adHocDataTable3, num7);
+									totalsOutput = ReportFormatter.BuildOutputForLevel(formatContext, totalsOutput, levelIndex);
 								}
 								WriteEncodedData(sw, "\r\n", encoding);
-								AdHocDataRow adHocDataRow = adHocDataTable3.Rows[0];
-								for (int num8 = 0; num8 < fieldCount; num8++)
+								AdHocDataRow adHocDataRow = totalsOutput.Rows[0];
+								for (int column = 0; column < fieldCount; column++)
 								{
-									if (((FieldFormatDescriptor)formatContext.FieldFormatDescriptors[num8]).UserVisible)
+									if (((FieldFormatDescriptor)formatContext.FieldFormatDescriptors[column]).UserVisible)
 									{
-										string text3 = "";
-										if (adHocDataRow[num8] != null && !Convert.IsDBNull(adHocDataRow[num8]))
+										string totalText = "";
+										if (adHocDataRow[column] != null && !Convert.IsDBNull(adHocDataRow[column]))
 										{
-											text3 = adHocDataRow[num8].ToString();
+											totalText = adHocDataRow[column].ToString();
 										}
 										if (preventCSVInjection)
 										{
-											text3 = StringToolkit.PreventCSVInjection(text3);
+											totalText = StringToolkit.PreventCSVInjection(totalText);
 										}
-										WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(text3) : text3, encoding);
-										if (num8 < fieldCount - 1)
+										WriteEncodedData(sw, useQuotes ? StringToolkit.QuoteCSVString(totalText) : totalText, encoding);
+										if (column < fieldCount - 1)
 										{
 											WriteEncodedData(sw, Delimiter, encoding);
 										}
@@ -461,7 +461,7 @@ namespace Teltera.AdHoc
 			}
 			catch (Exception ex)
 			{
-				Log.WriteError("BulkCsv export failed after line " + num2 + ", record " + num, ex);
+				Log.WriteError("BulkCsv export failed after line " + progressMarker + ", record " + recordCount, ex);
 				WriteEncodedData(sw, ex.Message, encoding);
 			}
 			Log.WriteToLog(LogArea.Database, LogCommand.AddMethodExitNote, "BulkCsvReportOutputGenerator", "ExecuteAndWriteData");
