@@ -135,7 +135,7 @@ namespace Models.Helpers
 			string id = field.Id;
 			string dataType = property.DataType;
 			bool isRequired = property.IsRequired;
-			string text = (property.Pattern != null) ? property.Pattern.Value : string.Empty;
+			string pattern = (property.Pattern != null) ? property.Pattern.Value : string.Empty;
 			string name = property.Name;
 			string dataSourceName = string.Empty;
 			ItemField<Item> dataSource = property.DataSource;
@@ -152,70 +152,70 @@ namespace Models.Helpers
 			// The pattern is placed inside single-quoted script strings below, so backslashes are
 			// doubled first and then quotes escaped; swapping the order would double the backslash
 			// added before each quote.
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(pattern))
 			{
-				text = MethodsExUtils.RegExSlash.Replace(text, "\\\\");
-				text = MethodsExUtils.RegExQuote.Replace(text, "\\'");
+				pattern = MethodsExUtils.RegExSlash.Replace(pattern, "\\\\");
+				pattern = MethodsExUtils.RegExQuote.Replace(pattern, "\\'");
 			}
 			else
 			{
-				text = string.Empty;
+				pattern = string.Empty;
 			}
 			// Missing or null length, precision and scale become the script literal undefined, not
 			// an empty string, so the object literal stays valid.
-			string text2 = (property.StoredLength != null && !property.StoredLength.IsNull) ? property.StoredLength.Value : "undefined";
-			string text3 = (property.Prec != null && !property.Prec.IsNull) ? property.Prec.Value : "undefined";
-			string text4 = (property.Scale != null && !property.Scale.IsNull) ? property.Scale.Value : "undefined";
-			string formattedValue = "user$" + id + "$onchange";
-			string formattedValue2 = "user$" + id + "$onblur";
-			string formattedValue3 = "fieldValIsInvalid$" + id;
-			string text5 = "<script type=\"text/javascript\">\r\n\t\t\t\t\tfunction " + formattedValue + "(event)\r\n\t\t\t\t\t{\r\n\t\t\t\t\t" + MethodsExUtils.GetEventHandlerCode(field, "onchange", false, "return true;") + "\r\n\t\t\t\t\t}\r\n\t\t\t\t </script>";
-			string text6 = "\r\n\t\t\t\t<script type=\"text/javascript\">\r\n\t\t\t\t\tvar " + formattedValue3 + " = false;\r\n\t\t\t\t\tfunction " + formattedValue2 + "(event) {\r\n\t\t\t\t\t\t" + MethodsExUtils.GetEventHandlerCode(field, "onblur", false, "return true;") + "\r\n\t\t\t\t\t}\r\n\t\t\t\t</script>";
-			string text7 = "  if (!event.srcElement) event.srcElement = event.target;\r\n\t\t\t\t\t" + formattedValue3 + " = false;";
+			string storedLength = (property.StoredLength != null && !property.StoredLength.IsNull) ? property.StoredLength.Value : "undefined";
+			string precision = (property.Prec != null && !property.Prec.IsNull) ? property.Prec.Value : "undefined";
+			string scale = (property.Scale != null && !property.Scale.IsNull) ? property.Scale.Value : "undefined";
+			string userOnChangeName = "user$" + id + "$onchange";
+			string userOnBlurName = "user$" + id + "$onblur";
+			string invalidFlagName = "fieldValIsInvalid$" + id;
+			string userOnChangeScript = "<script type=\"text/javascript\">\r\n\t\t\t\t\tfunction " + userOnChangeName + "(event)\r\n\t\t\t\t\t{\r\n\t\t\t\t\t" + MethodsExUtils.GetEventHandlerCode(field, "onchange", false, "return true;") + "\r\n\t\t\t\t\t}\r\n\t\t\t\t </script>";
+			string userOnBlurScript = "\r\n\t\t\t\t<script type=\"text/javascript\">\r\n\t\t\t\t\tvar " + invalidFlagName + " = false;\r\n\t\t\t\t\tfunction " + userOnBlurName + "(event) {\r\n\t\t\t\t\t\t" + MethodsExUtils.GetEventHandlerCode(field, "onblur", false, "return true;") + "\r\n\t\t\t\t\t}\r\n\t\t\t\t</script>";
+			string onChangeCode = "  if (!event.srcElement) event.srcElement = event.target;\r\n\t\t\t\t\t" + invalidFlagName + " = false;";
 			// For these two field ids the user onchange function is not called up front; it runs
 			// only after handleItemChange, in processUserOnChangeFunc.
 			if (id != "F2A604BAD42A4889A07BCE28CAA5FF83" && id != "CB7A850CC0BC437CA3B8CADA84060A89")
 			{
-				text7 = text7 + "var ures = " + formattedValue + "(event);\r\n\t\t\t\t\tif (ures == false) return false;\r\n";
+				onChangeCode = onChangeCode + "var ures = " + userOnChangeName + "(event);\r\n\t\t\t\t\tif (ures == false) return false;\r\n";
 			}
 			// For item fields the script also skips processing when the event source is not an
 			// INPUT outside edit mode, and consumes one pending bFromSearch flag by returning
 			// true. The && is written as &amp;&amp;, so this text must pass through markup
 			// decoding before it runs as script.
-			text7 += ((fieldType == FieldType.Item) ? ("var dS = '" + dataSourceName + "';\r\nif (event.srcElement.tagName!='INPUT' &amp;&amp; !window.document.isEditMode) return ures;\r\nif (bFromSearch)\r\n{\r\n\tbFromSearch = false;\r\n\treturn true;\r\n}\r\n") : string.Empty) + "var val = window.field" + id + "Component ? field" + id + "Component.getValue() : event.srcElement.value;\r\n" + ((dataType == "md5") ? ("val = aras.getVariable('fips_mode') ? ArasModules.cryptohash.SHA256(val).then(function(hashedPwd) {val = hashedPwd;}) : ArasModules.cryptohash.MD5(val)\r\n") : string.Empty);
+			onChangeCode += ((fieldType == FieldType.Item) ? ("var dS = '" + dataSourceName + "';\r\nif (event.srcElement.tagName!='INPUT' &amp;&amp; !window.document.isEditMode) return ures;\r\nif (bFromSearch)\r\n{\r\n\tbFromSearch = false;\r\n\treturn true;\r\n}\r\n") : string.Empty) + "var val = window.field" + id + "Component ? field" + id + "Component.getValue() : event.srcElement.value;\r\n" + ((dataType == "md5") ? ("val = aras.getVariable('fips_mode') ? ArasModules.cryptohash.SHA256(val).then(function(hashedPwd) {val = hashedPwd;}) : ArasModules.cryptohash.MD5(val)\r\n") : string.Empty);
 			if (mode != "search")
 			{
-				string text8 = formattedValue3 + " = true;\r\nreturn true;\r\n";
-				text7 += "function processHandleInvalidValueCode() {\r\n";
-				text7 = text7 + ((fieldType == FieldType.Item) ? ("if (val) {\r\n\tval = aras.uiGetItemByKeyedName(dS, val);\r\n\tif (!val) {\r\n\t\taras.ValidationMsg = 'Value entered does not exist for item type ' + dS + '. Edit again?';\r\n" + text8 + "\t}\r\n}\r\n") : string.Empty) + "var propertyDef = {\r\n\t\tdata_type\t: '" + dataType + "',\r\n\t\tis_required  : " + Json.Encode(isRequired) + ",\r\n\t\tpattern\t  : '" + text + "',\r\n\t\tstored_length: " + text2 + ",\r\n\t\tprecision\t  : " + text3 + ",\r\n\t\tscale: " + text4 + "\r\n\t};\r\nif (!aras.isPropertyValueValid(propertyDef, val)) {\r\n" + text8 + "}\r\n";
+				string markInvalidCode = invalidFlagName + " = true;\r\nreturn true;\r\n";
+				onChangeCode += "function processHandleInvalidValueCode() {\r\n";
+				onChangeCode = onChangeCode + ((fieldType == FieldType.Item) ? ("if (val) {\r\n\tval = aras.uiGetItemByKeyedName(dS, val);\r\n\tif (!val) {\r\n\t\taras.ValidationMsg = 'Value entered does not exist for item type ' + dS + '. Edit again?';\r\n" + markInvalidCode + "\t}\r\n}\r\n") : string.Empty) + "var propertyDef = {\r\n\t\tdata_type\t: '" + dataType + "',\r\n\t\tis_required  : " + Json.Encode(isRequired) + ",\r\n\t\tpattern\t  : '" + pattern + "',\r\n\t\tstored_length: " + storedLength + ",\r\n\t\tprecision\t  : " + precision + ",\r\n\t\tscale: " + scale + "\r\n\t};\r\nif (!aras.isPropertyValueValid(propertyDef, val)) {\r\n" + markInvalidCode + "}\r\n";
 				// val may be a promise when the md5 branch hashes it, so the validity check waits
 				// for it before running.
-				text7 += "} if (val.then) { val.then(processHandleInvalidValueCode); } else { processHandleInvalidValueCode(); }\r\n";
+				onChangeCode += "} if (val.then) { val.then(processHandleInvalidValueCode); } else { processHandleInvalidValueCode(); }\r\n";
 			}
-			text7 += "function processHandleItemChange() {\r\n";
-			text7 = text7 + "\tif (!" + formattedValue3 + " && window.handleItemChange) {\r\n\t\thandleItemChange('" + name + "', val, '" + dataType + "', '" + text + "');\r\n}\r\n";
+			onChangeCode += "function processHandleItemChange() {\r\n";
+			onChangeCode = onChangeCode + "\tif (!" + invalidFlagName + " && window.handleItemChange) {\r\n\t\thandleItemChange('" + name + "', val, '" + dataType + "', '" + pattern + "');\r\n}\r\n";
 			// Same promise handling as the validity check; handleItemChange runs only when the
 			// invalid flag was not set.
-			text7 += " return val;} if (val.then) { val.then(processHandleItemChange); } else { processHandleItemChange(); }\r\n";
+			onChangeCode += " return val;} if (val.then) { val.then(processHandleItemChange); } else { processHandleItemChange(); }\r\n";
 			// Same two ids as the check above; both lists must stay in step, or the user onchange
 			// code runs twice or never.
 			if (id == "F2A604BAD42A4889A07BCE28CAA5FF83" || id == "CB7A850CC0BC437CA3B8CADA84060A89")
 			{
-				text7 += "function processUserOnChangeFunc() {\r\n";
-				text7 = text7 + "var ures=" + formattedValue + "(event);\r\nif (ures == false) return false;\r\n";
-				text7 += " return val;} if (val.then) { val.then(processUserOnChangeFunc); } else { processUserOnChangeFunc(); }\r\n";
+				onChangeCode += "function processUserOnChangeFunc() {\r\n";
+				onChangeCode = onChangeCode + "var ures=" + userOnChangeName + "(event);\r\nif (ures == false) return false;\r\n";
+				onChangeCode += " return val;} if (val.then) { val.then(processUserOnChangeFunc); } else { processUserOnChangeFunc(); }\r\n";
 			}
 			// On blur, an invalid value opens a confirm dialog. OK puts focus back on the field;
 			// Cancel restores the stored value, or an empty value (or *** for passwords) when none
 			// is stored, clears the flag and reruns the user onchange function. The user onblur
 			// function runs either way.
-			string text9 = "if (" + formattedValue3 + ") {\r\n\tvar validate = function(condition) {\r\n\t\tif (condition) {\r\n\t\t\tfield = this; setTimeout('field.focus();',0);\r\n\t\t} else {\r\n\t\t\tvar valueIsRestored = false;\r\n\t\t\tif (window.document.item) {\r\n\t\t\t\tvar oldValue = window.document.item.selectSingleNode('" + name + "/Item');\r\n\t\t\t\tif (oldValue == null) oldValue = window.document.item.selectSingleNode('" + name + "');\r\n\t\t\t\tif (oldValue == null) {\r\n\t\t\t\t\tthis.value = '" + ((fieldType == FieldType.Password) ? "***" : string.Empty) + "';\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue('');\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\telse if (oldValue.nodeName == 'Item') {\r\n\t\t\t\t\tthis.value = aras.getKeyedNameEx(oldValue);\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue(this.value);\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\telse if (oldValue.getAttribute('keyed_name') != null) {\r\n\t\t\t\t\tthis.value = oldValue.getAttribute('keyed_name');\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue(this.value);\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\telse {\r\n\t\t\t\t\tthis.value = aras.convertFromNeutral(oldValue.text, '" + dataType + "', '" + text + "');\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue(this.value);\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\tvalueIsRestored = true;\r\n\t\t\t}\r\n\t\t\t" + formattedValue3 + " = false;\r\n\t\t\tif (valueIsRestored) " + formattedValue + "(event);\r\n\t\t}\r\n\t}.bind(this);\r\n\tvar mostTopWindow = aras.getMostTopWindowWithAras();\r\n\tvar confirmDialog = (mostTopWindow.main || mostTopWindow).ArasModules.Dialog.show('iframe', {\r\n\t\tbuttons: {\r\n\t\t\tbtnYes: aras.getResource('', 'common.ok'),\r\n\t\t\tbtnCancel: aras.getResource('', 'common.cancel')\r\n\t\t},\r\n\t\tdefaultButton: 'btnCancel',\r\n\t\taras: aras,\r\n\t\tcenter: true,\r\n\t\tdialogHeight: 180,\r\n\t\tdialogWidth: 300,\r\n\t\tmessage: aras.ValidationMsg,\r\n\t\tcontent: 'groupChgsDialog.html'\r\n\t});\r\n\tconfirmDialog.promise.then(function(result) {\r\n\t\tvalidate(result === 'btnYes');\r\n\t\treturn " + formattedValue2 + "(event);\r\n\t}.bind(this));\r\n} else {\r\n\treturn " + formattedValue2 + "(event);\r\n}";
+			string onBlurCode = "if (" + invalidFlagName + ") {\r\n\tvar validate = function(condition) {\r\n\t\tif (condition) {\r\n\t\t\tfield = this; setTimeout('field.focus();',0);\r\n\t\t} else {\r\n\t\t\tvar valueIsRestored = false;\r\n\t\t\tif (window.document.item) {\r\n\t\t\t\tvar oldValue = window.document.item.selectSingleNode('" + name + "/Item');\r\n\t\t\t\tif (oldValue == null) oldValue = window.document.item.selectSingleNode('" + name + "');\r\n\t\t\t\tif (oldValue == null) {\r\n\t\t\t\t\tthis.value = '" + ((fieldType == FieldType.Password) ? "***" : string.Empty) + "';\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue('');\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\telse if (oldValue.nodeName == 'Item') {\r\n\t\t\t\t\tthis.value = aras.getKeyedNameEx(oldValue);\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue(this.value);\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\telse if (oldValue.getAttribute('keyed_name') != null) {\r\n\t\t\t\t\tthis.value = oldValue.getAttribute('keyed_name');\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue(this.value);\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\telse {\r\n\t\t\t\t\tthis.value = aras.convertFromNeutral(oldValue.text, '" + dataType + "', '" + pattern + "');\r\n\t\t\t\t\tif (field" + id + "Component) {\r\n\t\t\t\t\t\tfield" + id + "Component.setValue(this.value);\r\n\t\t\t\t\t}\r\n\t\t\t\t}\r\n\t\t\t\tvalueIsRestored = true;\r\n\t\t\t}\r\n\t\t\t" + invalidFlagName + " = false;\r\n\t\t\tif (valueIsRestored) " + userOnChangeName + "(event);\r\n\t\t}\r\n\t}.bind(this);\r\n\tvar mostTopWindow = aras.getMostTopWindowWithAras();\r\n\tvar confirmDialog = (mostTopWindow.main || mostTopWindow).ArasModules.Dialog.show('iframe', {\r\n\t\tbuttons: {\r\n\t\t\tbtnYes: aras.getResource('', 'common.ok'),\r\n\t\t\tbtnCancel: aras.getResource('', 'common.cancel')\r\n\t\t},\r\n\t\tdefaultButton: 'btnCancel',\r\n\t\taras: aras,\r\n\t\tcenter: true,\r\n\t\tdialogHeight: 180,\r\n\t\tdialogWidth: 300,\r\n\t\tmessage: aras.ValidationMsg,\r\n\t\tcontent: 'groupChgsDialog.html'\r\n\t});\r\n\tconfirmDialog.promise.then(function(result) {\r\n\t\tvalidate(result === 'btnYes');\r\n\t\treturn " + userOnBlurName + "(event);\r\n\t}.bind(this));\r\n} else {\r\n\treturn " + userOnBlurName + "(event);\r\n}";
 			return new MethodsExUtils.OnChangeHandlerModel
 			{
-				UserOnBlurCode = text6,
-				UserOnChangeCode = text5,
-				OnBlurCode = text9,
-				OnChangeCode = text7
+				UserOnBlurCode = userOnBlurScript,
+				UserOnChangeCode = userOnChangeScript,
+				OnBlurCode = onBlurCode,
+				OnChangeCode = onChangeCode
 			};
 		}
 
@@ -241,39 +241,39 @@ namespace Models.Helpers
 				MethodsExUtils.allFieldsEventsFunctions = new List<string>();
 			}
 			defaultReturnStmt = MethodsExUtils.PrepareEventHandlerCode(null, defaultReturnStmt, useAsAttributeValue);
-			List<FieldEvent> list = field.Relationships.Items.Any<Item>() ? (from item in field.Relationships.Items
+			List<FieldEvent> fieldEvents = field.Relationships.Items.Any<Item>() ? (from item in field.Relationships.Items
 				where item.Type == ItemNodeType.FieldEvent && string.Equals(((FieldEvent)item).Event, eventName, StringComparison.OrdinalIgnoreCase)
 				select (FieldEvent)item).ToList<FieldEvent>() : null;
-			if (list == null || !list.Any<FieldEvent>())
+			if (fieldEvents == null || !fieldEvents.Any<FieldEvent>())
 			{
 				return defaultReturnStmt;
 			}
-			string text = "try\r\n{\r\n";
-			foreach (FieldEvent current in list)
+			string code = "try\r\n{\r\n";
+			foreach (FieldEvent fieldEvent in fieldEvents)
 			{
 				// The counter is bumped even when the event has no method code, so some numbers
 				// are skipped.
-				string text2 = "func$" + field.Id + "$_" + eventName + MethodsExUtils.functionsCount++;
-				if (current.RelatedId != null && current.RelatedId.Item != null && !string.IsNullOrEmpty(current.RelatedId.Item.MethodCode))
+				string functionName = "func$" + field.Id + "$_" + eventName + MethodsExUtils.functionsCount++;
+				if (fieldEvent.RelatedId != null && fieldEvent.RelatedId.Item != null && !string.IsNullOrEmpty(fieldEvent.RelatedId.Item.MethodCode))
 				{
-					string text3 = current.RelatedId.Item.MethodCode;
-					text3 = MethodsExUtils.PrepareEventHandlerCode(current.RelatedId.Item.Name, text3, false);
-					string item = "function " + text2 + "(event)\r\n{\r\n" + text3 + "\r\n/*Fix for mistakes with missed closing comments brackets*/\r\n}\r\n";
-					MethodsExUtils.allFieldsEventsFunctions.Add(item);
-					text = string.Concat(new string[]
+					string methodCode = fieldEvent.RelatedId.Item.MethodCode;
+					methodCode = MethodsExUtils.PrepareEventHandlerCode(fieldEvent.RelatedId.Item.Name, methodCode, false);
+					string functionCode = "function " + functionName + "(event)\r\n{\r\n" + methodCode + "\r\n/*Fix for mistakes with missed closing comments brackets*/\r\n}\r\n";
+					MethodsExUtils.allFieldsEventsFunctions.Add(functionCode);
+					code = string.Concat(new string[]
 					{
-						text,
+						code,
 						"if(",
-						text2,
+						functionName,
 						"(event) === false) return false;\r\n"
 					});
 				}
 			}
 			// arguments.callee throws in strict-mode code, so this fallback message assumes
 			// non-strict script.
-			text += "}\r\ncatch(exp)\r\n{\r\naras.AlertError(aras.getResource('','ui_methods_ex.event_handler_failed'), aras.getResource('','ui_methods_ex.event_handler_failure_msg', exp.description ? exp.description : (exp + ' [' +arguments.callee.toString()+ ']')), aras.getResource('','common.client_side_err'));\r\nreturn false;\r\n}\r\n";
-			text = text + defaultReturnStmt + "\r\n";
-			return text;
+			code += "}\r\ncatch(exp)\r\n{\r\naras.AlertError(aras.getResource('','ui_methods_ex.event_handler_failed'), aras.getResource('','ui_methods_ex.event_handler_failure_msg', exp.description ? exp.description : (exp + ' [' +arguments.callee.toString()+ ']')), aras.getResource('','common.client_side_err'));\r\nreturn false;\r\n}\r\n";
+			code = code + defaultReturnStmt + "\r\n";
+			return code;
 		}
 
 		/// <summary>
@@ -287,7 +287,7 @@ namespace Models.Helpers
 			{
 				throw new ArgumentNullException("field");
 			}
-			string text = string.Empty;
+			string attributes = string.Empty;
 			if (skipEvents == null)
 			{
 				skipEvents = string.Empty;
@@ -300,32 +300,32 @@ namespace Models.Helpers
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			if (field.Relationships.Items.Any((Item item) => item.Type == ItemNodeType.FieldEvent))
 			{
-				List<FieldEvent> list = (from item in field.Relationships.Items
+				List<FieldEvent> fieldEvents = (from item in field.Relationships.Items
 					where item.Type == ItemNodeType.FieldEvent
 					where !string.IsNullOrEmpty(((FieldEvent)item).Event)
 					select (FieldEvent)item).ToList<FieldEvent>();
-				using (List<FieldEvent>.Enumerator enumerator = list.GetEnumerator())
+				using (List<FieldEvent>.Enumerator enumerator = fieldEvents.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						FieldEvent current = enumerator.Current;
-						string text2 = current.Event;
-						if (!skipEvents.Contains(text2))
+						FieldEvent fieldEvent = enumerator.Current;
+						string eventName = fieldEvent.Event;
+						if (!skipEvents.Contains(eventName))
 						{
-							string arg = "func$" + field.Id + "$_" + text2 + MethodsExUtils.functionsCount++;
-							if (current.RelatedId != null && current.RelatedId.Item != null)
+							string functionName = "func$" + field.Id + "$_" + eventName + MethodsExUtils.functionsCount++;
+							if (fieldEvent.RelatedId != null && fieldEvent.RelatedId.Item != null)
 							{
-								string text3 = current.RelatedId.Item.MethodCode;
-								text3 = MethodsExUtils.PrepareEventHandlerCode(current.RelatedId.Item.Name, text3, false);
-								string item = "function " + arg + "(event)\r\n{\r\n" + text3 + "\r\n/*Fix for mistakes with missed closing comments brackets*/\r\n}\r\n";
-								MethodsExUtils.allFieldsEventsFunctions.Add(item);
+								string methodCode = fieldEvent.RelatedId.Item.MethodCode;
+								methodCode = MethodsExUtils.PrepareEventHandlerCode(fieldEvent.RelatedId.Item.Name, methodCode, false);
+								string functionCode = "function " + functionName + "(event)\r\n{\r\n" + methodCode + "\r\n/*Fix for mistakes with missed closing comments brackets*/\r\n}\r\n";
+								MethodsExUtils.allFieldsEventsFunctions.Add(functionCode);
 								string eventHandler = string.Concat(new string[]
 								{
 									"\tif (",
-									arg,
+									functionName,
 									"(event) === false)\r\n\t\treturn false;\r\n"
 								});
-								count = MethodsExUtils.AssignFieldEventExHelper(text2, eventHandler, count, dictionary);
+								count = MethodsExUtils.AssignFieldEventExHelper(eventName, eventHandler, count, dictionary);
 							}
 						}
 					}
@@ -337,18 +337,18 @@ namespace Models.Helpers
 				{
 					while (enumerator2.MoveNext())
 					{
-						MethodsExUtils.AdditionalEvent current2 = enumerator2.Current;
-						count = MethodsExUtils.AssignFieldEventExHelper(current2.EventName, current2.EventHandler, count, dictionary);
+						MethodsExUtils.AdditionalEvent additionalEvent = enumerator2.Current;
+						count = MethodsExUtils.AssignFieldEventExHelper(additionalEvent.EventName, additionalEvent.EventHandler, count, dictionary);
 					}
 				}
 			}
-			foreach (KeyValuePair<string, string> current3 in dictionary)
+			foreach (KeyValuePair<string, string> eventAttribute in dictionary)
 			{
 				// Each dictionary value already opens the quote and try block, so this closes the
 				// try, adds the catch and closes the attribute quote.
-				text = text + current3.Value + "}\r\ncatch(exp)\r\n{\r\n\taras.AlertError(aras.getResource('','ui_methods_ex.event_handler_failed'), aras.getResource('','ui_methods_ex.event_handler_failure_msg', exp.description ? exp.description : exp), aras.getResource('','common.client_side_err'));\r\n\treturn false;\r\n}\"";
+				attributes = attributes + eventAttribute.Value + "}\r\ncatch(exp)\r\n{\r\n\taras.AlertError(aras.getResource('','ui_methods_ex.event_handler_failed'), aras.getResource('','ui_methods_ex.event_handler_failure_msg', exp.description ? exp.description : exp), aras.getResource('','common.client_side_err'));\r\n\treturn false;\r\n}\"";
 			}
-			return text;
+			return attributes;
 		}
 
 		/// <summary>
@@ -372,48 +372,48 @@ namespace Models.Helpers
 			}
 			int count = 0;
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			string text = string.Empty;
+			string eventList = string.Empty;
 			if (field.Relationships.Items.Any((Item item) => item.Type == ItemNodeType.FieldEvent))
 			{
-				List<FieldEvent> list = (from item in field.Relationships.Items
+				List<FieldEvent> fieldEvents = (from item in field.Relationships.Items
 					where item.Type == ItemNodeType.FieldEvent
 					where !string.IsNullOrEmpty(((FieldEvent)item).Event)
 					select (FieldEvent)item).ToList<FieldEvent>();
-				using (List<FieldEvent>.Enumerator enumerator = list.GetEnumerator())
+				using (List<FieldEvent>.Enumerator enumerator = fieldEvents.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						FieldEvent current = enumerator.Current;
-						string text2 = current.Event;
-						if (!skipEvents.Contains(text2))
+						FieldEvent fieldEvent = enumerator.Current;
+						string eventName = fieldEvent.Event;
+						if (!skipEvents.Contains(eventName))
 						{
-							string text3 = "func$" + field.Id + "$_" + text2 + MethodsExUtils.functionsCount++;
+							string functionName = "func$" + field.Id + "$_" + eventName + MethodsExUtils.functionsCount++;
 							// The name is added even when the event has no related method, so it
 							// can refer to a function that is never defined.
-							text = text + text2.Substring(2, text2.Length - 2) + ":" + text3 + ",";
-							if (current.RelatedId != null && current.RelatedId.Item != null)
+							eventList = eventList + eventName.Substring(2, eventName.Length - 2) + ":" + functionName + ",";
+							if (fieldEvent.RelatedId != null && fieldEvent.RelatedId.Item != null)
 							{
-								string text4 = current.RelatedId.Item.MethodCode;
-								text4 = MethodsExUtils.PrepareEventHandlerCode(current.RelatedId.Item.Name, text4, false);
-								string item = "function " + text3 + "(event)\r\n{\r\n" + text4 + "\r\n/*Fix for mistakes with missed closing comments brackets*/\r\n}\r\n";
-								MethodsExUtils.allFieldsEventsFunctions.Add(item);
+								string methodCode = fieldEvent.RelatedId.Item.MethodCode;
+								methodCode = MethodsExUtils.PrepareEventHandlerCode(fieldEvent.RelatedId.Item.Name, methodCode, false);
+								string functionCode = "function " + functionName + "(event)\r\n{\r\n" + methodCode + "\r\n/*Fix for mistakes with missed closing comments brackets*/\r\n}\r\n";
+								MethodsExUtils.allFieldsEventsFunctions.Add(functionCode);
 								string eventHandler = string.Concat(new string[]
 								{
 									"\tif (",
-									text3,
+									functionName,
 									"(event) === false)\r\n\t\treturn false;\r\n"
 								});
-								count = MethodsExUtils.AssignFieldEventExHelper(text2, eventHandler, count, dictionary);
+								count = MethodsExUtils.AssignFieldEventExHelper(eventName, eventHandler, count, dictionary);
 							}
 						}
 					}
 				}
 			}
-			if (!string.IsNullOrEmpty(text) && text[text.Length - 1] == ',')
+			if (!string.IsNullOrEmpty(eventList) && eventList[eventList.Length - 1] == ',')
 			{
-				text = text.Substring(0, text.Length - 1);
+				eventList = eventList.Substring(0, eventList.Length - 1);
 			}
-			return text;
+			return eventList;
 		}
 
 		/// <summary>
@@ -430,9 +430,7 @@ namespace Models.Helpers
 			{
 				addToContent[eventName] = eventName + " = \"\r\ntry\r\n{\r\n";
 			}
-			Dictionary<string, string> dictionary = addToContent;
-			string key = eventName;
-			dictionary[key] = dictionary[key] + "\r\n" + eventHandler + "\r\n";
+			addToContent[eventName] = addToContent[eventName] + "\r\n" + eventHandler + "\r\n";
 			return count;
 		}
 
@@ -445,7 +443,7 @@ namespace Models.Helpers
 		[SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "js")]
 		public static string PrepareEventHandlerCode(string methodNameForHack, string jsCode, bool useAsAttributeValue)
 		{
-			HashSet<string> hashSet = new HashSet<string>
+			HashSet<string> hackedMethodNames = new HashSet<string>
 			{
 				"PE_AMLEDITORSAVECLICK",
 				"SHOW CLASS-SPECIFIC FIELDS",
@@ -455,17 +453,17 @@ namespace Models.Helpers
 				"PM_PROJECTONADD_ONDATECHANGED",
 				"CHECKINTEGER"
 			};
-			if (!string.IsNullOrEmpty(methodNameForHack) && hashSet.Contains(methodNameForHack.ToUpperInvariant()))
+			if (!string.IsNullOrEmpty(methodNameForHack) && hackedMethodNames.Contains(methodNameForHack.ToUpperInvariant()))
 			{
 				// The dot in this pattern matches any character, not only a literal dot.
 				jsCode = Regex.Replace(jsCode, "\\btop.aras\\b", "aras");
-				HashSet<string> hashSet2 = new HashSet<string>
+				HashSet<string> topWindowMethodNames = new HashSet<string>
 				{
 					"PE_AMLEDITORSAVECLICK",
 					"CHECKAFFECTEDTYPEONFORM",
 					"PM_PROJECTONADD_ONDATECHANGED"
 				};
-				if (hashSet2.Contains(methodNameForHack.ToUpperInvariant()))
+				if (topWindowMethodNames.Contains(methodNameForHack.ToUpperInvariant()))
 				{
 					jsCode = Regex.Replace(jsCode, "\\btop\\b", "aras.getMostTopWindowWithAras(window)");
 				}
@@ -474,14 +472,14 @@ namespace Models.Helpers
 					jsCode = jsCode.Replace("fr.processCommand(\"search\");", string.Empty);
 				}
 			}
-			string text = "const srcElement = window.event ? window.event.srcElement : event.srcElement ? event.srcElement : event.target;\r\n";
-			text = text + "return (function () {" + jsCode + " }.apply(srcElement, arguments));";
+			string code = "const srcElement = window.event ? window.event.srcElement : event.srcElement ? event.srcElement : event.target;\r\n";
+			code = code + "return (function () {" + jsCode + " }.apply(srcElement, arguments));";
 			if (useAsAttributeValue)
 			{
-				text = MethodsExUtils.RegExAmp.Replace(text, "&amp;");
-				text = MethodsExUtils.RegExQuot.Replace(text, "&quot;");
+				code = MethodsExUtils.RegExAmp.Replace(code, "&amp;");
+				code = MethodsExUtils.RegExQuot.Replace(code, "&quot;");
 			}
-			return text;
+			return code;
 		}
 
 		/// <summary>
@@ -496,19 +494,19 @@ namespace Models.Helpers
 				throw new ArgumentNullException("field");
 			}
 			MethodsExUtils.TextAreaSizeInfo result = new MethodsExUtils.TextAreaSizeInfo();
-			string text = field.TextAreaRows.Value;
-			string text2 = field.TextAreaCols.Value;
-			bool flag = false;
-			bool flag2 = false;
-			if (text == null)
+			string rows = field.TextAreaRows.Value;
+			string cols = field.TextAreaCols.Value;
+			bool colsDefaulted = false;
+			bool rowsDefaulted = false;
+			if (rows == null)
 			{
-				text = "28";
-				flag2 = true;
+				rows = "28";
+				rowsDefaulted = true;
 			}
-			if (text2 == null)
+			if (cols == null)
 			{
-				text2 = "114";
-				flag = true;
+				cols = "114";
+				colsDefaulted = true;
 			}
 			string displayLengthUnit = field.DisplayLengthUnit;
 			if (!string.IsNullOrEmpty(displayLengthUnit))
@@ -516,31 +514,31 @@ namespace Models.Helpers
 				result.Style = string.Concat(new string[]
 				{
 					"height: ",
-					text,
-					flag2 ? "px" : displayLengthUnit,
+					rows,
+					rowsDefaulted ? "px" : displayLengthUnit,
 					"; width: ",
-					text2,
-					flag ? "px" : displayLengthUnit,
+					cols,
+					colsDefaulted ? "px" : displayLengthUnit,
 					";"
 				});
 			}
 			else
 			{
-				if (flag)
+				if (colsDefaulted)
 				{
-					result.Style = result.Style + "width: " + text2 + "px;";
+					result.Style = result.Style + "width: " + cols + "px;";
 				}
 				else
 				{
-					result.Attribute = result.Attribute + "cols='" + text2 + "'";
+					result.Attribute = result.Attribute + "cols='" + cols + "'";
 				}
-				if (flag2)
+				if (rowsDefaulted)
 				{
-					result.Style = result.Style + " height: " + text + "px";
+					result.Style = result.Style + " height: " + rows + "px";
 				}
 				else
 				{
-					result.Attribute = result.Attribute + "rows='" + text + "' ";
+					result.Attribute = result.Attribute + "rows='" + rows + "' ";
 				}
 			}
 			return result;
