@@ -960,15 +960,15 @@ namespace Aras.Cmf.Publishing.Core
                 string docTypeId = views[0].docTypeId;
                 string itemId = views[0].itemId;
 
-                MetaData2 metaData2 = GetMetaData(docTypeId, views);
+                MetaData2 docTypeMetaData = GetMetaData(docTypeId, views);
 
-                List<DocElementInline> docElements = metaData2.elementTypes;
+                List<DocElementInline> docElements = docTypeMetaData.elementTypes;
 
                 // Element types must be built before the tree, because GetDocTypeData looks up
                 // instances by type id in this collection.
                 DocElementCollection docElementCollection = DataLoader.GenerateDocElementTypes(docElements);
 
-                TreeItemModel root = this.GetDocTypeData(docElements, itemId, docElementCollection, this.baseXml, metaData2.viewMetaData, dataStore);
+                TreeItemModel root = this.GetDocTypeData(docElements, itemId, docElementCollection, this.baseXml, docTypeMetaData.viewMetaData, dataStore);
 
                 List<DocElementProperty> propertyTypeList = DataLoader.GeneratePropertyTypeList(docElements);
                 // Computed methods are linked after the tree is built. They reach tree items only
@@ -979,7 +979,7 @@ namespace Aras.Cmf.Publishing.Core
                 {
                     rootItem = root,
                     docElementTypes = docElementCollection,
-                    viewsData = metaData2.viewMetaData,
+                    viewsData = docTypeMetaData.viewMetaData,
                     docTypeId = docTypeId,
                     itemId = itemId,
                     docElemTypeList = docElements,
