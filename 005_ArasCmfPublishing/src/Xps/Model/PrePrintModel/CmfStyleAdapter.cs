@@ -42,13 +42,13 @@ namespace Aras.Cmf.Publishing.Xps.Model.PrePrintModel
 		};
 
 		/// <summary>
-		/// Fills each blank style field (null or whitespace) from style2, then from the default for
+		/// Fills each blank style field (null or whitespace) from fallbackStyle, then from the default for
 		/// the cell type; a null style becomes a new object. Otherwise the style passed in is
 		/// changed in place and returned.
 		/// </summary>
 		internal static CmfStyle Normalize(
 			this CmfStyle style,
-			CmfStyle style2 = null,
+			CmfStyle fallbackStyle = null,
 			CellType cellType = CellType.Data)
 		{
 			if (style == null)
@@ -56,9 +56,9 @@ namespace Aras.Cmf.Publishing.Xps.Model.PrePrintModel
 				style = new CmfStyle();
 			}
 
-			if (style2 == null)
+			if (fallbackStyle == null)
 			{
-				style2 = new CmfStyle();
+				fallbackStyle = new CmfStyle();
 			}
 
 			CmfStyle defaultStyle;
@@ -77,23 +77,23 @@ namespace Aras.Cmf.Publishing.Xps.Model.PrePrintModel
 					break;
 			}
 
-			style.backgroundColor = Get(style.backgroundColor, style2.backgroundColor, defaultStyle.backgroundColor);
-			style.fontFamily = Get(style.fontFamily, style2.fontFamily, defaultStyle.fontFamily);
-			style.fontSize = Get(style.fontSize, style2.fontSize, defaultStyle.fontSize);
-			style.fontStyle = Get(style.fontStyle, style2.fontStyle, defaultStyle.fontStyle);
-			style.fontWeight = Get(style.fontWeight, style2.fontWeight, defaultStyle.fontWeight);
-			style.textAlign = Get(style.textAlign, style2.textAlign, defaultStyle.textAlign);
-			style.textColor = Get(style.textColor, style2.textColor, defaultStyle.textColor);
-			style.textDecoration = Get(style.textDecoration, style2.textDecoration, defaultStyle.textDecoration);
+			style.backgroundColor = Get(style.backgroundColor, fallbackStyle.backgroundColor, defaultStyle.backgroundColor);
+			style.fontFamily = Get(style.fontFamily, fallbackStyle.fontFamily, defaultStyle.fontFamily);
+			style.fontSize = Get(style.fontSize, fallbackStyle.fontSize, defaultStyle.fontSize);
+			style.fontStyle = Get(style.fontStyle, fallbackStyle.fontStyle, defaultStyle.fontStyle);
+			style.fontWeight = Get(style.fontWeight, fallbackStyle.fontWeight, defaultStyle.fontWeight);
+			style.textAlign = Get(style.textAlign, fallbackStyle.textAlign, defaultStyle.textAlign);
+			style.textColor = Get(style.textColor, fallbackStyle.textColor, defaultStyle.textColor);
+			style.textDecoration = Get(style.textDecoration, fallbackStyle.textDecoration, defaultStyle.textDecoration);
 
 			return style;
 		}
 
-		public static string Get(string str1, string str2, string str3)
+		public static string Get(string value, string fallback, string defaultValue)
 		{
-			// Returns the first argument that is not null or whitespace; str3 is returned as
+			// Returns the first argument that is not null or whitespace; defaultValue is returned as
 			// given, even if blank.
-			return !string.IsNullOrWhiteSpace(str1) ? str1 : !string.IsNullOrWhiteSpace(str2) ? str2 : str3;
+			return !string.IsNullOrWhiteSpace(value) ? value : !string.IsNullOrWhiteSpace(fallback) ? fallback : defaultValue;
 		}
 	}
 }
