@@ -287,22 +287,22 @@ namespace Teltera.AdHoc
                 }
                 ColumnWidth = ccw;
             }
-            float sum2 = 0f;
+            float totalWidth = 0f;
             for (int i = 0; i < ColumnWidth.Length; i++)
             {
-                sum2 += ColumnWidth[i];
+                totalWidth += ColumnWidth[i];
             }
             Table tb = new Table(ColumnWidth.Length);
             for (int i = 0; i < ColumnWidth.Length; i++)
             {
-                // Table.ProportionalWidths takes relative shares. Dividing by sum2 turns the
+                // Table.ProportionalWidths takes relative shares. Dividing by totalWidth turns the
                 // widths into percentages that add up to 100.
-                tb.ProportionalWidths[i] = ColumnWidth[i] * 100 / sum2;
+                tb.ProportionalWidths[i] = ColumnWidth[i] * 100 / totalWidth;
             }
             // The table width is a share of the page minus 120 points, which is the two 60-point
             // side areas. Example: 400 points of columns on a 612-point page gives 400*100/492 ≈
             // 81%.
-            tb.Width = sum2 * 100 / (PageWidth - 120);
+            tb.Width = totalWidth * 100 / (PageWidth - 120);
             var reportSet = AdHocContext.CurrentReportSet;
             BaseColor headerBackgroundColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.HeaderColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.HeaderColor, report.ParentReportSet.Style.Colors.HeaderColor).Color);
             BaseColor borderColor = useBasicsFuncions ? new BaseColor(reportSet.Style.Colors.BorderColor.Color) : new BaseColor(AdHocStyle.GetColor(report.Style.Colors.BorderColor, report.ParentReportSet.Style.Colors.BorderColor).Color);
@@ -343,7 +343,7 @@ namespace Teltera.AdHoc
                         for (int j = 0; j < k; j++)
                         {
                             string columnName = Columns[index];
-                            Chunk chunk1 = null;
+                            Chunk headerChunk = null;
                             if (AdHocImageStringTemplate.IsStartsFromTemplate(columnName))
                             {
                                 // An image template as a header name is resolved through
@@ -352,25 +352,25 @@ namespace Teltera.AdHoc
                                 // the column's width.
                                 Image image = GetPdfImage(((ImageContentGenerator)ResponseServer.Get(columnName.Substring(11, columnName.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
                                 image.ScalePercent(ColumnWidth[i] / image.Width * 100f);
-                                chunk1 = new Chunk(image, 0f, 0f);
+                                headerChunk = new Chunk(image, 0f, 0f);
                             }
                             else
                             {
                                 Font font = GetFont(fontSize, Font.BOLD, headerForeColor);
-                                chunk1 = new Chunk(columnName, font);
+                                headerChunk = new Chunk(columnName, font);
 
                                 // muteWidth (1.225) adds slack to iTextSharp's measured width. A
                                 // header is only split onto several lines when it still does not
                                 // fit and contains a space or an underscore to break at.
-                                if (chunk1.GetWidthPoint() * muteWidth > ColumnWidth[i])
+                                if (headerChunk.GetWidthPoint() * muteWidth > ColumnWidth[i])
                                 {
                                     if (columnName.Contains(" ") || columnName.Contains("_"))
                                     {
-                                        chunk1 = CreateChunkByWidth(columnName, font, ColumnWidth[i]);
+                                        headerChunk = CreateChunkByWidth(columnName, font, ColumnWidth[i]);
                                     }
                                 }
                             }
-                            Cell headerCell = new Cell(new Phrase(chunk1));
+                            Cell headerCell = new Cell(new Phrase(headerChunk));
                             headerCell.NoWrap = true;
                             headerCell.VerticalAlignment = Element.ALIGN_TOP;
                             headerCell.BackgroundColor = headerBackgroundColor;
@@ -473,7 +473,7 @@ namespace Teltera.AdHoc
                         Chunk chunk = null;
                         Phrase phrase = null;
                         Font font = AdHocSettings.ExportFont.Font;
-                        Font font1 = GetFont(font.Size, font.Style, font.Color);
+                        Font cellFont = GetFont(font.Size, font.Style, font.Color);
                         int fStyle = Font.NORMAL;
                         if(!useBasicsFuncions)
                         {
@@ -513,38 +513,38 @@ namespace Teltera.AdHoc
                                 }
                             }
                         }
-                        font1.Color = itemForeColor;
+                        cellFont.Color = itemForeColor;
                         if(!useBasicsFuncions)
                         {
                             // The first LinesPerItem - 1 rows are header-like rows. They get a
                             // white 10-point font and, further down, the header background.
                             if (rowReal < report.LinesPerItem - 1)
                             {
-                                font1 = GetFont(10, fStyle, BaseColor.White);
+                                cellFont = GetFont(10, fStyle, BaseColor.White);
                             }
                             // In multi-line items the last line of each item is the subtotal
                             // (bold). With more than two lines the first line is italic. Example
                             // with 3 lines: rows 2, 5, 8 are bold and rows 0, 3, 6 italic.
                             if (report.LinesPerItem > 1)
                             {
-                                if ((rowReal + 1) % report.LinesPerItem == 0) { font1.SetStyle(Font.BOLD); }//Subtotal                            
-                                else if ((rowReal + 1) % report.LinesPerItem == 1 && report.LinesPerItem > 2) { font1.SetStyle(Font.ITALIC); }
-                                else { font1.SetStyle(fStyle); }
+                                if ((rowReal + 1) % report.LinesPerItem == 0) { cellFont.SetStyle(Font.BOLD); }//Subtotal                            
+                                else if ((rowReal + 1) % report.LinesPerItem == 1 && report.LinesPerItem > 2) { cellFont.SetStyle(Font.ITALIC); }
+                                else { cellFont.SetStyle(fStyle); }
                             }
                             // Without inversion, the last row of a single-line grid is the grand
                             // total when footers are on, so it is bold.
                             if(!report.Invert && footers && rowReal == Rows.Count - 1 && report.LinesPerItem == 1)
                             {
-                                font1.SetStyle(Font.BOLD);
+                                cellFont.SetStyle(Font.BOLD);
                             }
                         }                                                
                         if (useBasicsFuncions)
                         {
-                            if (i % 2 == 0) { font1.SetStyle(Font.BOLD); }
+                            if (i % 2 == 0) { cellFont.SetStyle(Font.BOLD); }
                         }
                         else if (fieldValue && j % 2 == 0) 
                         { 
-                            font1.SetStyle(Font.BOLD); 
+                            cellFont.SetStyle(Font.BOLD); 
                         }
 
                         Cell cell = new Cell();
@@ -576,7 +576,7 @@ namespace Teltera.AdHoc
                         }
                         else if (AdHocLinkStringTemplate.IsStartsFromTemplate(value.ToString()))
                         {
-                            phrase = GetAnchor(value.ToString(), font1);
+                            phrase = GetAnchor(value.ToString(), cellFont);
                             phrase.Font.SetStyle(phrase.Font.Style | Font.UNDERLINE);
                             phrase.Font.SetColor(BaseColor.Blue.R, BaseColor.Blue.G, BaseColor.Blue.B);
                         }
@@ -612,20 +612,20 @@ namespace Teltera.AdHoc
                                 {
                                     if(ffd.Field.ColumnName == "-Expression-")
                                     {
-                                        font1.SetStyle(Font.BOLDITALIC);
+                                        cellFont.SetStyle(Font.BOLDITALIC);
                                     }
                                     else
-                                        font1.SetStyle(fStyle);
+                                        cellFont.SetStyle(fStyle);
                                 }
                                 else
-                                    font1.SetStyle(fStyle);
+                                    cellFont.SetStyle(fStyle);
                             }
                             else                            
-                                font1.SetStyle(fStyle);
+                                cellFont.SetStyle(fStyle);
 
-                            font1.SetStyle(fStyle);
-                            font1.Size = fontSize;
-                            chunk = new Chunk(skey, font1);
+                            cellFont.SetStyle(fStyle);
+                            cellFont.Size = fontSize;
+                            chunk = new Chunk(skey, cellFont);
                         }
 
                         if (chunk != null)
@@ -954,27 +954,27 @@ namespace Teltera.AdHoc
                         for (int j = 0; j < k; j++)
                         {
                             string columnName = Columns[index];
-                            Chunk chunk1 = null;
+                            Chunk headerChunk = null;
                             if (AdHocImageStringTemplate.IsStartsFromTemplate(columnName))
                             {
                                 Image image = GetPdfImage(((ImageContentGenerator)ResponseServer.Get(columnName.Substring(11, columnName.Length - 12))).Image, System.Drawing.Imaging.ImageFormat.Png);
                                 image.ScalePercent(ColumnWidth[i] / image.Width * 100f);
-                                chunk1 = new Chunk(image, 0f, 0f);
+                                headerChunk = new Chunk(image, 0f, 0f);
                             }
                             else
                             {
                                 Font font = GetFont(fontSize, Font.BOLD, headerForeColor);
-                                chunk1 = new Chunk(columnName, font);
+                                headerChunk = new Chunk(columnName, font);
 
-                                if (chunk1.GetWidthPoint() * muteWidth > ColumnWidth[i])
+                                if (headerChunk.GetWidthPoint() * muteWidth > ColumnWidth[i])
                                 {
                                     if (columnName.Contains(" ") || columnName.Contains("_"))
                                     {
-                                        chunk1 = CreateChunkByWidth(columnName, font, ColumnWidth[i]);
+                                        headerChunk = CreateChunkByWidth(columnName, font, ColumnWidth[i]);
                                     }
                                 }
                             }                                
-                            PdfPCell headerCell = new PdfPCell(new Phrase(chunk1));
+                            PdfPCell headerCell = new PdfPCell(new Phrase(headerChunk));
                             headerCell.NoWrap = true;
                             headerCell.Padding = 3;
                             headerCell.VerticalAlignment = Element.ALIGN_TOP;
@@ -1065,7 +1065,7 @@ namespace Teltera.AdHoc
                         Chunk chunk = null;
                         Phrase phrase = null;
                         Font font = AdHocSettings.ExportFont.Font;
-                        Font font1 = GetFont(font.Size, font.Style, font.Color);
+                        Font cellFont = GetFont(font.Size, font.Style, font.Color);
                         int fStyle = Font.NORMAL;
                         if (!useBasicsFuncions)
                         {
@@ -1101,32 +1101,32 @@ namespace Teltera.AdHoc
                                 }
                             }
                         }
-                        font1.Color = itemForeColor;
+                        cellFont.Color = itemForeColor;
                         if (!useBasicsFuncions)
                         {
                             if (rowReal < report.LinesPerItem - 1)
                             {
-                                font1 = GetFont(10, fStyle, BaseColor.White);
+                                cellFont = GetFont(10, fStyle, BaseColor.White);
                             }
                             if (report.LinesPerItem > 1)
                             {
-                                if ((rowReal + 1) % report.LinesPerItem == 0) { font1.SetStyle(Font.BOLD); }//Subtotal                            
-                                else if ((rowReal + 1) % report.LinesPerItem == 1 && report.LinesPerItem > 2) { font1.SetStyle(Font.ITALIC); }
-                                else { font1.SetStyle(fStyle); }
+                                if ((rowReal + 1) % report.LinesPerItem == 0) { cellFont.SetStyle(Font.BOLD); }//Subtotal                            
+                                else if ((rowReal + 1) % report.LinesPerItem == 1 && report.LinesPerItem > 2) { cellFont.SetStyle(Font.ITALIC); }
+                                else { cellFont.SetStyle(fStyle); }
                             }
                             if (!report.Invert && footers && rowReal == Rows.Count - 1 && report.LinesPerItem == 1)
                             {
-                                font1.SetStyle(Font.BOLD);
+                                cellFont.SetStyle(Font.BOLD);
                             }
                         }
 
                         if (useBasicsFuncions)
                         {
-                            if (i % 2 == 0) { font1.SetStyle(Font.BOLD); }
+                            if (i % 2 == 0) { cellFont.SetStyle(Font.BOLD); }
                         }
                         else if (fieldValue && j % 2 == 0)
                         {
-                            font1.SetStyle(Font.BOLD);                            
+                            cellFont.SetStyle(Font.BOLD);                            
                         }
 
                         PdfPCell cell = new PdfPCell();
@@ -1176,7 +1176,7 @@ namespace Teltera.AdHoc
                         }
                         else if (AdHocLinkStringTemplate.IsStartsFromTemplate(value.ToString()))
                         {
-                            phrase = GetAnchor(value.ToString(), font1);
+                            phrase = GetAnchor(value.ToString(), cellFont);
                             phrase.Font.SetStyle(phrase.Font.Style | Font.UNDERLINE);
                             phrase.Font.SetColor(BaseColor.Blue.R, BaseColor.Blue.G, BaseColor.Blue.B);
                         }
@@ -1217,21 +1217,21 @@ namespace Teltera.AdHoc
                             {
                                 if (ffd.TargetDataColumn.Name == "Total" || ffd.TargetDataColumn.Name.IndexOf(totalTitle)>0)
                                 {
-                                    if (ffd.Field.ColumnName == "-Expression-") font1.SetStyle(Font.BOLDITALIC);
-                                    else font1.SetStyle(fStyle);
+                                    if (ffd.Field.ColumnName == "-Expression-") cellFont.SetStyle(Font.BOLDITALIC);
+                                    else cellFont.SetStyle(fStyle);
                                 }
-                                else font1.SetStyle(fStyle);
+                                else cellFont.SetStyle(fStyle);
                             }
-                            else font1.SetStyle(fStyle);
-                            font1.Size = fontSize;
-                            chunk = new Chunk(skey, font1);
+                            else cellFont.SetStyle(fStyle);
+                            cellFont.Size = fontSize;
+                            chunk = new Chunk(skey, cellFont);
                             // Long values with spaces or underscores are wrapped by hand, because
                             // NoWrap stays set on text cells.
                             if (chunk.GetWidthPoint() * muteWidth > ColumnWidth[i])
                             {
                                 if (skey.Contains(" ") || skey.Contains("_"))
                                 {                                    
-                                    chunk = CreateChunkByWidth(skey, font1, ColumnWidth[i]);
+                                    chunk = CreateChunkByWidth(skey, cellFont, ColumnWidth[i]);
                                 }
                             }                            
                         }                        
@@ -1450,17 +1450,17 @@ namespace Teltera.AdHoc
                 foreach (AdHocDataRow row in table.Rows)
                 {
                     object[] itms = row.Items.ToArray();
-                    object[] itms2 = new object[Columns.Length];
+                    object[] visibleItems = new object[Columns.Length];
                     realInd = 0;
                     j = 0;
                     for (; j < itms.Length; j++)
                     {
                         if ((j / terminator) >= fields.Count || enabled[j / terminator])
                         {
-                            itms2[realInd++] = itms[j];
+                            visibleItems[realInd++] = itms[j];
                         }
                     }
-                    Rows.Add(itms2);
+                    Rows.Add(visibleItems);
                 }
             }
             ColumnWidth = GetColumsWidth(Columns, Rows, out fontSize, ColumnWidth);
@@ -1552,7 +1552,7 @@ namespace Teltera.AdHoc
                 foreach (AdHocDataRow row in table.Rows)
                 {
                     object[] itms = row.Items.ToArray();
-                    object[] itms2 = new object[Columns.Length];
+                    object[] visibleItems = new object[Columns.Length];
                     realInd = 0;
                     j = 0;
                     for (; j < itms.Length; j++)
@@ -1561,10 +1561,10 @@ namespace Teltera.AdHoc
                         // Columns. Values beyond the range of fields are always kept.
                         if ((j / terminator) >= fields.Count || enabled[j / terminator])
                         {
-                            itms2[realInd++] = itms[j];
+                            visibleItems[realInd++] = itms[j];
                         }
                     }
-                    Rows.Add(itms2);
+                    Rows.Add(visibleItems);
                 }
             }
             ColumnWidth = GetColumsWidth(Columns, Rows, out fontSize, ColumnWidth);
@@ -1603,10 +1603,10 @@ namespace Teltera.AdHoc
                     foreach (string c in Columns[i].Split(" _".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
                     {
                         chunk = new Chunk(c, sef);
-                        float width1 = chunk.GetWidthPoint() * muteWidth;
-                        if (width1 > columnWidth[i])
+                        float chunkWidth = chunk.GetWidthPoint() * muteWidth;
+                        if (chunkWidth > columnWidth[i])
                         {
-                            columnWidth[i] = width1;
+                            columnWidth[i] = chunkWidth;
                             chunks[i] = chunk;
                         }
                     }
@@ -1654,10 +1654,10 @@ namespace Teltera.AdHoc
                                     if (cn.Length < 32)
                                     {
                                         chunk = new Chunk(cn, export);
-                                        float width1 = chunk.GetWidthPoint() * muteWidth;
-                                        if (width1 > columnWidth[j])
+                                        float chunkWidth = chunk.GetWidthPoint() * muteWidth;
+                                        if (chunkWidth > columnWidth[j])
                                         {
-                                            columnWidth[j] = width1;
+                                            columnWidth[j] = chunkWidth;
                                             chunks[j] = chunk;
                                         }
                                     }
@@ -1933,24 +1933,24 @@ namespace Teltera.AdHoc
                         // Any report whose name contains "Maps", in any letter case, is rendered
                         // as a map image.
                         bool isMap = report.Name.ToUpperInvariant().Contains("Maps".ToUpperInvariant());
-                        Paragraph reportName1 = new Paragraph();
+                        Paragraph titleWrapper = new Paragraph();
                         // The wrapper paragraph has size 0, so it adds no visible text of its own.
                         // The report title, when there is one, is added inside it at 20 points.
-                        reportName1.Font.Size = 0;
-                        reportName1.Alignment = Element.ALIGN_LEFT;
+                        titleWrapper.Font.Size = 0;
+                        titleWrapper.Alignment = Element.ALIGN_LEFT;
                         
                         if (!string.IsNullOrEmpty(report.Title))
                         {
                             Paragraph subReportName = new Paragraph(report.Title, GetFont(20f, 1, BaseColor.Black));
                             subReportName.Alignment = Element.ALIGN_LEFT;
-                            reportName1.Add(subReportName);
+                            titleWrapper.Add(subReportName);
                         }
-                        DocumentNode node = new DocumentNode(null, reportName1);
+                        DocumentNode node = new DocumentNode(null, titleWrapper);
                         // if headers output
                         if (headerTable != null && !headerAdded)
                         {
-                            DocumentNode node1 = new DocumentNode(headerTable, null);
-                            node.Childs.Add(node1);
+                            DocumentNode headerNode = new DocumentNode(headerTable, null);
+                            node.Childs.Add(headerNode);
                             headerAdded = true;
                         }
                         // Cleared for each report, so the gauge width fixed by the first gauge
@@ -2372,15 +2372,15 @@ namespace Teltera.AdHoc
                                                             // Heading sizes grow toward the outer levels. With
                                                             // three levels the sizes are 18, 16 and 14.
                                                             outPara.Font.Size = 14 + 2 * (vgName.Count - i - 1);
-                                                            DocumentNode nd1 = new DocumentNode(null, outPara);
-                                                            nd.Childs.Add(nd1);
+                                                            DocumentNode childNode = new DocumentNode(null, outPara);
+                                                            nd.Childs.Add(childNode);
                                                             // nodes[i] keeps the parent at each depth. A null
                                                             // entry means the group at that level has not
                                                             // changed, so nesting goes back to the node stored
                                                             // one level deeper. The array has a fixed size of
                                                             // 100, so group depth must stay below that.
                                                             nodes[i] = nd;
-                                                            nd = nd1;
+                                                            nd = childNode;
                                                             multiLevelConfigParagraph = new Paragraph(vg);
                                                             multiLevelConfigParagraph.Alignment = Element.ALIGN_LEFT;
                                                             multiLevelConfigParagraph.Font.Size = 14 + 2 * (vgName.Count - i - 1);
@@ -2471,7 +2471,7 @@ namespace Teltera.AdHoc
                                                     string txt = sb.Length >= 2
                                                         ? sb.ToString(0, sb.Length - 2)
                                                         : sb.ToString();
-                                                    Paragraph grp1;
+                                                    Paragraph groupParagraph;
                                                     // Text of 4000 characters or more is wrapped in a
                                                     // one-cell borderless table at 97.5% width instead
                                                     // of going straight into a paragraph.
@@ -2488,12 +2488,12 @@ namespace Teltera.AdHoc
                                                         c1.BorderWidth = 0;
                                                         exTable.AddCell(c1);
 
-                                                        grp1 = new Paragraph();
-                                                        grp1.Add(exTable);
+                                                        groupParagraph = new Paragraph();
+                                                        groupParagraph.Add(exTable);
                                                     }
                                                     else
                                                     {
-                                                        grp1 = new Paragraph(txt);
+                                                        groupParagraph = new Paragraph(txt);
                                                     }
 
                                                     // Get current font state
@@ -2510,15 +2510,15 @@ namespace Teltera.AdHoc
                                                     {
                                                         stl = italicMask;
                                                     }
-                                                    grp1.Font.SetStyle(stl);
-                                                    grp1.Alignment = Element.ALIGN_LEFT;
+                                                    groupParagraph.Font.SetStyle(stl);
+                                                    groupParagraph.Alignment = Element.ALIGN_LEFT;
                                                     // Hide multi-page/comma delimited visual groups.
                                                     if (OutputType == ITextSharpOutputType.Pdf)
                                                     {
-                                                        grp1.Font.Size = 0;
-                                                        grp1.Font.Color = BaseColor.White;
+                                                        groupParagraph.Font.Size = 0;
+                                                        groupParagraph.Font.Color = BaseColor.White;
                                                     }
-                                                    nd = new DocumentNode(null, grp1);
+                                                    nd = new DocumentNode(null, groupParagraph);
                                                     node.Childs.Add(nd);
 
                                                     if (txt.Length >= 4000)
@@ -2555,7 +2555,7 @@ namespace Teltera.AdHoc
                                             {
                                                 if (innerDoc != null)
                                                 {
-                                                    AddLeftBorder(reportName1, innerDoc, cb);
+                                                    AddLeftBorder(titleWrapper, innerDoc, cb);
                                                 }
                                                 else
                                                 {
@@ -2702,81 +2702,81 @@ namespace Teltera.AdHoc
                 }
                 else
                 {
-                    Font fo1 = GetFont(10.0f, Font.BOLD, BaseColor.LightGray);
+                    Font headerFooterFont = GetFont(10.0f, Font.BOLD, BaseColor.LightGray);
                     float acumWidth = PageWidth - 10;
-                    HeaderFooter headerfooter1;
-                    Phrase phrase1 = new Phrase("", fo1);
+                    HeaderFooter pageHeader;
+                    Phrase headerPhrase = new Phrase("", headerFooterFont);
                     if (AdHocSettings.ShowPoweredByLogo || AdHocSettings.ShowLogoInPdf)
                     {
-                        Stream jpg1 = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("AdHoc.Resources.powerd-by-teltera.jpg");
-                        if (jpg1 != null)
+                        Stream logoStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("AdHoc.Resources.powerd-by-teltera.jpg");
+                        if (logoStream != null)
                         {
-                            Image logoImage = Image.GetInstance(jpg1);
+                            Image logoImage = Image.GetInstance(logoStream);
                             logoImage.Alignment = Element.ALIGN_LEFT;
                             // The logo scale differs by output: 16% for PDF and 64% otherwise.
                             logoImage.ScalePercent((OutputType == ITextSharpOutputType.Pdf) ? 16 : 64);
                             var logoImageChunk = new Chunk(logoImage, 0, 0);
                             acumWidth -= logoImageChunk.GetWidthPoint() *muteWidth;
-                            phrase1.Add(logoImageChunk);
+                            headerPhrase.Add(logoImageChunk);
                         }
                     }
-                    string str8;
+                    string dateAndPageText;
                     if (reportSet.ShowDateTime)
                     {
-                        str8 = string.Format("{0} - {1}{2} ", DateTime.UtcNow.AddHours(AdHocSettings.ReportTimeStampTimeZoneOffset).ToString(AdHocSettings.Culture.DateTimeFormat.ShortDatePattern), DateTime.UtcNow.AddHours(AdHocSettings.ReportTimeStampTimeZoneOffset).ToString(AdHocSettings.Culture.DateTimeFormat.ShortTimePattern), reportSet.ShowPageNumber ? ManagedResources.Instance["Page"] : "");
+                        dateAndPageText = string.Format("{0} - {1}{2} ", DateTime.UtcNow.AddHours(AdHocSettings.ReportTimeStampTimeZoneOffset).ToString(AdHocSettings.Culture.DateTimeFormat.ShortDatePattern), DateTime.UtcNow.AddHours(AdHocSettings.ReportTimeStampTimeZoneOffset).ToString(AdHocSettings.Culture.DateTimeFormat.ShortTimePattern), reportSet.ShowPageNumber ? ManagedResources.Instance["Page"] : "");
                     }
                     else
                     {
-                        str8 = string.Format("{0} ", reportSet.ShowPageNumber ? ManagedResources.Instance["Page"] : "");
+                        dateAndPageText = string.Format("{0} ", reportSet.ShowPageNumber ? ManagedResources.Instance["Page"] : "");
                     }
-                    Chunk chunk2 = new Chunk(str8, fo1);
-                    acumWidth -= chunk2.GetWidthPoint() * muteWidth;
-                    Chunk chunk3 = new Chunk(" ");
+                    Chunk dateAndPageChunk = new Chunk(dateAndPageText, headerFooterFont);
+                    acumWidth -= dateAndPageChunk.GetWidthPoint() * muteWidth;
+                    Chunk spacerChunk = new Chunk(" ");
                     // In non-PDF output, runs of spaces push the date and page text to the right.
                     // Their number is the width left after the logo and the text, divided by the
                     // width of one space.
-                    float num1 = acumWidth / (chunk3.GetWidthPoint() * muteWidth);
-                    if (OutputType != ITextSharpOutputType.Pdf && (int)num1 - 1 > 0)
+                    float spaceCount = acumWidth / (spacerChunk.GetWidthPoint() * muteWidth);
+                    if (OutputType != ITextSharpOutputType.Pdf && (int)spaceCount - 1 > 0)
                     {
-                        chunk3.Append(new string(' ', (int)num1 - 1));
+                        spacerChunk.Append(new string(' ', (int)spaceCount - 1));
                     }
-                    phrase1.Add(chunk3);
-                    phrase1.Add(chunk2);
+                    headerPhrase.Add(spacerChunk);
+                    headerPhrase.Add(dateAndPageChunk);
                     // With ShowPageNumber the HeaderFooter adds the page number after the phrase,
                     // which ends with the localized "Page" text.
-                    headerfooter1 = new HeaderFooter(phrase1, reportSet.ShowPageNumber);
-                    headerfooter1.Border = Rectangle.NO_BORDER;
+                    pageHeader = new HeaderFooter(headerPhrase, reportSet.ShowPageNumber);
+                    pageHeader.Border = Rectangle.NO_BORDER;
                     if (!string.IsNullOrEmpty(HeaderText))
                     {
-                        string str9 = HeaderText;
+                        string alignedHeaderText = HeaderText;
                         // Centres or right-aligns the header by putting non-breaking spaces in
                         // front of it. Centre uses (PageWidth - 60 - textWidth) / (2 * spaceWidth)
                         // of them and right uses twice as many.
                         if (reportSet.HeaderJustificationInner == HorizontalAlign.Center || reportSet.HeaderJustificationInner == HorizontalAlign.Right)
                         {
-                            float num2 = PageWidth - 60;
-                            float num3 = new Chunk(HeaderText, fo1).GetWidthPoint();
-                            float num4 = new Chunk("\u00A0", fo1).GetWidthPoint();
-                            int num5 = (int)((num2 - num3) / (2 * num4));
+                            float availableWidth = PageWidth - 60;
+                            float textWidth = new Chunk(HeaderText, headerFooterFont).GetWidthPoint();
+                            float spaceWidth = new Chunk("\u00A0", headerFooterFont).GetWidthPoint();
+                            int padCount = (int)((availableWidth - textWidth) / (2 * spaceWidth));
                             if (reportSet.HeaderJustificationInner == HorizontalAlign.Right)
                             {
-                                num5 = (int)((num2 - num3) / num4);
+                                padCount = (int)((availableWidth - textWidth) / spaceWidth);
                             }
-                            str9 = HeaderText;
-                            for (int j = 0; j < num5; j++)
+                            alignedHeaderText = HeaderText;
+                            for (int j = 0; j < padCount; j++)
                             {
-                                str9 = "\u00A0" + str9;
+                                alignedHeaderText = "\u00A0" + alignedHeaderText;
                             }
                         }
-                        Phrase phrase2 = new Phrase(Environment.NewLine, fo1);
-                        phrase2.Add(new Chunk(str9, fo1));
-                        headerfooter1.After = phrase2;
+                        Phrase afterPhrase = new Phrase(Environment.NewLine, headerFooterFont);
+                        afterPhrase.Add(new Chunk(alignedHeaderText, headerFooterFont));
+                        pageHeader.After = afterPhrase;
                     }
-                    doc1.Header = headerfooter1;
+                    doc1.Header = pageHeader;
                     if (!string.IsNullOrEmpty(FooterText))
                     {
                         // The footer is shown only when the processed footer text is not empty.
-                        doc1.Footer = new HeaderFooter(new Phrase(FooterText, fo1), false)
+                        doc1.Footer = new HeaderFooter(new Phrase(FooterText, headerFooterFont), false)
                         {
                             Border = 0,
                             Alignment = AlignToolkit.AlignToItextSharpAlign(reportSet.FooterJustificationInner)
