@@ -26,26 +26,26 @@ namespace Converter.AmlMode
         private List<DataXmlNode> itemsList = new List<DataXmlNode>();
         public void BuildXPath(DataXmlNode root)
         {
-            foreach (DataXmlNode axmlNode in root.Childs)
+            foreach (DataXmlNode childNode in root.Childs)
             {
                 // Each inserted prefix goes in front, so walking from the parent up to the root
                 // leaves the outermost ancestor first.
-                for (DataXmlNode item = (DataXmlNode)axmlNode.Parent; item != null; item = (DataXmlNode)item.Parent)
+                for (DataXmlNode ancestor = (DataXmlNode)childNode.Parent; ancestor != null; ancestor = (DataXmlNode)ancestor.Parent)
                 {
-                    string value;
-                    item.Attributes.TryGetValue("type", out value);
-                    if (item.Name == itemName && (!string.IsNullOrEmpty(value)))
+                    string itemType;
+                    ancestor.Attributes.TryGetValue("type", out itemType);
+                    if (ancestor.Name == itemName && (!string.IsNullOrEmpty(itemType)))
                     {
-                        axmlNode.XPath = axmlNode.XPath.Insert(0, item.Name + "[@type='" + value + "']/");
+                        childNode.XPath = childNode.XPath.Insert(0, ancestor.Name + "[@type='" + itemType + "']/");
                     }
                     else
                     {
-                        axmlNode.XPath = axmlNode.XPath.Insert(0, item.Name + "/");
+                        childNode.XPath = childNode.XPath.Insert(0, ancestor.Name + "/");
                     }
                 }
                 // Recurses after the node's own path is finished. Each level rebuilds its prefix
                 // from the parent chain rather than from the parent's XPath.
-                this.BuildXPath(axmlNode);
+                this.BuildXPath(childNode);
             }
         }
 
@@ -78,70 +78,70 @@ namespace Converter.AmlMode
         /// </summary>
         private static List<DataXmlNode> ReduceANDOperation(DataXmlNode node)
         {
-            Dictionary<string, DataXmlNode> dictionary = new Dictionary<string, DataXmlNode>();
+            Dictionary<string, DataXmlNode> mergedByKey = new Dictionary<string, DataXmlNode>();
             // The range form applies only when there are exactly two children. With more, even
             // ge/le children go through the merge path.
             if (node.Childs.Count == 2)
             {
-                DataXmlNode node1 = node.Childs[0] as DataXmlNode;
-                DataXmlNode node2 = node.Childs[1] as DataXmlNode;
-                string str;
-                node1.Attributes.TryGetValue("condition", out str);
-                string str1;
-                node2.Attributes.TryGetValue("condition", out str1);
-                if (str == "ge" && str1 == "le" || str == "le" && str1 == "ge")
+                DataXmlNode firstChild = node.Childs[0] as DataXmlNode;
+                DataXmlNode secondChild = node.Childs[1] as DataXmlNode;
+                string firstCondition;
+                firstChild.Attributes.TryGetValue("condition", out firstCondition);
+                string secondCondition;
+                secondChild.Attributes.TryGetValue("condition", out secondCondition);
+                if (firstCondition == "ge" && secondCondition == "le" || firstCondition == "le" && secondCondition == "ge")
                 {
                     // Puts the ge bound first so the range always reads low...high. For example,
                     // le 9 with ge 3 gives "3...9".
-                    if (str == "le")
+                    if (firstCondition == "le")
                     {
-                        node1 = node.Childs[1] as DataXmlNode;
-                        node2 = node.Childs[0] as DataXmlNode;
+                        firstChild = node.Childs[1] as DataXmlNode;
+                        secondChild = node.Childs[0] as DataXmlNode;
                     }
-                    List<DataXmlNode> nodes = new List<DataXmlNode>();
-                    DataXmlNode dataXmlNode = new DataXmlNode(node1.Name, node1.Value + "..." + node2.Value)
-                                                  {XPath = node1.Name};
-                    nodes.Add(dataXmlNode);
-                    return nodes;
+                    List<DataXmlNode> rangeNodes = new List<DataXmlNode>();
+                    DataXmlNode rangeNode = new DataXmlNode(firstChild.Name, firstChild.Value + "..." + secondChild.Value)
+                                                  {XPath = firstChild.Name};
+                    rangeNodes.Add(rangeNode);
+                    return rangeNodes;
                 }
             }
             foreach (DataXmlNode childNode in node.Childs)
             {
-                string str2;
-                childNode.Attributes.TryGetValue("condition", out str2);
+                string condition;
+                childNode.Attributes.TryGetValue("condition", out condition);
                 // The key is "name;condition", with an empty condition when none is set, so the
                 // same field under different operators stays separate.
-                string str3 = string.Concat(childNode.Name, ";", string.IsNullOrEmpty(str2) ? string.Empty : str2);
-                DataXmlNode value;
-                if (dictionary.TryGetValue(str3, out value))
+                string key = string.Concat(childNode.Name, ";", string.IsNullOrEmpty(condition) ? string.Empty : condition);
+                DataXmlNode merged;
+                if (mergedByKey.TryGetValue(key, out merged))
                 {
-                    value.Value = string.Format(CultureInfo.CurrentCulture, "{0}&{1}", value.Value, childNode.Value);
+                    merged.Value = string.Format(CultureInfo.CurrentCulture, "{0}&{1}", merged.Value, childNode.Value);
                 }
                 else
                 {
-                    DataXmlNode dataXmlNode1 = new DataXmlNode(string.Empty, string.Empty)
+                    DataXmlNode mergedNode = new DataXmlNode(string.Empty, string.Empty)
                                                    {XPath = childNode.Name, Name = childNode.Name};
-                    dataXmlNode1.Attributes["condition"] = str2;
-                    dataXmlNode1.Value = childNode.Value;
-                    dictionary.Add(str3, dataXmlNode1);
+                    mergedNode.Attributes["condition"] = condition;
+                    mergedNode.Value = childNode.Value;
+                    mergedByKey.Add(key, mergedNode);
                 }
             }
-            List<DataXmlNode> nodes1 = new List<DataXmlNode>();
-            using (Dictionary<string, DataXmlNode>.Enumerator enumerator = dictionary.GetEnumerator())
+            List<DataXmlNode> mergedNodes = new List<DataXmlNode>();
+            using (Dictionary<string, DataXmlNode>.Enumerator enumerator = mergedByKey.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    DataXmlNode value = enumerator.Current.Value;
+                    DataXmlNode merged = enumerator.Current.Value;
                     // Wraps the value in parentheses unless the AND sits directly under an Item,
                     // so nested groups keep their grouping in the text.
                     if (node.Parent.Name != AmlToSimple.itemName)
                     {
-                        value.Value = string.Format(CultureInfo.CurrentCulture, "({0})", value.Value);
+                        merged.Value = string.Format(CultureInfo.CurrentCulture, "({0})", merged.Value);
                     }
-                    nodes1.Add(value);
+                    mergedNodes.Add(merged);
                 }
             }
-            return nodes1;
+            return mergedNodes;
         }
         
         /// <summary>
@@ -150,9 +150,9 @@ namespace Converter.AmlMode
         /// </summary>
         private static DataXmlNode ReduceOROperation(DataXmlNode node)
         {
-            DataXmlNode dataXmlNode = new DataXmlNode(string.Empty, string.Empty);
+            DataXmlNode folded = new DataXmlNode(string.Empty, string.Empty);
             StringBuilder stringBuilder = new StringBuilder();
-            List<string> strs = new List<string>();
+            List<string> alternatives = new List<string>();
             if (node.Parent.Name != AmlToSimple.itemName)
             {
                 stringBuilder.Append("(");
@@ -162,8 +162,8 @@ namespace Converter.AmlMode
                 string value = node.Childs[i].Value;
                 // The name is overwritten on each pass, so the result takes the last child's name.
                 // This assumes every alternative is on the same field.
-                dataXmlNode.Name = node.Childs[i].Name;
-                dataXmlNode.XPath = dataXmlNode.Name;
+                folded.Name = node.Childs[i].Name;
+                folded.XPath = folded.Name;
                 DataXmlNode childNode = node.Childs[i] as DataXmlNode;
                 if (childNode != null)
                 {
@@ -171,9 +171,9 @@ namespace Converter.AmlMode
                     {
                         while (enumerator.MoveNext())
                         {
-                            KeyValuePair<string, string> current = enumerator.Current;
-                            string aCondition = current.Value;
-                            if (current.Key == "condition")
+                            KeyValuePair<string, string> attribute = enumerator.Current;
+                            string aCondition = attribute.Value;
+                            if (attribute.Key == "condition")
                             {
                                 switch (aCondition)
                                 {
@@ -199,27 +199,27 @@ namespace Converter.AmlMode
                                         }
                                     default:
                                         {
-                                            dataXmlNode.Attributes[current.Key] = aCondition;
+                                            folded.Attributes[attribute.Key] = aCondition;
                                             break;
                                         }
                                 }
                             }
                             else
                             {
-                                dataXmlNode.Attributes[current.Key] = aCondition;
+                                folded.Attributes[attribute.Key] = aCondition;
                             }
                         }
                     }
                 }
-                strs.Add(value);
+                alternatives.Add(value);
             }
-            stringBuilder.Append(string.Join("|", strs.ToArray()));
+            stringBuilder.Append(string.Join("|", alternatives.ToArray()));
             if (node.Parent.Name != AmlToSimple.itemName)
             {
                 stringBuilder.Append(")");
             }
-            dataXmlNode.Value = stringBuilder.ToString();
-            return dataXmlNode;
+            folded.Value = stringBuilder.ToString();
+            return folded;
         }
         
         /// <summary>
@@ -228,17 +228,17 @@ namespace Converter.AmlMode
         /// </summary>
         public IList<string[]> Parse()
         {
-            DataXmlNode dataXmlNode = AmlToSimple.xmlNodes.Pop();
-            this.BuildXPath(dataXmlNode);
-            IList<string[]> strArrays = new List<string[]>();
+            DataXmlNode root = AmlToSimple.xmlNodes.Pop();
+            this.BuildXPath(root);
+            IList<string[]> rows = new List<string[]>();
             foreach (DataXmlNode item in this.itemsList)
             {
                 foreach (DataXmlNode childNode in item.Childs)
                 {
-                    string str;
-                    childNode.Attributes.TryGetValue("condition", out str);
+                    string condition;
+                    childNode.Attributes.TryGetValue("condition", out condition);
                     string value = childNode.Value;
-                    switch (str)
+                    switch (condition)
                     {
                         case "gt":
                             {
@@ -263,11 +263,10 @@ namespace Converter.AmlMode
                     }
                     // The raw condition is kept as the fourth element even when it is already
                     // folded into the value.
-                    string[] strArrays1 = new string[] { childNode.XPath, childNode.Name, value, str };
-                    strArrays.Add(strArrays1);
+                    rows.Add(new string[] { childNode.XPath, childNode.Name, value, condition });
                 }
             }
-            return strArrays;
+            return rows;
         }
         
         /// <summary>
@@ -280,21 +279,20 @@ namespace Converter.AmlMode
             {
                 throw new ArgumentNullException("rule");
             }
-            int state = rule.State;
-            switch (state)
+            switch (rule.State)
             {
                 case 1:
                     {
                         AmlToSimple.inLastNode.Push(0);
-                        DataXmlNode dataXmlNode = new DataXmlNode(rule.Chain[0].Text, string.Empty);
-                        dataXmlNode.XPath = dataXmlNode.Name;
+                        DataXmlNode element = new DataXmlNode(rule.Chain[0].Text, string.Empty);
+                        element.XPath = element.Name;
                         // Item elements are recorded here as they open, so Parse can later list
                         // their children without searching the tree.
                         if (rule.Chain[0].Text == AmlToSimple.itemName)
                         {
-                            this.itemsList.Add(dataXmlNode);
+                            this.itemsList.Add(element);
                         }
-                        AmlToSimple.xmlNodes.Push(dataXmlNode);
+                        AmlToSimple.xmlNodes.Push(element);
                         return;
                     }
                 case 2:
@@ -303,35 +301,35 @@ namespace Converter.AmlMode
                     }
                 case 3:
                     {
-                        int num = AmlToSimple.inLastNode.Pop();
-                        num++;
-                        AmlToSimple.inLastNode.Push(num);
+                        int count = AmlToSimple.inLastNode.Pop();
+                        count++;
+                        AmlToSimple.inLastNode.Push(count);
                         return;
                     }
                 case 4:
                     {
-                        int num1 = AmlToSimple.inLastNode.Pop();
-                        num1++;
-                        AmlToSimple.inLastNode.Push(num1);
+                        int count = AmlToSimple.inLastNode.Pop();
+                        count++;
+                        AmlToSimple.inLastNode.Push(count);
                         return;
                     }
                 case 5:
                     {
-                        DataXmlNode dataXmlNode1 = AmlToSimple.xmlNodes.Pop();
+                        DataXmlNode element = AmlToSimple.xmlNodes.Pop();
                         // Attribute tokens have the form "name=value". Splitting on every "="
                         // keeps only the text before the second "=", and Attributes.Add throws on
                         // a duplicate attribute name.
-                        string[] strArrays = rule.Chain[1].Text.Split("=".ToCharArray());
-                        dataXmlNode1.Attributes.Add(strArrays[0], strArrays[1]);
-                        AmlToSimple.xmlNodes.Push(dataXmlNode1);
+                        string[] nameAndValue = rule.Chain[1].Text.Split("=".ToCharArray());
+                        element.Attributes.Add(nameAndValue[0], nameAndValue[1]);
+                        AmlToSimple.xmlNodes.Push(element);
                         return;
                     }
                 case 6:
                     {
-                        DataXmlNode dataXmlNode2 = AmlToSimple.xmlNodes.Pop();
-                        string[] strArrays1 = rule.Chain[0].Text.Split("=".ToCharArray());
-                        dataXmlNode2.Attributes.Add(strArrays1[0], strArrays1[1]);
-                        AmlToSimple.xmlNodes.Push(dataXmlNode2);
+                        DataXmlNode element = AmlToSimple.xmlNodes.Pop();
+                        string[] nameAndValue = rule.Chain[0].Text.Split("=".ToCharArray());
+                        element.Attributes.Add(nameAndValue[0], nameAndValue[1]);
+                        AmlToSimple.xmlNodes.Push(element);
                         return;
                     }
                 case 7:
@@ -340,105 +338,105 @@ namespace Converter.AmlMode
                     }
                 case 8:
                     {
-                        DataXmlNode dataXmlNode3 = AmlToSimple.xmlNodes.Pop();
-                        StringBuilder stringBuilder = new StringBuilder(rule.Chain[2].Text);
-                        AmlToSimple.ByteStuffing(stringBuilder);
-                        dataXmlNode3.Value = stringBuilder.ToString();
+                        DataXmlNode element = AmlToSimple.xmlNodes.Pop();
+                        StringBuilder value = new StringBuilder(rule.Chain[2].Text);
+                        AmlToSimple.ByteStuffing(value);
+                        element.Value = value.ToString();
                         // An empty stack means this element is the root, so it goes back on the
                         // stack with no parent.
                         if (AmlToSimple.xmlNodes.Count == 0)
                         {
-                            dataXmlNode3.Parent = null;
-                            AmlToSimple.xmlNodes.Push(dataXmlNode3);
+                            element.Parent = null;
+                            AmlToSimple.xmlNodes.Push(element);
                             return;
                         }
-                        DataXmlNode item = AmlToSimple.xmlNodes.Pop();
-                        dataXmlNode3.Parent = item;
-                        item.Childs.Add(dataXmlNode3);
-                        AmlToSimple.xmlNodes.Push(item);
+                        DataXmlNode parent = AmlToSimple.xmlNodes.Pop();
+                        element.Parent = parent;
+                        parent.Childs.Add(element);
+                        AmlToSimple.xmlNodes.Push(parent);
                         return;
                     }
                 case 9:
                     {
-                        DataXmlNode item1 = AmlToSimple.xmlNodes.Pop();
-                        item1.Value = string.Empty;
-                        string str = item1.Name.ToUpper(CultureInfo.CurrentCulture);
+                        DataXmlNode element = AmlToSimple.xmlNodes.Pop();
+                        element.Value = string.Empty;
+                        string upperName = element.Name.ToUpper(CultureInfo.CurrentCulture);
                         // OR and AND nodes are skipped here and stay popped off the stack.
-                        if ((str == "OR" ? false : str != "AND"))
+                        if ((upperName == "OR" ? false : upperName != "AND"))
                         {
                             if (AmlToSimple.xmlNodes.Count == 0)
                             {
-                                item1.Parent = null;
-                                AmlToSimple.xmlNodes.Push(item1);
+                                element.Parent = null;
+                                AmlToSimple.xmlNodes.Push(element);
                                 return;
                             }
-                            DataXmlNode dataXmlNode4 = AmlToSimple.xmlNodes.Pop();
-                            item1.Parent = dataXmlNode4;
-                            dataXmlNode4.Childs.Add(item1);
-                            AmlToSimple.xmlNodes.Push(dataXmlNode4);
+                            DataXmlNode parent = AmlToSimple.xmlNodes.Pop();
+                            element.Parent = parent;
+                            parent.Childs.Add(element);
+                            AmlToSimple.xmlNodes.Push(parent);
                             return;
                         }
                         return;
                     }
                 case 10:
                     {
-                        DataXmlNode dataXmlNode5 = AmlToSimple.xmlNodes.Pop();
-                        StringBuilder stringBuilder1 = new StringBuilder(rule.Chain[2].Text);
-                        AmlToSimple.ByteStuffing(stringBuilder1);
-                        dataXmlNode5.Value = stringBuilder1.ToString();
+                        DataXmlNode element = AmlToSimple.xmlNodes.Pop();
+                        StringBuilder value = new StringBuilder(rule.Chain[2].Text);
+                        AmlToSimple.ByteStuffing(value);
+                        element.Value = value.ToString();
                         if (AmlToSimple.xmlNodes.Count == 0)
                         {
-                            dataXmlNode5.Parent = null;
-                            AmlToSimple.xmlNodes.Push(dataXmlNode5);
+                            element.Parent = null;
+                            AmlToSimple.xmlNodes.Push(element);
                             return;
                         }
-                        DataXmlNode item2 = AmlToSimple.xmlNodes.Pop();
-                        dataXmlNode5.Parent = item2;
-                        item2.Childs.Add(dataXmlNode5);
-                        AmlToSimple.xmlNodes.Push(item2);
+                        DataXmlNode parent = AmlToSimple.xmlNodes.Pop();
+                        element.Parent = parent;
+                        parent.Childs.Add(element);
+                        AmlToSimple.xmlNodes.Push(parent);
                         return;
                     }
                 case 11:
                     {
-                        DataXmlNode dataXmlNode6 = AmlToSimple.xmlNodes.Pop();
+                        DataXmlNode element = AmlToSimple.xmlNodes.Pop();
                         // Only one node is left, so it is the root and is put back unchanged.
                         if (AmlToSimple.xmlNodes.Count == 0)
                         {
-                            AmlToSimple.xmlNodes.Push(dataXmlNode6);
+                            AmlToSimple.xmlNodes.Push(element);
                             return;
                         }
-                        DataXmlNode item3 = AmlToSimple.xmlNodes.Pop();
-                        dataXmlNode6.Parent = item3;
-                        string str1 = dataXmlNode6.Name.ToUpper(CultureInfo.CurrentCulture);
-                        switch (str1)
+                        DataXmlNode parent = AmlToSimple.xmlNodes.Pop();
+                        element.Parent = parent;
+                        string upperName = element.Name.ToUpper(CultureInfo.CurrentCulture);
+                        switch (upperName)
                         {
                             case "OR":
                                 {
                                     // OR and AND groups are attached to the parent in their folded
                                     // form, never as the raw group node.
-                                    DataXmlNode dataXmlNode7 = AmlToSimple.ReduceOROperation(dataXmlNode6);
-                                    dataXmlNode7.Parent = item3;
-                                    item3.Childs.Add(dataXmlNode7);
+                                    DataXmlNode folded = AmlToSimple.ReduceOROperation(element);
+                                    folded.Parent = parent;
+                                    parent.Childs.Add(folded);
                                     break;
                                 }
                             case "AND":
                                 {
-                                    List<DataXmlNode> dataXmlNodes = AmlToSimple.ReduceANDOperation(dataXmlNode6);
-                                    foreach (DataXmlNode dataXmlNode8 in dataXmlNodes)
+                                    List<DataXmlNode> foldedNodes = AmlToSimple.ReduceANDOperation(element);
+                                    foreach (DataXmlNode foldedNode in foldedNodes)
                                     {
-                                        dataXmlNode8.Parent = item3;
-                                        item3.Childs.Add(dataXmlNode8);
+                                        foldedNode.Parent = parent;
+                                        parent.Childs.Add(foldedNode);
                                     }
                                     break;
                                 }
                             default:
                                 {
-                                    dataXmlNode6.Parent = item3;
-                                    item3.Childs.Add(dataXmlNode6);
+                                    element.Parent = parent;
+                                    parent.Childs.Add(element);
                                     break;
                                 }
                         }
-                        AmlToSimple.xmlNodes.Push(item3);
+                        AmlToSimple.xmlNodes.Push(parent);
                         return;
                     }
                 default:
