@@ -298,19 +298,19 @@ namespace Aras.Cmf.Publishing.Xps.Printer
 
             // Content that is neither text nor a bitmap image cannot be cut, so it stays whole in
             // one half and the other half is left empty.
-            var cell1 = new GlobalModel.Cell(null, cell.Row, cell.Column, currentRow - cell.Row + 1, cell.ColumnSpan, cell.Padding);
-            var cell2 = new GlobalModel.Cell(null, currentRow + 1, cell.Column, cell.RowSpan - (currentRow - cell.Row + 1), cell.ColumnSpan, cell.Padding);
+            var upperCell = new GlobalModel.Cell(null, cell.Row, cell.Column, currentRow - cell.Row + 1, cell.ColumnSpan, cell.Padding);
+            var lowerCell = new GlobalModel.Cell(null, currentRow + 1, cell.Column, cell.RowSpan - (currentRow - cell.Row + 1), cell.ColumnSpan, cell.Padding);
             if (firstRowHeight > firstRowCellHeight - firstRowHeight)
             {
-                cell1.ContentElement = cell.ContentElement;
+                upperCell.ContentElement = cell.ContentElement;
             }
             else
             {
-                cell2.ContentElement = cell.ContentElement;
+                lowerCell.ContentElement = cell.ContentElement;
             }
 
-            cells.Add(cell1);
-            cells.Add(cell2);
+            cells.Add(upperCell);
+            cells.Add(lowerCell);
         }
 
         /// <summary>
@@ -362,21 +362,21 @@ namespace Aras.Cmf.Publishing.Xps.Printer
             secondRowCell.Source = new CroppedBitmap(bitmapSource, new Int32Rect(0, (int)Math.Round(bitmapSource.PixelHeight * firstRowImageShare), bitmapSource.PixelWidth, (int)Math.Round(bitmapSource.PixelHeight * secondRowImageShare)));
             imageCell.Source = new CroppedBitmap(bitmapSource, new Int32Rect(0, 0, bitmapSource.PixelWidth, (int)Math.Round(bitmapSource.PixelHeight * firstRowImageShare)));
             // Padding that belongs to the other page is taken off and clamped at zero.
-            var cell1 = new GlobalModel.Cell(null, row, column, currentRow - row + 1, columnSpan, new double[] { padding[0], padding[1], padding[2], Math.Max(0, padding[3] - secondRowCellHeight) });
-            var cell2 = new GlobalModel.Cell(null, currentRow + 1, column, rowSpan - (currentRow - row + 1), columnSpan, new[] { padding[0], Math.Max(0, padding[1] - firstRowHeight), padding[2], padding[3] });
+            var upperCell = new GlobalModel.Cell(null, row, column, currentRow - row + 1, columnSpan, new double[] { padding[0], padding[1], padding[2], Math.Max(0, padding[3] - secondRowCellHeight) });
+            var lowerCell = new GlobalModel.Cell(null, currentRow + 1, column, rowSpan - (currentRow - row + 1), columnSpan, new[] { padding[0], Math.Max(0, padding[1] - firstRowHeight), padding[2], padding[3] });
             // A half gets image content only when its padding does not already fill it.
             if (padding[3] < secondRowCellHeight)
             {
-                cell2.ContentElement = secondRowCell;
+                lowerCell.ContentElement = secondRowCell;
             }
 
             if (padding[1] < firstRowHeight)
             {
-                cell1.ContentElement = imageCell;
+                upperCell.ContentElement = imageCell;
             }
 
-            cells.Add(cell1);
-            cells.Add(cell2);
+            cells.Add(upperCell);
+            cells.Add(lowerCell);
 
             return true;
         }
@@ -416,36 +416,36 @@ namespace Aras.Cmf.Publishing.Xps.Printer
                 secondRowTextValue = text.Substring(symbolsFit);
             }
 
-            var cell1 = new GlobalModel.Cell(null, row, column, currentRow - row + 1, columnSpan, padding);
-            var cell2 = new GlobalModel.Cell(null, currentRow + 1, column, rowSpan - (currentRow - row + 1), columnSpan, padding);
+            var upperCell = new GlobalModel.Cell(null, row, column, currentRow - row + 1, columnSpan, padding);
+            var lowerCell = new GlobalModel.Cell(null, currentRow + 1, column, rowSpan - (currentRow - row + 1), columnSpan, padding);
 
             if (!string.IsNullOrWhiteSpace(firstRowTextValue))
             {
                 firstRowText.Text = firstRowTextValue;
-                cell1.ContentElement = firstRowText;
+                upperCell.ContentElement = firstRowText;
             }
             else
             {
                 // A half with only whitespace is left empty and its padding is cleared so it adds
                 // no height.
-                cell1.Padding = new double[4];
+                upperCell.Padding = new double[4];
             }
 
             if (!string.IsNullOrWhiteSpace(secondRowTextValue))
             {
                 secondRowText.Text = secondRowTextValue;
-                cell2.ContentElement = secondRowText;
+                lowerCell.ContentElement = secondRowText;
             }
             else
             {
-                cell2.Padding = new double[4];
+                lowerCell.Padding = new double[4];
             }
 
             // The second half may need more height than the remainder row gives. CheckHeight grows
             // its rows before the next row is placed.
-            CheckHeight(cell2, fullCellWidth);
-            cells.Add(cell1);
-            cells.Add(cell2);
+            CheckHeight(lowerCell, fullCellWidth);
+            cells.Add(upperCell);
+            cells.Add(lowerCell);
         }
 
         /// <summary>
