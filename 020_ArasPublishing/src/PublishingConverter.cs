@@ -267,11 +267,11 @@ namespace Aras.Publishing {
 			// Walks from the given stylesheet up the parent chain and prepends each ancestor, so
 			// parent styles come before child styles in the output; the child's rules can then
 			// override them.
-			string ret = string.Empty;
+			string styleContent = string.Empty;
 			while(styleSheet != null){
 				string content = styleSheet.getProperty("style_content");
 				if(!string.IsNullOrEmpty(content)){
-					ret =	 "\n/* "+ styleSheet.getProperty("name") + " */\n" + content + ret ;
+					styleContent =	 "\n/* "+ styleSheet.getProperty("name") + " */\n" + content + styleContent ;
 				}
 				string parentStyleSheetId = styleSheet.getProperty("parent_stylesheet");
 				if (string.IsNullOrEmpty(parentStyleSheetId)){
@@ -282,7 +282,7 @@ namespace Aras.Publishing {
 					styleSheet = InnovatorInstance.getItemById("tp_Stylesheet",parentStyleSheetId);
 				}
 			}
-			return ret;
+			return styleContent;
 		}
 
 		/// <summary>
