@@ -155,14 +155,14 @@ public class PublishingResourceManager
                         client.DownloadFile(aliasImgLocation, targetFile); 
                     }
 
-                    var temp = new FileInfo(targetFile);
+                    var downloadedFile = new FileInfo(targetFile);
                     // Only files that really landed on disk are cached, and the cache stores the
                     // file name, not the full path.
-                    if (temp.Exists)
+                    if (downloadedFile.Exists)
                     {
                         // Dictionary.Add throws if the same location is already cached, which the
                         // check in AddResourceRequest normally prevents.
-                        this.ResourceCache.Add(resource, temp.Name);
+                        this.ResourceCache.Add(resource, downloadedFile.Name);
                     }
                 }
             }
