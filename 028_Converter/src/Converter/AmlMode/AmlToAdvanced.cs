@@ -69,28 +69,27 @@ namespace Converter.AmlMode
         {
             DataXmlNode result = new DataXmlNode(string.Empty, string.Empty);
             StringBuilder orResult = new StringBuilder();
-            List<string> strs = new List<string>();
+            List<string> values = new List<string>();
             
             for (int i = 0; i < node.Childs.Count; i++)
             {
                 result.Name = node.Childs[i].Name;
                 result.XPath = result.Name;
 
-                DataXmlNode item = node.Childs[i] as DataXmlNode;
-                if (item != null)
+                DataXmlNode child = node.Childs[i] as DataXmlNode;
+                if (child != null)
                 {
-                   foreach (KeyValuePair<string, string> attr in item.Attributes)
+                   foreach (KeyValuePair<string, string> attr in child.Attributes)
                    {
-                       string val = attr.Value;
-                       result.Attributes[attr.Key] = val;
+                       result.Attributes[attr.Key] = attr.Value;
                    } 
                 }
                     
-                strs.Add(node.Childs[i].Value);
+                values.Add(node.Childs[i].Value);
                 
             }
 
-            orResult.Append(string.Join("|", strs.ToArray()));
+            orResult.Append(string.Join("|", values.ToArray()));
 
            result.Value = orResult.ToString();
            return result;
@@ -99,8 +98,8 @@ namespace Converter.AmlMode
         public IList<string[]> Parse()
         {
             // Assumes the parse left exactly one root on the stack.
-            DataXmlNode node = xmlNodes.Pop();
-            BuildXPath(node);
+            DataXmlNode root = xmlNodes.Pop();
+            BuildXPath(root);
             IList<string[]> result = new List<string[]>();
             foreach (DataXmlNode criteriaItem in itemsList)
             {
@@ -110,11 +109,11 @@ namespace Converter.AmlMode
                     // A condition missing its condition attribute gives null in the fourth slot,
                     // which serializes as "".
                     condition.Attributes.TryGetValue("condition", out propertyCondition);
-                    string[] res = new string[] {condition.XPath,
+                    string[] row = new string[] {condition.XPath,
                                                 condition.Name, 
                                                 condition.Value,  
                                                 propertyCondition }; 
-                    result.Add(res);
+                    result.Add(row);
                 }
 
             }
@@ -138,70 +137,70 @@ namespace Converter.AmlMode
                     // Each opened element gets a child counter; states 3 and 4 increment the
                     // counter of the innermost open element.
                     inLastNode.Push(0);
-                    DataXmlNode node = new DataXmlNode(rule.Chain[0].Text, string.Empty);
-                    node.XPath = node.Name;
+                    DataXmlNode openedElement = new DataXmlNode(rule.Chain[0].Text, string.Empty);
+                    openedElement.XPath = openedElement.Name;
                     if (rule.Chain[0].Text == itemName)
                     {
-                        itemsList.Add(node);
+                        itemsList.Add(openedElement);
                     }
                     
-                    xmlNodes.Push(node);
+                    xmlNodes.Push(openedElement);
                     break;
 
                 case 3:
-                    int preCountEl1 = inLastNode.Pop();
-                    preCountEl1++;
-                    inLastNode.Push(preCountEl1);
+                    int childCount = inLastNode.Pop();
+                    childCount++;
+                    inLastNode.Push(childCount);
                     break;
 
                 case 4:
-                    int preCountEl2 = inLastNode.Pop();
-                    preCountEl2++;
-                    inLastNode.Push(preCountEl2);
+                    int firstChildCount = inLastNode.Pop();
+                    firstChildCount++;
+                    inLastNode.Push(firstChildCount);
                     break;
 
                 case 5:
-                    DataXmlNode node1 = xmlNodes.Pop();
+                    DataXmlNode attributeOwner = xmlNodes.Pop();
                     // Chain text has the form name=value; it splits on every '=', so only the part
                     // before the second '=' is kept as the value.
-                    string[] attr1 = rule.Chain[1].Text.Split("=".ToCharArray());
+                    string[] attribute = rule.Chain[1].Text.Split("=".ToCharArray());
                     // Add throws on a duplicate attribute name on the same element.
-                    node1.Attributes.Add(attr1[0], attr1[1]);
-                    xmlNodes.Push(node1);
+                    attributeOwner.Attributes.Add(attribute[0], attribute[1]);
+                    xmlNodes.Push(attributeOwner);
                     break;
 
                 case 6:
-                    DataXmlNode node2 = xmlNodes.Pop();
-                    string[] attr2 = rule.Chain[0].Text.Split("=".ToCharArray());
-                    node2.Attributes.Add(attr2[0], attr2[1]);
-                    xmlNodes.Push(node2);
+                    DataXmlNode firstAttributeOwner = xmlNodes.Pop();
+                    string[] firstAttribute = rule.Chain[0].Text.Split("=".ToCharArray());
+                    firstAttributeOwner.Attributes.Add(firstAttribute[0], firstAttribute[1]);
+                    xmlNodes.Push(firstAttributeOwner);
                     break;
 
                 case 8:
-                    DataXmlNode node3 = xmlNodes.Pop();
-                    StringBuilder text1 = new StringBuilder(rule.Chain[2].Text);
-                    ByteStuffing(text1);
-                    node3.Value = text1.ToString();
+                    DataXmlNode valueElement = xmlNodes.Pop();
+                    StringBuilder value = new StringBuilder(rule.Chain[2].Text);
+                    ByteStuffing(value);
+                    valueElement.Value = value.ToString();
                     // Attaches to the parent that is still open. With none open, the node stays on
                     // the stack as the root.
                     if (xmlNodes.Count != 0)
                     {
                         DataXmlNode parent = xmlNodes.Pop();
-                        node3.Parent = parent;
-                        parent.Childs.Add(node3);
+                        valueElement.Parent = parent;
+                        parent.Childs.Add(valueElement);
                         xmlNodes.Push(parent);
                     }
                     else
                     {
-                        node3.Parent = null;
-                        xmlNodes.Push(node3);
+                        valueElement.Parent = null;
+                        xmlNodes.Push(valueElement);
                     }
                     break;
 
                 case 9:
-                    DataXmlNode node4 = xmlNodes.Pop(); 
-                    node4.Value = string.Empty;
-                    string operationType = node4.Name.ToUpper(System.Globalization.CultureInfo.CurrentCulture);
+                    DataXmlNode emptyElement = xmlNodes.Pop(); 
+                    emptyElement.Value = string.Empty;
+                    string operationType = emptyElement.Name.ToUpper(System.Globalization.CultureInfo.CurrentCulture);
                     // State 9 is an element without children, so an empty OR is dropped; an OR
                     // with children is reduced by state 11.
                     if (operationType == "OR")
@@ -212,48 +211,48 @@ namespace Converter.AmlMode
                     if (xmlNodes.Count != 0)
                     {
                         DataXmlNode parent = xmlNodes.Pop();
-                        node4.Parent = parent;
-                        parent.Childs.Add(node4);
+                        emptyElement.Parent = parent;
+                        parent.Childs.Add(emptyElement);
                         xmlNodes.Push(parent);
                     }
                     else
                     {
-                        node4.Parent = null;
-                        xmlNodes.Push(node4);
+                        emptyElement.Parent = null;
+                        xmlNodes.Push(emptyElement);
                     }
                     break;
 
                 case 10:
-                    DataXmlNode node6 = xmlNodes.Pop();
-                    StringBuilder text2 = new StringBuilder(rule.Chain[2].Text);
-                    ByteStuffing(text2);
-                    node6.Value = text2.ToString();
+                    DataXmlNode blankElement = xmlNodes.Pop();
+                    StringBuilder whitespace = new StringBuilder(rule.Chain[2].Text);
+                    ByteStuffing(whitespace);
+                    blankElement.Value = whitespace.ToString();
                     if (xmlNodes.Count != 0)
                     {
                         DataXmlNode parent = xmlNodes.Pop();
-                        node6.Parent = parent;
-                        parent.Childs.Add(node6);
+                        blankElement.Parent = parent;
+                        parent.Childs.Add(blankElement);
                         xmlNodes.Push(parent);
                     }
                     else
                     {
-                        node6.Parent = null;
-                        xmlNodes.Push(node6);
+                        blankElement.Parent = null;
+                        xmlNodes.Push(blankElement);
                     }
                     break;
                     
                 case 11:
-                    DataXmlNode node7 = xmlNodes.Pop();
+                    DataXmlNode contentElement = xmlNodes.Pop();
                     if (xmlNodes.Count != 0)
                     {
                         DataXmlNode parent = xmlNodes.Pop();
-                        node7.Parent = parent;
-                        string type = node7.Name.ToUpper(System.Globalization.CultureInfo.CurrentCulture);
+                        contentElement.Parent = parent;
+                        string type = contentElement.Name.ToUpper(System.Globalization.CultureInfo.CurrentCulture);
                         switch (type)
                         {
                             case "OR":
                                 // Replaces the OR with one merged node under the parent.
-                                DataXmlNode nodeOR = ReduceOROperation(node7);
+                                DataXmlNode nodeOR = ReduceOROperation(contentElement);
                                 nodeOR.Parent = parent;
                                 parent.Childs.Add(nodeOR);
                                 break;
@@ -261,12 +260,12 @@ namespace Converter.AmlMode
                             case "NOT":
                                 // Only leaf children are lifted; children of NOT that have
                                 // children are dropped.
-                                foreach (DataXmlNode children in node7.Childs)
+                                foreach (DataXmlNode child in contentElement.Childs)
                                 {
-                                   if (children.Childs.Count == 0)
+                                   if (child.Childs.Count == 0)
                                    {
                                        string cond;
-                                       if (children.Attributes.TryGetValue("condition", out cond))
+                                       if (child.Attributes.TryGetValue("condition", out cond))
                                        {
                                            Operation op = AdvancedModeCriteriaConverter.Operations[cond];
                                            // The condition is negated with the bitwise complement
@@ -276,23 +275,23 @@ namespace Converter.AmlMode
                                        }
                                        
                                     // A child without a condition gets a null entry stored.
-                                    children.Attributes["condition"] = cond;
-                                    children.Parent = parent;
-                                    parent.Childs.Add(children);   
+                                    child.Attributes["condition"] = cond;
+                                    child.Parent = parent;
+                                    parent.Childs.Add(child);   
                                    } 
                                 }
                                 break;
                                 
                             default:
-                                node7.Parent = parent;
-                                parent.Childs.Add(node7);
+                                contentElement.Parent = parent;
+                                parent.Childs.Add(contentElement);
                                 break;
                         }
                         xmlNodes.Push(parent);
                     }
                     else
                     {
-                        xmlNodes.Push(node7);
+                        xmlNodes.Push(contentElement);
                     }
                     break;
 
