@@ -43,67 +43,67 @@ namespace Teltera.AdHoc
 		{
 			if (dataTable.Columns.Contains("Separator"))
 			{
-				ArrayList arrayLists = new ArrayList();
-				ArrayList arrayLists1 = new ArrayList();
-				ArrayList arrayLists2 = new ArrayList();
+				ArrayList separators = new ArrayList();
+				ArrayList labelList = new ArrayList();
+				ArrayList seriesValues = new ArrayList();
 				for (int i = 0; i < dataTable.Rows.Count; i++)
 				{
-					string str = Convert.ToString(dataTable.Rows[i]["Separator"]);
+					string separator = Convert.ToString(dataTable.Rows[i]["Separator"]);
 					// Separators and labels keep first-appearance order; their indexes address
 					// series and slots.
-					int num = arrayLists.IndexOf(str);
-					ArrayList item = null;
-					if (num == -1)
+					int seriesIndex = separators.IndexOf(separator);
+					ArrayList series = null;
+					if (seriesIndex == -1)
 					{
-						num = arrayLists.Add(str);
-						arrayLists2.Add(item = new ArrayList());
+						seriesIndex = separators.Add(separator);
+						seriesValues.Add(series = new ArrayList());
 					}
 					else
 					{
-						item = (ArrayList)arrayLists2[num];
+						series = (ArrayList)seriesValues[seriesIndex];
 					}
-					object item1 = dataTable.Rows[i]["Label"];
-					int num1 = arrayLists1.IndexOf(item1);
-					if (num1 == -1)
+					object label = dataTable.Rows[i]["Label"];
+					int labelIndex = labelList.IndexOf(label);
+					if (labelIndex == -1)
 					{
-						num1 = arrayLists1.Add(item1);
+						labelIndex = labelList.Add(label);
 					}
-					object item2 = dataTable.Rows[i][1];
+					object rawValue = dataTable.Rows[i][1];
 					// DBNull counts as 0; other values that do not convert throw.
-					double num2 = (Convert.IsDBNull(item2) ? 0 : Convert.ToDouble(item2));
+					double value = (Convert.IsDBNull(rawValue) ? 0 : Convert.ToDouble(rawValue));
 					// Pads the series with zeros up to the current label count so the label index
 					// is valid.
-					if (item.Count < arrayLists1.Count)
+					if (series.Count < labelList.Count)
 					{
-						int count = arrayLists1.Count - item.Count;
-						for (int j = 0; j < count; j++)
+						int missingCount = labelList.Count - series.Count;
+						for (int j = 0; j < missingCount; j++)
 						{
-							item.Add(0d);
+							series.Add(0d);
 						}
 					}
 					// A duplicate separator and label pair keeps the first nonzero value; a zero
 					// slot can still be overwritten later.
-					if ((double)item[num1] == 0)
+					if ((double)series[labelIndex] == 0)
 					{
-						item[num1] = num2;
+						series[labelIndex] = value;
 					}
 				}
-				this.labels = arrayLists1;
-				this.barDataArray = new BarData[arrayLists.Count];
-				for (int k = 0; k < (int)this.barDataArray.Length; k++)
+				this.labels = labelList;
+				this.barDataArray = new BarData[separators.Count];
+				for (int k = 0; k < this.barDataArray.Length; k++)
 				{
-					ArrayList item3 = (ArrayList)arrayLists2[k];
+					ArrayList series = (ArrayList)seriesValues[k];
 					// Series that ended before later labels appeared are padded so every series
 					// has one value per label.
-					if (item3.Count < arrayLists1.Count)
+					if (series.Count < labelList.Count)
 					{
-						int count1 = arrayLists1.Count - item3.Count;
-						for (int l = 0; l < count1; l++)
+						int missingCount = labelList.Count - series.Count;
+						for (int l = 0; l < missingCount; l++)
 						{
-							item3.Add(0d);
+							series.Add(0d);
 						}
 					}
-					this.barDataArray[k] = new BarData((string)arrayLists[k], (double[])item3.ToArray(typeof(double)));
+					this.barDataArray[k] = new BarData((string)separators[k], (double[])series.ToArray(typeof(double)));
 				}
 				// Sorted by BarData's own comparison after all series are built.
 				Array.Sort<BarData>(this.barDataArray);
@@ -112,14 +112,14 @@ namespace Teltera.AdHoc
 			this.labels = new ArrayList();
 			this.barDataArray = new BarData[1];
 			// The series holds this array, so filling it below fills the bar values in row order.
-			double[] length = new double[dataTable.Rows.Count];
-			this.barDataArray[0] = new BarData("", (double[])length);
+			double[] values = new double[dataTable.Rows.Count];
+			this.barDataArray[0] = new BarData("", values);
 			for (int m = 0; m < dataTable.Rows.Count; m++)
 			{
-				object item4 = dataTable.Rows[m]["Label"];
-				this.labels.Add(item4);
-				object obj = dataTable.Rows[m][1];
-				length[m] = (Convert.IsDBNull(obj) ? 0 : Convert.ToDouble(obj));
+				object label = dataTable.Rows[m]["Label"];
+				this.labels.Add(label);
+				object rawValue = dataTable.Rows[m][1];
+				values[m] = (Convert.IsDBNull(rawValue) ? 0 : Convert.ToDouble(rawValue));
 			}
 		}
 	}
