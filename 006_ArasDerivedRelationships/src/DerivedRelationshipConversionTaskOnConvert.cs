@@ -61,10 +61,10 @@ namespace Aras.DerivedRelationships
 		private ConversionTask CreateConversionTask(System.Xml.XmlDocument inDom)
 		{
 			var rqItemReq = Soap.GetNotNullRequestItem(inDom, _errorLookup);
-			var newItem1 = _innovator.newItem();
-			newItem1.dom = inDom;
-			newItem1.node = rqItemReq;
-			return new ConversionTask { Item = newItem1 };
+			var taskItem = _innovator.newItem();
+			taskItem.dom = inDom;
+			taskItem.node = rqItemReq;
+			return new ConversionTask { Item = taskItem };
 		}
 	}
 }
