@@ -61,7 +61,7 @@ namespace Aras.DerivedRelationships
             var qrRefId = _queryReferencePath[queryReferencePathIndex];
             // Single expects exactly one reference with that RefId at each step and throws
             // otherwise.
-            var qr = (_isSuccessors ? currentQueryItem.OutgoingReferences : currentQueryItem.IncomingReferences).Single(qr2 => qr2.RefId == qrRefId);
+            var qr = (_isSuccessors ? currentQueryItem.OutgoingReferences : currentQueryItem.IncomingReferences).Single(reference => reference.RefId == qrRefId);
             visitHandler.Invoke(qr);
 
             var childQueryItem = _isSuccessors ? qr.ChildQueryItem : qr.ParentQueryItem;
