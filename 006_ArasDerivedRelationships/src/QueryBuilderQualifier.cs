@@ -240,8 +240,7 @@ namespace Aras.DerivedRelationships
             var qryItemIds = new List<string>();
             foreach (var rf in _activeRelationshipFamilies.Value)
             {
-                var tmp = rf.QueryItems.Where(item => item.ItemTypeId == itemTypeId).Select(item => item.Id);
-                qryItemIds.AddRange(tmp);
+                qryItemIds.AddRange(rf.QueryItems.Where(item => item.ItemTypeId == itemTypeId).Select(item => item.Id));
             }
 
             // One item type can appear in several families, so ids are deduplicated.
