@@ -28,24 +28,24 @@ namespace Converter.AdvancedMode
                 {
                     continue;
                 }
-                List<object> objs = new List<object>();
-                bool flag = true;
+                List<object> arguments = new List<object>();
+                bool typesMatch = true;
                 for (int i = 0; i < paraminfos.Length; i++)
                 {
                     // The comparison is on exact type, so a null argument throws here and subclass
                     // arguments do not match.
                     if (paraminfos[i].ParameterType != parameters[i].GetType())
                     {
-                        flag = false;
+                        typesMatch = false;
                         break;
                     }
-                    objs.Add(parameters[i]);
+                    arguments.Add(parameters[i]);
                 }
-                if (!flag)
+                if (!typesMatch)
                 {
                     continue;
                 }
-                return ((string) GetType().InvokeMember("ToAml", BindingFlags.InvokeMethod, null, this, objs.ToArray(),
+                return ((string) GetType().InvokeMember("ToAml", BindingFlags.InvokeMethod, null, this, arguments.ToArray(),
                                                         CultureInfo.CurrentCulture));
             }
             throw new MissingMethodException(GetType().Name, "ToAml");
