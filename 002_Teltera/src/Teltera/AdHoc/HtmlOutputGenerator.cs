@@ -78,28 +78,28 @@ namespace Teltera.AdHoc
                 return ManagedResources.Instance["FeatureRequiresEnterpriseEditionKeyExpired"];
             }
             AdHocContext.CurrentReportSet = reportSet;
-            string html1 = "";
-            using (StringWriter stringWriter1 = new StringWriter())
+            string html = "";
+            using (StringWriter stringWriter = new StringWriter())
             {
-                using (HtmlTextWriter text1 = new HtmlTextWriter(stringWriter1))
+                using (HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter))
                 {
                     // When common tags are omitted, neither the opening html/head/body nor the
                     // closing tags are written, so the output is a fragment.
                     if (!Utility.GetBool(reportSet.GetVolatileOption(StandardVolatileOption.OmitCommonHtmlTags)))
                     {
-                        text1.RenderBeginTag(HtmlTextWriterTag.Html);
-                        text1.RenderBeginTag(HtmlTextWriterTag.Head);
+                        htmlWriter.RenderBeginTag(HtmlTextWriterTag.Html);
+                        htmlWriter.RenderBeginTag(HtmlTextWriterTag.Head);
 
-                        text1.AddAttribute("http-equiv", "content-type");
+                        htmlWriter.AddAttribute("http-equiv", "content-type");
                         // Declares UTF-8 because the result is later encoded with UTF8 in
                         // GenerateOutput.
-                        text1.AddAttribute(HtmlTextWriterAttribute.Content, "text/html; charset=" + System.Text.UTF8Encoding.UTF8.WebName);
-                        text1.RenderBeginTag(HtmlTextWriterTag.Meta);
-                        text1.RenderEndTag();
+                        htmlWriter.AddAttribute(HtmlTextWriterAttribute.Content, "text/html; charset=" + System.Text.UTF8Encoding.UTF8.WebName);
+                        htmlWriter.RenderBeginTag(HtmlTextWriterTag.Meta);
+                        htmlWriter.RenderEndTag();
 
-                        text1.RenderEndTag();
+                        htmlWriter.RenderEndTag();
 
-                        text1.RenderBeginTag(HtmlTextWriterTag.Body);
+                        htmlWriter.RenderBeginTag(HtmlTextWriterTag.Body);
                     }                    
                     // Only "doc" and "xls" switch the renderer mode; any other extension leaves
                     // the options as they were set.
@@ -127,7 +127,7 @@ namespace Teltera.AdHoc
                             // culture's short date and time patterns.
                             dateTimeString = String.Format("{0} - {1}", DateTime.UtcNow.AddHours(AdHocSettings.ReportTimeStampTimeZoneOffset).ToString(AdHocSettings.Culture.DateTimeFormat.ShortDatePattern), DateTime.UtcNow.AddHours(AdHocSettings.ReportTimeStampTimeZoneOffset).ToString(AdHocSettings.Culture.DateTimeFormat.ShortTimePattern));
                         }
-                        text1.Write(dateTimeString);                        
+                        htmlWriter.Write(dateTimeString);                        
                     }
 
                     if (this.RenderingOptions.ForHtml2PdfPrint || this.RenderingOptions.IsExcelRenderrer 
@@ -233,15 +233,15 @@ namespace Teltera.AdHoc
                         }
                     }
 
-                    renderer.RenderControl(text1);
+                    renderer.RenderControl(htmlWriter);
                     this.RenderedResults = renderer.RenderedResults;
                     if (!Utility.GetBool(reportSet.GetVolatileOption(StandardVolatileOption.OmitCommonHtmlTags)))
                     {
                         // Closes body and html in that order, matching the two tags still open.
-                        text1.RenderEndTag();
-                        text1.RenderEndTag();
+                        htmlWriter.RenderEndTag();
+                        htmlWriter.RenderEndTag();
                     }
-                    html1 = stringWriter1.ToString();
+                    html = stringWriter.ToString();
                 }
             }
 
@@ -250,12 +250,12 @@ namespace Teltera.AdHoc
                 if (outputFileExtension == "sxw" || RenderingOptions.IsExcelRenderrer)
                 {
                     // Only the exact lowercase "<html>" tag is matched.
-                    html1 = html1.Replace("<html>", "<html DIR=\"RTL\">");
+                    html = html.Replace("<html>", "<html DIR=\"RTL\">");
                 }
             }
             Log.WriteToLog(LogArea.Export, LogCommand.AddMethodExitNote, "HtmlOutputGenerator", "GenerateHtml");
             // Linked stylesheets are inlined last, so styles added above are included.
-            string processedHtml = ImportCSS(html1);
+            string processedHtml = ImportCSS(html);
             reportSet.RemoveVolatileOption(StandardVolatileOption.ExportToExcel);
             return processedHtml;
         }
@@ -272,8 +272,8 @@ namespace Teltera.AdHoc
             }
             reportSet.Top = AdHocSettings.ExportLimit;
             AdHocContext.CurrentReportSet = reportSet;            
-            StringWriter stringWriter1 = new StringWriter();
-            HtmlTextWriter htmlWriter1 = new HtmlTextWriter(stringWriter1);
+            StringWriter stringWriter = new StringWriter();
+            HtmlTextWriter htmlWriter = new HtmlTextWriter(stringWriter);
 
             if (outputFileExtension == "xls")
             {
@@ -322,9 +322,9 @@ namespace Teltera.AdHoc
                     styleControlIndex++;
                 }
             }
-            renderer.RenderControl(htmlWriter1);
+            renderer.RenderControl(htmlWriter);
             this.RenderedResults = renderer.RenderedResults;
-            renderedHtml = stringWriter1.ToString();
+            renderedHtml = stringWriter.ToString();
 
             // Without styles no @import is added here, so CSS inlining is skipped.
             if (!includeStyles)
