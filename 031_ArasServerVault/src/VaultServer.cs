@@ -179,9 +179,9 @@ namespace Aras.Server.Vault
                 throw new SoapFaultException("Authentication failed");
             }
 
-            var xmlDom3 = XmlUtils.CreateXmlDocument();
-            MakeResponseMessage(xmlDom3, "ValidateUser");
-            SendRequestToInnovatorServer(xmlDom3, "ValidateUser", OutDom);
+            var validateUserRequest = XmlUtils.CreateXmlDocument();
+            MakeResponseMessage(validateUserRequest, "ValidateUser");
+            SendRequestToInnovatorServer(validateUserRequest, "ValidateUser", OutDom);
             // The validation session is closed asynchronously, so the caller does not wait for
             // logoff.
             CloseInnovatorSession(true);
@@ -315,10 +315,10 @@ namespace Aras.Server.Vault
             else
             {
                 // The id list is XML-escaped because it is placed inside an attribute.
-                var xmlDom2 = SendRequestToInnovatorServer($"<Item type='File' action='VaultServerCheckFilesPermissions' idlist='{SecurityElement.Escape(filesIds)}'/>", "ApplyItem");
-                if (XmlUtils.HasFault(xmlDom2))
+                var permissionsResponse = SendRequestToInnovatorServer($"<Item type='File' action='VaultServerCheckFilesPermissions' idlist='{SecurityElement.Escape(filesIds)}'/>", "ApplyItem");
+                if (XmlUtils.HasFault(permissionsResponse))
                 {
-                    throw new SoapFaultException(xmlDom2, HttpStatusCode.NotFound);
+                    throw new SoapFaultException(permissionsResponse, HttpStatusCode.NotFound);
                 }
             }
 
@@ -352,9 +352,9 @@ namespace Aras.Server.Vault
 
         internal void RollbackTransation(string transactionId)
         {
-            var text = Conversions.ToString(Context.Application["LocalPath"]);
-            text = Path.Combine(text, DatabaseName, ".transactions", transactionId);
-            var directoryInfo = new DirectoryInfo(text);
+            var transactionPath = Conversions.ToString(Context.Application["LocalPath"]);
+            transactionPath = Path.Combine(transactionPath, DatabaseName, ".transactions", transactionId);
+            var directoryInfo = new DirectoryInfo(transactionPath);
             // After the transaction folder is deleted, the parent .transactions folder is removed
             // as well once it is empty. This keeps empty per-database folders from accumulating.
             if (directoryInfo.Exists)
@@ -432,18 +432,17 @@ namespace Aras.Server.Vault
 
             foreach (XmlElement elem in xmlNodeList)
             {
-                var attribute = elem.GetAttribute("id");
-                var soapFaultExceptionMessage = elem.GetAttribute("action");
-                _informationAboutFilesAfterVaultApplyItem[attribute] = elem;
+                var fileId = elem.GetAttribute("id");
+                var action = elem.GetAttribute("action");
+                _informationAboutFilesAfterVaultApplyItem[fileId] = elem;
                 IVaultFile vaultFile;
-                string value;
-                string text;
+                string fileName;
                 string extension;
                 string fileType;
 
                 // An empty action is marked skip and not processed. copyAsNew is passed through
                 // untouched. Any other action except add or create aborts the whole request.
-                switch (soapFaultExceptionMessage)
+                switch (action)
                 {
                     case "":
                         elem.SetAttribute("action", "skip");
@@ -452,30 +451,29 @@ namespace Aras.Server.Vault
                     case "add":
                         // The id is checked before it is used to locate a file. The stored name is
                         // then checked before the file object is rebuilt with that name.
-                        CheckFilePathComponent("fileID", attribute, 0);
-                        vaultFile = VaultFactory.CreateFile(DatabaseName, attribute, this, null, transactionId, true);
-                        value = vaultFile.Name;
-                        CheckFilePathComponent("fileName", value);
-                        vaultFile = VaultFactory.CreateFile(DatabaseName, attribute, this, value, transactionId, true);
-                        AddLocatedRelationshipIfRequired(elem, soapFaultExceptionMessage);
+                        CheckFilePathComponent("fileID", fileId, 0);
+                        vaultFile = VaultFactory.CreateFile(DatabaseName, fileId, this, null, transactionId, true);
+                        fileName = vaultFile.Name;
+                        CheckFilePathComponent("fileName", fileName);
+                        vaultFile = VaultFactory.CreateFile(DatabaseName, fileId, this, fileName, transactionId, true);
+                        AddLocatedRelationshipIfRequired(elem, action);
                         list.Add(new TransactionDataStructure(vaultFile));
 
                         fileType = XmlUtils.GetItemProperty(elem, "file_type");
                         var newFileName = XmlUtils.GetItemProperty(elem, "filename");
                         // The new filename from the request decides the content type. When it is
                         // absent, the stored name is used instead.
-                        extension = string.IsNullOrEmpty(newFileName) ? value : newFileName;
+                        extension = string.IsNullOrEmpty(newFileName) ? fileName : newFileName;
 
                         break;
                     default:
                         throw new SoapFaultException("ProcessApplyItem: Vault Server currently does not support \"" +
-                                                     soapFaultExceptionMessage + "\" action of Files");
+                                                     action + "\" action of Files");
                     case "copyAsNew":
                         continue;
                 }
 
-                text = extension;
-                var contType = GetContType(text, fileType);
+                var contType = GetContType(extension, fileType);
                 XmlUtils.SetItemProperty(InDom, elem, "mimetype", contType.MimeType);
                 // An unknown file_type is dropped rather than kept, so that only a type the main
                 // server resolved is saved.
@@ -521,10 +519,10 @@ namespace Aras.Server.Vault
                 {
                     IVaultFile vaultFile = data.VaultFile;
                     var fileId = vaultFile.Id;
-                    IVaultFile vaultFile2 = VaultFactory.CreateFile(DatabaseName, fileId, this, null, null, false);
+                    IVaultFile storedFile = VaultFactory.CreateFile(DatabaseName, fileId, this, null, null, false);
                     // A file already in the permanent container is reported, not overwritten.
                     // Failures are collected so that the remaining files are still attempted.
-                    if (vaultFile2.CurrentLocation == VaultFileContainer.PermanentContainer)
+                    if (storedFile.CurrentLocation == VaultFileContainer.PermanentContainer)
                     {
                         failedFiles.Add(fileId, "File with ID \"" + fileId + "\" already exists.");
                     }
@@ -608,10 +606,10 @@ namespace Aras.Server.Vault
             try
             {
                 var vaultServerEventManager = new VaultServerEventManager(this);
-                var str = Request.Headers["Range"];
+                var range = Request.Headers["Range"];
                 // The event is only sent for a full download or one whose range starts at 0, so
                 // resumed chunks of the same file do not fire it again.
-                if (string.IsNullOrEmpty(str) || str.Contains("bytes=0-"))
+                if (string.IsNullOrEmpty(range) || range.Contains("bytes=0-"))
                 {
                     vaultServerEventManager.SendInitiatingEvent(
                         Transaction.FilesIds,
@@ -620,10 +618,10 @@ namespace Aras.Server.Vault
                     );
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 throw new SoapFaultException("Failed to send vault server event 'onDemand' for files with ids=" +
-                                             string.Join(",", Transaction.FilesIds) + " " + ex2.Message);
+                                             string.Join(",", Transaction.FilesIds) + " " + ex.Message);
             }
         }
 
@@ -688,9 +686,7 @@ namespace Aras.Server.Vault
                 responseDomXml = Utils.Utils.SendSyncRequest(RequestSender, new Uri(InnovatorServerUrl),
                     inDomXml.DocumentElement.OuterXml, _ccProvider, SetHeadersCallback, soapAction);
 
-                string responseDomXmlData = responseDomXml.OuterXml;
-
-                XmlHelper.LoadXml(responseDom, responseDomXmlData);
+                XmlHelper.LoadXml(responseDom, responseDomXml.OuterXml);
             }
             catch (XmlException ex)
             {
@@ -818,9 +814,9 @@ namespace Aras.Server.Vault
                     Utils.Utils.SendAsyncRequest(RequestSender, new Uri(url), "<logoff skip_unlock='1'/>", _ccProvider,
                         OnLogoutComplete, SetHeadersCallback, "Logoff", 0);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    throw new SoapFaultException("CloseInnovatorSession failed: " + ex2.Message);
+                    throw new SoapFaultException("CloseInnovatorSession failed: " + ex.Message);
                 }
             }
         }
@@ -831,11 +827,11 @@ namespace Aras.Server.Vault
 
         internal void SetHeadersCallback(HttpWebRequest wReq, object data)
         {
-            var text = Conversions.ToString(data);
-            SetRequestHeaders(wReq, text);
+            var soapAction = Conversions.ToString(data);
+            SetRequestHeaders(wReq, soapAction);
             // Any call other than Logoff marks a session as started. The callback is invoked for
             // every outgoing request.
-            if (Operators.CompareString(text, "Logoff", false) != 0 && !string.IsNullOrEmpty(text))
+            if (Operators.CompareString(soapAction, "Logoff", false) != 0 && !string.IsNullOrEmpty(soapAction))
             {
                 _innovatorSessionStarted = true;
             }
@@ -871,8 +867,8 @@ namespace Aras.Server.Vault
             // The response element is named after the current SOAP action, for example
             // "ValidateUserResponse".
             var xmlNode = xmlElement.AppendChild(xmlDom.CreateElement(SoapAction + "Response"));
-            var xmlNode2 = xmlNode.AppendChild(xmlDom.CreateElement("Result"));
-            xmlNode2.InnerText = msg;
+            var resultNode = xmlNode.AppendChild(xmlDom.CreateElement("Result"));
+            resultNode.InnerText = msg;
         }
 
         private void SendErrorAndStop(XmlDocument inXml, HttpStatusCode httpStatus)
@@ -894,21 +890,21 @@ namespace Aras.Server.Vault
                         "/*[local-name()='Envelope' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]"),
                     true);
             xmlDocument.AppendChild(xmlNode);
-            var xmlNode2 = xmlDocument.SelectSingleNode("/*[local-name()='Envelope' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Body' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Fault' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]");
-            if (xmlNode2 != null)
+            var faultNode = xmlDocument.SelectSingleNode("/*[local-name()='Envelope' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Body' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Fault' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]");
+            if (faultNode != null)
             {
-                var xmlNode3 = xmlNode2.SelectSingleNode("detail");
+                var detailNode = faultNode.SelectSingleNode("detail");
                 var xmlElement = xmlDocument.CreateElement("faultactor");
                 // faultactor is placed before detail when detail exists, keeping the SOAP 1.1
                 // fault element order.
                 xmlElement.InnerText = InnovatorServerUrl;
-                if (xmlNode3 != null)
+                if (detailNode != null)
                 {
-                    xmlNode2.InsertBefore(xmlElement, xmlNode3);
+                    faultNode.InsertBefore(xmlElement, detailNode);
                 }
                 else
                 {
-                    xmlNode2.AppendChild(xmlElement);
+                    faultNode.AppendChild(xmlElement);
                 }
             }
 
@@ -943,8 +939,8 @@ namespace Aras.Server.Vault
             var xmldom = XmlUtils.MakeFault(errorMessage);
             // A stack trace is copied into the fault only when SetErrorMessageStackTrace was set
             // in the config.
-            var flag = Conversions.ToBoolean(_application["SetErrorMessageStackTrace"]);
-            if (flag)
+            var setStackTrace = Conversions.ToBoolean(_application["SetErrorMessageStackTrace"]);
+            if (setStackTrace)
             {
                 var xmlNode = xmldom.SelectSingleNode("//*[local-name()='legacy_faultactor']");
                 if (xmlNode != null)
@@ -1064,14 +1060,13 @@ namespace Aras.Server.Vault
             }
         }
 
-        [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "flag")]
         public void VaultServerMain()
         {
             // InitApplication writes many application keys. The lock keeps concurrent requests
             // from reading a half-written configuration. Its return value is not used here; a
             // failure surfaces later through the InitAppFailedFlag check.
             _application.Lock();
-            var flag = InitApplication();
+            InitApplication();
             _application.UnLock();
 
             // Every exception is turned into an error response here, so nothing escapes to
@@ -1093,9 +1088,9 @@ namespace Aras.Server.Vault
                     SendErrorAndStop(ex.XmlDoc as XmlDocument, ex.Status);
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                SendErrorAndStop(ex2.Message, HttpStatusCode.InternalServerError, ex2.StackTrace);
+                SendErrorAndStop(ex.Message, HttpStatusCode.InternalServerError, ex.StackTrace);
             }
         }
 
@@ -1526,17 +1521,17 @@ namespace Aras.Server.Vault
                     return false;
                 }
 
-                var parameter = serverConfig.GetParameter(InnServerUrlAppVar);
-                var parameter2 = serverConfig.GetParameter("LocalPath");
-                var parameter3 = serverConfig.GetParameter("login_name");
-                var parameter4 = serverConfig.GetParameter("password");
-                var parameter5 = serverConfig.GetParameter("name");
-                var parameter6 = serverConfig.GetParameter("version");
+                var innovatorServerUrl = serverConfig.GetParameter(InnServerUrlAppVar);
+                var localPath = serverConfig.GetParameter("LocalPath");
+                var vAdminLogin = serverConfig.GetParameter("login_name");
+                var vAdminPassword = serverConfig.GetParameter("password");
+                var vaultName = serverConfig.GetParameter("name");
+                var version = serverConfig.GetParameter("version");
 
                 // All six parameters must be present. The remaining ones are optional and get
                 // defaults below.
-                if (parameter == null || parameter2 == null || parameter6 == null || parameter3 == null ||
-                    parameter4 == null || parameter5 == null)
+                if (innovatorServerUrl == null || localPath == null || version == null || vAdminLogin == null ||
+                    vAdminPassword == null || vaultName == null)
                 {
                     Application[InitAppFailedFlag] = true;
                     Application[AppFailedReasonFlag] = "Wrong format of Vault Server config file";
@@ -1545,16 +1540,16 @@ namespace Aras.Server.Vault
 
                 // This runs only after the required parameters have been checked, so LocalPath is
                 // known not to be null here.
-                WebUnhandledErrorHandler.Init(parameter2);
+                WebUnhandledErrorHandler.Init(localPath);
 
-                Application[InnServerUrlAppVar] = parameter;
-                Application["LocalPath"] = parameter2;
-                Application["VAdminLogin"] = parameter3;
-                Application["VServerVersion"] = parameter6;
+                Application[InnServerUrlAppVar] = innovatorServerUrl;
+                Application["LocalPath"] = localPath;
+                Application["VAdminLogin"] = vAdminLogin;
+                Application["VServerVersion"] = version;
                 Application["enforce_user_credentials"] = serverConfig.GetParameter("enforce_user_credentials");
 
-                var parameter7 = serverConfig.GetParameter("cache_flush_interval");
-                if (parameter7 == null)
+                var setting = serverConfig.GetParameter("cache_flush_interval");
+                if (setting == null)
                 {
                     // The default is 600 when the config omits the value. A present but
                     // non-numeric value throws from Conversions.ToInteger.
@@ -1562,22 +1557,22 @@ namespace Aras.Server.Vault
                 }
                 else
                 {
-                    Application["cache_flush_interval"] = Conversions.ToInteger(parameter7);
+                    Application["cache_flush_interval"] = Conversions.ToInteger(setting);
                 }
 
-                parameter7 = serverConfig.GetParameter("WriteFileMaxLength");
-                if (parameter7 == null)
+                setting = serverConfig.GetParameter("WriteFileMaxLength");
+                if (setting == null)
                 {
                     // The default is 17001007 when the config omits the value.
                     Application["WriteFileMaxLength"] = 17001007;
                 }
                 else
                 {
-                    Application["WriteFileMaxLength"] = Conversions.ToInteger(parameter7);
+                    Application["WriteFileMaxLength"] = Conversions.ToInteger(setting);
                 }
 
-                parameter7 = serverConfig.GetParameter("SetErrorMessageStackTrace");
-                if (parameter7 == null)
+                setting = serverConfig.GetParameter("SetErrorMessageStackTrace");
+                if (setting == null)
                 {
                     // Stack traces are only copied into error faults when the config sets this to
                     // true.
@@ -1585,63 +1580,61 @@ namespace Aras.Server.Vault
                 }
                 else
                 {
-                    Application["SetErrorMessageStackTrace"] = Conversions.ToBoolean(parameter7);
+                    Application["SetErrorMessageStackTrace"] = Conversions.ToBoolean(setting);
                 }
 
-                var text = parameter4;
                 // A password with this prefix is stored transformed. The prefix is stripped and
                 // the remainder is passed through VignereXor before hashing. A password without
                 // the prefix is hashed exactly as written.
-                if (text.StartsWith("###1#", StringComparison.Ordinal))
+                if (vAdminPassword.StartsWith("###1#", StringComparison.Ordinal))
                 {
-                    text = text.Substring("###1#".Length);
-                    text = VignereXor.Crypt(text, "/Envelope/Body/Result/Item", false);
+                    vAdminPassword = vAdminPassword.Substring("###1#".Length);
+                    vAdminPassword = VignereXor.Crypt(vAdminPassword, "/Envelope/Body/Result/Item", false);
                 }
 
                 // Only digests of the admin password are kept in application state, never the
                 // plain text. Both an MD5 and a SHA-256 digest are stored, because the GET path
                 // picks one according to the scheme the main server accepts.
-                Application["VAdminPwdMd5"] = Utils.Utils.GenerateMd5(text);
-                Application["VAdminPwdSHA256"] = Utils.Utils.GenerateSHA256(text);
+                Application["VAdminPwdMd5"] = Utils.Utils.GenerateMd5(vAdminPassword);
+                Application["VAdminPwdSHA256"] = Utils.Utils.GenerateSHA256(vAdminPassword);
                 // The vault name from the config is concatenated into the XML without escaping.
                 // CreateLocatedRelationship later parses this string, so a name containing markup
                 // characters would make that parse fail.
                 Application["LocatedTemplate"] =
                     "<Item type='Located'>  <related_id>    <Item type='Vault' select='id' levels='0' action='get'>      <name>" +
-                    parameter5 + "</name>    </Item>  </related_id></Item>";
+                    vaultName + "</name>    </Item>  </related_id></Item>";
 
-                var num = 0;
-                string text2 = null;
-                string[] array = null;
-                var text3 = serverConfig.GetParameter("TreeConfig");
-                string text4 = text3 ?? string.Empty;
+                var index = 0;
+                string treeConfig = null;
+                string[] treeParts = null;
+                string configuredTreeConfig = serverConfig.GetParameter("TreeConfig") ?? string.Empty;
                 // An empty or absent TreeConfig falls back to the default split. A configured
                 // value replaces the default entirely and is never merged with it.
-                if (string.IsNullOrEmpty(text4))
+                if (string.IsNullOrEmpty(configuredTreeConfig))
                 {
-                    text2 = "1,2,29";
+                    treeConfig = "1,2,29";
                 }
                 else
                 {
-                    text2 = text4;
+                    treeConfig = configuredTreeConfig;
                 }
 
-                array = Strings.Split(text2, ",");
-                double num2 = 0;
-                for (num = 0; num <= Information.UBound(array); num++)
+                treeParts = Strings.Split(treeConfig, ",");
+                double partsTotal = 0;
+                for (index = 0; index <= Information.UBound(treeParts); index++)
                 {
                     // Each part is round-tripped through a short, which normalises it: " 07"
                     // becomes "7". A part that is not numeric throws here, and so does one outside
                     // the Int16 range. That exception is not caught in this method, so it leaves
                     // InitApplication rather than setting the failure flags.
-                    array[num] = Conversions.ToString(Conversions.ToShort(array[num]));
-                    num2 += Convert.ToInt32(array[num], CultureInfo.InvariantCulture);
+                    treeParts[index] = Conversions.ToString(Conversions.ToShort(treeParts[index]));
+                    partsTotal += Convert.ToInt32(treeParts[index], CultureInfo.InvariantCulture);
                 }
 
                 // The TreeConfig parts must add up to exactly 32. The default "1,2,29" gives 1 + 2
                 // + 29 = 32, and so would "4,4,24". A sum of 31 or 33 marks initialization as
                 // failed and returns false before vault_tree_config is stored.
-                if (num2 != 32.0)
+                if (partsTotal != 32.0)
                 {
                     Application[InitAppFailedFlag] = true;
                     Application[AppFailedReasonFlag] = "VaultServer/TreeConfig sequence does not add to 32";
@@ -1650,7 +1643,7 @@ namespace Aras.Server.Vault
 
                 // A clone of the array is stored, so later writes to the local array do not reach
                 // the application state.
-                Application["vault_tree_config"] = array.Clone();
+                Application["vault_tree_config"] = treeParts.Clone();
 
                 return true;
             }
