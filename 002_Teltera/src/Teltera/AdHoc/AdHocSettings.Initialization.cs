@@ -52,10 +52,10 @@ namespace Teltera.AdHoc
             string assemblyImageRuntimeVersion;
             string assemblyFullName;
             string assemblyLocation;
-            string currentThread;
-            string currentThreadUI;
+            string currentCulture;
+            string currentUICulture;
             string assemblyList;
-            string daylight;
+            string timeZone;
 
             assemblyList = "";
 
@@ -100,29 +100,29 @@ namespace Teltera.AdHoc
 
             try
             {
-                currentThread = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
+                currentCulture = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
             }
             catch
             {
-                currentThread = "<unknown>";
+                currentCulture = "<unknown>";
             }
 
             try
             {
-                currentThreadUI = System.Threading.Thread.CurrentThread.CurrentUICulture.ToString();
+                currentUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture.ToString();
             }
             catch
             {
-                currentThreadUI = "<unknown>";
+                currentUICulture = "<unknown>";
             }
 
             try
             {
-                daylight = TimeZone.CurrentTimeZone.DaylightName + " (" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now) + ")";
+                timeZone = TimeZone.CurrentTimeZone.DaylightName + " (" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now) + ")";
             }
             catch
             {
-                daylight = "<unknown>";
+                timeZone = "<unknown>";
             }
 
             try
@@ -141,25 +141,25 @@ namespace Teltera.AdHoc
             Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "AdHoc code base: " + assemblyLocation);
             Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "AdHoc assembly full version: " + assemblyFullName);
             Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "AdHoc assembly compilation timestamp: " + assemblyDateString);
-            Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "Current thread culture: " + currentThread);
-            Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "Current thread UI culture: " + currentThreadUI);
-            Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "Timezone: " + daylight);
+            Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "Current thread culture: " + currentCulture);
+            Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "Current thread UI culture: " + currentUICulture);
+            Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "Timezone: " + timeZone);
             Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddSimpleMessage, "List of assemblies in domain: " + assemblyList);
             
-            var o = new StringBuilder();
+            var environmentReport = new StringBuilder();
             
-            o.AppendLine("CLR runtime version: " + assemblyImageRuntimeVersion);
-            o.AppendLine("AdHoc code base: " + assemblyLocation);
-            o.AppendLine("AdHoc assembly full version: " + assemblyFullName);
-            o.AppendLine("AdHoc assembly compilation timestamp: " + assemblyDateString);
-            o.AppendLine("Current thread culture: " + currentThread);
-            o.AppendLine("Current thread UI culture: " + currentThreadUI);
-            o.AppendLine("Timezone: " + daylight);
-            o.AppendLine("List of assemblies in domain: " + assemblyList);
+            environmentReport.AppendLine("CLR runtime version: " + assemblyImageRuntimeVersion);
+            environmentReport.AppendLine("AdHoc code base: " + assemblyLocation);
+            environmentReport.AppendLine("AdHoc assembly full version: " + assemblyFullName);
+            environmentReport.AppendLine("AdHoc assembly compilation timestamp: " + assemblyDateString);
+            environmentReport.AppendLine("Current thread culture: " + currentCulture);
+            environmentReport.AppendLine("Current thread UI culture: " + currentUICulture);
+            environmentReport.AppendLine("Timezone: " + timeZone);
+            environmentReport.AppendLine("List of assemblies in domain: " + assemblyList);
 
             // The same environment report is kept in EnvironmentalData so it can be read later
             // without the log.
-            EnvironmentalData = o.ToString();
+            EnvironmentalData = environmentReport.ToString();
             
             Log.WriteToLog(LogArea.InternalMetaData, LogCommand.AddMethodCallNote, "AdHocSettings", "AdHocSettings_con");
             
@@ -192,11 +192,11 @@ namespace Teltera.AdHoc
                 }
             }
             
-            foreach (Assembly a in domain.GetAssemblies())
+            foreach (Assembly assembly in domain.GetAssemblies())
             {
                 // Only this exact assembly identity sets the flag. Any other version or key leaves
                 // it false.
-                if (a.FullName == "iTextSharp.LGPLv2.Core, Version=3.8.1.0, Culture=neutral, PublicKeyToken=51d712e21b66ad36")
+                if (assembly.FullName == "iTextSharp.LGPLv2.Core, Version=3.8.1.0, Culture=neutral, PublicKeyToken=51d712e21b66ad36")
                 {
                     _iTextSharpDllExists = true;
                     break;
@@ -226,22 +226,22 @@ namespace Teltera.AdHoc
             ShortStateStateAustralia.Clear();
             StateShortStateAustralia.Clear();
 
-            l<string, string>[] lShortState = new l<string, string>[]
+            StateName<string, string>[] australianStates = new StateName<string, string>[]
             {
-                new l<string, string> ("AC", "Australian Capital Territory"),
-                new l<string, string> ("NS", "New South Wales"),
-                new l<string, string> ("NT", "Northern Territory"),
-                new l<string, string> ("QL", "Queensland"),
-                new l<string, string> ("SA", "South Australia"),
-                new l<string, string> ("TS", "Tasmania"),
-                new l<string, string> ("VI", "Victoria"),
-                new l<string, string> ("WA", "Western Australia")
+                new StateName<string, string> ("AC", "Australian Capital Territory"),
+                new StateName<string, string> ("NS", "New South Wales"),
+                new StateName<string, string> ("NT", "Northern Territory"),
+                new StateName<string, string> ("QL", "Queensland"),
+                new StateName<string, string> ("SA", "South Australia"),
+                new StateName<string, string> ("TS", "Tasmania"),
+                new StateName<string, string> ("VI", "Victoria"),
+                new StateName<string, string> ("WA", "Western Australia")
             };
 
-            foreach (var stat in lShortState)
+            foreach (var australianState in australianStates)
             {
-                ShortStateStateAustralia.Add(stat.ShortName.ToLower(), stat.Name.ToLower());
-                StateShortStateAustralia.Add(stat.Name.ToLower(), stat.ShortName.ToLower());
+                ShortStateStateAustralia.Add(australianState.ShortName.ToLower(), australianState.Name.ToLower());
+                StateShortStateAustralia.Add(australianState.Name.ToLower(), australianState.ShortName.ToLower());
             }
 
 			Stream fileDataGzStream = null;
@@ -353,16 +353,16 @@ namespace Teltera.AdHoc
 
                                 if (countryIso == "US")
                                 {
-                                    string cityKey1 = (state.Name + "_" + city.Name).ToLower();
-                                    string cityKey2 = (state.Code + "_" + city.Name).ToLower();
+                                    string stateNameCityKey = (state.Name + "_" + city.Name).ToLower();
+                                    string stateCodeCityKey = (state.Code + "_" + city.Name).ToLower();
                                     // The first city seen for a state and name pair keeps the key,
                                     // and later duplicates are skipped. Both the full name and the
                                     // state code are lowercased in the keys, as in "texas_austin"
                                     // and "tx_austin".
-                                    if (!StatesCities.ContainsKey(cityKey1))
-                                        StatesCities.Add(cityKey1, new MapPt(city.Longitude, city.Latitude));
-                                    if (!ShortStatesCities.ContainsKey(cityKey2))
-                                        ShortStatesCities.Add(cityKey2, new MapPt(city.Longitude, city.Latitude));
+                                    if (!StatesCities.ContainsKey(stateNameCityKey))
+                                        StatesCities.Add(stateNameCityKey, new MapPt(city.Longitude, city.Latitude));
+                                    if (!ShortStatesCities.ContainsKey(stateCodeCityKey))
+                                        ShortStatesCities.Add(stateCodeCityKey, new MapPt(city.Longitude, city.Latitude));
                                     // When several US cities share a name, Cities keeps the point
                                     // of the most populous one. pops holds the population for each
                                     // key, so a later, larger city replaces the earlier entry.
@@ -383,11 +383,11 @@ namespace Teltera.AdHoc
                                         Cities.Add(city.Name.ToLower(), new MapPt(city.Longitude, city.Latitude));
                                         pops.Add(city.Name.ToLower(), city.Population);
                                     }
-                                    foreach (string index in city.PostalCodes)
+                                    foreach (string postalCode in city.PostalCodes)
                                     {
                                         // A postal code maps to the first city read that lists it.
-                                        if (!PostalShortStateCity.ContainsKey(index))
-                                            PostalShortStateCity.Add(index, cityKey2);
+                                        if (!PostalShortStateCity.ContainsKey(postalCode))
+                                            PostalShortStateCity.Add(postalCode, stateCodeCityKey);
                                     }
                                 }
                             }
@@ -565,12 +565,12 @@ namespace Teltera.AdHoc
             // list, with each entry trimmed.
             if (items.Count == 0 && attrVal != null)
             {
-                string[] tmp = attrVal.Split(',');
-                if (tmp.Length > 0)
+                string[] attrValues = attrVal.Split(',');
+                if (attrValues.Length > 0)
                 {
-                    for (int i = 0; i < tmp.Length; i++)
+                    for (int i = 0; i < attrValues.Length; i++)
                     {
-                        items.Add(tmp[i].Trim());
+                        items.Add(attrValues[i].Trim());
                     }
                 }
             }
@@ -589,12 +589,12 @@ namespace Teltera.AdHoc
                             value = attrVal;
                             break;
                         case "System.String[]":
-                            string[] sa = new string[items.Count];
+                            string[] itemStrings = new string[items.Count];
                             for (int i = 0; i < items.Count; i++)
                             {
-                                sa[i] = (string)items[i];
+                                itemStrings[i] = (string)items[i];
                             }
-                            value = sa;
+                            value = itemStrings;
                             break;
                         case "System.Boolean":
                             value = Convert.ToBoolean(attrVal);
@@ -613,9 +613,9 @@ namespace Teltera.AdHoc
                             // leaves the property unchanged.
                             if (items.Count == 2)
                             {
-                                int w = Convert.ToInt32((string)items[0]);
-                                int h = Convert.ToInt32((string)items[1]);
-                                value = new System.Drawing.Size(w, h);
+                                int width = Convert.ToInt32((string)items[0]);
+                                int height = Convert.ToInt32((string)items[1]);
+                                value = new System.Drawing.Size(width, height);
                             }
                             break;
                         case "System.Char":

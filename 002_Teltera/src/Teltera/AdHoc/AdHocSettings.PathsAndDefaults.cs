@@ -21,12 +21,12 @@ namespace Teltera.AdHoc
         /// <summary>
         /// A state's short name and name (the Australian state table of EnsureMapsInitialized).
         /// </summary>
-        private class l<TShortName, TName>
+        private class StateName<TShortName, TName>
         {
             public readonly TShortName ShortName;
             public readonly TName Name;
 
-            public l(TShortName shortName, TName name)
+            public StateName(TShortName shortName, TName name)
             {
                 ShortName = shortName;
                 Name = name;
