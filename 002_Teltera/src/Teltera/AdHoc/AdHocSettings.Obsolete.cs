@@ -17,8 +17,7 @@ namespace Teltera.AdHoc
             get {
                 // The direct cast throws if the stored value is not a bool. The
                 // SettingDefaultValue attribute supplies true when nothing was set.
-                var ret = (bool) GetValue("ReportsSharedByDefault");
-                return ret;
+                return (bool) GetValue("ReportsSharedByDefault");
             }
             set {
                 Log.WriteToLog(LogArea.Settings, LogCommand.AddSettingSetterNote, "ReportsSharedByDefault",
@@ -41,14 +40,14 @@ namespace Teltera.AdHoc
                 // The "as" cast gives null when the value is missing or of another type. An empty
                 // collection is then created and stored, so later calls return that same instance
                 // and edits to it persist.
-                var ret = GetValue("SchedulerExports") as SchedulerOutputCollection;
-                if (ret == null) {
-                    ret = new SchedulerOutputCollection();
+                var schedulerExports = GetValue("SchedulerExports") as SchedulerOutputCollection;
+                if (schedulerExports == null) {
+                    schedulerExports = new SchedulerOutputCollection();
                     // SetValueInternal is used here rather than SetValue, so creating this default
                     // writes no setter log entry.
-                    SetValueInternal("SchedulerExports", ret);
+                    SetValueInternal("SchedulerExports", schedulerExports);
                 }
-                return ret;
+                return schedulerExports;
             }
         }
 
@@ -73,8 +72,7 @@ namespace Teltera.AdHoc
         [SettingDefaultValue(6.6f, true)]
         public static bool AllowSelfJoin {
             get {
-                var ret = (bool) GetValue("AllowSelfJoin");
-                return ret;
+                return (bool) GetValue("AllowSelfJoin");
             }
             set {
                 Log.WriteToLog(LogArea.Settings, LogCommand.AddSettingSetterNote, "AllowSelfJoin",
