@@ -234,16 +234,16 @@ namespace Teltera.AdHoc
             // absolute path under the process's current directory, so the result depends on that
             // directory at the time of the call.
             get {
-                string tmp = GetValue(MethodBase.GetCurrentMethod().Name.Substring(4)) as string;
+                string rdlFolder = GetValue(MethodBase.GetCurrentMethod().Name.Substring(4)) as string;
                 // Null and empty values are returned unchanged, because Path.GetFullPath throws on
                 // them.
-                if (!string.IsNullOrEmpty(tmp))
+                if (!string.IsNullOrEmpty(rdlFolder))
                 {
-                    return System.IO.Path.GetFullPath(tmp);
+                    return System.IO.Path.GetFullPath(rdlFolder);
                 }
                 else
                 {
-                    return tmp;
+                    return rdlFolder;
                 }
             }
             set {
@@ -344,20 +344,20 @@ namespace Teltera.AdHoc
         {
             get
             {
-                AdHocConfig ret;
+                AdHocConfig config;
 
                 // If the first attempt fails, the setter is run with null, which installs a
                 // default config for the current storage mode; the lookup is then tried once more.
-                // If that second attempt also fails, ret is returned exactly as the call left it.
-                if (!TryGetAdHocConfigOrCreateAndSetNewIfFailure(out ret))
+                // If that second attempt also fails, config is returned exactly as the call left it.
+                if (!TryGetAdHocConfigOrCreateAndSetNewIfFailure(out config))
                 {
                     // theoretically, this should never happen
                     Log.WriteToLog(new object[] { LogArea.Settings, LogCommand.AddMethodCallNote, "AdHocSettings", "AdHocConfig_get", LogCommand.AddStringValue, "config", "null" });
                     AdHocConfig = null;
-                    TryGetAdHocConfigOrCreateAndSetNewIfFailure(out ret);
+                    TryGetAdHocConfigOrCreateAndSetNewIfFailure(out config);
                 }
 
-                return ret;
+                return config;
             }
 
             set
@@ -549,25 +549,25 @@ namespace Teltera.AdHoc
         public static MapInfoCollection MapInfoCollection
         {
             get {
-                MapInfoCollection ret = (MapInfoCollection)GetValue(MethodBase.GetCurrentMethod().Name.Substring(4));
+                MapInfoCollection mapInfos = (MapInfoCollection)GetValue(MethodBase.GetCurrentMethod().Name.Substring(4));
 
                 // When nothing is stored yet, four default maps are built and cached. Later reads
                 // reuse this collection and do not rebuild it.
-                if (ret == null)
+                if (mapInfos == null)
                 {
-                    ret = new MapInfoCollection();
+                    mapInfos = new MapInfoCollection();
                     // The World entry uses NaN for every bound, so no fixed numeric extent is
                     // given for it.
-                    ret.Add("World", new MapInfo("World", double.NaN, double.NaN, double.NaN, double.NaN, double.NaN, double.NaN));
-                    ret.Add("Europe", new MapInfo("Europe", -12, 47, 47, 55, 17.5, 51));
-                    ret.Add("USA", new MapInfo("USA", -128, -64, 20, 50, -96, 35));
-                    ret.Add("Australia", new MapInfo("Australia", 112, 160, -55, -10, 136, -32.5));
+                    mapInfos.Add("World", new MapInfo("World", double.NaN, double.NaN, double.NaN, double.NaN, double.NaN, double.NaN));
+                    mapInfos.Add("Europe", new MapInfo("Europe", -12, 47, 47, 55, 17.5, 51));
+                    mapInfos.Add("USA", new MapInfo("USA", -128, -64, 20, 50, -96, 35));
+                    mapInfos.Add("Australia", new MapInfo("Australia", 112, 160, -55, -10, 136, -32.5));
                     // The defaults are stored with SetValueInternal, so filling them in does not
                     // write a setter log entry.
-                    SetValueInternal(MethodBase.GetCurrentMethod().Name.Substring(4), ret);
+                    SetValueInternal(MethodBase.GetCurrentMethod().Name.Substring(4), mapInfos);
                 }
 
-                return ret;
+                return mapInfos;
             }
             set { 
                 Log.WriteToLog(new object[] { LogArea.Settings, LogCommand.AddSettingSetterNote, MethodBase.GetCurrentMethod().Name.Substring(4), LogCommand.AddVariableBaseDesc, "value", value, true });
@@ -845,16 +845,16 @@ namespace Teltera.AdHoc
             {
                 Log.WriteToLog(new object[] { LogArea.Settings, LogCommand.AddSettingSetterNote, MethodBase.GetCurrentMethod().Name.Substring(4), LogCommand.AddStringValue, "value", value });
 
-                string tmpValue = value;
+                string headerImageUrl = value;
                 // A single leading slash is removed before the value is resolved. For example,
                 // "/images/h.png" becomes "images/h.png".
-                if (tmpValue.StartsWith("/"))
+                if (headerImageUrl.StartsWith("/"))
                 {
-                    tmpValue = tmpValue.Substring(1, tmpValue.Length - 1);
+                    headerImageUrl = headerImageUrl.Substring(1, headerImageUrl.Length - 1);
                 }
 
                 // validate the url
-                string url = GetURL(tmpValue);
+                string url = GetURL(headerImageUrl);
                 // An empty resolved URL clears the cached header image instead of loading one.
                 if (url != "")
                 {
@@ -940,7 +940,7 @@ namespace Teltera.AdHoc
 
                 // The value stored is GetURL of the slash-stripped input, not the absolute URI
                 // built above.
-                SetValue(MethodBase.GetCurrentMethod().Name.Substring(4), GetURL(tmpValue));
+                SetValue(MethodBase.GetCurrentMethod().Name.Substring(4), GetURL(headerImageUrl));
             }
         }
 
