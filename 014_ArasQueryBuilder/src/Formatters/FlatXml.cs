@@ -178,7 +178,7 @@ namespace Aras.QueryBuilder.Formatters
 
 		private static void SetItemNewProperty(XmlElement item, string propertyName, string value)
 		{
-			var newElement = (XmlElement)item.OwnerDocument.CreateElement(propertyName);
+			var newElement = item.OwnerDocument.CreateElement(propertyName);
 			newElement.InnerText = value;
 			item.AppendChild(newElement);
 		}
