@@ -58,7 +58,7 @@ namespace Aras.QueryBuilder.Formatters
 						var preparedNode = queryItem.PrepareForXml();
 						// Holds the appended node so that later flushes of this item's own
 						// children attach to the node that is in the tree.
-						queryItem.ItemContainer = (XmlElement)relationships.AppendChild((XmlNode)preparedNode);
+						queryItem.ItemContainer = (XmlElement)relationships.AppendChild(preparedNode);
 					}
 				}
 			}
@@ -70,7 +70,7 @@ namespace Aras.QueryBuilder.Formatters
 		internal override XmlElement FlushRoot(QueryResultItem rootItemWithoutChilds)
 		{
 			var preparedNode = rootItemWithoutChilds.PrepareForXml();
-			return (XmlElement)_resultElement.AppendChild((XmlNode)preparedNode);
+			return (XmlElement)_resultElement.AppendChild(preparedNode);
 		}
 	}
 }
