@@ -34,8 +34,7 @@ namespace Aras.QueryBuilder
 
             // The result element must be the third level of the response document; any other name
             // raises an error before Execute runs.
-            var resultNode = outDom.SelectSingleNode("/*/*/*");
-            var resultElement = (XmlElement) resultNode;
+            var resultElement = (XmlElement) outDom.SelectSingleNode("/*/*/*");
             if (!resultElement.Name.Equals("result", StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("resultElement does not have appropriate name");
 
