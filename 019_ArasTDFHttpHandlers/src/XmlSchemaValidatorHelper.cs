@@ -201,13 +201,12 @@ namespace Aras.TDF.HttpHandlers
         internal bool TryCandidatesAt(XmlNode contextNode, XmlNodeList valueNodes, int position)
         {
             var contextNodeName = GetXmlQualifiedNameByNodeName(contextNode.Name);
-            var valueNodesAsString = new List<XmlQualifiedName>();
+            var valueNodeNames = new List<XmlQualifiedName>();
             for (int i = 0; i < valueNodes.Count; i++)
-                valueNodesAsString.Add(GetXmlQualifiedNameByNodeName(valueNodes[i].Name));
+                valueNodeNames.Add(GetXmlQualifiedNameByNodeName(valueNodes[i].Name));
 
             var validator = InitializeNewValidator(contextNodeName);
-            var result = validator.TryCandidatesAt(this, contextNode, position, valueNodesAsString);
-            return result;
+            return validator.TryCandidatesAt(this, contextNode, position, valueNodeNames);
         }
 
         /// <summary>
