@@ -504,13 +504,13 @@ namespace Teltera.AdHoc
 				// One running total per label, summed over all value columns and separators,
 				// skipping NaN.
 				var sums = labels.ToArray().Select(i => 0.0).ToArray();
-				foreach (var str in barValues.Keys)
+				foreach (var barName in barValues.Keys)
 				{
 					for (int i = 0; i < separators.Count; i++)
 					{
-						if (barValues[str] == null)
+						if (barValues[barName] == null)
 							continue;
-						var barValuesArray = barValues[str][i];
+						var barValuesArray = barValues[barName][i];
 						if (barValuesArray == null)
 							continue;
 						for (int j = 0; j < labels.Count; j++)
@@ -537,29 +537,29 @@ namespace Teltera.AdHoc
 							labels[i] = labels[j];
 							labels[j] = ol;
 
-							foreach (var str in barValues.Keys)
+							foreach (var barName in barValues.Keys)
 							{
 								for (int seprIndex = 0; seprIndex < separators.Count; seprIndex++)
 								{
-									if (barValues[str] == null)
+									if (barValues[barName] == null)
 										continue;
-									var barValueArray = barValues[str][seprIndex];
+									var barValueArray = barValues[barName][seprIndex];
 									if (barValueArray == null)
 										continue;
 
-									double tmp1;
-									bool i_contains = barValueArray.TryGetValue(i, out tmp1);
-									double tmp2;
-									bool j_contains = barValueArray.TryGetValue(j, out tmp2);
+									double iValue;
+									bool i_contains = barValueArray.TryGetValue(i, out iValue);
+									double jValue;
+									bool j_contains = barValueArray.TryGetValue(j, out jValue);
 
 									// Swaps the two label slots, removing a slot whose counterpart
 									// was absent so absence moves along with the value.
 									if (i_contains)
-										barValueArray[j] = tmp1;
+										barValueArray[j] = iValue;
 									else if (barValueArray.ContainsKey(j))
 										barValueArray.Remove(j);
 									if (j_contains)
-										barValueArray[i] = tmp2;
+										barValueArray[i] = jValue;
 									else if (barValueArray.ContainsKey(i))
 										barValueArray.Remove(i);
 								}
