@@ -155,33 +155,33 @@ namespace Aras.ConversionFramework.Converter.Hoops
             // The log path also names the licence log, which the inspector writes to as LogPath +
             // "License.log".
             var inspector = CreateInspector(getOutputPath(commandArgs, "--output_logfile", false));
-            SECURITY_ATTRIBUTES securityAttributes1;
-            securityAttributes1 = new SECURITY_ATTRIBUTES();
-            securityAttributes1.length = Marshal.SizeOf(securityAttributes1);
+            SECURITY_ATTRIBUTES pipeAttributes;
+            pipeAttributes = new SECURITY_ATTRIBUTES();
+            pipeAttributes.length = Marshal.SizeOf(pipeAttributes);
             // The write end must be inheritable so the engine's output can reach the pipe.
-            securityAttributes1.bInheritHandle = true;
-            SafeFileHandle safeOutputHandle1;
-            SafeFileHandle safeOutputHandle2;
+            pipeAttributes.bInheritHandle = true;
+            SafeFileHandle pipeReadHandle;
+            SafeFileHandle pipeWriteHandle;
 
-            if (!UnsafeNativeMethods.CreatePipe(out safeOutputHandle1, out safeOutputHandle2, ref securityAttributes1, 0))
+            if (!UnsafeNativeMethods.CreatePipe(out pipeReadHandle, out pipeWriteHandle, ref pipeAttributes, 0))
             {
                 throw new NotImplementedException("Handling of inability to create a pipe is not implemented");
             }
-            using (safeOutputHandle1)
+            using (pipeReadHandle)
             {
                 int exitCode;
                 PipeReader pipeReader;
                 Thread thread;
                 // The write end is closed before Join so that the reader sees end of pipe and its
                 // loop stops.
-                using (safeOutputHandle2)
+                using (pipeWriteHandle)
                 {
-                    pipeReader = new PipeReader(safeOutputHandle1);
+                    pipeReader = new PipeReader(pipeReadHandle);
                     thread = new Thread((pipeReader.ReadToEnd));
                     thread.Start();
                     try
                     {
-                        exitCode = RunConversion(this.Configuration.Application.ConverterPath, commandArgs, inspector, safeOutputHandle2).ToInt32();
+                        exitCode = RunConversion(this.Configuration.Application.ConverterPath, commandArgs, inspector, pipeWriteHandle).ToInt32();
                     }
                     catch
                     {
