@@ -192,8 +192,7 @@ namespace Aras.Server.Vault.Utils
 
             try
             {
-                var webResponse = await requestSender.GetResponseAsync(getHttpReq, writeRequest).ConfigureAwait(false);
-                wRes = webResponse;
+                wRes = await requestSender.GetResponseAsync(getHttpReq, writeRequest).ConfigureAwait(false);
                 lReader = new StreamReader(wRes.GetResponseStream());
 
                 answerStr = lReader.ReadToEnd();
@@ -255,10 +254,10 @@ namespace Aras.Server.Vault.Utils
                 return wReq;
             };
 
-            System.Net.WebResponse webD = null;
+            System.Net.WebResponse webResponse = null;
             try
             {
-                webD = requestSender.GetResponse(getHttpReq);
+                webResponse = requestSender.GetResponse(getHttpReq);
             }
             catch (WebException e)
             {
@@ -275,12 +274,12 @@ namespace Aras.Server.Vault.Utils
                 }
                 throw new WebException(message, e);
             }
-            var stream = webD.GetResponseStream();
+            var stream = webResponse.GetResponseStream();
             // A missing Content-Length header converts to 0, so a non-empty download then fails
             // the size check.
-            var num = Convert.ToInt64(webD.Headers.Get("Content-Length"), CultureInfo.InvariantCulture);
+            var expectedLength = Convert.ToInt64(webResponse.Headers.Get("Content-Length"), CultureInfo.InvariantCulture);
 
-            long numtot = 0;
+            long totalRead = 0;
             Stream fileOut = null;
             try
             {
@@ -297,11 +296,11 @@ namespace Aras.Server.Vault.Utils
                         {
                             // Reads at most BufSize bytes per pass; the buffer's extra byte is
                             // never filled.
-                            int numb = buffIn.Read(buffer, 0, Utils.BufSize);
-                            if (numb == 0)
+                            int bytesRead = buffIn.Read(buffer, 0, Utils.BufSize);
+                            if (bytesRead == 0)
                                 break;
-                            buffOut.Write(buffer, 0, numb);
-                            numtot += numb;
+                            buffOut.Write(buffer, 0, bytesRead);
+                            totalRead += bytesRead;
                         }
                     }
                 }
@@ -314,7 +313,7 @@ namespace Aras.Server.Vault.Utils
 
             // A short or long transfer is treated as corrupt: the partial file is removed and an
             // IOException is raised.
-            if (numtot != num)
+            if (totalRead != expectedLength)
             {
                 // Cleanup errors are swallowed so that the size mismatch stays the error the
                 // caller sees.
