@@ -71,24 +71,24 @@ namespace Teltera.AdHoc
         /// </summary>
         private static DateTime GetTransitionTimeDateTime(int year, TimeZoneInfo.TransitionTime ttMoment)
         {
-            DateTime val;
-            DateTime semilla = new DateTime(year, ttMoment.Month, 1);
-            val = semilla.AddTicks(ttMoment.TimeOfDay.Ticks);
+            DateTime firstMoment;
+            DateTime firstOfMonth = new DateTime(year, ttMoment.Month, 1);
+            firstMoment = firstOfMonth.AddTicks(ttMoment.TimeOfDay.Ticks);
             if (!ttMoment.IsFixedDateRule)
             {
                 // Week is 1-based. When the weekday falls before day 1's weekday, one week is
                 // taken back and 7 days added, so the first match is found. Example: day 1 is
-                // Friday, rule wants Sunday of week 2, so num = 0, num2 = 2, result day 3.
-                int num = ttMoment.Week - 1;
-                int num2 = (int)(ttMoment.DayOfWeek - val.DayOfWeek);
-                if (num2 < 0)
+                // Friday, rule wants Sunday of week 2, so weeksToAdd = 0, daysToAdd = 2, result day 3.
+                int weeksToAdd = ttMoment.Week - 1;
+                int daysToAdd = (int)(ttMoment.DayOfWeek - firstMoment.DayOfWeek);
+                if (daysToAdd < 0)
                 {
-                    num--;
-                    num2 += 7;
+                    weeksToAdd--;
+                    daysToAdd += 7;
                 }
-                return val.AddDays(num * 7 + num2);
+                return firstMoment.AddDays(weeksToAdd * 7 + daysToAdd);
             }
-            return val.AddDays(ttMoment.Day - 1);
+            return firstMoment.AddDays(ttMoment.Day - 1);
         }
 
         /// <summary>
