@@ -61,13 +61,13 @@ namespace Teltera.AdHoc
             {
                 // Gauge drawers are created lazily. The first read that finds nothing runs
                 // InitializeGauges and then reads the setting again.
-                Teltera.AdHoc.Gauge.RadialGaugeDrawerCollection rdC = (Teltera.AdHoc.Gauge.RadialGaugeDrawerCollection)AdHocSettings.GetValue("RadialGaugeDrawerCollection");
-                if (rdC == null)
+                Teltera.AdHoc.Gauge.RadialGaugeDrawerCollection gaugeDrawers = (Teltera.AdHoc.Gauge.RadialGaugeDrawerCollection)AdHocSettings.GetValue("RadialGaugeDrawerCollection");
+                if (gaugeDrawers == null)
                 {
                     InitializeGauges();
-                    rdC = (Teltera.AdHoc.Gauge.RadialGaugeDrawerCollection)AdHocSettings.GetValue("RadialGaugeDrawerCollection");
+                    gaugeDrawers = (Teltera.AdHoc.Gauge.RadialGaugeDrawerCollection)AdHocSettings.GetValue("RadialGaugeDrawerCollection");
                 }
-                return rdC;
+                return gaugeDrawers;
             }
             set
             {
@@ -931,35 +931,35 @@ namespace Teltera.AdHoc
             {
                 // Same lookup order as VisibleDataSourcesLower: shared storage, then session, then
                 // rebuild.
-                HashSet<string> dict = StaticSharedStorage.VisibleDatasourcesDict;
-                if (dict == null)
+                HashSet<string> lowerDataSources = StaticSharedStorage.VisibleDatasourcesDict;
+                if (lowerDataSources == null)
                 {
-                    dict = AdHocCache.GetValue(Scope.Session, "visibleDataSourcesDict") as HashSet<string>;
+                    lowerDataSources = AdHocCache.GetValue(Scope.Session, "visibleDataSourcesDict") as HashSet<string>;
                 }
-                if (dict == null)
+                if (lowerDataSources == null)
                 {
                     string[] visibleDataSources = VisibleDataSources;
                     // A null or empty source list leaves the set null, so this getter can return
                     // null and callers must check for it.
                     if (visibleDataSources != null && visibleDataSources.Length > 0)
                     {
-                        dict = new HashSet<string>();
+                        lowerDataSources = new HashSet<string>();
                         foreach (var visibleDataSource in visibleDataSources)
                         {
                             // HashSet.Add ignores duplicates, so names differing only in case
                             // collapse to one entry.
-                            dict.Add(visibleDataSource.ToLower());
+                            lowerDataSources.Add(visibleDataSource.ToLower());
                         }
                     }
                     // The result goes to shared storage when it accepts it, otherwise to the
                     // session. It is one or the other, never both.
-                    if (!StaticSharedStorage.TrySetVisibleDatasourcesDict(dict))
+                    if (!StaticSharedStorage.TrySetVisibleDatasourcesDict(lowerDataSources))
                     {
-                        AdHocCache.SetValue(Scope.Session, "visibleDataSourcesDict", dict);
+                        AdHocCache.SetValue(Scope.Session, "visibleDataSourcesDict", lowerDataSources);
                     }
 
                 }
-                return dict;
+                return lowerDataSources;
             }
         }
 
@@ -988,17 +988,17 @@ namespace Teltera.AdHoc
                 if (path.StartsWith("http:"))
                     return path;
 
-                string issString;
+                string viewerUrl;
                 if(HttpContext.Current.Request.Url.AbsolutePath.EndsWith(AdHocSettings.ReportViewer))
                 {
                     int questionMarkIndex = HttpContext.Current.Request.Url.AbsoluteUri.IndexOf("?");
                     if(questionMarkIndex == -1)
                     {
-                        issString = HttpContext.Current.Request.Url.AbsoluteUri + AdHocSettings.UrlParametersDelimiter;
+                        viewerUrl = HttpContext.Current.Request.Url.AbsoluteUri + AdHocSettings.UrlParametersDelimiter;
                     } 
                     else 
                     {
-                        issString = HttpContext.Current.Request.Url.AbsoluteUri.Substring(0, questionMarkIndex) +
+                        viewerUrl = HttpContext.Current.Request.Url.AbsoluteUri.Substring(0, questionMarkIndex) +
                                     AdHocSettings.UrlParametersDelimiter;
                     }
                 } 
@@ -1008,13 +1008,13 @@ namespace Teltera.AdHoc
                     // URL, so a relative path such as "ReportViewer.aspx?" picks up the request's
                     // scheme, host and directory.
                     var uri = new Uri(HttpContext.Current.Request.Url, path);
-                    issString = uri.AbsoluteUri;                                        
+                    viewerUrl = uri.AbsoluteUri;                                        
                 }
                 // Replace works on the whole string, so these port texts are removed wherever they
                 // appear, not only in the host part.
-                if (issString.Contains(":20000")) issString = issString.Replace(":20000", "");
-                if (issString.Contains(":20001")) issString = issString.Replace(":20001", "");
-                return issString;
+                if (viewerUrl.Contains(":20000")) viewerUrl = viewerUrl.Replace(":20000", "");
+                if (viewerUrl.Contains(":20001")) viewerUrl = viewerUrl.Replace(":20001", "");
+                return viewerUrl;
             }
         }
 
@@ -1043,7 +1043,7 @@ namespace Teltera.AdHoc
                 if (path.StartsWith("http:"))
                     return path;
 
-                string issString;
+                string instantReportUrl;
                 // When already on the instant report page, its own URL without the query string is
                 // reused, followed by the delimiter.
                 if (HttpContext.Current.Request.Url.AbsolutePath.EndsWith(AdHocSettings.InstantReport))
@@ -1051,11 +1051,11 @@ namespace Teltera.AdHoc
                     int questionMarkIndex = HttpContext.Current.Request.Url.AbsoluteUri.IndexOf("?");
                     if (questionMarkIndex == -1)
                     {
-                        issString = HttpContext.Current.Request.Url.AbsoluteUri + AdHocSettings.UrlParametersDelimiter;
+                        instantReportUrl = HttpContext.Current.Request.Url.AbsoluteUri + AdHocSettings.UrlParametersDelimiter;
                     }
                     else
                     {
-                        issString = HttpContext.Current.Request.Url.AbsoluteUri.Substring(0, questionMarkIndex) +
+                        instantReportUrl = HttpContext.Current.Request.Url.AbsoluteUri.Substring(0, questionMarkIndex) +
                                     AdHocSettings.UrlParametersDelimiter;
                     }
                 }
@@ -1063,13 +1063,13 @@ namespace Teltera.AdHoc
                 {
                     // A relative path is resolved against the current request URL.
                     var uri = new Uri(HttpContext.Current.Request.Url, path);
-                    issString = uri.AbsoluteUri;
+                    instantReportUrl = uri.AbsoluteUri;
                 }
 
                 // Both port texts are removed anywhere in the string.
-                if (issString.Contains(":20000")) issString = issString.Replace(":20000", "");
-                if (issString.Contains(":20001")) issString = issString.Replace(":20001", "");
-                return issString;
+                if (instantReportUrl.Contains(":20000")) instantReportUrl = instantReportUrl.Replace(":20000", "");
+                if (instantReportUrl.Contains(":20001")) instantReportUrl = instantReportUrl.Replace(":20001", "");
+                return instantReportUrl;
             }
         }
 
