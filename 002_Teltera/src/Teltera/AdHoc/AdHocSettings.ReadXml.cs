@@ -249,7 +249,7 @@ namespace Teltera.AdHoc
             if (pi.Name != "AdHocConfig")
             {
                object value = GetPropertyDefaultValue(pi.Name);
-               SetValueInternal(pi.Name, (object)value);
+               SetValueInternal(pi.Name, value);
             }
          }
          Log.WriteToLog(LogArea.Settings, LogCommand.AddMethodExitNote, typeof(AdHocSettings).Name, "SetToDefault");
