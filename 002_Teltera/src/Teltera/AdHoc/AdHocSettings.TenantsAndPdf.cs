@@ -175,20 +175,20 @@ public partial class AdHocSettings : Settings
     {
         get
         {
-            var res = GetValue("DataSourceCategories") as NameStringsCollection ??
+            var categories = GetValue("DataSourceCategories") as NameStringsCollection ??
                 (NameStringsCollection) SetValueInternal("DataSourceCategories", new NameStringsCollection());
 
-            if (res != null)
+            if (categories != null)
             {
-                var duplicatedDictinaryChecker = new Dictionary<string, int>();
+                var seenDatasources = new Dictionary<string, int>();
 
-                foreach (string[] datasourcesInCategory in res.Values)
+                foreach (string[] datasourcesInCategory in categories.Values)
                 {
                     foreach (var datasourceInCategory in datasourcesInCategory)
                     {
-                        if (!duplicatedDictinaryChecker.ContainsKey(datasourceInCategory))
+                        if (!seenDatasources.ContainsKey(datasourceInCategory))
                         {
-                            duplicatedDictinaryChecker.Add(datasourceInCategory, 0);
+                            seenDatasources.Add(datasourceInCategory, 0);
                         }
                         else
                         {
@@ -198,7 +198,7 @@ public partial class AdHocSettings : Settings
                 }
             }
 
-            return res;
+            return categories;
         }
         set
         {
