@@ -58,10 +58,10 @@ namespace Aras.Cmf.Publishing.Xps.Printer
 					{
 						// Throws KeyNotFoundException if a cell names a property that no column
 						// group lists; FillPrePrintHeaders must run first to fill this dictionary.
-						var current = prePrintData.HeadersColumnDictionary[tableItemModel.propertyId];
+						var column = prePrintData.HeadersColumnDictionary[tableItemModel.propertyId];
 
 						prePrintData.DataCells.Add(
-							PrePrintCell.CreatePrePrintDataCell(tableItemModel, current, dataAccessController));
+							PrePrintCell.CreatePrePrintDataCell(tableItemModel, column, dataAccessController));
 					}
 				}
 
@@ -99,14 +99,14 @@ namespace Aras.Cmf.Publishing.Xps.Printer
 
 			foreach (var headerCell in prePrintData.HeaderCells)
 			{
-				var current = 0.0;
+				var rowHeight = 0.0;
 
 				if (prePrintData.HeaderRowsHeight.ContainsKey(headerCell.RowPosition))
 				{
-					current = prePrintData.HeaderRowsHeight[headerCell.RowPosition];
+					rowHeight = prePrintData.HeaderRowsHeight[headerCell.RowPosition];
 				}
 
-				prePrintData.HeaderRowsHeight[headerCell.RowPosition] = Math.Max(current, headerCell.MinCellHeight);
+				prePrintData.HeaderRowsHeight[headerCell.RowPosition] = Math.Max(rowHeight, headerCell.MinCellHeight);
 			}
 		}
 
