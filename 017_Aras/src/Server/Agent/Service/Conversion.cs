@@ -60,24 +60,24 @@ namespace Aras.Server.Agent.Service
 
 		public bool Pause()
 		{
-			var res = false;
+			var anyPaused = false;
 			foreach (var item in ConversionProcessingCycleManager.CycleList.Where(item => !item.IsStopped))
 			{
-				res = true;
+				anyPaused = true;
 				item.Stop();
 			}
-			return res;
+			return anyPaused;
 		}
 
 	    public override bool Restart()
 	    {
-	        bool flag = false;
+	        bool anyRestarted = false;
 	        foreach (ConversionTaskProcessingCycle item in ConversionProcessingCycleManager.CycleList.Where(item => item.IsStopped))
 	        {
-	            flag = true;
+	            anyRestarted = true;
 	            item.Start();
 	        }
-	        return flag;
+	        return anyRestarted;
 	    }
 
 	    public static InnovatorConversionConfiguration GetConfiguration()
