@@ -129,12 +129,12 @@ namespace Teltera.Web.UI
             DateTime? result = null;
             if (src != null)
             {
-                string str = src.ToString();
-                if (!string.IsNullOrEmpty(str))
+                string srcText = src.ToString();
+                if (!string.IsNullOrEmpty(srcText))
                 {
-                    DateTime tmp;
-                    if (DateTime.TryParse(str, out tmp))
-                        result = tmp;
+                    DateTime parsed;
+                    if (DateTime.TryParse(srcText, out parsed))
+                        result = parsed;
                 }
             }
             return result;
@@ -260,29 +260,29 @@ namespace Teltera.Web.UI
             if (reportSet.ReportSetType != ReportSetType.ReportDesigner)
                 _toolbar.ShowBackButton = false; 
 
-            Toolbar toolBar1;
-            Toolbar toolBar2;
+            Toolbar fieldsToolbar;
+            Toolbar pivotToolbar;
             if (AdHocSettings.SingleLineViewerToolbar)
             {
-                toolBar1 = _toolbar.toolbar;
-                toolBar2 = _toolbar.toolbar;
+                fieldsToolbar = _toolbar.toolbar;
+                pivotToolbar = _toolbar.toolbar;
             }
             else
             {
-                toolBar1 = new Toolbar();
-                toolBar2 = new Toolbar();
+                fieldsToolbar = new Toolbar();
+                pivotToolbar = new Toolbar();
             }
             if (UseSimpleViewer != 1 && !NoToolbar)
             {
                 Controls.Add(_toolbar);
-                toolBar2.ID = "tb3";
-                if (toolBar2 != _toolbar.toolbar)
-                    toolBar2.Visible = false;
-                Controls.Add(toolBar2);
-                toolBar1.ID = "tb2";
-                if (toolBar1 != _toolbar.toolbar)
-                    toolBar1.Visible = false;
-                Controls.Add(toolBar1);
+                pivotToolbar.ID = "tb3";
+                if (pivotToolbar != _toolbar.toolbar)
+                    pivotToolbar.Visible = false;
+                Controls.Add(pivotToolbar);
+                fieldsToolbar.ID = "tb2";
+                if (fieldsToolbar != _toolbar.toolbar)
+                    fieldsToolbar.Visible = false;
+                Controls.Add(fieldsToolbar);
             }
             else
             {
@@ -386,16 +386,16 @@ namespace Teltera.Web.UI
                                     if (filter.Operator != OperatorTypes.InTimePeriod)
                                     {
                                         string tableSqlName = filter.DbColumn.Table.SqlName;
-                                        IList<string> list;
+                                        IList<string> sqlNames;
                                         if (timeColumns.ContainsKey(tableSqlName))
-                                            list = timeColumns[tableSqlName];
+                                            sqlNames = timeColumns[tableSqlName];
                                         else
                                         {
-                                            list = new List<string>();
-                                            timeColumns.Add(tableSqlName, list);
+                                            sqlNames = new List<string>();
+                                            timeColumns.Add(tableSqlName, sqlNames);
                                         }
-                                        if (!list.Contains(filter.DbColumn.SqlName))
-                                            list.Add(filter.DbColumn.SqlName);
+                                        if (!sqlNames.Contains(filter.DbColumn.SqlName))
+                                            sqlNames.Add(filter.DbColumn.SqlName);
                                     }
                                 }
                             }
@@ -447,7 +447,7 @@ namespace Teltera.Web.UI
                     {
                         if ((AdHocSettings.LockViewer || reportSet.IsLocked) && UseSimpleViewer != 1)
                         {
-                            toolBar1.Visible = true;
+                            fieldsToolbar.Visible = true;
 
                             filters.ID = "Explorer_Filters";
                             filters.DesignMode = false;
@@ -463,14 +463,14 @@ namespace Teltera.Web.UI
                             ToolbarButton showHideFilters = new ToolbarButton(ManagedResources.Instance["jsHideFilters"], false);
                             showHideFilters.ImageUrl = imageFormatter + "Filter.gif";
                             showHideFilters.ButtonWidth = ManagedResources.Instance["ShowHideFiltersWidth"];
-                            toolBar1.Items.Add("showHideFilters", showHideFilters);
+                            fieldsToolbar.Items.Add("showHideFilters", showHideFilters);
 
                             showHideFilters.HRef = string.Format("javascript:HORR_ShowHideFilters('{0}', '{1}');", filtersPanel.ClientID, showHideFilters.titleAnchor.ClientID);
                             showHideFilters.Text = ManagedResources.Instance["jsHideFilters"];
                         }
                         else
                         {
-                            toolBar1.Visible = true;
+                            fieldsToolbar.Visible = true;
 
                             filters.ID = "Explorer_Filters";
                             filters.DesignMode = false;
@@ -486,7 +486,7 @@ namespace Teltera.Web.UI
                             ToolbarButton showHideFilters1 = new ToolbarButton(ManagedResources.Instance["jsHideFilters"], false);
                             showHideFilters1.ImageUrl = imageFormatter + "Filter.gif";
                             showHideFilters1.ButtonWidth = ManagedResources.Instance["ShowHideFiltersWidth"];
-                            toolBar1.Items.Add("showHideFilters", showHideFilters1);
+                            fieldsToolbar.Items.Add("showHideFilters", showHideFilters1);
 
                             showHideFilters1.HRef = string.Format("javascript:HORR_ShowHideFilters('{0}', '{1}');", filtersPanel.ClientID, showHideFilters1.titleAnchor.ClientID);
                             bool showFilterPanel = false;
@@ -511,7 +511,7 @@ namespace Teltera.Web.UI
                         FilterCollection commonFilters = FiltersToolkit.GetDashboardCommonFilters(reportSet);
                         if (commonFilters.Count > 0)
                         {
-                            toolBar1.Visible = true;
+                            fieldsToolbar.Visible = true;
 
                             filters.ID = "Explorer_Filters";
                             filters.DesignMode = false;
@@ -540,7 +540,7 @@ namespace Teltera.Web.UI
                                 ToolbarButton showHideFilters = new ToolbarButton(ManagedResources.Instance["jsHideFilters"], false);
                                 showHideFilters.ImageUrl = imageFormatter + "Filter.gif";
                                 showHideFilters.ButtonWidth = ManagedResources.Instance["ShowHideFiltersWidth"];
-                                toolBar1.Items.Add("showHideFilters", showHideFilters);
+                                fieldsToolbar.Items.Add("showHideFilters", showHideFilters);
 
                                 showHideFilters.HRef = string.Format("javascript:HORR_ShowHideFilters('{0}', '{1}');", filtersPanel.ClientID, showHideFilters.titleAnchor.ClientID);
                                 showHideFilters.Text = ManagedResources.Instance["jsHideFilters"];
@@ -664,7 +664,7 @@ namespace Teltera.Web.UI
             if (UseSimpleViewer != 1 && AdHocSettings.ShowAddFieldInReportViewer && detail != null &&
                 !reportSet.IsDashBoard && !AdHocSettings.LockViewer && !reportSet.IsLocked)
             {
-                toolBar1.Visible = true;
+                fieldsToolbar.Visible = true;
 
                 ToolbarItem addField = new ToolbarItem();
 
@@ -682,7 +682,7 @@ namespace Teltera.Web.UI
                 resultHolder.Controls.Add(new LiteralControl(ManagedResources.Instance["AddField"] + "&nbsp;"));
 
                 fieldRow.Cells.Add(resultHolder = new HtmlTableCell());
-                toolBar1.Items.Add("addFieldHolder", addField);
+                fieldsToolbar.Items.Add("addFieldHolder", addField);
                 resultHolder.Controls.Add(panel);
 
                 string[] streams = new string[reportSet.JoinedTables.Count];
@@ -690,12 +690,12 @@ namespace Teltera.Web.UI
                 Dictionary<string, int> joinedDictionary = new Dictionary<string, int>();
                 foreach (JoinedTable join in reportSet.JoinedTables)
                 {
-                    int num = 1;
+                    int occurrence = 1;
                     string key = join.TableName + join.AliasWithSeparatorOrEmpty;
                     if (joinedDictionary.ContainsKey(key))
-                        num = joinedDictionary[key] + 1;
-                    streams[streamCount++] = string.Format("{0}{1}", key, num > 1 ? string.Format("*{0}", num) : string.Empty);
-                    joinedDictionary[key] = num;
+                        occurrence = joinedDictionary[key] + 1;
+                    streams[streamCount++] = string.Format("{0}{1}", key, occurrence > 1 ? string.Format("*{0}", occurrence) : string.Empty);
+                    joinedDictionary[key] = occurrence;
                 }
 
                 Hashtable columnList = ResponseServer.GetColumnList(streams);
@@ -726,7 +726,7 @@ namespace Teltera.Web.UI
                 resultHolder.Controls.Add(new LiteralControl(ManagedResources.Instance["DeleteField"] + "&nbsp;"));
 
                 deleteFieldRow.Cells.Add(resultHolder = new HtmlTableCell());
-                toolBar1.Items.Add("removeFieldHolder", deleteFieldtoolbarItem);
+                fieldsToolbar.Items.Add("removeFieldHolder", deleteFieldtoolbarItem);
                 deleteFieldsList = new DropDownList();
                 deleteFieldsList.ID = ID + "_FieldsToDelete";
                 resultHolder.Controls.Add(deleteFieldsList);
@@ -806,8 +806,8 @@ namespace Teltera.Web.UI
                     resultHolder.Controls.Add(new LiteralControl(ManagedResources.Instance["Pivot"] + "&nbsp;"));
 
                     fieldRow.Cells.Add(resultHolder = new HtmlTableCell());
-                    toolBar2.Visible = true;
-                    toolBar2.Items.Add("extraColumnHolder", pivotItem);
+                    pivotToolbar.Visible = true;
+                    pivotToolbar.Items.Add("extraColumnHolder", pivotItem);
 
                     excludeFields.Remove("...");
 
@@ -840,12 +840,12 @@ namespace Teltera.Web.UI
                 Dictionary<string, int> joinedDictionary = new Dictionary<string, int>();
                 foreach (JoinedTable join in reportSet.JoinedTables)
                 {
-                    int num = 1;
+                    int occurrence = 1;
                     string key = join.TableName + join.AliasWithSeparatorOrEmpty;
                     if (joinedDictionary.ContainsKey(key))
-                        num = joinedDictionary[key] + 1;
-                    streams[streamCount++] = string.Format("{0}{1}", key, num > 1 ? string.Format("*{0}", num) : string.Empty);
-                    joinedDictionary[key] = num;
+                        occurrence = joinedDictionary[key] + 1;
+                    streams[streamCount++] = string.Format("{0}{1}", key, occurrence > 1 ? string.Format("*{0}", occurrence) : string.Empty);
+                    joinedDictionary[key] = occurrence;
                 }
 
                 Hashtable ht = ResponseServer.GetColumnList(streams);
@@ -969,16 +969,16 @@ namespace Teltera.Web.UI
             {
                 if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
                 {
-                    toolBar1.Visible = true;
-                    if (toolBar1.Items.Count > 0)
-                        toolBar1.Items.Add("ResultSeparator1", new ToolbarSeparator());
+                    fieldsToolbar.Visible = true;
+                    if (fieldsToolbar.Items.Count > 0)
+                        fieldsToolbar.Items.Add("ResultSeparator1", new ToolbarSeparator());
                 }
                 ToolbarButton updateFilters = new ToolbarButton(ManagedResources.Instance["UpdateResults"], false);
                 updateFilters.ImageUrl = imageFormatter + "refresh.gif";
                 if (!NoToolbar)
                 {
                     if (reportSet.ReportSetType == ReportSetType.ReportDesigner)
-                        toolBar1.Items.Add("updateFilters", updateFilters);
+                        fieldsToolbar.Items.Add("updateFilters", updateFilters);
                     else
                         _toolbar.Items.Add("updateFilters", updateFilters);
                 }
