@@ -41,8 +41,8 @@ namespace Aras.Server.ItemAnalysis
         {
             // A missing key or a value of another type both yield null, so callers cannot tell the
             // two apart.
-            TryGetValue(key, out var val);
-            return val as TValue;
+            TryGetValue(key, out var value);
+            return value as TValue;
         }
     }
 
