@@ -74,9 +74,9 @@ namespace Teltera.AdHoc
 
                 if (report != null && report.IsGrid)
                 {
-                    foreach (var f in report.Fields)
+                    foreach (var gridField in report.Fields)
                     {   
-                        if(!String.IsNullOrEmpty(f.AggregateFunctionKey) && !StandardAggregateFunctionKey.IsGroup(f.AggregateFunctionKey) && !f.HasNoneAggregateFunction) {
+                        if(!String.IsNullOrEmpty(gridField.AggregateFunctionKey) && !StandardAggregateFunctionKey.IsGroup(gridField.AggregateFunctionKey) && !gridField.HasNoneAggregateFunction) {
                             isAgregate = true;
                             break;
                         }
@@ -129,11 +129,11 @@ namespace Teltera.AdHoc
                             var titles = originalTable.ExtendedProperties["Titles"] as AdHocDataTableTitle;
                             if (titles != null)
                             {
-                                for (int itit = 0; itit < titles.Count; itit++)
+                                for (int titleIndex = 0; titleIndex < titles.Count; titleIndex++)
                                 {
-                                    AdHocDataTableTitlePart t = titles[itit];
-                                    if (t.ColumnName == fldList[fldCount].Description && t.SourceValue != null)
-                                        secondaryKeys[fldCount] = FiltersToolkit.DdkValueToWebEncoding(t.SourceValue);
+                                    AdHocDataTableTitlePart titlePart = titles[titleIndex];
+                                    if (titlePart.ColumnName == fldList[fldCount].Description && titlePart.SourceValue != null)
+                                        secondaryKeys[fldCount] = FiltersToolkit.DdkValueToWebEncoding(titlePart.SourceValue);
                                 }
                             }
                         }
@@ -141,34 +141,34 @@ namespace Teltera.AdHoc
                         // secddkaggr parameter. The value parameter, however, is always written,
                         // even when it is null.
                         secondaryAggrKeys[fldCount] = "";
-                        StandardAggregateFunction saftempt = fldList[fldCount].AggregateFunction as StandardAggregateFunction;
-                        if (saftempt != null)
-                            secondaryAggrKeys[fldCount] = saftempt.FunctionKey;
+                        StandardAggregateFunction secondaryAggregate = fldList[fldCount].AggregateFunction as StandardAggregateFunction;
+                        if (secondaryAggregate != null)
+                            secondaryAggrKeys[fldCount] = secondaryAggregate.FunctionKey;
                         fldCount++;
                     }
                 }
             }
-            string qs = "&ddkvalue=" + ddkvalue;
-            StandardAggregateFunction saf = field.AggregateFunction as StandardAggregateFunction;
-            if (saf != null)
-                qs += "&ddkaggr=" + saf.FunctionKey;
+            string queryString = "&ddkvalue=" + ddkvalue;
+            StandardAggregateFunction aggregate = field.AggregateFunction as StandardAggregateFunction;
+            if (aggregate != null)
+                queryString += "&ddkaggr=" + aggregate.FunctionKey;
 
-            for (int ifl = 0; ifl < fldCount; ifl++)
+            for (int secondaryIndex = 0; secondaryIndex < fldCount; secondaryIndex++)
             {
-                if (fldList[ifl] != null) {
-                    qs += "&secddkvalue" + ifl + "=" + secondaryKeys[ifl];
-                    if (!string.IsNullOrEmpty(secondaryAggrKeys[ifl]))
-                        qs += "&secddkaggr" + ifl + "=" + secondaryAggrKeys[ifl];
+                if (fldList[secondaryIndex] != null) {
+                    queryString += "&secddkvalue" + secondaryIndex + "=" + secondaryKeys[secondaryIndex];
+                    if (!string.IsNullOrEmpty(secondaryAggrKeys[secondaryIndex]))
+                        queryString += "&secddkaggr" + secondaryIndex + "=" + secondaryAggrKeys[secondaryIndex];
                 }
             }
 
             while (href.IndexOf(@"\\") >= 0) href = href.Replace(@"\\", @"\");
-            var masterReportTemp = MasterReport;
-            while (masterReportTemp.IndexOf(@"\\") >= 0) masterReportTemp = masterReportTemp.Replace(@"\\", @"\");
+            var masterReport = MasterReport;
+            while (masterReport.IndexOf(@"\\") >= 0) masterReport = masterReport.Replace(@"\\", @"\");
             // The result is the report-name parameter followed by the target, then the
             // master-report part, then the query string. For example the pattern "rn=" with target
             // "X" produces "rn=X<master><sub-master>&ddkvalue=...".
-            return string.Format(AdHocSettings.ReportNameParameterName + @"{0}{2}{1}", href, qs, masterReportTemp + GetSubMasterReport(report.Name));
+            return string.Format(AdHocSettings.ReportNameParameterName + @"{0}{2}{1}", href, queryString, masterReport + GetSubMasterReport(report.Name));
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Teltera.AdHoc
         internal static void SaveSettings(Page page)
         {
             #region save configuration file
-            var s1 = GenerateXMlSettings(true, page);
+            var fileSettingsXml = GenerateXMlSettings(true, page);
             var request = HttpContext.Current.Request;
             if (request != null)
             {
@@ -231,7 +231,7 @@ namespace Teltera.AdHoc
                 }
                 if (sw != null)
                 {
-                    sw.Write(s1); sw.Close();
+                    sw.Write(fileSettingsXml); sw.Close();
                 }
                 else if (failure != null)
                 {
@@ -242,8 +242,8 @@ namespace Teltera.AdHoc
             }
             #endregion
 
-            var s2 = GenerateXMlSettings(false, page);
-            ApplyChanges(s2);
+            var inMemorySettingsXml = GenerateXMlSettings(false, page);
+            ApplyChanges(inMemorySettingsXml);
         }
 
         internal static string FriendlySqlName(string s)
@@ -259,7 +259,7 @@ namespace Teltera.AdHoc
             reportInfo.Dashboard = reportSet.IsDashBoard;
             reportInfo.ReportID = reportSet.ReportID;
 
-            var dts = new List<string>();
+            var dataSources = new List<string>();
             var fields = new List<string>();
             var filterColumns = new List<string>();
             // Schema names are collected only when the load was allowed to bind to the database.
@@ -270,7 +270,7 @@ namespace Teltera.AdHoc
                 foreach (JoinedTable jt in reportSet.JoinedTables)
                 {
                     var name = FriendlySqlName(jt.TableName);
-                    if (!string.IsNullOrEmpty(name)) dts.Add(name.ToLower());
+                    if (!string.IsNullOrEmpty(name)) dataSources.Add(name.ToLower());
                 }
                 // At report-set level the filter's Table is recorded, while at report level it is
                 // the filter's Column. Both go into the same FilterTables list, lowercased.
@@ -285,7 +285,7 @@ namespace Teltera.AdHoc
                     foreach (JoinedTable jt in report.JoinedTables)
                     {
                         var name = FriendlySqlName(jt.TableName);
-                        if (!string.IsNullOrEmpty(name)) dts.Add(name.ToLower());
+                        if (!string.IsNullOrEmpty(name)) dataSources.Add(name.ToLower());
                     }
 
                     //All report filter columns
@@ -304,7 +304,7 @@ namespace Teltera.AdHoc
                 }
             }
 
-            reportInfo.DataSourcesUsed = dts.ToArray();
+            reportInfo.DataSourcesUsed = dataSources.ToArray();
             reportInfo.FieldsUsed = fields.ToArray();
             reportInfo.FilterTables = filterColumns.ToArray();
             reportInfo.UrlEncodedName = Utility.ReportNameToWebName(auxData.AdHocConfig, auxData.Setting_UseReportID, reportInfo.FullName);
@@ -430,9 +430,9 @@ namespace Teltera.AdHoc
                 return true;
             else
             {
-                foreach (var r in rs.Reports.All)
+                foreach (var report in rs.Reports.All)
                 {
-                    if (r.JoinedTables.Count > 0)
+                    if (report.JoinedTables.Count > 0)
                         return rs.CheckBoxDataSources;
                 }
 
@@ -569,8 +569,8 @@ namespace Teltera.AdHoc
 
             if (AdHocContext.Storage.ProviderAvailable)
             {
-                var flag = global::AdHoc.DataStorage.StorageUtility.GetFlagValue("DoNotLoadReportOnNextPageLoad");
-                if (flag == true)
+                var doNotLoadReport = global::AdHoc.DataStorage.StorageUtility.GetFlagValue("DoNotLoadReportOnNextPageLoad");
+                if (doNotLoadReport == true)
                 {
                     AdHocContext.Storage.Remove("DoNotLoadReportOnNextPageLoad");
                     AdHocCache.SetValue(Scope.Request, "ReportLoaded", "true");
@@ -588,28 +588,28 @@ namespace Teltera.AdHoc
             #region If going to design, don't load report, I need any already loaded
             if (HttpContext.Current.Request.UrlReferrer != null)
             {
-                string page1 = GetPageName(HttpContext.Current.Request.Url.AbsoluteUri).ToLower();
-                string page2 = GetPageName(HttpContext.Current.Request.UrlReferrer.AbsoluteUri).ToLower();
+                string currentPage = GetPageName(HttpContext.Current.Request.Url.AbsoluteUri).ToLower();
+                string referrerPage = GetPageName(HttpContext.Current.Request.UrlReferrer.AbsoluteUri).ToLower();
 
-                string des = GetPageName(AdHocSettings.ReportDesignerUrl).ToLower();
-                string d = GetPageName(AdHocSettings.DashboardDesignerUrl).ToLower();
-                string v1 = GetPageName(AdHocSettings.ReportViewer).ToLower();
-                string v2 = GetPageName(AdHocSettings.DashboardViewer).ToLower();
-                string v3 = GetPageName(AdHocSettings.ResponseServer).ToLower();
+                string reportDesignerPage = GetPageName(AdHocSettings.ReportDesignerUrl).ToLower();
+                string dashboardDesignerPage = GetPageName(AdHocSettings.DashboardDesignerUrl).ToLower();
+                string reportViewerPage = GetPageName(AdHocSettings.ReportViewer).ToLower();
+                string dashboardViewerPage = GetPageName(AdHocSettings.DashboardViewer).ToLower();
+                string responseServerPage = GetPageName(AdHocSettings.ResponseServer).ToLower();
 
                 // When going between a viewer and a designer, true is returned without loading, so
                 // the designer keeps the report set that is already in context.
-                if (des.EndsWith(page1) || d.EndsWith(page1))
+                if (reportDesignerPage.EndsWith(currentPage) || dashboardDesignerPage.EndsWith(currentPage))
                 {
-                    if (v1.EndsWith(page2) || v2.EndsWith(page2) || v3.EndsWith(page2))
+                    if (reportViewerPage.EndsWith(referrerPage) || dashboardViewerPage.EndsWith(referrerPage) || responseServerPage.EndsWith(referrerPage))
                     {
                         return true;
                     }
                 }
 
-                if (des.EndsWith(page2) || d.EndsWith(page2))
+                if (reportDesignerPage.EndsWith(referrerPage) || dashboardDesignerPage.EndsWith(referrerPage))
                 {
-                    if (v1.EndsWith(page1) || v2.EndsWith(page1))
+                    if (reportViewerPage.EndsWith(currentPage) || dashboardViewerPage.EndsWith(currentPage))
                     {
                         var name = HttpUtility.ParseQueryString(HttpContext.Current.Request.UrlReferrer.Query)["rn"];
                         if (rn == name)
@@ -719,21 +719,21 @@ namespace Teltera.AdHoc
                 for (int i = 0; i < parts.Length; i++)
                 {
 
-                    var p = parts[i].ToUpperInvariant();
+                    var partName = parts[i].ToUpperInvariant();
                     // "FIELDS" is an alias for the report named "Detail". Other part names are
                     // compared case-insensitively.
-                    if (p == "FIELDS")
+                    if (partName == "FIELDS")
                             parts[i] = "Detail";
                     else
-                        parts[i] = p;
+                        parts[i] = partName;
                 }
             }
 
-            var des = AdHocSettings.ReportDesignerUrl.ToUpperInvariant();
+            var designerUrl = AdHocSettings.ReportDesignerUrl.ToUpperInvariant();
 
             // Parts are never removed in the designer, so the designer always sees the whole
             // report set.
-            if (!des.EndsWith(currentPageName.ToUpperInvariant()))
+            if (!designerUrl.EndsWith(currentPageName.ToUpperInvariant()))
             {
                 EnableReports(reportSet, parts);
             }
@@ -747,23 +747,23 @@ namespace Teltera.AdHoc
             // The loop goes backwards because reports are removed by index while it runs.
             for (int i = reportSet.Reports.Count - 1; i > -1; i--)
             {
-                var r = reportSet.Reports[i];
-                var n = r.Name;
-                string uu = n.ToUpperInvariant();
+                var report = reportSet.Reports[i];
+                var reportName = report.Name;
+                string upperName = reportName.ToUpperInvariant();
                 bool remove = true;
                 // The detail report is kept, but hidden, unless it is listed. It may still be
                 // removed at the end of the method.
-                if(r.IsDetail)
+                if(report.IsDetail)
                 {
                     remove = false;
-                    reportSet.Reports[n].Visible = false; //If code get up to here, this report will be restored from the backup if needed
+                    reportSet.Reports[reportName].Visible = false; //If code get up to here, this report will be restored from the backup if needed
                 }
-                foreach (var p in parts)
+                foreach (var part in parts)
                 {
-                    if (uu == p.ToUpperInvariant())
+                    if (upperName == part.ToUpperInvariant())
                     {
                         remove = false;
-                        reportSet.Reports[n].Visible = true;
+                        reportSet.Reports[reportName].Visible = true;
                         //need to show also detail if visualization declared in part parameter
                         if (reportSet.Reports[i].ChartTypeName == "Visualization")
                         {
@@ -792,8 +792,8 @@ namespace Teltera.AdHoc
                 // and it is cached.
                 if (_reportVersion == 0)
                 {
-                    var v = Assembly.GetExecutingAssembly().GetName().Version;
-                    _reportVersion = v.Major;
+                    var version = Assembly.GetExecutingAssembly().GetName().Version;
+                    _reportVersion = version.Major;
                 }
                 return _reportVersion;
             }
@@ -848,9 +848,9 @@ namespace Teltera.AdHoc
             var items = new ListItemCollection();
 
             items.Add(new ListItem(ValueNotSelected, ""));
-            foreach (var ddstyles in AdHocSettings.DrillDownStyle.AllKeys)
+            foreach (var styleKey in AdHocSettings.DrillDownStyle.AllKeys)
             {
-                var listItem = new ListItem(AdHocSettings.DrillDownStyle.Get(ddstyles).Name, ddstyles);
+                var listItem = new ListItem(AdHocSettings.DrillDownStyle.Get(styleKey).Name, styleKey);
                 items.Add(listItem);
             }
 
@@ -898,13 +898,13 @@ namespace Teltera.AdHoc
 
         internal static void RegisterCss(Page page, string name, Control control)
         {
-            var cheched = RequestToolkit.PickOrCreate(
+            var registeredCss = RequestToolkit.PickOrCreate(
                 "css",
                 () => new Hashtable()
             );
 
             // Each stylesheet is added to the page at most once per request.
-            if (cheched[name] != null) return;
+            if (registeredCss[name] != null) return;
 
             string url = string.Format("{0}css={1}", AdHocSettings.ResourcesProviderUniqueUrlWithDelimiter, name);
             
@@ -913,7 +913,7 @@ namespace Teltera.AdHoc
             else
                 control.Controls.Add(new LiteralControl(string.Format("<link href=\"{0}\" rel=\"stylesheet\" type=\"text/css\"/>", url)));
             
-            cheched[name] = name;
+            registeredCss[name] = name;
         }
 
         /// <summary>
@@ -947,25 +947,24 @@ namespace Teltera.AdHoc
             if (styles != null)
             {
                 //When @import style is applied under some <style> all rules belongs to it are not applied
-                StringBuilder sbStylesWithoutImport = new StringBuilder();
-                StringBuilder sbStylesWithImport = new StringBuilder();
+                StringBuilder importRules = new StringBuilder();
+                StringBuilder otherRules = new StringBuilder();
                 foreach (var key in styles.Keys)
                 {
                     var currentStyle = styles[key].ToString();
-                    // Despite their names, sbStylesWithoutImport collects the rules that start
-                    // with "@import" and sbStylesWithImport collects the rest. Each group goes
-                    // into its own style tag.
+                    // importRules collects the rules that start with "@import" and otherRules
+                    // collects the rest. Each group goes into its own style tag.
                     if (currentStyle.StartsWith("@import"))
                     {
-                        sbStylesWithoutImport.AppendLine().Append(currentStyle);
+                        importRules.AppendLine().Append(currentStyle);
                     }
                     else
                     {
-                        sbStylesWithImport.AppendLine().Append(currentStyle);
+                        otherRules.AppendLine().Append(currentStyle);
                     }
                 }
 
-                result = string.Format("<style type=\"text/css\">\n{0}\n</style><style type=\"text/css\">\n{1}\n</style>", sbStylesWithoutImport, sbStylesWithImport);
+                result = string.Format("<style type=\"text/css\">\n{0}\n</style><style type=\"text/css\">\n{1}\n</style>", importRules, otherRules);
             }
 
             return result;
@@ -983,8 +982,7 @@ namespace Teltera.AdHoc
                 // "None" becomes the not-selected text. Other names use their localized resource,
                 // or the name turned into readable text when no resource exists.
                 var text = name == "None" ? ValueNotSelected : (ManagedResources.Instance[name] ?? Humanize(name));
-                var value = name;
-                items[i] = new ListItem(text, value);
+                items[i] = new ListItem(text, name);
                 i++;
             }
 
@@ -1015,8 +1013,8 @@ namespace Teltera.AdHoc
                         foreach (Database.ReportQueryExecuteResult result in reportSet.LoadData(ReportOutputOptions.Graphics | ReportOutputOptions.VisualGroups | ReportOutputOptions.Html | ReportOutputOptions.JavaScript | ReportOutputOptions.Links | ReportOutputOptions.EmbeddedReports).AllValues)
                         {
                             if (result != null && result.IsOk)
-                                foreach (TableFormatResult res in result.FormattedTables)
-                                    if (res.FormattedData != null && res.FormattedData.Rows.Count > 0)
+                                foreach (TableFormatResult formattedTable in result.FormattedTables)
+                                    if (formattedTable.FormattedData != null && formattedTable.FormattedData.Rows.Count > 0)
                                     {
                                         anyRows = true;
                                         break;
@@ -1040,30 +1038,30 @@ namespace Teltera.AdHoc
         {
             // Every "--" becomes "~~", except where it is part of the HTML comment markers "<!--"
             // and "-->", which are put back.
-            string s = sql.Replace("--", "~~").Replace("<!~~", "<!--").Replace("~~>", "-->");
+            string scrubbedSql = sql.Replace("--", "~~").Replace("<!~~", "<!--").Replace("~~>", "-->");
             // When text is split on ';', an odd number of apostrophes in the first and last pieces
             // means the semicolon falls inside a string literal. Middle pieces must have an even
             // number. For example "a='x;y'" splits into "a='x" (1) and "y'" (1), which is
             // accepted.
-            if (s.IndexOf(";") >= 0)
+            if (scrubbedSql.IndexOf(";") >= 0)
             {
-                var parts = s.Split(';');
+                var parts = scrubbedSql.Split(';');
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    int aposcount = 0;
-                    string t = parts[i];
-                    for (int n = 0; n < t.Length; n++) if (t[n] == '\'') aposcount++;
+                    int apostropheCount = 0;
+                    string part = parts[i];
+                    for (int charIndex = 0; charIndex < part.Length; charIndex++) if (part[charIndex] == '\'') apostropheCount++;
                     if (i == 0 || i == parts.Length - 1)
                     {
-                        if (aposcount % 2 == 0) throw new Exception("SQL Statement not allowed");
+                        if (apostropheCount % 2 == 0) throw new Exception("SQL Statement not allowed");
                     }
                     else
                     {
-                        if (aposcount % 2 == 1) throw new Exception("SQL Statement not allowed");
+                        if (apostropheCount % 2 == 1) throw new Exception("SQL Statement not allowed");
                     }
                 }
             }
-            return s;
+            return scrubbedSql;
         }
 
         public static void MessageBox(string message)
