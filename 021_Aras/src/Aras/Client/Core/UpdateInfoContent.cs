@@ -216,11 +216,11 @@ namespace Aras.Client.Core
 			string updateAvailableAttr = nav.GetAttribute("available", string.Empty);
 			if (string.IsNullOrEmpty(updateAvailableAttr) == false)
 			{
-				bool val;
-				if (bool.TryParse(updateAvailableAttr, out val))
+				bool updateAvailable;
+				if (bool.TryParse(updateAvailableAttr, out updateAvailable))
 				{
 					// Throws if the same server version was already added to this instance.
-					p_UpdateAvailableCollection.Add(p_CurrentServerVersion, val);
+					p_UpdateAvailableCollection.Add(p_CurrentServerVersion, updateAvailable);
 				}
 			}
 			//latest update time			
