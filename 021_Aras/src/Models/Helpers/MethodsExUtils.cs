@@ -297,7 +297,7 @@ namespace Models.Helpers
 				MethodsExUtils.allFieldsEventsFunctions = new List<string>();
 			}
 			int count = 0;
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			Dictionary<string, string> attributesByEvent = new Dictionary<string, string>();
 			if (field.Relationships.Items.Any((Item item) => item.Type == ItemNodeType.FieldEvent))
 			{
 				List<FieldEvent> fieldEvents = (from item in field.Relationships.Items
@@ -325,7 +325,7 @@ namespace Models.Helpers
 									functionName,
 									"(event) === false)\r\n\t\treturn false;\r\n"
 								});
-								count = MethodsExUtils.AssignFieldEventExHelper(eventName, eventHandler, count, dictionary);
+								count = MethodsExUtils.AssignFieldEventExHelper(eventName, eventHandler, count, attributesByEvent);
 							}
 						}
 					}
@@ -333,16 +333,16 @@ namespace Models.Helpers
 			}
 			if (additionalEvents != null)
 			{
-				using (List<MethodsExUtils.AdditionalEvent>.Enumerator enumerator2 = additionalEvents.GetEnumerator())
+				using (List<MethodsExUtils.AdditionalEvent>.Enumerator additionalEventEnumerator = additionalEvents.GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (additionalEventEnumerator.MoveNext())
 					{
-						MethodsExUtils.AdditionalEvent additionalEvent = enumerator2.Current;
-						count = MethodsExUtils.AssignFieldEventExHelper(additionalEvent.EventName, additionalEvent.EventHandler, count, dictionary);
+						MethodsExUtils.AdditionalEvent additionalEvent = additionalEventEnumerator.Current;
+						count = MethodsExUtils.AssignFieldEventExHelper(additionalEvent.EventName, additionalEvent.EventHandler, count, attributesByEvent);
 					}
 				}
 			}
-			foreach (KeyValuePair<string, string> eventAttribute in dictionary)
+			foreach (KeyValuePair<string, string> eventAttribute in attributesByEvent)
 			{
 				// Each dictionary value already opens the quote and try block, so this closes the
 				// try, adds the catch and closes the attribute quote.
@@ -371,7 +371,7 @@ namespace Models.Helpers
 				MethodsExUtils.allFieldsEventsFunctions = new List<string>();
 			}
 			int count = 0;
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			Dictionary<string, string> handlersByEvent = new Dictionary<string, string>();
 			string eventList = string.Empty;
 			if (field.Relationships.Items.Any((Item item) => item.Type == ItemNodeType.FieldEvent))
 			{
@@ -403,7 +403,7 @@ namespace Models.Helpers
 									functionName,
 									"(event) === false)\r\n\t\treturn false;\r\n"
 								});
-								count = MethodsExUtils.AssignFieldEventExHelper(eventName, eventHandler, count, dictionary);
+								count = MethodsExUtils.AssignFieldEventExHelper(eventName, eventHandler, count, handlersByEvent);
 							}
 						}
 					}
