@@ -46,8 +46,8 @@ namespace Aras.Web.Client.Controllers
             // is never found.
             var keyInCacheForForm = GetCacheKey(arguments);
 
-            object tmp = Session[keyInCacheForForm];
-            if (tmp == null)
+            object cachedForm = Session[keyInCacheForForm];
+            if (cachedForm == null)
             {
                 return new HttpNotFoundResult();
             }
@@ -71,7 +71,7 @@ namespace Aras.Web.Client.Controllers
                     break;
             }
 
-            return this.Content(tmp.ToString());
+            return this.Content(cachedForm.ToString());
         }
 
         [HttpPost]
@@ -217,12 +217,12 @@ namespace Aras.Web.Client.Controllers
                 throw new System.ComponentModel.DataAnnotations.ValidationException(string.Join(", ", ModelState.Values.SelectMany(error => error.Errors.Select(message => message.ErrorMessage))));
             }
 
-            var tmp = Session[pdfFromBase64Model.CacheKey];
-            if (tmp != null)
+            var cachedPdf = Session[pdfFromBase64Model.CacheKey];
+            if (cachedPdf != null)
             {
                 // Removed before decoding, so the PDF can be downloaded only once per post.
                 Session.Remove(pdfFromBase64Model.CacheKey);
-                var base64 = tmp.ToString();
+                var base64 = cachedPdf.ToString();
                 if (!string.IsNullOrEmpty(base64))
                 {
                     //Prevent caching of pdf files for Chrome v.61+.
