@@ -52,13 +52,13 @@ namespace Aras.Client.Core.ImageBrowser
 			FileInfo[] diafiFiles = directoryInfo.GetFiles();
 			foreach (FileInfo fileInfo in diafiFiles)
 			{
-				string tmp = fileInfo.Extension.ToUpper(CultureInfo.InvariantCulture);
-				if (tmp == ".JPEG" || tmp == ".JPG" || tmp == ".GIF" || tmp == ".SVG")
+				string extension = fileInfo.Extension.ToUpper(CultureInfo.InvariantCulture);
+				if (extension == ".JPEG" || extension == ".JPG" || extension == ".GIF" || extension == ".SVG")
 				{
 					XmlElement fileElement = xDirectory.OwnerDocument.CreateElement("file");
 					fileElement.SetAttribute("name", fileInfo.Name);
 					// Stored without the dot in upper case, e.g. "photo.jpg" becomes "JPG".
-					fileElement.SetAttribute("extension", tmp.Replace(".", string.Empty));
+					fileElement.SetAttribute("extension", extension.Replace(".", string.Empty));
 					fileElement.SetAttribute("filelength", Convert.ToString(fileInfo.Length, CultureInfo.InvariantCulture));
 
 					xDirectory.AppendChild(fileElement);
