@@ -298,35 +298,35 @@ func = 'func=' + aras.browserHelper.getUserPasswordViaWinAuth.toString(); eval(f
 
         internal static string md5string16(string input, bool forceSha)
         {
-            System.Security.Cryptography.HashAlgorithm x = null;
+            System.Security.Cryptography.HashAlgorithm hashAlgorithm = null;
             try
             {
                 if (!forceSha) {
                 try
                 {
-                    x = new System.Security.Cryptography.MD5CryptoServiceProvider();
+                    hashAlgorithm = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 }
                     catch (InvalidOperationException ex)
                     {
-                        x = null;
+                        hashAlgorithm = null;
                     }
                 }
-                if (x == null) {
-                    x = new System.Security.Cryptography.SHA256CryptoServiceProvider();
+                if (hashAlgorithm == null) {
+                    hashAlgorithm = new System.Security.Cryptography.SHA256CryptoServiceProvider();
                 }
-                byte[] bs = (new System.Text.ASCIIEncoding()).GetBytes(input);
-                byte[] hs = x.ComputeHash(bs);
+                byte[] inputBytes = (new System.Text.ASCIIEncoding()).GetBytes(input);
+                byte[] hash = hashAlgorithm.ComputeHash(inputBytes);
                 System.Text.StringBuilder sb = new System.Text.StringBuilder(16);
                 int i;
-                for (i = 0; i <= (hs.Length - 1); i++)
+                for (i = 0; i <= (hash.Length - 1); i++)
                 {
-                    sb.AppendFormat("{0:X2}", hs[i]);
+                    sb.AppendFormat("{0:X2}", hash[i]);
                 }
                 return (sb.ToString());
             }
             finally {
-                if (x != null) {
-                    x.Dispose();
+                if (hashAlgorithm != null) {
+                    hashAlgorithm.Dispose();
                 }
             }
         }
