@@ -46,19 +46,19 @@ namespace Converter.AdvancedMode
         /// </summary>
         private static Dictionary<string, Operation> InitializeOperationList()
         {
-            Dictionary<string, Operation> strs = new Dictionary<string, Operation> {{"eq", Operation.Eq}};
-            strs.Add("ne", Operation.Ne);
-            strs.Add("like", Operation.Like);
-            strs.Add("not like", Operation.NotLike);
-            strs.Add("is null", Operation.Null);
-            strs.Add("is not null", Operation.NotNull);
-            strs.Add("between", Operation.Between);
-            strs.Add("not between", Operation.NotBetween);
-            strs.Add("lt", Operation.Lt);
-            strs.Add("le", Operation.Le);
-            strs.Add("gt", Operation.Gt);
-            strs.Add("ge", Operation.Ge);
-            return strs;
+            Dictionary<string, Operation> operations = new Dictionary<string, Operation> {{"eq", Operation.Eq}};
+            operations.Add("ne", Operation.Ne);
+            operations.Add("like", Operation.Like);
+            operations.Add("not like", Operation.NotLike);
+            operations.Add("is null", Operation.Null);
+            operations.Add("is not null", Operation.NotNull);
+            operations.Add("between", Operation.Between);
+            operations.Add("not between", Operation.NotBetween);
+            operations.Add("lt", Operation.Lt);
+            operations.Add("le", Operation.Le);
+            operations.Add("gt", Operation.Gt);
+            operations.Add("ge", Operation.Ge);
+            return operations;
         }
     }
 }
