@@ -6,7 +6,7 @@ namespace Teltera.AdHoc
 	public class FilterParser
 	{
 		private string formatString;
-		private string str;
+		private string originalExpression;
 		internal ArrayList allNumbers;
 		private static bool IsNumber(char ch)
 		{
@@ -36,7 +36,7 @@ namespace Teltera.AdHoc
 		public FilterParser(string s, bool test)
 		{
 			allNumbers = new ArrayList();
-			str = s;
+			originalExpression = s;
 			string res = "";
 			if (s != null)
 			{
@@ -49,15 +49,15 @@ namespace Teltera.AdHoc
 				for (int j = 0; j < len && isok; j++)
 					isok = FilterParser.IsNumber(chStr[j]) || chStr[j] == '(' || chStr[j] == ')' || chStr[j] == ' ';
 				if (!isok)
-					throw new Exception(string.Format("Wrong Filter Logic: \"{0}\"", this.str));
+					throw new Exception(string.Format("Wrong Filter Logic: \"{0}\"", this.originalExpression));
 				len = s.Length;
 				bool IsPrevCharNumber = false;
-				string n = "";
+				string digits = "";
 				for (int i = 0; i < len; i++)
 				{
 					if (FilterParser.IsNumber(s[i]))
 					{
-						n += s[i].ToString();
+						digits += s[i].ToString();
 						IsPrevCharNumber = true;
 					}
 					else
@@ -66,12 +66,12 @@ namespace Teltera.AdHoc
 						{
 							// A run of digits is one filter number, so "12" is filter twelve, not
 							// one and two.
-							int num = Int32.Parse(n);
+							int filterNumber = Int32.Parse(digits);
 							// Numbers are 1-based in the expression and 0-based as placeholders,
 							// so "1 AND 2" becomes "{0} AND {1}".
-							res += string.Format("{{{0}}}", num-1);
-							AddNumber(num);
-							n = "";
+							res += string.Format("{{{0}}}", filterNumber-1);
+							AddNumber(filterNumber);
+							digits = "";
 							IsPrevCharNumber = false;
 						}
 						res += s[i].ToString();
@@ -81,9 +81,9 @@ namespace Teltera.AdHoc
 				// following non-digit.
 				if (IsPrevCharNumber)
 				{
-					int num = Int32.Parse(n);
-					res += string.Format("{{{0}}}", num-1);
-					AddNumber(num);
+					int filterNumber = Int32.Parse(digits);
+					res += string.Format("{{{0}}}", filterNumber-1);
+					AddNumber(filterNumber);
 				}
 
 			}
