@@ -17,11 +17,11 @@ namespace Teltera.Web.UI
             bool selected = false;
             if (count > 0)
             {
-                for (int num1 = 0; num1 < count; num1++)
+                for (int index = 0; index < count; index++)
                 {
-                    ListItem item1 = items[num1];
+                    ListItem item = items[index];
                     writer.WriteBeginTag("option");
-                    if (item1.Selected)
+                    if (item.Selected)
                     {
                         if (selected)
                         {
@@ -30,14 +30,14 @@ namespace Teltera.Web.UI
                         selected = true;
                         writer.WriteAttribute("selected", "selected", false);
                     }
-                    writer.WriteAttribute("value", item1.Value, true);
-                    IEnumerator attrEnum = item1.Attributes.Keys.GetEnumerator();
+                    writer.WriteAttribute("value", item.Value, true);
+                    IEnumerator attrEnum = item.Attributes.Keys.GetEnumerator();
                     while (attrEnum.MoveNext())
                     {
-                        writer.WriteAttribute(attrEnum.Current.ToString(), item1.Attributes[attrEnum.Current.ToString()]);
+                        writer.WriteAttribute(attrEnum.Current.ToString(), item.Attributes[attrEnum.Current.ToString()]);
                     }
                     writer.Write('>');
-                    HttpUtility.HtmlEncode(item1.Text, writer);
+                    HttpUtility.HtmlEncode(item.Text, writer);
                     writer.WriteEndTag("option");
                     writer.WriteLine();
                 }
