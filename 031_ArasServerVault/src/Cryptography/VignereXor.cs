@@ -6,11 +6,11 @@ namespace Aras.Server.Vault.Cryptography
 {
     internal static class VignereXor
     {
-		   internal static string Crypt(string str, string pass, bool flag)
+		   internal static string Crypt(string str, string pass, bool encode)
         {
             string cipher = string.Empty;
             int passPos = 0;
-            if (flag)
+            if (encode)
             {
                 for (int pos = 1; pos <= Strings.Len(str); pos++)
                 {
