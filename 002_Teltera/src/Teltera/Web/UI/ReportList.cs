@@ -233,10 +233,10 @@ namespace Teltera.Web.UI
 			return tableRow;
 		}
 
-		private static string GetTab(int num)
+		private static string GetTab(int depth)
 		{
             StringBuilder res = new StringBuilder();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < depth; i++)
 			{
 				res.Append("&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;");
 			}
@@ -360,25 +360,25 @@ namespace Teltera.Web.UI
 						folderImage.Width = 35;
 						folderImage.BorderWidth = 0;
 
-						HtmlTableRow row1 = new HtmlTableRow();
+						HtmlTableRow categoryRow = new HtmlTableRow();
 
-						HtmlTableCell cell0 = new HtmlTableCell();
-                        row1.Cells.Add(cell0);
-						cell0.Controls.Add(new LiteralControl(GetTab(hrowcnt)));
+						HtmlTableCell indentCell = new HtmlTableCell();
+                        categoryRow.Cells.Add(indentCell);
+						indentCell.Controls.Add(new LiteralControl(GetTab(hrowcnt)));
 
-						HtmlTableCell cell1 = new HtmlTableCell();
-                        row1.Cells.Add(cell1);
-						cell1.Controls.Add(folderImage);
-						cell1.BgColor = "white";
-						cell1.VAlign = "Middle";
+						HtmlTableCell imageCell = new HtmlTableCell();
+                        categoryRow.Cells.Add(imageCell);
+						imageCell.Controls.Add(folderImage);
+						imageCell.BgColor = "white";
+						imageCell.VAlign = "Middle";
 
-						HtmlTableCell cell2 = new HtmlTableCell();
-                        row1.Cells.Add(cell2);
-						cell2.InnerHtml = String.Format("<h2 style='margin: 1px 0px 4px;'>{0}</h2>", (displayCategory == localizedStrings["UncategorizedReports"] ? displayCategory : System.Web.HttpUtility.HtmlEncode(catPart)));
-						cell2.BgColor = "white";
-						cell2.VAlign = "Middle";
+						HtmlTableCell titleCell = new HtmlTableCell();
+                        categoryRow.Cells.Add(titleCell);
+						titleCell.InnerHtml = String.Format("<h2 style='margin: 1px 0px 4px;'>{0}</h2>", (displayCategory == localizedStrings["UncategorizedReports"] ? displayCategory : System.Web.HttpUtility.HtmlEncode(catPart)));
+						titleCell.BgColor = "white";
+						titleCell.VAlign = "Middle";
 
-						table.Rows.Add(row1);
+						table.Rows.Add(categoryRow);
 
 						tableRow.Cells.Add(cell = new HtmlTableCell());
 						cell.ColSpan = 7;
@@ -652,21 +652,21 @@ namespace Teltera.Web.UI
 
 		private static string[] SeparateByCase(string s)
 		{
-			string str = s.ToLower();
+			string lowerCase = s.ToLower();
 
 			List<string> words = new List<string>();
 			int start = 0;
 			while (start < s.Length)
 			{
 				string word = "";
-				while (start < s.Length && s[start] != str[start])
+				while (start < s.Length && s[start] != lowerCase[start])
 				{
-					word += str[start];
+					word += lowerCase[start];
 					start++;
 				}
-				while (start < s.Length && s[start] == str[start])
+				while (start < s.Length && s[start] == lowerCase[start])
 				{
-					word += str[start];
+					word += lowerCase[start];
 					start++;
 				}
 				words.Add(word);
@@ -711,12 +711,12 @@ namespace Teltera.Web.UI
 				}
 			}
 			string[] parts = correctName.Split(' ');
-			foreach (string part1 in parts)
+			foreach (string rawPart in parts)
 			{
-				string part = part1.Trim();
+				string part = rawPart.Trim();
 				if (!string.IsNullOrEmpty(part))
 				{
-					AddPair(part1, reportNum, keywords);
+					AddPair(rawPart, reportNum, keywords);
 
 					string[] subparts = SeparateByCase(part);
 					foreach (string subpart in subparts)
@@ -925,10 +925,10 @@ namespace Teltera.Web.UI
 				int hrowcnt = 0;
 				int itemNumber = 0;
 
-				foreach (var rr1 in _recentlyReportSets)
+				foreach (var recentReportSet in _recentlyReportSets)
 				{
 					string newCategory = ManagedResources.Instance["Recently"];
-					hrowcnt = AddReportToList(rr1, lastCategory, newCategory, hrowcnt, itemNumber, true);
+					hrowcnt = AddReportToList(recentReportSet, lastCategory, newCategory, hrowcnt, itemNumber, true);
 					itemNumber++;
 					lastCategory = newCategory;
 				}
@@ -1035,11 +1035,11 @@ namespace Teltera.Web.UI
 				searchScript.Append("RL_Os = new Array();");
 				searchScript.Append("RL_Ai = new Array();");
 				int counter = 0;
-				foreach (var num in _reportNameToIndex.Values)
+				foreach (var reportIndex in _reportNameToIndex.Values)
 				{
-					searchScript.Append("RL_Ai[" + counter + "] = " + num + ";");
+					searchScript.Append("RL_Ai[" + counter + "] = " + reportIndex + ";");
 					counter++;
-					searchScript.Append("RL_Os[" + num + "] = RL_gEBID(" + num + ");");
+					searchScript.Append("RL_Os[" + reportIndex + "] = RL_gEBID(" + reportIndex + ");");
 				}
 
 				// create sorted arrays of reports numbers by the keywords
@@ -1055,9 +1055,9 @@ namespace Teltera.Web.UI
 
 				counter = 0;
 				searchScript.Append("RL_RE = new Array();\r\n");
-				foreach (var str in _recentlyReports.Keys)
+				foreach (var elementId in _recentlyReports.Keys)
 				{
-					searchScript.Append("RL_RE[" + counter + "] = document.getElementById('" + str + "');\r\n");
+					searchScript.Append("RL_RE[" + counter + "] = document.getElementById('" + elementId + "');\r\n");
 					counter++;
 				}
 				//category fields
