@@ -114,18 +114,18 @@ namespace Teltera.AdHoc
         {
             bool isGlobal = false;
 
-            string u1 = currentUserTenantId;
-            if (!string.IsNullOrEmpty(u1))
+            string lowerUserTenantId = currentUserTenantId;
+            if (!string.IsNullOrEmpty(lowerUserTenantId))
             {
-                u1 = u1.ToLower();
+                lowerUserTenantId = lowerUserTenantId.ToLower();
             }
-            string u2 = reportTenantId;
-            if (!string.IsNullOrEmpty(u2))
+            string lowerReportTenantId = reportTenantId;
+            if (!string.IsNullOrEmpty(lowerReportTenantId))
             {
-                u2 = u2.ToLower();
+                lowerReportTenantId = lowerReportTenantId.ToLower();
             }
 
-            if (string.IsNullOrEmpty(u1) || string.IsNullOrEmpty(u2))
+            if (string.IsNullOrEmpty(lowerUserTenantId) || string.IsNullOrEmpty(lowerReportTenantId))
             {
                 isGlobal = true;
             }
@@ -133,7 +133,7 @@ namespace Teltera.AdHoc
             // The "_global_" test uses the raw id, not the lowered one, so only that exact case
             // matches. Because differing ids already count as global, this test only matters when
             // the user's own tenant id is "_global_".
-            if (u2 != u1 || reportTenantId == "_global_")
+            if (lowerReportTenantId != lowerUserTenantId || reportTenantId == "_global_")
             {
                 isGlobal = true;
             }
@@ -169,13 +169,13 @@ namespace Teltera.AdHoc
         /// </summary>
         internal static string GetReportAuxiliaryFilePath(string baseRelativePath, string reportCategory, string reportName, string reportTenantId, string subfolder, string extension, bool forceCreateFolder)
         {
-            string sPath = null;
+            string rootAppPath = null;
             if (System.Web.HttpContext.Current != null && HttpContext.Current.Server != null)
             {
-                sPath = HttpContext.Current.Server.MapPath("~");
+                rootAppPath = HttpContext.Current.Server.MapPath("~");
             }
             return GetReportAuxiliaryFilePath(baseRelativePath, reportCategory, reportName, reportTenantId, subfolder, extension, forceCreateFolder,
-                AdHocSettings.CurrentUserTenantId, sPath);
+                AdHocSettings.CurrentUserTenantId, rootAppPath);
         }
 
         /// <summary>
@@ -282,17 +282,17 @@ namespace Teltera.AdHoc
             {
                 // A value from shared storage is preferred. Storage-utility string values are used
                 // only when the shared entry is null.
-                string shouldChangeWidth = (string)StaticSharedStorage.Entity("clientwidth");
-                if (shouldChangeWidth == null) shouldChangeWidth = global::AdHoc.DataStorage.StorageUtility.GetStringValue("clientwidth");
-                string shouldChangeHeight = (string)StaticSharedStorage.Entity("clientheight");
-                if (shouldChangeHeight == null) shouldChangeHeight = global::AdHoc.DataStorage.StorageUtility.GetStringValue("clientheight");
+                string clientWidth = (string)StaticSharedStorage.Entity("clientwidth");
+                if (clientWidth == null) clientWidth = global::AdHoc.DataStorage.StorageUtility.GetStringValue("clientwidth");
+                string clientHeight = (string)StaticSharedStorage.Entity("clientheight");
+                if (clientHeight == null) clientHeight = global::AdHoc.DataStorage.StorageUtility.GetStringValue("clientheight");
                 // Both values must parse, or both fall back to -1. A missing or non-numeric width
                 // or height gives -1 for each, so callers never get a mix. -1 is also the result
                 // when no storage provider is available.
                 try
                 {
-                    cWidth = int.Parse(shouldChangeWidth);
-                    cHeight = int.Parse(shouldChangeHeight);
+                    cWidth = int.Parse(clientWidth);
+                    cHeight = int.Parse(clientHeight);
                 }
                 catch
                 {
@@ -376,10 +376,10 @@ namespace Teltera.AdHoc
             Dictionary<string, object> settings = new Dictionary<string, object>();
             foreach (string propertyName in SimpleSettingsList.Keys)
             {
-                object item = GetPropertyModifiedValue(propertyName);
-                if (item != null)
+                object modifiedValue = GetPropertyModifiedValue(propertyName);
+                if (modifiedValue != null)
                 {
-                    settings.Add(propertyName, item);
+                    settings.Add(propertyName, modifiedValue);
                 }
             }
 
@@ -469,16 +469,16 @@ namespace Teltera.AdHoc
             textWriter.WriteAttributeString("Value", AdHocSettings.GetLicenseKey());
             textWriter.WriteEndElement();
 
-            List<Teltera.Fusion.FusionConnection> list = null;
+            List<Teltera.Fusion.FusionConnection> fusionConnections = null;
             // Fusion connections are written only when the active driver supports them. Otherwise
             // the element is left out entirely.
             if (AdHocContext.Driver is Teltera.Fusion.IFusionDriver)
-                list = ((Teltera.Fusion.IFusionDriver)AdHocContext.Driver).GetAllConnections();
-            if (list != null)
+                fusionConnections = ((Teltera.Fusion.IFusionDriver)AdHocContext.Driver).GetAllConnections();
+            if (fusionConnections != null)
             {
                 textWriter.WriteStartElement("Property");
                 textWriter.WriteAttributeString("Name", "FusionConnections");
-                foreach (Teltera.Fusion.FusionConnection conn in list)
+                foreach (Teltera.Fusion.FusionConnection conn in fusionConnections)
                 {
                     textWriter.WriteStartElement("FusionConnection");
                     textWriter.WriteAttributeString("Alias", conn.Alias);
@@ -590,7 +590,7 @@ namespace Teltera.AdHoc
             {
                 textWriter.WriteStartElement("Property");
                 textWriter.WriteAttributeString("Name", "HiddenColumns");
-                foreach (string item in (string[])AdHocSettings.HiddenColumns)
+                foreach (string item in AdHocSettings.HiddenColumns)
                 {
                     textWriter.WriteStartElement("Item");
                     textWriter.WriteAttributeString("Value", item);
@@ -601,24 +601,24 @@ namespace Teltera.AdHoc
 
             // The loop only checks whether there is at least one category. It breaks on the first
             // key.
-            bool propAddedNow = false;
-            foreach (string fgd in AdHocSettings.DataSourceCategories.Keys)
+            bool hasCategories = false;
+            foreach (string categoryName in AdHocSettings.DataSourceCategories.Keys)
             {
-                propAddedNow = true;
+                hasCategories = true;
                 break;
             }
-            if (propAddedNow)
+            if (hasCategories)
             {
                 textWriter.WriteStartElement("Property");
                 textWriter.WriteAttributeString("Name", "DataSourceCategories");
-                foreach (string fgd in AdHocSettings.DataSourceCategories.Keys)
+                foreach (string categoryName in AdHocSettings.DataSourceCategories.Keys)
                 {
                     textWriter.WriteStartElement("DataSourceCategory");
-                    textWriter.WriteAttributeString("DscName", fgd);
-                    foreach (string ffdgd in AdHocSettings.DataSourceCategories[fgd])
+                    textWriter.WriteAttributeString("DscName", categoryName);
+                    foreach (string dataSourceName in AdHocSettings.DataSourceCategories[categoryName])
                     {
                         textWriter.WriteStartElement("DataSource");
-                        textWriter.WriteAttributeString("DsName", ffdgd);
+                        textWriter.WriteAttributeString("DsName", dataSourceName);
                         textWriter.WriteEndElement();
                     }
                     textWriter.WriteEndElement();
@@ -733,21 +733,21 @@ namespace Teltera.AdHoc
             if (changeProperty["VisibleDataSources"] == null || (bool)changeProperty["VisibleDataSources"] == true)
             {
                 // VisibleDataSources
-                int tables = 0;
+                int tableCount = 0;
                 // If the tables cannot be listed, the count stays 0 and VisibleDataSources is left
                 // out of the output.
                 try
                 {
-                    tables = AdHocContext.Driver.GetAllTablesProxy(null, false, null).Length;
+                    tableCount = AdHocContext.Driver.GetAllTablesProxy(null, false, null).Length;
                 }
                 catch (Exception)
                 {
                 }
 
-                if (tables > 0)
+                if (tableCount > 0)
                 {
-                    Hashtable htDataSource = new Hashtable();
-                    int visibleNotDefault = 0;
+                    Hashtable dataSourceVisibility = new Hashtable();
+                    int visibleCount = 0;
                     foreach (string key in page.Request.Params.Keys)
                     {
                         // Checkbox fields are named "VisibleDataSources_<table>". 19 is the length
@@ -762,9 +762,9 @@ namespace Teltera.AdHoc
                                 // Only a checked box posts "on". Unchecked boxes are not posted,
                                 // so only the checked ones are counted.
                                 bool isVisible = (keyValue.ToUpper(CultureInfo.InvariantCulture) == "ON");
-                                htDataSource[keyName] = isVisible;
+                                dataSourceVisibility[keyName] = isVisible;
                                 if (isVisible)
-                                    visibleNotDefault++;
+                                    visibleCount++;
                             }
                         } // if (key.IndexOf("VisibleDataSources_") == 0)
                     }
@@ -774,14 +774,14 @@ namespace Teltera.AdHoc
                     string[] defaultValue = ((string[])Settings.GetPropertyDefaultValue(propertyInfo.Name)) ?? new string[] { };
                     bool isDiff = true;
                     if (nonDefaultOnly)
-                        isDiff = visibleNotDefault != defaultValue.Length;
-                    if (visibleNotDefault <= tables && isDiff)
+                        isDiff = visibleCount != defaultValue.Length;
+                    if (visibleCount <= tableCount && isDiff)
                     {
                         textWriter.WriteStartElement("Property");
                         textWriter.WriteAttributeString("Name", "VisibleDataSources");
-                        foreach (string key in htDataSource.Keys)
+                        foreach (string key in dataSourceVisibility.Keys)
                         {
-                            if ((bool)htDataSource[key] == true)
+                            if ((bool)dataSourceVisibility[key] == true)
                             {
                                 textWriter.WriteStartElement("Item");
                                 textWriter.WriteAttributeString("Value", key);
@@ -1008,13 +1008,13 @@ namespace Teltera.AdHoc
                                         continue;
                                     // The posted pairs look like "name=value", separated by
                                     // newline or comma. Pairs without exactly one '=' are dropped.
-                                    string[] valSplit = propertyValue.Split(new char[] { '\n', ',' });
+                                    string[] pairs = propertyValue.Split(new char[] { '\n', ',' });
                                     bool propUsed = false;
-                                    foreach (string val in valSplit)
+                                    foreach (string pair in pairs)
                                     {
-                                        if (val.Trim() != "")
+                                        if (pair.Trim() != "")
                                         {
-                                            string[] keyValue = val.Split('=');
+                                            string[] keyValue = pair.Split('=');
                                             if (keyValue.Length == 2)
                                             {
                                                 if (!propUsed)
