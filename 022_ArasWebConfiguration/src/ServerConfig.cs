@@ -199,26 +199,26 @@ namespace Aras.Web.Configuration
 
 					// Only children of the Innovator root are merged; a later file with another
 					// root element adds nothing.
-					XmlNodeList additionalconfigNodes = current.SelectNodes("Innovator/*");
+					XmlNodeList additionalConfigNodes = current.SelectNodes("Innovator/*");
 
 
-					foreach (XmlNode additionConfigNodes in additionalconfigNodes)
+					foreach (XmlNode additionalConfigNode in additionalConfigNodes)
 					{
 						XmlNodeList existedConfigNodes = null;
 						XmlNode importedNode;
 
-						if ("operating_parameter" == additionConfigNodes.Name)
+						if ("operating_parameter" == additionalConfigNode.Name)
 						{
-							string opKeyValue = (additionConfigNodes.Attributes["key"] != null) ? additionConfigNodes.Attributes["key"].Value : String.Empty;
+							string opKeyValue = (additionalConfigNode.Attributes["key"] != null) ? additionalConfigNode.Attributes["key"].Value : String.Empty;
 							if (string.IsNullOrEmpty(opKeyValue))
 							{
 								continue;
 							}
 							existedConfigNodes = result.SelectNodes("Innovator/operating_parameter[@key='" + opKeyValue + "']");
 						}
-						else if ("DB-Connection" == additionConfigNodes.Name)
+						else if ("DB-Connection" == additionalConfigNode.Name)
 						{
-							string dbIdValue = (additionConfigNodes.Attributes["id"] != null) ? additionConfigNodes.Attributes["id"].Value : String.Empty;
+							string dbIdValue = (additionalConfigNode.Attributes["id"] != null) ? additionalConfigNode.Attributes["id"].Value : String.Empty;
 							if (string.IsNullOrEmpty(dbIdValue))
 							{
 								continue;
@@ -227,7 +227,7 @@ namespace Aras.Web.Configuration
 						}
 						else
 						{
-							existedConfigNodes = result.SelectNodes("Innovator/" + additionConfigNodes.Name);
+							existedConfigNodes = result.SelectNodes("Innovator/" + additionalConfigNode.Name);
 						}
 
 						// Insert only nodes that are unique within whole set of configuration files.
@@ -240,7 +240,7 @@ namespace Aras.Web.Configuration
 								existedNode.ParentNode.RemoveChild(existedNode);
 							}
 
-							importedNode = result.ImportNode(additionConfigNodes, true);
+							importedNode = result.ImportNode(additionalConfigNode, true);
 							// The node is appended at the end of the root, so an overridden entry
 							// moves after the untouched ones rather than keeping its place.
 							result.DocumentElement.AppendChild(importedNode.Clone());
