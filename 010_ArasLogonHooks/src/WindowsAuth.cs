@@ -74,11 +74,11 @@ namespace Aras.LogonHooks
                     return value;
                 case "login_onload_submit":
                     Setup();
-                    string gsd = GetGs("bypass_logon_form", "NULL");
-                    if (gsd == "false") return "false";
+                    string bypassLogonForm = GetGs("bypass_logon_form", "NULL");
+                    if (bypassLogonForm == "false") return "false";
                     else if (login_hide_flag == "true" & login_noprompt_username == "true" & login_ignore_cookies == "true")
                     {
-                        if (gsd == "true")
+                        if (bypassLogonForm == "true")
                             return "true";
                         else
                             return GetCfg("bypass_logon_form", "false");
@@ -103,7 +103,7 @@ namespace Aras.LogonHooks
         public string GetHtmlForUI(int dt) {
             switch (dt) {
                 case VotingDialog:
-                    string w = GetCfg("allowed_direct_users");
+                    string allowedDirectUsers = GetCfg("allowed_direct_users");
                     return @"<table cellpadding=""0"" cellspacing=""0"" border=""0"" width=""90%"" cols=""4"">
  <tr>
   <td align=""right"">
@@ -120,7 +120,7 @@ namespace Aras.LogonHooks
 </table>
 <script>
 (function() {
-  var re = new RegExp(""" + w + @""");
+  var re = new RegExp(""" + allowedDirectUsers + @""");
   var uname = aras.getLoginName(); 
   if( !re.test(uname) ){
     var passwordInput = document.querySelector('input[name=password]');
@@ -137,9 +137,9 @@ namespace Aras.LogonHooks
         public string GetJSHandlerForUI(int dt) {
             switch (dt) {
                 case VotingDialog:
-                    string w = GetCfg("allowed_direct_users");
+                    string allowedDirectUsers = GetCfg("allowed_direct_users");
                     return @"function (){
-  var re = new RegExp(""" + w + @""");
+  var re = new RegExp(""" + allowedDirectUsers + @""");
   var uname = aras.getLoginName(); 
   if( re.test(uname) ){
      if (aras.getVariable('fips_mode')) { return ArasModules.cryptohash.SHA256(password.value); } else { return calcMD5(password.value); }
