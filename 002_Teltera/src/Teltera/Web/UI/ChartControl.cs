@@ -347,21 +347,21 @@ namespace Teltera.Web.UI
             Report report = AdHocContext.CurrentReportSet.ExistingDetailOrNull;
             if (column.StartsWith(Filter.CalcFieldPrefix) && report != null)
             {
-                var guid2 = column.Substring(Filter.CalcFieldPrefix.Length);
+                var calcFieldGuid = column.Substring(Filter.CalcFieldPrefix.Length);
                 // Looks up the calculated field by its GUID in the detail report. If no field
                 // matches, the empty Field created above is kept and still receives the
                 // description, value and format below.
                 for (var i = 0; i < report.Fields.Count; i++)
                 {
-                    Field field1 = report.Fields[i];
-                    if (field1.GUID != guid2)
+                    Field detailField = report.Fields[i];
+                    if (detailField.GUID != calcFieldGuid)
                     {
                         continue;
                     }
-                    field = new Field(field1.DbColumn.FullName);
-                    field.CalcDescription = field1.Description;
-                    field.CalcFieldId = guid2;
-                    field.AggregateFunctionKey = field1.AggregateFunctionKey;
+                    field = new Field(detailField.DbColumn.FullName);
+                    field.CalcDescription = detailField.Description;
+                    field.CalcFieldId = calcFieldGuid;
+                    field.AggregateFunctionKey = detailField.AggregateFunctionKey;
                     break;
                 }
             }
@@ -765,11 +765,11 @@ namespace Teltera.Web.UI
             Chart currentChart = charts[report.ChartTypeName];            
             // Visualization, or no saved chart type, uses the largest row count. Other chart types
             // use exactly their own item count.
-            int rowCount2 = currentChart != null && currentChart.Name != "Visualization" ? currentChart.Items.Count: maxRowCount;
+            int chartRowCount = currentChart != null && currentChart.Name != "Visualization" ? currentChart.Items.Count: maxRowCount;
 
-            MinRowCount = rowCount2;
+            MinRowCount = chartRowCount;
             
-            MaxRowCount = rowCount2;
+            MaxRowCount = chartRowCount;
             
             RegisterContentChangeHandlers();
             
@@ -931,28 +931,28 @@ namespace Teltera.Web.UI
                             // "40%,50,abc".
                             foreach (string value in scaleValue.Split(','))
                             {
-                                string val = value;
+                                string entry = value;
                                 bool isPercent = false;
 
-                                if (val.EndsWith("%"))
+                                if (entry.EndsWith("%"))
                                 {
                                     isPercent = true;
-                                    val = val.Substring(0, val.Length - 1);
+                                    entry = entry.Substring(0, entry.Length - 1);
                                 }
 
-                                int num;
-                                if (!int.TryParse(val, out num))
+                                int number;
+                                if (!int.TryParse(entry, out number))
                                 {
-                                    result += val + ",";
+                                    result += entry + ",";
                                     continue;
                                 }
 
-                                if (num < 40)
+                                if (number < 40)
                                 {
-                                    num = 40; //validate number range
+                                    number = 40; //validate number range
                                 }
 
-                                result += num.ToString() + (isPercent ? "%" : "") + ",";
+                                result += number.ToString() + (isPercent ? "%" : "") + ",";
                             }
 
                             // Every entry appended a trailing comma, so the last character is
