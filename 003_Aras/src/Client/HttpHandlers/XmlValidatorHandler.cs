@@ -134,14 +134,14 @@ namespace Aras.Client.HttpHandlers
     /// When the first argument is false, an errorMessage element is added and isvalid is "false";
     /// otherwise only isvalid "true" is written.
     /// </summary>
-    private static string ShapeResponseXml(bool hasError, string errorMessage)
+    private static string ShapeResponseXml(bool isValid, string errorMessage)
     {
       XmlDocument dom = XmlHelper.CreateXmlDocument();
       XmlElement xmlResult = dom.CreateElement("Result");
 
       XmlElement element = (XmlElement)xmlResult.AppendChild(dom.CreateElement("isvalid"));
 
-      if (!hasError)
+      if (!isValid)
       {
         ((XmlElement)xmlResult.AppendChild(dom.CreateElement("errorMessage"))).InnerText = errorMessage;
         element.InnerText = "false";
