@@ -38,15 +38,15 @@ namespace Teltera.AdHoc
             // reported as existing.
             var reportList = AdHocSettings.AdHocConfig.FilteredListReportsDictionary();
             ReportingToolkit.AppendUnavailableReports(reportList);
-            Pair<string, bool> vRprt = null;
-            string[] aFolders;
-            var viewableReports = ReportingToolkit.GetViewableReports(reportList, out aFolders);
+            Pair<string, bool> viewableReport = null;
+            string[] folders;
+            var viewableReports = ReportingToolkit.GetViewableReports(reportList, out folders);
 
             // The name must match exactly, including case.
-            vRprt = viewableReports.FirstOrDefault(p => p.First == reportName);
+            viewableReport = viewableReports.FirstOrDefault(p => p.First == reportName);
 
             // Item2 is false whenever the report is not found.
-            return new Tuple<bool, bool>(vRprt != null, vRprt != null && vRprt.Second);
+            return new Tuple<bool, bool>(viewableReport != null, viewableReport != null && viewableReport.Second);
 
         }
 
@@ -97,10 +97,10 @@ namespace Teltera.AdHoc
 			foreach (DataRow row in table.Rows)
 			{
 				sb.Append("<tr>");
-				foreach (object o in row.ItemArray)
+				foreach (object cellValue in row.ItemArray)
 				{
 					sb.Append("<td>");
-					sb.Append(HttpUtility.HtmlEncode(o.ToString()));
+					sb.Append(HttpUtility.HtmlEncode(cellValue.ToString()));
 					sb.Append("</td>");
 				}
 				sb.Append("</tr>");
@@ -119,22 +119,22 @@ namespace Teltera.AdHoc
 		{
 			// Non-hex characters are removed first, so "#FF8000" and "FF8000" both parse.
 			// Three-digit forms such as "#FFF" give Color.Empty.
-			string hc = ExtractHexDigits(hexColor);
-			if (hc.Length != 6)
+			string hexDigits = ExtractHexDigits(hexColor);
+			if (hexDigits.Length != 6)
 			{
 				return Color.Empty;
 			}
-			string r = hc.Substring(0, 2);
-			string g = hc.Substring(2, 2);
-			string b = hc.Substring(4, 2);
+			string redHex = hexDigits.Substring(0, 2);
+			string greenHex = hexDigits.Substring(2, 2);
+			string blueHex = hexDigits.Substring(4, 2);
 
 			try
 			{
-				int ri = int.Parse(r, System.Globalization.NumberStyles.HexNumber);
-				int gi = int.Parse(g, System.Globalization.NumberStyles.HexNumber);
-				int bi = int.Parse(b, System.Globalization.NumberStyles.HexNumber);
+				int red = int.Parse(redHex, System.Globalization.NumberStyles.HexNumber);
+				int green = int.Parse(greenHex, System.Globalization.NumberStyles.HexNumber);
+				int blue = int.Parse(blueHex, System.Globalization.NumberStyles.HexNumber);
 
-				return Color.FromArgb(ri, gi, bi);
+				return Color.FromArgb(red, green, blue);
 			}
 			catch
 			{
@@ -146,13 +146,13 @@ namespace Teltera.AdHoc
 		{
 			// remove any characters that are not hex digits (like #)
 			Regex isHexDigit = Teltera.AdHoc.Toolkits.StringToolkit.GetRegex("[abcdefABCDEF\\d]+", RegexOptions.None, true);
-			string newnum = "";
+			string hexDigits = "";
 			foreach (char c in input)
 			{
 				if (isHexDigit.IsMatch(c.ToString()))
-					newnum += c.ToString();
+					hexDigits += c.ToString();
 			}
-			return newnum;
+			return hexDigits;
 		}
 
 		public static bool IsValidHexColor(string input)
@@ -174,33 +174,33 @@ namespace Teltera.AdHoc
 		
 		public static string GetRootUrl()
 		{
-			string s;
+			string rootUrl;
 			string serverProtocol = HttpContext.Current.Request.ServerVariables["SERVER_PROTOCOL"];
 			// SERVER_PROTOCOL has a form such as "HTTP/1.1", so it is compared case-insensitively.
 			if (HttpContext.Current.Request.IsSecureConnection)
 			{
-				s = "https://";
+				rootUrl = "https://";
 			}
 			else if (serverProtocol.ToLower().StartsWith("http"))
 			{
-				s = "http://";
+				rootUrl = "http://";
 			}
 			else
 			{
 				throw new Exception("Unknown protocol");
 			}
-			s = s + HttpContext.Current.Request.ServerVariables["SERVER_NAME"];
+			rootUrl = rootUrl + HttpContext.Current.Request.ServerVariables["SERVER_NAME"];
 			// The port is left out only when it equals "20000"; any other port, 80 included, is
 			// written.
 			if (HttpContext.Current.Request.ServerVariables["SERVER_PORT"] != "20000")
 			{
-				s += ":" + HttpContext.Current.Request.ServerVariables["SERVER_PORT"];
+				rootUrl += ":" + HttpContext.Current.Request.ServerVariables["SERVER_PORT"];
 			}
-			s += HttpContext.Current.Request.ApplicationPath;
+			rootUrl += HttpContext.Current.Request.ApplicationPath;
 			// The trailing slash lets callers append page names directly.
-			if (!s.EndsWith("/"))
-				s += "/";
-			return s;
+			if (!rootUrl.EndsWith("/"))
+				rootUrl += "/";
+			return rootUrl;
 		}
 
 		/// <summary>
@@ -229,24 +229,24 @@ namespace Teltera.AdHoc
 			bool currentUserIsAdmin = AdHocSettings.CurrentUserIsAdmin;
 			string[] currentUserRoles = AdHocSettings.CurrentUserRoles;
 			var existedPairs = new HashSet<string>();
-			Teltera.AdHoc.Database.DatabaseSchema cache = AdHocContext.Driver.DatabaseSchema;
+			Teltera.AdHoc.Database.DatabaseSchema schema = AdHocContext.Driver.DatabaseSchema;
 			// The constraint cache stays read-locked for the whole loop, so nothing can change the
 			// list while it is being walked.
-			using(cache.ReadLockConstraints)
+			using(schema.ReadLockConstraints)
 			{
-				foreach (var c in cache.Constraints)
+				foreach (var constraint in schema.Constraints)
 				{
-					bool primaryVisible = ResponseServer.IsTableVisible(c.PrimaryColumn.Table, visibleDataSources, null, schemaName, tableName, viewsOnly,
+					bool primaryVisible = ResponseServer.IsTableVisible(constraint.PrimaryColumn.Table, visibleDataSources, null, schemaName, tableName, viewsOnly,
 						allowAdhocVirtualDatasources, checkUserPermission, currentUserName, currentUserIsAdmin, currentUserRoles);
-					bool foreignVisible = ResponseServer.IsTableVisible(c.ForeignColumn.Table, visibleDataSources, null, schemaName, tableName, viewsOnly,
+					bool foreignVisible = ResponseServer.IsTableVisible(constraint.ForeignColumn.Table, visibleDataSources, null, schemaName, tableName, viewsOnly,
 						allowAdhocVirtualDatasources, checkUserPermission, currentUserName, currentUserIsAdmin, currentUserRoles);
 					if (primaryVisible && foreignVisible)
 					{
-						string pair = c.PrimaryColumn.Table.FullName + "$#$" + c.ForeignColumn.Table.FullName;
+						string pair = constraint.PrimaryColumn.Table.FullName + "$#$" + constraint.ForeignColumn.Table.FullName;
 						if (existedPairs.Add(pair))
 						{
 							numConstraints++;
-							constraints.Add(new string[] { c.PrimaryColumn.Table.FullName, c.ForeignColumn.Table.FullName });
+							constraints.Add(new string[] { constraint.PrimaryColumn.Table.FullName, constraint.ForeignColumn.Table.FullName });
 						}
 					}
 				}
@@ -258,23 +258,23 @@ namespace Teltera.AdHoc
 			// [A,B] and [C,D].
 			if (!string.IsNullOrEmpty(advancedConstraints))
 			{
-				string[] tables = advancedConstraints.Split(new string[] { "#$#" }, StringSplitOptions.RemoveEmptyEntries);
-				if (tables.Length > 0 && tables.Length % 2 == 0)
+				string[] entries = advancedConstraints.Split(new string[] { "#$#" }, StringSplitOptions.RemoveEmptyEntries);
+				if (entries.Length > 0 && entries.Length % 2 == 0)
 				{
-					for (int i = 0; i < tables.Length;)
+					for (int i = 0; i < entries.Length;)
 					{
 						// A pair already taken from the schema, or given earlier in this string,
 						// is not added again.
-						if (existedPairs.Contains(tables[i]))
+						if (existedPairs.Contains(entries[i]))
 						{
 							i += 2;
 							continue;
 						}
 						// RemoveEmptyEntries means an entry such as "A$#$" yields a one-item array
 						// here.
-						string[] tableList = tables[i].Split(new string[] { "$#$" }, StringSplitOptions.RemoveEmptyEntries);
+						string[] tableList = entries[i].Split(new string[] { "$#$" }, StringSplitOptions.RemoveEmptyEntries);
 						constraints.Add(tableList);
-						existedPairs.Add(tables[i]);
+						existedPairs.Add(entries[i]);
 						i += 2;
 					}
 				}
@@ -414,10 +414,10 @@ namespace Teltera.AdHoc
 						builder.Append(@"\t");
 						break;
 					default:
-						int i = (int)c;
-						if (i < 32 || i > 127)
+						int charCode = (int)c;
+						if (charCode < 32 || charCode > 127)
 						{
-							builder.AppendFormat(@"\u{0:X04}", i);
+							builder.AppendFormat(@"\u{0:X04}", charCode);
 						}
 						else
 						{
@@ -512,12 +512,12 @@ namespace Teltera.AdHoc
 			{
 				return "";
 			}
-			string[] arr = HttpContext.Current.Request.UrlReferrer.AbsoluteUri.Split(new string[] { "rn=" }, StringSplitOptions.None);
-			if (arr.Length < 2)
+			string[] parts = HttpContext.Current.Request.UrlReferrer.AbsoluteUri.Split(new string[] { "rn=" }, StringSplitOptions.None);
+			if (parts.Length < 2)
 			{
 				return "";
 			}
-			return arr[1].Split(new char[] { '&' })[0];
+			return parts[1].Split(new char[] { '&' })[0];
 		}
 
 		/// <summary>
@@ -552,13 +552,13 @@ namespace Teltera.AdHoc
         
 		public static string PrepareEncapsulatedReportHtml(ReportSet reportSet, bool forHtml2Pdf, bool embedScripts)
 		{
-			var genHtml = new HtmlOutputGenerator("html");
-			genHtml.RenderingOptions.ForHtml2PdfPrint = forHtml2Pdf;
-			genHtml.RenderingOptions.ShowLogo = false;
+			var htmlGenerator = new HtmlOutputGenerator("html");
+			htmlGenerator.RenderingOptions.ForHtml2PdfPrint = forHtml2Pdf;
+			htmlGenerator.RenderingOptions.ShowLogo = false;
 			// The option is set only for this generation and removed right after, so later renders
 			// of the same report set keep their usual tags.
 			reportSet.SetVolatileOption(StandardVolatileOption.OmitCommonHtmlTags, true);// to really omit additional syling
-			var reportHtml = genHtml.GenerateHtml(reportSet, false, false, 0, 0);
+			var reportHtml = htmlGenerator.GenerateHtml(reportSet, false, false, 0, 0);
 			reportSet.RemoveVolatileOption(StandardVolatileOption.OmitCommonHtmlTags);
 			return PrepareEncapsulatedReportHtml(reportHtml, embedScripts, reportSet.IsDashBoard);
 		}
@@ -571,11 +571,11 @@ namespace Teltera.AdHoc
 			}
 			// In a dashboard, the link points to the visualization's own report set rather than to
 			// the dashboard.
-			string ipRptName = (report.ParentReportSet.IsDashBoard ? report.VisualizationReportSet : report.ParentReportSet.ReportFullName);
-			string ipRptLink = AdHocSettings.ReportViewerWithDelimiterFull + "rn=" + HttpUtility.UrlEncode(ipRptName);
-			return string.IsNullOrEmpty(ipRptName) ?
+			string vizReportName = (report.ParentReportSet.IsDashBoard ? report.VisualizationReportSet : report.ParentReportSet.ReportFullName);
+			string vizReportLink = AdHocSettings.ReportViewerWithDelimiterFull + "rn=" + HttpUtility.UrlEncode(vizReportName);
+			return string.IsNullOrEmpty(vizReportName) ?
 				ManagedResources.Instance["VisualizationCannotBeRenderedToImage"] :
-				string.Format(ManagedResources.Instance["ToViewTheInteractiveVisualizationPleaseClickThisLink"], ipRptLink);
+				string.Format(ManagedResources.Instance["ToViewTheInteractiveVisualizationPleaseClickThisLink"], vizReportLink);
 		}
 		
 		public static string PrepareEncapsulatedReportHtml(string html, bool embedScripts, bool dashboard)
@@ -598,32 +598,32 @@ namespace Teltera.AdHoc
 			}
 			// Images and fonts are inlined first, so the iframe pass below works on the final
 			// markup.
-			string fixed1 = FixImgTagUrlsForLocalhost(html, false);
-			string fixed2 = FixFontUrlsForLocalhost(fixed1);
-			int frIndex = fixed2.ToLower().IndexOf("<iframe");
-			while (frIndex >= 0)
+			string withInlineImages = FixImgTagUrlsForLocalhost(html, false);
+			string fixedHtml = FixFontUrlsForLocalhost(withInlineImages);
+			int iframeIndex = fixedHtml.ToLower().IndexOf("<iframe");
+			while (iframeIndex >= 0)
 			{
-				int lastIndex = fixed2.IndexOf(">", frIndex);
+				int tagEndIndex = fixedHtml.IndexOf(">", iframeIndex);
 				// The lower-cased copy is rebuilt on every search because rewriting a link changes
 				// the string's length and offsets.
-				int srcIndex = fixed2.ToLower().IndexOf("src", frIndex);
-				int quoteIndex = fixed2.IndexOf("\"", srcIndex);
+				int srcIndex = fixedHtml.ToLower().IndexOf("src", iframeIndex);
+				int quoteIndex = fixedHtml.IndexOf("\"", srcIndex);
 				// Tags whose src or opening quote lies beyond the tag's closing '>' are left
 				// unchanged.
-				if (lastIndex < srcIndex || lastIndex < quoteIndex)
+				if (tagEndIndex < srcIndex || tagEndIndex < quoteIndex)
 				{
-					frIndex = fixed2.ToLower().IndexOf("<iframe", frIndex + 1);
+					iframeIndex = fixedHtml.ToLower().IndexOf("<iframe", iframeIndex + 1);
 					continue;
 				}
 				int linkIndex = quoteIndex + 1;
-				int linkLastIndex = fixed2.IndexOf("\"", linkIndex) - 1;
-				string link = fixed2.Substring(linkIndex, linkLastIndex - linkIndex + 1);
+				int linkLastIndex = fixedHtml.IndexOf("\"", linkIndex) - 1;
+				string link = fixedHtml.Substring(linkIndex, linkLastIndex - linkIndex + 1);
 				if (!link.ToLower().StartsWith("http://") && !link.ToLower().StartsWith("https://"))
 				{
 					link = path + link;
-					fixed2 = fixed2.Substring(0, linkIndex) + link + fixed2.Substring(linkLastIndex + 1);
+					fixedHtml = fixedHtml.Substring(0, linkIndex) + link + fixedHtml.Substring(linkLastIndex + 1);
 				}
-				frIndex = fixed2.ToLower().IndexOf("<iframe", frIndex + 1);
+				iframeIndex = fixedHtml.ToLower().IndexOf("<iframe", iframeIndex + 1);
 			}
 			string scriptsEmbeded = "";
 			if (embedScripts)
@@ -691,7 +691,7 @@ namespace Teltera.AdHoc
 
 			Log.WriteToLog(LogArea.Common, LogCommand.AddMethodCallNote, "Utility", "PrepareEncapsulatedReportHtml");
 			return HtmlToolkit.AppendBlockNetworkActivityFlag(string.Format(
-			"<html>\r\n\t\t\t\t<head>\r\n\t\t\t\t\t<meta http-equiv='Content-Type' content='text/html; charset=unicode' />\r\n\t\t\t\t\t<meta http-equiv='X-UA-Compatible' content='IE=9' />\r\n\t\t\t\t\t{0}\r\n\t\t\t\t\t<style type='text/css'>\r\n\t\t\t\t\t\thtml, body, div {{{{margin: 0;padding: 0;}}}}\r\n\t\t\t\t\t</style>\r\n\t\t\t\t</head>\r\n\t\t\t\t<body style='overflow:hidden; margin: 0;'>{1}</body>\r\n\t\t\t</html>", scriptsEmbeded + dashboardsCustomRenderingCss, fixed2));
+			"<html>\r\n\t\t\t\t<head>\r\n\t\t\t\t\t<meta http-equiv='Content-Type' content='text/html; charset=unicode' />\r\n\t\t\t\t\t<meta http-equiv='X-UA-Compatible' content='IE=9' />\r\n\t\t\t\t\t{0}\r\n\t\t\t\t\t<style type='text/css'>\r\n\t\t\t\t\t\thtml, body, div {{{{margin: 0;padding: 0;}}}}\r\n\t\t\t\t\t</style>\r\n\t\t\t\t</head>\r\n\t\t\t\t<body style='overflow:hidden; margin: 0;'>{1}</body>\r\n\t\t\t</html>", scriptsEmbeded + dashboardsCustomRenderingCss, fixedHtml));
 		}
 
 		internal static void MakeDashboardThumbnail(ReportInfo reportInfo, ReportSet reportSet)
@@ -801,13 +801,13 @@ namespace Teltera.AdHoc
 		{
 			// Matching is case-insensitive and uses the first occurrence. The name runs up to the
 			// next '&'. An empty name counts as not found.
-			int actresIndex = url.ToLowerInvariant().IndexOf(resMarker.ToLowerInvariant());
-			if (actresIndex < 0)
+			int markerIndex = url.ToLowerInvariant().IndexOf(resMarker.ToLowerInvariant());
+			if (markerIndex < 0)
 			{
 				resName = null;
 				return false;
 			}
-			resName = url.Substring(actresIndex + resMarker.Length);
+			resName = url.Substring(markerIndex + resMarker.Length);
 			int ampIndex = resName.IndexOf('&');
 			if (ampIndex >= 0)
 			{
@@ -818,7 +818,7 @@ namespace Teltera.AdHoc
 
 		public static string GetScriptsEmbeded(List<string> scriptsList)
 		{
-			StringBuilder resultSB = new StringBuilder();
+			StringBuilder scriptsHtml = new StringBuilder();
 			for (int i = 0; i < scriptsList.Count; i++)
 			{
 				string scriptText = "";
@@ -828,29 +828,29 @@ namespace Teltera.AdHoc
 					if (scriptItemLower.Contains(AdHocSettings.ResponseServer.ToLowerInvariant()) ||
 						scriptItemLower.Contains(AdHocSettings.ResourcesProvider.ToLowerInvariant()))
 					{
-						string actres;
+						string resName;
 						// "js_nocache=" does not contain "js=", so such entries do not take this
 						// branch.
-						if (TryExtractResName(scriptsList[i], "js=", out actres))
+						if (TryExtractResName(scriptsList[i], "js=", out resName))
 						{
-							scriptText = StaticResourceToolkit.GetAllJs(actres);
+							scriptText = StaticResourceToolkit.GetAllJs(resName);
 							// Localization resources are attached only to scripts whose name
 							// contains this text.
-							if (scriptText != null && actres.ToLowerInvariant().Contains("izendalocalization"))
+							if (scriptText != null && resName.ToLowerInvariant().Contains("izendalocalization"))
 							{
 								scriptText = StaticResourceToolkit.AttachLocalizationResources(scriptText);
 							}
 							scriptText = "<" + "script type=\"text/javascript\">" + scriptText + "</script" + ">";
 						}
-						else if (TryExtractResName(scriptsList[i], "css=", out actres))
+						else if (TryExtractResName(scriptsList[i], "css=", out resName))
 						{
-							scriptText = StaticResourceToolkit.GetCss(actres);
+							scriptText = StaticResourceToolkit.GetCss(resName);
 							scriptText = "<style type=\"text/css\">" + scriptText + "</style>";
 						}
-						else if (TryExtractResName(scriptsList[i], "extres=", out actres))
+						else if (TryExtractResName(scriptsList[i], "extres=", out resName))
 						{
 							string contentType;
-							byte[] data = StaticResourceToolkit.GetGenericResource(actres, out contentType);
+							byte[] data = StaticResourceToolkit.GetGenericResource(resName, out contentType);
 							// Only CSS and JavaScript generic resources are embedded; any other
 							// content type adds nothing.
 							if (contentType == "text/css")
@@ -879,9 +879,9 @@ namespace Teltera.AdHoc
 				{
 					scriptText = "";
 				}
-				resultSB.Append(scriptText);
+				scriptsHtml.Append(scriptText);
 			}
-			return resultSB.ToString();
+			return scriptsHtml.ToString();
 		}
 
 		public static string FixFontUrlsForLocalhost(string html)
@@ -950,8 +950,8 @@ namespace Teltera.AdHoc
 			if (isDirectHtmlRender && HttpContext.Current != null && HttpContext.Current.Request != null && HttpContext.Current.Request.Browser != null)
 			{
 				HttpBrowserCapabilities browser = HttpContext.Current.Request.Browser;
-				double ver = 0;
-				if (browser.Type.ToLower().StartsWith("ie") && double.TryParse(browser.Version, out ver) && ver < 9)
+				double version = 0;
+				if (browser.Type.ToLower().StartsWith("ie") && double.TryParse(browser.Version, out version) && version < 9)
 				{
 					return html;
 				}
@@ -961,16 +961,16 @@ namespace Teltera.AdHoc
 
 			return reImgSrc.Replace(html, delegate(Match match)
 			{
-				string c = match.Groups[2].Value;
+				string imageSrc = match.Groups[2].Value;
 				// Images that are already inline are left as they are.
-				if (c.StartsWith("data:"))
+				if (imageSrc.StartsWith("data:"))
 				{
 					return match.ToString();
 				}
 
 				string ext;
 				string contentType;
-				byte[] data = StaticResourceToolkit.GetImageResourceByReference(client, c, out contentType, out ext);
+				byte[] data = StaticResourceToolkit.GetImageResourceByReference(client, imageSrc, out contentType, out ext);
 
 				if (data != null)
 				{
