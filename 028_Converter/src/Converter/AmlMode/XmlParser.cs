@@ -46,21 +46,18 @@ namespace Converter.AmlMode
                         // Read before the attribute loop, because moving onto attributes changes
                         // what the reader reports.
                         bool isEmptyElement = rdr.IsEmptyElement;
-                        Token token = new Token("open_tag", string.Empty) {Text = rdr.Name};
-                        _tokens.Add(token);
+                        _tokens.Add(new Token("open_tag", string.Empty) {Text = rdr.Name});
                         for (int i = 0; i < rdr.AttributeCount; i++)
                         {
                             rdr.MoveToAttribute(i);
-                            Token token1 = new Token("attribute", string.Empty) {Text = rdr.Name + "=" + rdr.Value};
-                            _tokens.Add(token1);
+                            _tokens.Add(new Token("attribute", string.Empty) {Text = rdr.Name + "=" + rdr.Value});
                         }
                         rdr.MoveToElement();
                         // An "empty" token stands in for an attribute list only when the element
                         // has no attributes.
                         if (rdr.AttributeCount == 0)
                         {
-                            Token token5 = new Token("empty", string.Empty);
-                            _tokens.Add(token5);
+                            _tokens.Add(new Token("empty", string.Empty));
                         }
                         // A self-closing element has no EndElement node, so its close_tag is added
                         // here.
@@ -68,20 +65,16 @@ namespace Converter.AmlMode
                         {
                             continue;
                         }
-                        Token token2 = new Token("close_tag", string.Empty) {Text = rdr.Name};
-                        _tokens.Add(token2);
+                        _tokens.Add(new Token("close_tag", string.Empty) {Text = rdr.Name});
                         continue;
                     case XmlNodeType.Text:
-                        Token token3 = new Token("xml_value", string.Empty) {Text = rdr.Value};
-                        _tokens.Add(token3);
+                        _tokens.Add(new Token("xml_value", string.Empty) {Text = rdr.Value});
                         continue;
                     case XmlNodeType.Whitespace:
-                        Token token4 = new Token("whitespace", string.Empty) {Text = rdr.Value};
-                        _tokens.Add(token4);
+                        _tokens.Add(new Token("whitespace", string.Empty) {Text = rdr.Value});
                         continue;
                     case XmlNodeType.EndElement:
-                        Token token6 = new Token("close_tag", string.Empty) {Text = rdr.Name};
-                        _tokens.Add(token6);
+                        _tokens.Add(new Token("close_tag", string.Empty) {Text = rdr.Name});
                         continue;
                     default:
                         continue;
