@@ -52,9 +52,7 @@ namespace Converter.SimpleMode
 
             root.SetXmlParameterRecursive(doc, xmlNodeTemplate);
 
-            XmlNode result = (XmlNode)root.GetValue();
-
-            return result;
+            return (XmlNode)root.GetValue();
         }
 
         /// <summary>
@@ -73,23 +71,23 @@ namespace Converter.SimpleMode
                 // Binary rule: the right operand was pushed last, so it is popped first; Chain[1]
                 // is the operator symbol.
                 case 0:
-                    DataNode leftSide = new DataNode(String.Empty);
+                    DataNode expression = new DataNode(String.Empty);
 
                     Node rightArg = LogicExpressionStack.Pop();
                     OperationNode operation = new OperationNode(rule.Chain[1].Text);
                     Node leftArg = LogicExpressionStack.Pop();
 
-                    leftSide.RightArgument = rightArg;
-                    leftSide.Operator = operation;
-                    leftSide.LeftArgument = leftArg;
+                    expression.RightArgument = rightArg;
+                    expression.Operator = operation;
+                    expression.LeftArgument = leftArg;
 
-                    LogicExpressionStack.Push(leftSide);
+                    LogicExpressionStack.Push(expression);
                     break;
 
                 // Operand rule: Chain[0] is the leaf text.
                 case 1:
-                    Node s = new DataNode(rule.Chain[0].Text);
-                    LogicExpressionStack.Push(s);
+                    Node operand = new DataNode(rule.Chain[0].Text);
+                    LogicExpressionStack.Push(operand);
                     break;
 
                 default:
