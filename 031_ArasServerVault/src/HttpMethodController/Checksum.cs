@@ -21,8 +21,7 @@ namespace Aras.Server.Vault.HttpMethodController
         public bool Equals(Checksum other)
         {
             // A null other compares unequal; a null _checksum on this instance would throw.
-            bool equals = other != null && _checksum.SequenceEqual(other._checksum);
-            return equals;
+            return other != null && _checksum.SequenceEqual(other._checksum);
         }
 
         public override string ToString()
