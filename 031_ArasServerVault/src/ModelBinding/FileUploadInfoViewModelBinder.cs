@@ -21,8 +21,7 @@ namespace Aras.Server.Vault.ModelBinding
             using (MemoryStream ms = new MemoryStream())
             {
                 request.InputStream.CopyTo(ms);
-                var data = ms.ToArray();
-                return data;
+                return ms.ToArray();
             }
         }
 
