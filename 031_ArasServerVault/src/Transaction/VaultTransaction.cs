@@ -36,8 +36,7 @@ namespace Aras.Server.Vault.Transaction
             newSession.State.TotalBytes = fileSize;
 
             // GetOrAdd keeps concurrent callers for the same file on one session object.
-            var session = _resumableSessions.GetOrAdd(fileId, newSession);
-            return session;
+            return _resumableSessions.GetOrAdd(fileId, newSession);
         }
 
         /// <summary>
