@@ -302,8 +302,7 @@ namespace Aras.Server.Replication
 				}
 				url += "InnovatorServer.aspx";
 			}
-			var innovatorServerUrl = new Uri(url);
-			return innovatorServerUrl;
+			return new Uri(url);
 		}
 
 
