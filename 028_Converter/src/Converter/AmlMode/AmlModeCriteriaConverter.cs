@@ -34,14 +34,14 @@ namespace Converter.AmlMode
         /// <returns>String Advanced search criteria</returns>
         public string ToAdvancedMode(string data)
         {
-            AmlToAdvanced каonvertor = new AmlToAdvanced();
+            AmlToAdvanced converter = new AmlToAdvanced();
 
-            if (!bison_convertToAdvenced.Parse(каonvertor, data))
+            if (!bison_convertToAdvenced.Parse(converter, data))
             {
                 return null;
             }
 
-            List<string[]> result = (List<string[]>)каonvertor.Parse();
+            List<string[]> result = (List<string[]>)converter.Parse();
 
             // No conditions yields null instead of "[]".
             if (result.Count == 0)
@@ -58,20 +58,20 @@ namespace Converter.AmlMode
         /// <returns>String Simple search criteria</returns>
         public string ToSimpleMode(string data)
         {
-            AmlToSimple каonvertor = new AmlToSimple();
+            AmlToSimple converter = new AmlToSimple();
             List<string[]> result;
 
             // AmlToSimple keeps its node stacks in static fields, shared by every instance: one
             // conversion at a time, each from empty stacks.
             lock (toSimpleLock)
             {
-                каonvertor.Clear();
-                if (!bison_convertToSimple.Parse(каonvertor, data))
+                converter.Clear();
+                if (!bison_convertToSimple.Parse(converter, data))
                 {
                     return null;
                 }
 
-                result = (List<string[]>)каonvertor.Parse();
+                result = (List<string[]>)converter.Parse();
             }
 
             if (result.Count == 0)
