@@ -65,8 +65,7 @@ namespace Aras.Client.Controls
                     criteriaAsJSON.Append("\"");
                     if (criteriaItem != null)
                     {
-                        string item = Escape(criteriaItem);
-                        criteriaAsJSON.Append(item);
+                        criteriaAsJSON.Append(Escape(criteriaItem));
                     }
                     else
                     {
