@@ -201,12 +201,12 @@ namespace Teltera.AdHoc
             {
                 return (bool) o;
             }
-            bool res;
-            if (!bool.TryParse(o.ToString(), out res))
+            bool parsed;
+            if (!bool.TryParse(o.ToString(), out parsed))
             {
                 return @default;
             }
-            return res;
+            return parsed;
         }
 
         public static int GetInt(object o, int @default)
@@ -219,12 +219,12 @@ namespace Teltera.AdHoc
             {
                 return (int) o;
             }
-            int res;
-            if (!int.TryParse(o.ToString(), out res))
+            int parsed;
+            if (!int.TryParse(o.ToString(), out parsed))
             {
                 return @default;
             }
-            return res;
+            return parsed;
         }
 
         internal static double GetDouble(object o, double @default)
@@ -237,12 +237,12 @@ namespace Teltera.AdHoc
             {
                 return (double)o;
             }
-            double res;
-            if (!double.TryParse(o.ToString(), out res))
+            double parsed;
+            if (!double.TryParse(o.ToString(), out parsed))
             {
                 return @default;
             }
-            return res;
+            return parsed;
         }
 
         public static TEnum GetEnum<TEnum>(object o) where TEnum: struct
@@ -260,14 +260,14 @@ namespace Teltera.AdHoc
             {
                 return (TEnum) o;
             }
-            var oStr = o.ToString();
+            var valueText = o.ToString();
             // Enum.IsDefined accepts only exact, case-sensitive member names or numeric values
             // that are defined. A combination like "A, B" returns the default.
-            if (string.IsNullOrEmpty(oStr) || !Enum.IsDefined(typeof (TEnum), oStr))
+            if (string.IsNullOrEmpty(valueText) || !Enum.IsDefined(typeof (TEnum), valueText))
             {
                 return @default;
             }
-            return (TEnum) Enum.Parse(typeof (TEnum), oStr);
+            return (TEnum) Enum.Parse(typeof (TEnum), valueText);
         }
 
         internal static string WebSiteTemporaryFolder(bool distinctMachines)
@@ -349,13 +349,13 @@ namespace Teltera.AdHoc
             // since index 0 is taken as the best. A "bad" separator is passed over only while the
             // next one is rated at least a quarter as often. Example: ratings 20 and 5 move to the
             // second separator (20 <= 20); ratings 21 and 5 keep the first.
-            int recNo = 1;
+            int candidateIndex = 1;
             // Выбираем самый частотный разделитель
-            while (bestSeparator.BadSymbol && (recNo < separatorsArray.Length) &&
-                   (bestSeparator.Rating <= (separatorsArray[recNo].Rating * 4)))
+            while (bestSeparator.BadSymbol && (candidateIndex < separatorsArray.Length) &&
+                   (bestSeparator.Rating <= (separatorsArray[candidateIndex].Rating * 4)))
             {
-                bestSeparator = separatorsArray[recNo];
-                recNo++;
+                bestSeparator = separatorsArray[candidateIndex];
+                candidateIndex++;
             }
 
             // Разделяем элементы
@@ -389,7 +389,7 @@ namespace Teltera.AdHoc
             {
                 return null;
             }
-            object res;
+            object clone;
             using (MemoryStream memStream = new MemoryStream())
             {
                 XmlSerializer serializer = new XmlSerializer(o.GetType());
@@ -397,9 +397,9 @@ namespace Teltera.AdHoc
                 memStream.Position = 0;
 
                 // Десериализуем polishedReport из потока
-                res = serializer.Deserialize(memStream);
+                clone = serializer.Deserialize(memStream);
             }
-            return res;
+            return clone;
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace Teltera.AdHoc
             {
                 return default(T);
             }
-            T res;
+            T clone;
             using (MemoryStream memStream = new MemoryStream())
             {
                 BinaryFormatter serializer = new BinaryFormatter();
@@ -420,9 +420,9 @@ namespace Teltera.AdHoc
                 memStream.Position = 0;
 
                 // Десериализуем polishedReport из потока
-                res = (T)serializer.Deserialize(memStream);
+                clone = (T)serializer.Deserialize(memStream);
             }
-            return res;
+            return clone;
         }
 
         /// <summary>
@@ -511,16 +511,16 @@ namespace Teltera.AdHoc
                             validStringWithoutErrorChars += reportName[charCounter].ToString(CultureInfo.InvariantCulture);
                             continue;
                         }
-                        bool needWriteChar = false;
+                        bool isInvalidChar = false;
                         for (int errorSymbolCounter = 0; errorSymbolCounter < errorSymbols.Length; errorSymbolCounter++)
                         {
                             if (reportName[charCounter] == errorSymbols[errorSymbolCounter])
                             {
-                                needWriteChar = true;
+                                isInvalidChar = true;
                                 break;
                             }
                         }
-                        if (!needWriteChar)
+                        if (!isInvalidChar)
                         {
                             validStringWithoutErrorChars += reportName[charCounter].ToString(CultureInfo.InvariantCulture);
                         }
@@ -612,17 +612,17 @@ namespace Teltera.AdHoc
             // Splits camel case and underscores into words and capitalizes each one. Example:
             // "order_dateShipped" becomes "Order Date Shipped".
             string[] subStringParsed = RegexReplace("([a-z])([A-Z])", s, "$1 $2", RegexOptions.None).Split(new char[] { '_' });
-            StringBuilder res = new StringBuilder();
+            StringBuilder humanized = new StringBuilder();
             for (int i = 0; i < subStringParsed.Length; i++)
             {
                 if (subStringParsed[i] == "" || subStringParsed[i] == null)
                     continue;
                 if (i != 0)
-                    res.Append(" ");
-                res.Append(subStringParsed[i].Substring(0, 1).ToUpper());
-                res.Append(subStringParsed[i].Substring(1));
+                    humanized.Append(" ");
+                humanized.Append(subStringParsed[i].Substring(0, 1).ToUpper());
+                humanized.Append(subStringParsed[i].Substring(1));
             }
-            return res.ToString();
+            return humanized.ToString();
         }
 
         public static string Humanize(string functionKey, string columnName)
@@ -791,7 +791,7 @@ namespace Teltera.AdHoc
         {
             string lowerCs = cs.ToLower();
             string lowerParamName = paramName.ToLower();
-            int connectIndex;
+            int paramIndex;
             // Если параметра нет, то возвращаем строку без изменений
             if (!lowerCs.Contains(lowerParamName))
             {
@@ -799,9 +799,9 @@ namespace Teltera.AdHoc
             }
             
             // Находим начало параметра
-            connectIndex = lowerCs.IndexOf(lowerParamName);
+            paramIndex = lowerCs.IndexOf(lowerParamName);
             // Выясняем, где начинается значение параметра
-            int valueStartIndex = lowerCs.IndexOf("=", connectIndex) + 1;
+            int valueStartIndex = lowerCs.IndexOf("=", paramIndex) + 1;
             int valueEndIndex = valueStartIndex;            
             for ( ; (valueEndIndex < lowerCs.Length) && (lowerCs[valueEndIndex] != ';'); valueEndIndex++)
             {
@@ -825,11 +825,11 @@ namespace Teltera.AdHoc
                 return ChangeConnectionValue(cs, "connection timeout", newValue.ToString());
             if (lowerCs.Contains("connect timeout"))
                 return ChangeConnectionValue(cs, "connect timeout", newValue.ToString());
-            string res = cs;
-            if (!res.EndsWith(";")) 
-                res += ";";
-            res += "connection timeout=" + newValue.ToString() + ";";
-            return res;
+            string withTimeout = cs;
+            if (!withTimeout.EndsWith(";")) 
+                withTimeout += ";";
+            withTimeout += "connection timeout=" + newValue.ToString() + ";";
+            return withTimeout;
         }
 
         public static string ConvertDataTableToCsv(DataTable dt, bool withColumnNames)
@@ -862,8 +862,8 @@ namespace Teltera.AdHoc
         public static Type GetTypeFromSqlTypeGroup(string typeGroup)
         {
             // Throws if typeGroup is not the name of a SqlTypeGroup member.
-            var typeGroupName = (SqlTypeGroup)Enum.Parse(typeof(SqlTypeGroup), typeGroup);
-            return GetType(AdHocContext.Driver.GetAppropriateSqlTypeFromTypeGroup(typeGroupName));
+            var sqlTypeGroup = (SqlTypeGroup)Enum.Parse(typeof(SqlTypeGroup), typeGroup);
+            return GetType(AdHocContext.Driver.GetAppropriateSqlTypeFromTypeGroup(sqlTypeGroup));
         }
 
         /// <summary>
@@ -871,12 +871,12 @@ namespace Teltera.AdHoc
         /// </summary>
         public static Hashtable GetSqlTypeGroups()
         {
-            var res = new Hashtable();
+            var groupNames = new Hashtable();
             foreach (var value in Enum.GetValues(typeof(SqlTypeGroup)))
             {
-                res.Add(value.ToString(), value.ToString());
+                groupNames.Add(value.ToString(), value.ToString());
             }
-            return res;
+            return groupNames;
         }
 
         /// <summary>
