@@ -203,7 +203,7 @@ namespace Aras.PDFTron
       {
         var fileDownloadParameters = new FileDownloadParameters { dbName = dbName, fileId = fileId };
 
-        // IR-080592: Try the MD5-hashed password first (legacy)
+        // Try the MD5-hashed password first (legacy)
         try
         {
           // Tries the MD5 hash of the password first. Only a SoapException leads to a second call
