@@ -60,19 +60,19 @@ namespace Teltera.AdHoc
                 result.Add(newTable);
                 // For parts=3 this creates six string columns: Field0, Value0 through Field2,
                 // Value2.
-                for (var z = 0; z < parts; z++)
+                for (var pairIndex = 0; pairIndex < parts; pairIndex++)
                 {
-                    newTable.Columns.Add(new AdHocDataColumn("Field" + z, typeof(string)));
-                    newTable.Columns.Add(new AdHocDataColumn("Value" + z, typeof(string)));
+                    newTable.Columns.Add(new AdHocDataColumn("Field" + pairIndex, typeof(string)));
+                    newTable.Columns.Add(new AdHocDataColumn("Value" + pairIndex, typeof(string)));
                 }
 
                 ArrayList newRow = null;
-                for (var c = 0; c < table.Columns.Count; c++)
+                for (var columnIndex = 0; columnIndex < table.Columns.Count; columnIndex++)
                 {
                     // A new output row starts every 'parts' source columns, and the previous row
                     // is flushed first. With 7 columns and parts=3 this gives rows of 3, 3 and 1
                     // pairs; the last, shorter row is added after the loop.
-                    if ((c % parts) == 0)
+                    if ((columnIndex % parts) == 0)
                     {
                         if (newRow != null)
                         {
@@ -85,31 +85,31 @@ namespace Teltera.AdHoc
                         }
                     }
 
-                    var name = table.Columns[c].Name;
+                    var name = table.Columns[columnIndex].Name;
                     // Italic and bold markup is added only when FieldValueCssUrl is set.
                     // report.Fields is indexed by column position, so it must line up with
                     // table.Columns.
                     if (!string.IsNullOrEmpty(AdHocSettings.FieldValueCssUrl))
                     {
-                        if (report.Fields[c].IsItalic)
+                        if (report.Fields[columnIndex].IsItalic)
                         {
                             name = "<i>" + name + "</i>";
                         }
-                        if (report.Fields[c].IsBold)
+                        if (report.Fields[columnIndex].IsBold)
                         {
                             name = "<b>" + name + "</b>";
                         }
                         if (report.FieldValue)
                         {
-                            if (report.Fields[c].IsItalic)
+                            if (report.Fields[columnIndex].IsItalic)
                             {
                                 // This writes the markup back into the source row, so the caller's
                                 // table is changed as well.
-                                row[c] = "<i>" + row[c] + "</i>";
+                                row[columnIndex] = "<i>" + row[columnIndex] + "</i>";
                             }
-                            if (report.Fields[c].IsBold)
+                            if (report.Fields[columnIndex].IsBold)
                             {
-                                row[c] = "<b>" + row[c] + "</b>";
+                                row[columnIndex] = "<b>" + row[columnIndex] + "</b>";
                             }
                         }
                     }
@@ -119,11 +119,11 @@ namespace Teltera.AdHoc
                     if (!name.Equals("-PivotsGroupColumn-"))
                     {
                         newRow.Add(name);
-                        newRow.Add(row[c]);
+                        newRow.Add(row[columnIndex]);
                     }
                     else
                     {
-                        newRow.Add(row[c]);
+                        newRow.Add(row[columnIndex]);
                         newRow.Add(string.Empty);
                     }
 
@@ -173,13 +173,13 @@ namespace Teltera.AdHoc
             var columnsCount = table.Columns.Count;
             var isGrouped = new bool[columnsCount];
 
-            for (var cnt = 0; cnt < columnsCount; cnt++)
+            for (var columnIndex = 0; columnIndex < columnsCount; columnIndex++)
             {
-                var tableColumn = table.Columns[cnt];
+                var tableColumn = table.Columns[columnIndex];
                 result.Columns.Add(new AdHocDataColumn(tableColumn.Name, typeof(object)));
                 // Reads fields[cnt] by column position, so fields must have at least as many
                 // entries as the table has columns, in the same order.
-                isGrouped[cnt] = fields[cnt].HasAnyOfFunctionKeys(new BaseFunctionKey[]
+                isGrouped[columnIndex] = fields[columnIndex].HasAnyOfFunctionKeys(new BaseFunctionKey[]
                 {
                     StandardAggregateFunctionKey.GROUP_BY_WEEK,
                     StandardAggregateFunctionKey.GROUP_BY_DAY,
@@ -210,12 +210,12 @@ namespace Teltera.AdHoc
             percents = new object[table.Rows.Count - 1];
             // The output interleaves rows: the original first row, then for each later row a delta
             // row followed by that row's values. Four source rows produce 1 + 3*2 = 7 result rows.
-            for (int cnt = 1, rowsCount = table.Rows.Count; cnt < rowsCount; cnt++)
+            for (int rowIndex = 1, rowsCount = table.Rows.Count; rowIndex < rowsCount; rowIndex++)
             {
-                tableRow = table.Rows[cnt];
+                tableRow = table.Rows[rowIndex];
 
-                object[] pr = new object[columnsCount];
-                percents[cnt - 1] = pr;
+                object[] rowPercents = new object[columnsCount];
+                percents[rowIndex - 1] = rowPercents;
                 deltaRow = new object[columnsCount];
 
                 for (int i = 0; i < columnsCount; i++)
@@ -228,18 +228,19 @@ namespace Teltera.AdHoc
                         {
                             // Convert.ToDecimal turns null into 0, so a missing previous value
                             // counts as 0. The delta is skipped only when both values are null.
-                            var pi = Convert.ToDecimal(prevRow[i]);
-                            var ci = Convert.ToDecimal(tableRow[i]);
+                            var previousValue = Convert.ToDecimal(prevRow[i]);
+                            var currentValue = Convert.ToDecimal(tableRow[i]);
                             if (prevRow[i] != null || tableRow[i] != null)
                             {
-                                deltaRow[i] = ci - pi;
+                                deltaRow[i] = currentValue - previousValue;
                                 // A percentage is written only when both values are non-zero,
-                                // which avoids dividing by zero. For pi=50 and ci=60 it gives "
-                                // (20%)"; for pi=60 and ci=50 it gives " (-16.7%)".
-                                if (pi != 0 && ci != 0)
+                                // which avoids dividing by zero. For previousValue=50 and
+                                // currentValue=60 it gives " (20%)"; for previousValue=60 and
+                                // currentValue=50 it gives " (-16.7%)".
+                                if (previousValue != 0 && currentValue != 0)
                                 {
                                     // The result is rounded to one decimal place.
-                                    pr[i] = string.Format(" ({0}%)", Math.Round(((ci / pi) * 100) - 100, 1));
+                                    rowPercents[i] = string.Format(" ({0}%)", Math.Round(((currentValue / previousValue) * 100) - 100, 1));
                                 }
                             }
                         }
@@ -252,34 +253,34 @@ namespace Teltera.AdHoc
                             }
                             else
                             {
-                                var data = (DateTime)tableRow[i];
-                                var prevD = (DateTime)prevRow[i];
+                                var currentDate = (DateTime)tableRow[i];
+                                var previousDate = (DateTime)prevRow[i];
                                 // Duration() makes the gap absolute, so the order of the two dates
                                 // does not change the day count.
-                                var diff = (data - prevD).Duration();
+                                var diff = (currentDate - previousDate).Duration();
                                 if (fields[i].AggregateFunctionKey == (string)StandardAggregateFunctionKey.DAYS_OLD)
                                 {
                                     // For the days-old aggregates the gap is turned back into a
                                     // date that lies that many days before now. For example, a
                                     // 10-day gap becomes today minus 10 days. Only whole days
                                     // count, and time-of-day comes from the current moment.
-                                    var dd = diff.Days;
-                                    var curd = DateTime.Now.ToOADate();
-                                    deltaRow[i] = DateTime.FromOADate(curd - dd);
+                                    var days = diff.Days;
+                                    var now = DateTime.Now.ToOADate();
+                                    deltaRow[i] = DateTime.FromOADate(now - days);
 
                                 }
                                 else if (fields[i].AggregateFunctionKey == (string)StandardAggregateFunctionKey.AVG_DAYS_OLD)
                                 {
-                                    var dd = diff.Days;
-                                    var curd = DateTime.Now.ToOADate();
-                                    deltaRow[i] = DateTime.FromOADate(curd - dd);
+                                    var days = diff.Days;
+                                    var now = DateTime.Now.ToOADate();
+                                    deltaRow[i] = DateTime.FromOADate(now - days);
 
                                 }
                                 else if (fields[i].AggregateFunctionKey == (string)StandardAggregateFunctionKey.SUM_DAYS_OLD)
                                 {
-                                    var dd = diff.Days;
-                                    var curd = DateTime.Now.ToOADate();
-                                    deltaRow[i] = DateTime.FromOADate(curd - dd);
+                                    var days = diff.Days;
+                                    var now = DateTime.Now.ToOADate();
+                                    deltaRow[i] = DateTime.FromOADate(now - days);
 
                                 }
                                 else
@@ -314,18 +315,18 @@ namespace Teltera.AdHoc
             // with null.
             var columns = (int)Math.Ceiling((double)table.Columns.Count / lines);
             // Only the first line's names become real column headers. The other lines' names are
-            // added below as ordinary rows starting at l=1.
-            for (var c = 0; c < columns; c++)
+            // added below as ordinary rows starting at lineIndex=1.
+            for (var columnIndex = 0; columnIndex < columns; columnIndex++)
             {
-                result.Columns.Add(new AdHocDataColumn(table.Columns[c].Name, typeof(string)));
+                result.Columns.Add(new AdHocDataColumn(table.Columns[columnIndex].Name, typeof(string)));
             }
 
-            for (var l = 1; l < lines; l++)
+            for (var lineIndex = 1; lineIndex < lines; lineIndex++)
             {
                 var tableRow = new ArrayList();
-                for (var c = l * columns; c < (l + 1) * columns; c++)
+                for (var columnIndex = lineIndex * columns; columnIndex < (lineIndex + 1) * columns; columnIndex++)
                 {
-                    tableRow.Add((c < table.Columns.Count) ? table.Columns[c].Name : null);
+                    tableRow.Add((columnIndex < table.Columns.Count) ? table.Columns[columnIndex].Name : null);
                 }
                 result.Rows.Add(new AdHocDataRow(tableRow.ToArray(), null));
             }
@@ -339,12 +340,12 @@ namespace Teltera.AdHoc
             {
                 // Every source row expands into 'lines' result rows, with values converted to
                 // strings.
-                for (var l = 0; l < lines; l++)
+                for (var lineIndex = 0; lineIndex < lines; lineIndex++)
                 {
                     var tableRow = new ArrayList();
-                    for (var c = l * columns; c < (l + 1) * columns; c++)
+                    for (var columnIndex = lineIndex * columns; columnIndex < (lineIndex + 1) * columns; columnIndex++)
                     {
-                        tableRow.Add((c < table.Columns.Count) ? Convert.ToString(row[c]) : null);
+                        tableRow.Add((columnIndex < table.Columns.Count) ? Convert.ToString(row[columnIndex]) : null);
                     }
                     result.Rows.Add(new AdHocDataRow(tableRow.ToArray(), null));
                 }
@@ -358,27 +359,27 @@ namespace Teltera.AdHoc
         {
             DataTableCollection result = new DataTableCollection();
             // For 10 columns and columnsLimit=4 this gives 3 parts: columns 0-3, 4-7 and 8-9. A
-            // limit of 0 divides by zero when converting to int, or fails at c / columnsLimit.
+            // limit of 0 divides by zero when converting to int, or fails at columnIndex / columnsLimit.
             var parts = (int)Math.Ceiling((double)t.Columns.Count / columnsLimit);
-            for (var cnt = 0; cnt < parts; cnt++)
+            for (var partIndex = 0; partIndex < parts; partIndex++)
             {
-                var newt = t.Copy();
+                var partTable = t.Copy();
                 // Only the first part keeps the table name.
-                if (cnt != 0)
+                if (partIndex != 0)
                 {
-                    newt.Name = "";
+                    partTable.Name = "";
                 }
                 // Columns are removed from the end backwards so that removing one does not shift
                 // the indices still to be checked.
-                for (int c = newt.Columns.Count - 1; c >= 0; c--)
+                for (int columnIndex = partTable.Columns.Count - 1; columnIndex >= 0; columnIndex--)
                 {
 
-                    if ((c / columnsLimit) != cnt)
+                    if ((columnIndex / columnsLimit) != partIndex)
                     {
-                        newt.Columns.RemoveAt(c);
+                        partTable.Columns.RemoveAt(columnIndex);
                     }
                 }
-                result.Add(newt);
+                result.Add(partTable);
             }
             return result;
         }
@@ -426,14 +427,14 @@ namespace Teltera.AdHoc
         internal static DateTime? RetrieveLinkerTimestamp()
         {
             string filePath = Assembly.GetCallingAssembly().Location;
-            byte[] b = new byte[2048];
+            byte[] headerBytes = new byte[2048];
             bool error = false;
-            Stream s = null;
+            Stream stream = null;
 
             try
             {
-                s = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                s.Read(b, 0, 2048);
+                stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+                stream.Read(headerBytes, 0, 2048);
             }
             catch
             {
@@ -441,7 +442,7 @@ namespace Teltera.AdHoc
             }
             finally
             {
-                if (s != null) s.Close();
+                if (stream != null) stream.Close();
             }
 
             // Any failure to open or read the calling assembly's file yields null, and callers
@@ -454,13 +455,13 @@ namespace Teltera.AdHoc
                 // Reads the 4-byte offset stored at byte 60 of the image header; the timestamp
                 // sits 8 bytes past it. If that offset points beyond the 2048 bytes read,
                 // BitConverter throws and the catch below returns null.
-                int i = BitConverter.ToInt32(b, 60);
-                int secondsSince1970 = BitConverter.ToInt32(b, i + 8);
-                DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                int peHeaderOffset = BitConverter.ToInt32(headerBytes, 60);
+                int secondsSince1970 = BitConverter.ToInt32(headerBytes, peHeaderOffset + 8);
+                DateTime timestamp = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 // The stored value is seconds since 1970-01-01 UTC, so 0x5F000000 seconds would
                 // give a date in 2020; the result keeps DateTimeKind.Utc.
-                dt = dt.AddSeconds(secondsSince1970);
-                return dt;
+                timestamp = timestamp.AddSeconds(secondsSince1970);
+                return timestamp;
             }
             catch { }
 
@@ -479,17 +480,17 @@ namespace Teltera.AdHoc
             }
             else
             {
-                Stream sr = Assembly.GetExecutingAssembly().GetManifestResourceStream(
+                Stream cssStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(
                     "AdHoc.Resources.Styles.ModalDialogStyle.css");
-                if (sr == null) return null;
-                data = new byte[sr.Length];
-                sr.Read(data, 0, data.Length);
+                if (cssStream == null) return null;
+                data = new byte[cssStream.Length];
+                cssStream.Read(data, 0, data.Length);
             }
             string css = Encoding.UTF8.GetString(data);
             string js = StaticResourceToolkit.GetJs("ReportingServices");
             // Braces that are meant literally are doubled ({{ }}) because the whole template goes
             // through string.Format. Any new literal brace must be doubled too, or Format throws.
-            string res = @"<html>
+            string pageTemplate = @"<html>
 <head>
 <style type=""text/css"">
 {3}
@@ -513,7 +514,7 @@ var resourcesProviderWithDelimeter='{5}';
             // The form posts to the original url, while the computed action with fullLoad=1 fills
             // placeholder {0}, which the template never uses.
             string action = AppendUrlParameter(url, "fullLoad=1");
-            return string.Format(res, action, url, js, css,
+            return string.Format(pageTemplate, action, url, js, css,
                 AdHocSettings.ResponseServerWithDelimiter,
                 AdHocSettings.ResourcesProviderUniqueUrlWithDelimiter);
 
@@ -545,29 +546,29 @@ var resourcesProviderWithDelimeter='{5}';
                 // The attachment is fetched from the URL through a cookie-aware web client and
                 // streamed into the mail. A null attachmentUrl sends the mail without an
                 // attachment.
-                WebClientWithCookie wc = new WebClientWithCookie();
-                System.Net.Mail.Attachment att = new System.Net.Mail.Attachment(
-                    wc.OpenRead(attachmentUrl), attachmentName);
-                message.Attachments.Add(att);
+                WebClientWithCookie webClient = new WebClientWithCookie();
+                System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment(
+                    webClient.OpenRead(attachmentUrl), attachmentName);
+                message.Attachments.Add(attachment);
             }
 
-            SmtpClient sc = new SmtpClient(AdHocSettings.SmtpServer);
-            sc.Port = AdHocSettings.SmtpPort;
-            sc.EnableSsl = AdHocSettings.SmtpSecureConnection;
+            SmtpClient smtpClient = new SmtpClient(AdHocSettings.SmtpServer);
+            smtpClient.Port = AdHocSettings.SmtpPort;
+            smtpClient.EnableSsl = AdHocSettings.SmtpSecureConnection;
             // Credentials are set only when both login and password are non-empty. Otherwise the
             // client's default credentials are left unchanged.
             if (!string.IsNullOrEmpty(AdHocSettings.SmtpLogin) &&
                    !string.IsNullOrEmpty(AdHocSettings.SmtpPassword))
             {
-                sc.Credentials = new NetworkCredential(AdHocSettings.SmtpLogin,
+                smtpClient.Credentials = new NetworkCredential(AdHocSettings.SmtpLogin,
                    AdHocSettings.SmtpPassword);
             }
 
             if (AdHocSettings.SmtpClientBindIPEndPointDelegate != null)
             {
-                sc.ServicePoint.BindIPEndPointDelegate = AdHocSettings.SmtpClientBindIPEndPointDelegate;
+                smtpClient.ServicePoint.BindIPEndPointDelegate = AdHocSettings.SmtpClientBindIPEndPointDelegate;
             }
-            sc.Send(message);
+            smtpClient.Send(message);
         }
 
         public static void SendEmailEx(string from, string to,
@@ -583,26 +584,26 @@ var resourcesProviderWithDelimeter='{5}';
 
             if (attachmentBody != null)
             {
-                System.Net.Mail.Attachment att = new System.Net.Mail.Attachment(new MemoryStream(attachmentBody.Content),
+                System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment(new MemoryStream(attachmentBody.Content),
                     attachmentName);
-                message.Attachments.Add(att);
+                message.Attachments.Add(attachment);
             }
 
-            SmtpClient sc = new SmtpClient(AdHocSettings.SmtpServer);
-            sc.Port = AdHocSettings.SmtpPort;
-            sc.EnableSsl = AdHocSettings.SmtpSecureConnection;
+            SmtpClient smtpClient = new SmtpClient(AdHocSettings.SmtpServer);
+            smtpClient.Port = AdHocSettings.SmtpPort;
+            smtpClient.EnableSsl = AdHocSettings.SmtpSecureConnection;
             if (!string.IsNullOrEmpty(AdHocSettings.SmtpLogin) &&
                    !string.IsNullOrEmpty(AdHocSettings.SmtpPassword))
             {
-                sc.Credentials = new NetworkCredential(AdHocSettings.SmtpLogin,
+                smtpClient.Credentials = new NetworkCredential(AdHocSettings.SmtpLogin,
                    AdHocSettings.SmtpPassword);
             }
 
             if (AdHocSettings.SmtpClientBindIPEndPointDelegate != null)
             {
-                sc.ServicePoint.BindIPEndPointDelegate = AdHocSettings.SmtpClientBindIPEndPointDelegate;
+                smtpClient.ServicePoint.BindIPEndPointDelegate = AdHocSettings.SmtpClientBindIPEndPointDelegate;
             }
-            sc.Send(message);
+            smtpClient.Send(message);
         }
 
         public static void SendEmailEx(SmtpClient client, string to, MailMessage what)
@@ -623,9 +624,9 @@ var resourcesProviderWithDelimeter='{5}';
             // The recipient is added for this send only and is removed in finally, even when
             // sending fails. This lets the same MailMessage be reused for several recipients one
             // at a time.
-            var whati = new System.Net.Mail.MailAddress(to);
+            var recipient = new System.Net.Mail.MailAddress(to);
 
-            what.To.Add(whati);
+            what.To.Add(recipient);
             client.EnableSsl = secureConnection;
             // A port of zero or less falls back to the configured SMTP port.
             if (port > 0)
@@ -653,7 +654,7 @@ var resourcesProviderWithDelimeter='{5}';
             }
             finally
             {
-                what.To.Remove(whati);
+                what.To.Remove(recipient);
             }
         }
 
@@ -691,9 +692,9 @@ var resourcesProviderWithDelimeter='{5}';
             }
             StringBuilder defBuilder = new StringBuilder(
                "<script type='text/javascript' language='JavaScript'>var defaultFormats = {}; ");
-            foreach (SqlTypeGroup sqlType in types.Keys)
+            foreach (SqlTypeGroup typeGroup in types.Keys)
             {
-                defBuilder.AppendFormat("defaultFormats['{0}'] = '{1}'; ", sqlType, types[sqlType]);
+                defBuilder.AppendFormat("defaultFormats['{0}'] = '{1}'; ", typeGroup, types[typeGroup]);
             }
             defBuilder.Append("</script>");
             Utility.RegisterClientScriptBlock(sender, "defaultFormats script", defBuilder.ToString());
@@ -884,13 +885,13 @@ var resourcesProviderWithDelimeter='{5}';
 
             try
             {
-                FileSystemAdHocConfig fsah = AdHocSettings.AdHocConfig as FileSystemAdHocConfig;
-                if (fsah != null)
+                FileSystemAdHocConfig fileSystemConfig = AdHocSettings.AdHocConfig as FileSystemAdHocConfig;
+                if (fileSystemConfig != null)
                 {
                     // Writability is tested by creating and deleting a temporary file. The
                     // enclosing catch swallows failures that happen outside the inner test, and in
                     // that case no entry is added.
-                    info = new FileInfo(Path.Combine(fsah.ReportPath, "~testfile"));
+                    info = new FileInfo(Path.Combine(fileSystemConfig.ReportPath, "~testfile"));
                     try
                     {
                         info.CreateText().Close();
@@ -913,10 +914,10 @@ var resourcesProviderWithDelimeter='{5}';
 
             try
             {
-                var dbah = AdHocSettings.AdHocConfig as DatabaseAdHocConfig;
-                if (dbah != null)
+                var databaseConfig = AdHocSettings.AdHocConfig as DatabaseAdHocConfig;
+                if (databaseConfig != null)
                 {
-                    result.Add("Reports Table Exists", dbah.IsArchiveTableExists());
+                    result.Add("Reports Table Exists", databaseConfig.IsArchiveTableExists());
                 }
             }
             catch (Exception)
@@ -936,25 +937,25 @@ var resourcesProviderWithDelimeter='{5}';
                         // The pick falls back in steps: first a non-system table or view with
                         // columns, then any table or view with columns, then any table with
                         // columns.
-                        table = tables.FirstOrDefault(dt => dt != null
-                                    && (dt.Type == TableType.Table || dt.Type == TableType.View)
-                                    && !dt.Schema.Contains("SYS")
-                                    && dt.Columns.Count > 0)
-                                ?? tables.FirstOrDefault(dt => dt != null
-                                    && (dt.Type == TableType.Table || dt.Type == TableType.View)
-                                    && dt.Columns.Count > 0)
-                                ?? tables.FirstOrDefault(dt => dt != null && dt.Columns.Count > 0);
+                        table = tables.FirstOrDefault(candidate => candidate != null
+                                    && (candidate.Type == TableType.Table || candidate.Type == TableType.View)
+                                    && !candidate.Schema.Contains("SYS")
+                                    && candidate.Columns.Count > 0)
+                                ?? tables.FirstOrDefault(candidate => candidate != null
+                                    && (candidate.Type == TableType.Table || candidate.Type == TableType.View)
+                                    && candidate.Columns.Count > 0)
+                                ?? tables.FirstOrDefault(candidate => candidate != null && candidate.Columns.Count > 0);
                     }
                     if (table != null)
                     {
                         reportSet = new ReportSet();
-                        JoinedTable jt = new JoinedTable();
-                        jt.TableName = table.FullName;
-                        Report rep = new Report();
-                        reportSet.Reports["Detail"] = rep;
-                        rep.Name = "Detail";
-                        rep.JoinedTables.Add(jt);
-                        rep.Fields.Add(new Field(table.Columns.AllValues.Cast<Column>().FirstOrDefault(c => c != null).FullName));
+                        JoinedTable joinedTable = new JoinedTable();
+                        joinedTable.TableName = table.FullName;
+                        Report detailReport = new Report();
+                        reportSet.Reports["Detail"] = detailReport;
+                        detailReport.Name = "Detail";
+                        detailReport.JoinedTables.Add(joinedTable);
+                        detailReport.Fields.Add(new Field(table.Columns.AllValues.Cast<Column>().FirstOrDefault(c => c != null).FullName));
                         // Only two rows are loaded, which keeps the test query small.
                         reportSet.Top = 2;
                         result.Add("Creating Reports", true);
@@ -1037,20 +1038,20 @@ var resourcesProviderWithDelimeter='{5}';
 
             bool responseServerLocation = false;
             string responseServer = AdHocSettings.ResponseServer;
-            string lower = responseServer.ToLowerInvariant();
+            string lowerResponseServer = responseServer.ToLowerInvariant();
             // An absolute URL is accepted without being checked. A relative path has its query
             // string and leading slash removed and is then looked up under the application root,
             // the current page's folder, and for MVC apps the Reporting folder.
-            if (lower.StartsWith("http:") || lower.StartsWith("https:"))
+            if (lowerResponseServer.StartsWith("http:") || lowerResponseServer.StartsWith("https:"))
             {
                 responseServerLocation = true;
             }
             else
             {
-                int ind = responseServer.IndexOf('?');
-                if (ind != -1)
+                int queryIndex = responseServer.IndexOf('?');
+                if (queryIndex != -1)
                 {
-                    responseServer = responseServer.Substring(0, ind);
+                    responseServer = responseServer.Substring(0, queryIndex);
                 }
                 if (responseServer.StartsWith("/"))
                 {
@@ -1081,11 +1082,11 @@ var resourcesProviderWithDelimeter='{5}';
 
         internal static void StoreReportSetAsCurrentMaster(ReportSet rs)
         {
-            string uname;
+            string reportName;
             string key;
-            if (!rs.TryGetFullName(out uname))
+            if (!rs.TryGetFullName(out reportName))
             {
-                uname = "";
+                reportName = "";
             }
             // For a new dashboard the key also includes the first report's name, joined with "\a".
             // The option is used once and removed afterwards.
@@ -1093,23 +1094,23 @@ var resourcesProviderWithDelimeter='{5}';
             {
                 if (rs.Reports.Count > 0 && rs.Reports[0] != null && !string.IsNullOrEmpty(rs.Reports[0].Name))
                 {
-                    uname += "\a" + rs.Reports[0].Name;
+                    reportName += "\a" + rs.Reports[0].Name;
                 }
                 rs.RemoveVolatileOption(StandardVolatileOption.StoreAsCurrentMasterForNewDashboard);
             }
             // Report sets without a full name share the key built from an empty name.
-            key = $"CurrentMasterReportSet{StringToolkit.UnifyReportName(uname)}";
+            key = $"CurrentMasterReportSet{StringToolkit.UnifyReportName(reportName)}";
             AdHocContext.StoreReportSet(key, rs);
         }
 
         [Obsolete("Use ReportExistsReadOnly")]
         public static bool ReportExistsToOtherUser(string reportName)
         {
-            var tmpDic = AdHocSettings.AdHocConfig.FilteredListReportsDictionary();
+            var reports = AdHocSettings.AdHocConfig.FilteredListReportsDictionary();
             // Reports the user cannot access are added first, so names belonging to other users
             // also count as existing.
-            ReportingToolkit.AppendUnavailableReports(tmpDic);
-            return tmpDic.Keys.Any(ri => ri.FullName == reportName);
+            ReportingToolkit.AppendUnavailableReports(reports);
+            return reports.Keys.Any(ri => ri.FullName == reportName);
         }
         #endregion
     }
