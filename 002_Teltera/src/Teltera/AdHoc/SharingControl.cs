@@ -82,23 +82,23 @@ namespace Teltera.AdHoc
       htmlTable.CellPadding = 0;
       htmlTable.Width = tableWidth;
       HtmlTableRow htmlTableRow = new HtmlTableRow();
-      htmlTable.Rows.Add((HtmlTableRow) htmlTableRow);
+      htmlTable.Rows.Add(htmlTableRow);
       HtmlTableCell htmlTableCell;
-      htmlTableRow.Cells.Add((HtmlTableCell) (htmlTableCell = new HtmlTableCell()));
-      ((Control) placeHolder).Controls.Add((Control) htmlTable);
+      htmlTableRow.Cells.Add(htmlTableCell = new HtmlTableCell());
+      placeHolder.Controls.Add(htmlTable);
       this.GetVisibilityFromReportSet(AdHocContext.CurrentReportSet);
-      ((Control) htmlTableCell).Controls.Add((Control) new LiteralControl("<table><tr><td><b>" + ManagedResources.Instance["ShareWith"] + "</b></td><td><b>" + ManagedResources.Instance["Rights"] + "</b></td></tr>"));
+      htmlTableCell.Controls.Add(new LiteralControl("<table><tr><td><b>" + ManagedResources.Instance["ShareWith"] + "</b></td><td><b>" + ManagedResources.Instance["Rights"] + "</b></td></tr>"));
       int controlCount = 0;
       if (AdHocContext.CurrentReportSet.ReportVisibility.Count > 0)
       {
-        foreach (string index in AdHocContext.CurrentReportSet.ReportVisibility.Keys)
-          ((Control) htmlTableCell).Controls.Add((Control) this.CreateVisiblityControlItem(controlCount++, index.ToString(), AdHocContext.CurrentReportSet.ReportVisibility[index].ToString()));
+        foreach (string target in AdHocContext.CurrentReportSet.ReportVisibility.Keys)
+          htmlTableCell.Controls.Add(this.CreateVisiblityControlItem(controlCount++, target.ToString(), AdHocContext.CurrentReportSet.ReportVisibility[target].ToString()));
       }
       else
-        ((Control) htmlTableCell).Controls.Add((Control) this.CreateVisiblityControlItem(controlCount++, "Everyone", this.GetRights()));
+        htmlTableCell.Controls.Add(this.CreateVisiblityControlItem(controlCount++, "Everyone", this.GetRights()));
       for (int index = controlCount; index < AdHocSettings.NumSharedDropdowns && AdHocSettings.SharedWithValues != null && index < AdHocSettings.SharedWithValues.Length + 1; ++index)
-        ((Control) htmlTableCell).Controls.Add((Control) this.CreateVisiblityControlItem(index, "", ""));
-      ((Control) htmlTableCell).Controls.Add((Control) new LiteralControl("</table>"));
+        htmlTableCell.Controls.Add(this.CreateVisiblityControlItem(index, "", ""));
+      htmlTableCell.Controls.Add(new LiteralControl("</table>"));
       htmlTable.Visible = AdHocSettings.ShowSharingControl;
       return placeHolder;
     }
@@ -121,15 +121,15 @@ namespace Teltera.AdHoc
       Hashtable hashtable = new Hashtable();
       for (int index = 0; index < AdHocSettings.NumSharedDropdowns; ++index)
       {
-        object shareValue = HttpContext.Current.Request[string.Format("share_{0}", (object) index)];
-        object rightsValue = HttpContext.Current.Request[string.Format("rights_{0}", (object) index)];
+        object shareValue = HttpContext.Current.Request[string.Format("share_{0}", index)];
+        object rightsValue = HttpContext.Current.Request[string.Format("rights_{0}", index)];
         if (shareValue != null && rightsValue != null)
         {
           string key = shareValue.ToString();
           string rights = rightsValue.ToString();
           // A target picked in several rows keeps the highest of its rights, as ReportClassifiers does.
-          if (key != "..." && rights != "..." && (!hashtable.ContainsKey((object) key) || SharingControl.GetRightLevel(rights) >= SharingControl.GetRightLevel((string) hashtable[(object) key])))
-            hashtable[(object) key] = (object) rights;
+          if (key != "..." && rights != "..." && (!hashtable.ContainsKey(key) || SharingControl.GetRightLevel(rights) >= SharingControl.GetRightLevel((string) hashtable[key])))
+            hashtable[key] = rights;
         }
       }
       return hashtable;
@@ -142,7 +142,7 @@ namespace Teltera.AdHoc
 
     public string GenerateDropDownItem(string name, string selected)
     {
-      return string.Format("<option value=\"{0}\" {1}> {0} </option>", (object) name, name == selected ? (object) "selected" : (object) "");
+      return string.Format("<option value=\"{0}\" {1}> {0} </option>", name, name == selected ? "selected" : "");
     }
 
     public string GenerateDropDownControl(int ControlNumber, string type, string selected)
@@ -150,7 +150,7 @@ namespace Teltera.AdHoc
       string[] rightsNames = new string[5]{ "None", "Full Access", "Read Only", "View Only", "Locked" };
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("<NOBR>");
-      stringBuilder.AppendFormat("<select name=\"{0}_{1}\" id=\"{0}_{1}\"  style=\"width:200px;\">", (object) type, (object) ControlNumber);
+      stringBuilder.AppendFormat("<select name=\"{0}_{1}\" id=\"{0}_{1}\"  style=\"width:200px;\">", type, ControlNumber);
       stringBuilder.Append("<option value=\"...\" >...</option>");
       if (type == "rights")
       {
@@ -173,7 +173,7 @@ namespace Teltera.AdHoc
 
     public LiteralControl CreateVisiblityControlItem(int controlNumber, string selectedShare, string selectedRights)
     {
-      return new LiteralControl(string.Format("<tr><td>{0}</td><td>{1}</td></tr>", (object) this.GenerateDropDownControl(controlNumber, "share", (selectedShare == "" && controlNumber == 0 ? "Everyone" : selectedShare)), (object) this.GenerateDropDownControl(controlNumber, "rights", (selectedRights == "" && controlNumber == 0 ? "None" : selectedRights))));
+      return new LiteralControl(string.Format("<tr><td>{0}</td><td>{1}</td></tr>", this.GenerateDropDownControl(controlNumber, "share", (selectedShare == "" && controlNumber == 0 ? "Everyone" : selectedShare)), this.GenerateDropDownControl(controlNumber, "rights", (selectedRights == "" && controlNumber == 0 ? "None" : selectedRights))));
     }
 
     public string GetRights()
