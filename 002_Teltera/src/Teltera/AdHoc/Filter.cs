@@ -540,16 +540,16 @@ namespace Teltera.AdHoc
                 }
             }
 
-            string str1 = value.Trim();
-            string str2 = string.Empty;
+            string headValue = value.Trim();
+            string restValue = string.Empty;
 
             if(separatorIndex > -1)
             {
-                str1 = value.Substring(0, separatorIndex).Trim();
-                str2 = value.Substring(separatorIndex + 1).Trim();
+                headValue = value.Substring(0, separatorIndex).Trim();
+                restValue = value.Substring(separatorIndex + 1).Trim();
             }
 
-            if(string.IsNullOrEmpty(str1))
+            if(string.IsNullOrEmpty(headValue))
             {
                 foreach (var node in nodes)
                 {
@@ -557,7 +557,7 @@ namespace Teltera.AdHoc
                         res.Add(node.Text);
                     if (node.Nodes != null && node.Nodes.Count > 0)
                     {
-                        foreach (var subnode in FindInNodes(node.Nodes, str2))
+                        foreach (var subnode in FindInNodes(node.Nodes, restValue))
                         {
                             if (!res.Contains(subnode))
                                 res.Add(subnode);
@@ -569,13 +569,13 @@ namespace Teltera.AdHoc
             {
                 foreach (var node in nodes)
                 {
-                    if (node.Value == str1)
+                    if (node.Value == headValue)
                     {
-                        if (string.IsNullOrEmpty(str2) && !res.Contains(node.Value))
+                        if (string.IsNullOrEmpty(restValue) && !res.Contains(node.Value))
                             res.Add(node.Value);
                         if (node.Nodes != null && node.Nodes.Count > 0)
                         {
-                            foreach (var subnode in FindInNodes(node.Nodes, str2))
+                            foreach (var subnode in FindInNodes(node.Nodes, restValue))
                             {
                                 if (!res.Contains(subnode))
                                     res.Add(subnode);
@@ -1165,14 +1165,14 @@ namespace Teltera.AdHoc
                 case OperatorTypes.In:
                     {
                         // resolve items in the array "Values"
-                        object obj;
+                        object inValue;
                         strbuilder.AppendFormat("{0} IN (", columnSql);
                         bool hasBlank = false;
                         bool isFirst = true;
                         for (int i = 0; i < this.Values.Length; i++)
                         {
-                            obj = this.Values.GetValue(i);
-                            if (obj == null || (resolve = (obj.ToString() == "(blank)")))
+                            inValue = this.Values.GetValue(i);
+                            if (inValue == null || (resolve = (inValue.ToString() == "(blank)")))
                             {
                                 hasBlank = true;
                                 continue;
@@ -1180,26 +1180,26 @@ namespace Teltera.AdHoc
 
                             try
                             {
-                                obj = GetConvertedColumnValue(obj, false);
+                                inValue = GetConvertedColumnValue(inValue, false);
                             }
                             catch
                             { 
-                                obj = this.Values.GetValue(i); 
+                                inValue = this.Values.GetValue(i); 
                             }
 
                             if (!includeParams)
                             {
-                                param.Add(CreateSqlParameter(baseParamName + "_" + i.ToString(), obj, false));
-                                obj = driver.ParameterName(baseParamName + "_" + i.ToString());
+                                param.Add(CreateSqlParameter(baseParamName + "_" + i.ToString(), inValue, false));
+                                inValue = driver.ParameterName(baseParamName + "_" + i.ToString());
                             }
                             else
-                                obj = Utility.GetSqlValueString(obj, ColumnSqlType);
+                                inValue = Utility.GetSqlValueString(inValue, ColumnSqlType);
                             
                             if (!isFirst)
                             {
                                 strbuilder.Append(",");
                             }
-                            strbuilder.Append(obj);
+                            strbuilder.Append(inValue);
                             isFirst = false;
                         }
                         strbuilder.Append(")");
@@ -1757,7 +1757,7 @@ namespace Teltera.AdHoc
             string calcSqlOverrideAttr = reader.GetAttribute("CalcSqlOverride");
             if (this.Operator == OperatorTypes.Between || this.Operator == OperatorTypes.In || this.Operator == OperatorTypes.BetweenTwoDates)
             {
-                ArrayList list = new ArrayList();
+                ArrayList values = new ArrayList();
                 reader.ReadStartElement();
                 reader.ReadStartElement("Values");
                 Utility.ReadWhitespaceXmlElement(reader);
@@ -1773,11 +1773,11 @@ namespace Teltera.AdHoc
                         catch { strVal = null; }
                     }
                     var tmpVal = reader.ReadInnerXml();
-                    list.Add(strVal ?? tmpVal);
+                    values.Add(strVal ?? tmpVal);
                     Utility.ReadWhitespaceXmlElement(reader);
                 }
                 reader.ReadEndElement();
-                this.Values = list.ToArray();
+                this.Values = values.ToArray();
             }
 
             try
