@@ -200,15 +200,15 @@ namespace Teltera.AdHoc
                     #region Set Thumbnail
                     try
                     {
-                        object obj = row["Thumbnail"];
-                        if (obj != null && !Convert.IsDBNull(obj))
+                        object thumbnailValue = row["Thumbnail"];
+                        if (thumbnailValue != null && !Convert.IsDBNull(thumbnailValue))
                         {
                             // PostgreSQL returns the thumbnail as base64 text. Other DBMSs return
                             // it as raw bytes.
                             if (driver.TargetDBMS == DBMS.PostgreSQL)
-                                reportInfo.Thumbnail = Convert.FromBase64String(obj.ToString());
+                                reportInfo.Thumbnail = Convert.FromBase64String(thumbnailValue.ToString());
                             else
-                                reportInfo.Thumbnail = obj as byte[];
+                                reportInfo.Thumbnail = thumbnailValue as byte[];
                         }
                     }
                     catch
@@ -226,10 +226,10 @@ namespace Teltera.AdHoc
                     #region Set Form
                     try
                     {
-                        object obj = row["Form"];
-                        if (obj != null && !Convert.IsDBNull(obj))
+                        object formValue = row["Form"];
+                        if (formValue != null && !Convert.IsDBNull(formValue))
                         {
-                            reportInfo.Form = obj as string;
+                            reportInfo.Form = formValue as string;
                         }
                     }
                     catch
@@ -261,9 +261,9 @@ namespace Teltera.AdHoc
                 }
             }
             List<ReportInfo> listResult = new List<ReportInfo>();
-            foreach (List<ReportInfo> list in toRet.Values)
+            foreach (List<ReportInfo> reports in toRet.Values)
             {
-                listResult.AddRange(list);
+                listResult.AddRange(reports);
             }
 
             ReportInfo[] result = listResult.ToArray();
@@ -455,9 +455,9 @@ namespace Teltera.AdHoc
                 }
             }
             List<ReportInfo> listResult = new List<ReportInfo>();
-            foreach (List<ReportInfo> list in toRet.Values)
+            foreach (List<ReportInfo> reports in toRet.Values)
             {
-                listResult.AddRange(list);
+                listResult.AddRange(reports);
             }
 
             ReportInfo[] result = listResult.ToArray();
