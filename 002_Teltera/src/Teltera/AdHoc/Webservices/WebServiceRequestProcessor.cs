@@ -1782,8 +1782,8 @@ namespace Teltera.AdHoc.Webservices
 				return jss.Serialize("Method \"SendReportViaEmail\" requires 2 parameters.");
 			}
 
-			string arg0 = wsArgs[0];
-			string arg1 = wsArgs[1];
+			string outputType = wsArgs[0];
+			string recipients = wsArgs[1];
 
 			string result = "OK";
 
@@ -1791,10 +1791,10 @@ namespace Teltera.AdHoc.Webservices
 			{
 				var smtp = new SmtpClient(AdHocSettings.SmtpServer);
 
-				var msg = AdHocSettings.SchedulerOutputTypes[arg0].GenerateMessage(AdHocContext.CurrentReportSet, true);
+				var msg = AdHocSettings.SchedulerOutputTypes[outputType].GenerateMessage(AdHocContext.CurrentReportSet, true);
 				msg.Subject = String.Format(AdHocSettings.EmailSubjectFormatString, AdHocContext.CurrentReportSet.ReportName);
 				msg.From = new MailAddress(AdHocSettings.EmailFromAddress);
-				Utility.SendEmailEx(smtp, arg1, msg, AdHocSettings.SmtpSecureConnection, AdHocSettings.SmtpPort);
+				Utility.SendEmailEx(smtp, recipients, msg, AdHocSettings.SmtpSecureConnection, AdHocSettings.SmtpPort);
 			}
 			catch (Exception X)
 			{
@@ -2521,9 +2521,9 @@ namespace Teltera.AdHoc.Webservices
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodCallNote, "WebServiceRequestProcessor", "SetPivotField", LogCommand.AddStringListBaseDesc, "wsArgs", wsArgs, true, true);
 			if (wsArgs.Count != 1)
 			{
-				var result1 = jss.Serialize(new ResultStatus("Bad data"));
-				Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "SetPivotField", LogCommand.AddStringValue, "toReturn", result1);
-				return result1;
+				var reply = jss.Serialize(new ResultStatus("Bad data"));
+				Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "SetPivotField", LogCommand.AddStringValue, "toReturn", reply);
+				return reply;
 			}
 			ReportSet reportSet = AdHocContext.CurrentReportSet;
 			Report report = reportSet.ExistingDetailOrNull ?? reportSet.Reports.CreateNewReport("Detail", AdHocSettings.DefaultReportOrder);
@@ -2555,9 +2555,9 @@ namespace Teltera.AdHoc.Webservices
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodCallNote, "WebServiceRequestProcessor", "SetPivotFunction", LogCommand.AddStringListBaseDesc, "wsArgs", wsArgs, true, true);
 			if (wsArgs.Count != 1)
 			{
-				var result1 = jss.Serialize(new ResultStatus("Bad data"));
-				Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "SetPivotFunction", LogCommand.AddStringValue, "toReturn", result1);
-				return result1;
+				var reply = jss.Serialize(new ResultStatus("Bad data"));
+				Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "SetPivotFunction", LogCommand.AddStringValue, "toReturn", reply);
+				return reply;
 			}
 			ReportSet reportSet = AdHocContext.CurrentReportSet;
 			Report report = reportSet.ExistingDetailOrNull ?? reportSet.Reports.CreateNewReport("Detail", AdHocSettings.DefaultReportOrder);
@@ -3302,9 +3302,9 @@ namespace Teltera.AdHoc.Webservices
 		{
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodCallNote, "WebServiceRequestProcessor", "GetReportData", LogCommand.AddStringListBaseDesc, "wsArgs", wsArgs, true, true);
 
-			string param0 = wsArgs.Count > 0 ? wsArgs[0] : "";
+			string reportName = wsArgs.Count > 0 ? wsArgs[0] : "";
 			var toReturn = new ReportSetData();
-			toReturn.Initialize(param0);
+			toReturn.Initialize(reportName);
 			string toReturnValue = jss.Serialize(toReturn);
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "GetReportData", LogCommand.AddStringValue, "toReturn", toReturnValue);
 			return toReturnValue;
@@ -3317,11 +3317,11 @@ namespace Teltera.AdHoc.Webservices
 		public static string GetReportListData(List<string> wsArgs)
 		{
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodCallNote, "WebServiceRequestProcessor", "GetReportListData", LogCommand.AddStringListBaseDesc, "wsArgs", wsArgs, true, true);
-			string param0 = "";
+			string keyword = "";
 			if (wsArgs.Count > 0)
-				param0 = wsArgs[0];
+				keyword = wsArgs[0];
 			var toReturn = new ReportListData();
-			toReturn.Initialize(param0.ToLower());
+			toReturn.Initialize(keyword.ToLower());
 			string toReturnValue = jss.Serialize(toReturn);
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "GetReportListData", LogCommand.AddStringValue, "toReturn", toReturnValue);
 			return toReturnValue;
@@ -3335,12 +3335,12 @@ namespace Teltera.AdHoc.Webservices
 		{
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodCallNote, "WebServiceRequestProcessor", "GetReportListDataLite", LogCommand.AddStringListBaseDesc, "wsArgs", wsArgs, true, true);	
 
-			string param0 = wsArgs.Count > 0 ? wsArgs[0] : "";
-			string param1 = wsArgs.Count > 1 ? wsArgs[1] : "";
+			string category = wsArgs.Count > 0 ? wsArgs[0] : "";
+			string keyword = wsArgs.Count > 1 ? wsArgs[1] : "";
 			bool withFolders = wsArgs.Count > 2 && (wsArgs[2] == "1" || wsArgs[2] == "true");
 
 			var toReturn = new ReportListDataLite();
-			toReturn.Initialize(param1, param0, withFolders, new ReportListAuxData());
+			toReturn.Initialize(keyword, category, withFolders, new ReportListAuxData());
 			string toReturnValue = jss.Serialize(toReturn);
 			Log.WriteToLog(LogArea.WebService, LogCommand.AddMethodExitNote, "WebServiceRequestProcessor", "GetReportListDataLite", LogCommand.AddStringValue, "toReturn", toReturnValue);
 			return toReturnValue;
@@ -4584,12 +4584,12 @@ namespace Teltera.AdHoc.Webservices
 
 			if (wsArgs.Count == 0 || string.IsNullOrEmpty(wsArgs[0]))
 			{
-				string reply1 = jss.Serialize(new ResultStatus("Timezone is not specified"));
+				string missingTimezoneReply = jss.Serialize(new ResultStatus("Timezone is not specified"));
 				Log.WriteToLog(
 					LogArea.WebService, LogCommand.AddMethodExitNote,
 					"WebServiceRequestProcessor", "SetTimezone",
-					LogCommand.AddStringValue, "toReturn", reply1);
-				return reply1;
+					LogCommand.AddStringValue, "toReturn", missingTimezoneReply);
+				return missingTimezoneReply;
 			}
 
 			int timeZone;
