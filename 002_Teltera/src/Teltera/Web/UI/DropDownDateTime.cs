@@ -319,7 +319,7 @@ function ChangeOptionDays(Which, DateFormat)
 			yearBottom.AppendFormat(@"</select>");
 			tRow.Cells[tRow.Cells.Count - 1].Controls.Add(new LiteralControl(yearBottom.ToString()));
 
-            //issue#18824 If this is the control we need to show timezone drop doown.  
+            //If this is the control we need to show timezone drop doown.  
             if (ShowTime && AdHocSettings.ShowTimeZoneDropdown)
             {
                 if (CalendarTimeZoneInfo == null)
