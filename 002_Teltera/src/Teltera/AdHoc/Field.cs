@@ -974,45 +974,45 @@ namespace Teltera.AdHoc
 
 		private string ExtractColumnNameFromValueString(Database.Driver driver)
 		{
-			string tmpCol = this.ValueString;
+			string valueString = this.ValueString;
 			int start = 0;
-			string tmp = "";
-			while (tmpCol.IndexOf('[', start) != -1)
+			string expression = "";
+			while (valueString.IndexOf('[', start) != -1)
 			{
-				int end1 = tmpCol.IndexOf('[', start); 
-				int end2 = tmpCol.IndexOf(']', end1);
-				string str = tmpCol.Substring(start, end1 - start); 
-				if (str != "")
-					str = ToSqlStringLiteral(str);
+				int openIndex = valueString.IndexOf('[', start); 
+				int closeIndex = valueString.IndexOf(']', openIndex);
+				string literal = valueString.Substring(start, openIndex - start); 
+				if (literal != "")
+					literal = ToSqlStringLiteral(literal);
 
-				Field field = new Field(tmpCol.Substring(end1 + 1, end2 - end1 - 1));
+				Field field = new Field(valueString.Substring(openIndex + 1, closeIndex - openIndex - 1));
 				string fieldName = field.SqlName; 
 				if (Utility.GetSqlTypeGroup(field.DbColumn.SqlType) != Teltera.AdHoc.Database.SqlTypeGroup.String)
 					fieldName = driver.GetToStringExpression(fieldName);
 
-				if (tmp == "")
+				if (expression == "")
 				{
-					tmp = str == "" ? fieldName : driver.GetConcatStringsExpression(str, fieldName);
+					expression = literal == "" ? fieldName : driver.GetConcatStringsExpression(literal, fieldName);
 				}
 				else
 				{
-					if (str != "")
-						tmp = driver.GetConcatStringsExpression(tmp, str);
-					tmp = driver.GetConcatStringsExpression(tmp, fieldName);
+					if (literal != "")
+						expression = driver.GetConcatStringsExpression(expression, literal);
+					expression = driver.GetConcatStringsExpression(expression, fieldName);
 				}
-				start = end2 + 1;
+				start = closeIndex + 1;
 			}
-			if (start < tmpCol.Length)
+			if (start < valueString.Length)
 			{
-				string str = tmpCol.Substring(start, tmpCol.Length - start); 
-				if (str != "")
-					str = ToSqlStringLiteral(str);
-				if (tmp == "")
-					tmp = str;
-				else if (str != "")
-					tmp = driver.GetConcatStringsExpression(tmp, str);
+				string literal = valueString.Substring(start, valueString.Length - start); 
+				if (literal != "")
+					literal = ToSqlStringLiteral(literal);
+				if (expression == "")
+					expression = literal;
+				else if (literal != "")
+					expression = driver.GetConcatStringsExpression(expression, literal);
 			}
-			return tmp;
+			return expression;
 		}
 
         private static string ToSqlStringLiteral(string text)
@@ -1955,10 +1955,10 @@ namespace Teltera.AdHoc
                 if (input[i].SQLItemType == SqlItemType.Text)
                 {
                     bool isNumeric = true;
-                    var num = input[i].Text;
-                    for (int j = 0; j < num.Length; j++)
+                    var itemText = input[i].Text;
+                    for (int j = 0; j < itemText.Length; j++)
                     {
-                        char ch = num[j];
+                        char ch = itemText[j];
                         isNumeric = ch <= '9' && ch >= '0';
                         if (!isNumeric)
                         {
@@ -2932,7 +2932,7 @@ namespace Teltera.AdHoc
 		/// <returns></returns>
 		public string WriteXml()
 		{
-			string tmp = "";
+			string xml = "";
 			using (System.IO.StringWriter sw = new System.IO.StringWriter())
 			{
 				using (XmlTextWriter xmlOut = new XmlTextWriter(sw))
@@ -2942,9 +2942,9 @@ namespace Teltera.AdHoc
 					xmlOut.IndentChar = '\t';
 					this.WriteXml(xmlOut);
 				}
-				tmp = sw.ToString();
+				xml = sw.ToString();
 			}
-			return tmp;
+			return xml;
 		}
 
 		public void WriteXml(System.Xml.XmlWriter writer)
