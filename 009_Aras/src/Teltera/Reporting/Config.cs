@@ -966,8 +966,8 @@ namespace Aras.Teltera.Reporting
       List<string> ids = new List<string>();
       for (int i = 0; i < Identities.getItemCount(); i++)
       {
-        string id2 = Identities.getItemByIndex(i).getID();
-        ids.Add("'" + id2 + "'");
+        string identityId = Identities.getItemByIndex(i).getID();
+        ids.Add("'" + identityId + "'");
       }
       // No identities gives an empty id that matches no share.
       string aggregated_ids = ids.DefaultIfEmpty("''").Aggregate((i, j) => i + "," + j);
@@ -984,11 +984,11 @@ namespace Aras.Teltera.Reporting
         string permission_value = string.Empty;
         for (int i = 0; i < items_result.getItemCount(); i++)
         {
-          string tmp = items_result.getItemByIndex(i).getProperty("access_rights");
-          int TempWeight = getWeight(tmp);
-          if (TempWeight > weightValue)
+          string accessRights = items_result.getItemByIndex(i).getProperty("access_rights");
+          int rightWeight = getWeight(accessRights);
+          if (rightWeight > weightValue)
           {
-            permission_value = tmp; weightValue = TempWeight;
+            permission_value = accessRights; weightValue = rightWeight;
           }
         }
         return permission_value;
