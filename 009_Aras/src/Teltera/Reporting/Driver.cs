@@ -286,10 +286,10 @@ namespace Aras.Teltera.Reporting
                 {
                     Item value = dataSource.getItemByIndex(ind);
                     string key = value.getProperty("value");
-                    string val = value.getProperty("label");
+                    string label = value.getProperty("label");
                     // Duplicate values keep their first label.
                     if (!result.ContainsKey(key))
-                        result.Add(key, val);
+                        result.Add(key, label);
                 }
             }
             return result;
@@ -486,9 +486,9 @@ namespace Aras.Teltera.Reporting
             List<string> datatypes = new List<string> { "ml_string", "color", "color list", "list" };
             List<PropertyInfo> specProps = new List<PropertyInfo>();
 
-            foreach (var list in InnovatorAdHocSettings.ItemTypeProperties.Select(itm => itm.Value.Where(x => datatypes.Any(y => y == x.DataType))))
+            foreach (var itemTypeSpecProps in InnovatorAdHocSettings.ItemTypeProperties.Select(itm => itm.Value.Where(x => datatypes.Any(y => y == x.DataType))))
             {
-                specProps.AddRange(list);
+                specProps.AddRange(itemTypeSpecProps);
             }
 
             foreach (PropertyInfo prop in specProps)
@@ -885,7 +885,7 @@ ON
         }
         internal void AddFakeColumnsMatchingForeignProperties(Table table, List<Column> columns)
         {
-            List<KeyValuePair<string, string>> tmp;
+            List<KeyValuePair<string, string>> fakeColumns;
 
             // The foreign-property query runs once per driver instance and covers every item type.
             // Later calls reuse the map.
@@ -916,9 +916,9 @@ ON
 						{
                             string fullName = dr["NAME"].ToString().ToUpperInvariant();
                             string iTABLE = dr["iTABLE"].ToString().ToUpperInvariant();
-                            if (!_tableWithForeignPropertiesDict.TryGetValue(iTABLE, out tmp))
-                                _tableWithForeignPropertiesDict.Add(iTABLE, (tmp = new List<KeyValuePair<string, string>>()));
-                            tmp.Add(new KeyValuePair<string, string>(fullName, dr["DATA_TYPE"].ToString()));
+                            if (!_tableWithForeignPropertiesDict.TryGetValue(iTABLE, out fakeColumns))
+                                _tableWithForeignPropertiesDict.Add(iTABLE, (fakeColumns = new List<KeyValuePair<string, string>>()));
+                            fakeColumns.Add(new KeyValuePair<string, string>(fullName, dr["DATA_TYPE"].ToString()));
 
                             // Maps the fake column to "foreign table.column|own table.source
                             // column", e.g. "[innovator].[PART].[X]" maps to
@@ -932,9 +932,9 @@ ON
                 }
             }
 
-            if (_tableWithForeignPropertiesDict.TryGetValue(table.Name, out tmp)) 
+            if (_tableWithForeignPropertiesDict.TryGetValue(table.Name, out fakeColumns)) 
             {
-                tmp.ForEach(fakeColumnNameAndType => columns.Add(new Column(fakeColumnNameAndType.Key, GetSqlTypeByDbType(fakeColumnNameAndType.Value)) { Table = table }));
+                fakeColumns.ForEach(fakeColumnNameAndType => columns.Add(new Column(fakeColumnNameAndType.Key, GetSqlTypeByDbType(fakeColumnNameAndType.Value)) { Table = table }));
             }
         }
 
