@@ -32,7 +32,7 @@ namespace Teltera.AdHoc {
             Utf8Encoding = Encoding.UTF8;
 
             //Setup special ADHoc language mappings
-            foreach (var e in new Dictionary<AdHocLanguage, Tuple<string, string>> {
+            foreach (var languageCodes in new Dictionary<AdHocLanguage, Tuple<string, string>> {
                         {AdHocLanguage.ChineseTaiwan, new Tuple<string, string>("zh-TW", "zh-TW")},
                         {AdHocLanguage.German, new Tuple<string, string>("de", "de-DE")},
                         {AdHocLanguage.English, new Tuple<string, string>("en-US", "en-US")},
@@ -74,12 +74,12 @@ namespace Teltera.AdHoc {
                 // Item2 is the full culture name and Item1 is the code the date picker expects.
                 // They differ for most languages, such as "de" and "de-DE". Serbian uses "sr-SR"
                 // for the picker and "sr-Latn-RS" for the culture.
-                CultureCode.Add(e.Key, e.Value.Item2);
-                DatePickerCulture.Add(e.Key, e.Value.Item1);
+                CultureCode.Add(languageCodes.Key, languageCodes.Value.Item2);
+                DatePickerCulture.Add(languageCodes.Key, languageCodes.Value.Item1);
                 // Reverse lookup is keyed by the lower-cased full culture name, so callers must
                 // lower-case before looking up. Add throws on a duplicate, so no two languages may
                 // share a full culture name.
-                CodeCulture.Add(e.Value.Item2.ToLowerInvariant(), e.Key);
+                CodeCulture.Add(languageCodes.Value.Item2.ToLowerInvariant(), languageCodes.Key);
             }
 
             //Initialize the languages used for the Calendar
@@ -91,7 +91,7 @@ namespace Teltera.AdHoc {
             // type leaves the key out of that table, not stored as null. Unknown gets only a
             // group, and Variant and GUID get only a type, so lookups for them may miss in one of
             // the two tables.
-            foreach (var e in new Dictionary<Teltera.AdHoc.Database.SqlType, Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>> {
+            foreach (var typeMapping in new Dictionary<Teltera.AdHoc.Database.SqlType, Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>> {
                     {Teltera.AdHoc.Database.SqlType.Boolean, new Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>(Teltera.AdHoc.Database.SqlTypeGroup.Boolean, typeof(bool))},
                     {Teltera.AdHoc.Database.SqlType.SByte, new Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>(Teltera.AdHoc.Database.SqlTypeGroup.Numeric, typeof(sbyte))},
                     {Teltera.AdHoc.Database.SqlType.Byte, new Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>(Teltera.AdHoc.Database.SqlTypeGroup.Numeric, typeof(byte))},
@@ -127,9 +127,9 @@ namespace Teltera.AdHoc {
                     {Teltera.AdHoc.Database.SqlType.Variant, new Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>(null, typeof(string))},
                     {Teltera.AdHoc.Database.SqlType.GUID, new Tuple<Teltera.AdHoc.Database.SqlTypeGroup?, Type>(null, typeof(Guid))}
                 }) {
-                var key = e.Key;
-                var group = e.Value.Item1;
-                var type = e.Value.Item2;
+                var key = typeMapping.Key;
+                var group = typeMapping.Value.Item1;
+                var type = typeMapping.Value.Item2;
                 if (group != null) {
                     TypeGroups[key] = group;
                 }
@@ -148,13 +148,13 @@ namespace Teltera.AdHoc {
         public static string IntToOrdinal(int number) {
             // The words are looked up in the resources on every call, so they follow the current
             // language.
-            string[] set = new[] { ManagedResources.Instance["First"], ManagedResources.Instance["Second"], ManagedResources.Instance["Third"], ManagedResources.Instance["Fourth"], ManagedResources.Instance["Fifth"], ManagedResources.Instance["Sixth"], ManagedResources.Instance["Seventh"], ManagedResources.Instance["Eighth"], ManagedResources.Instance["Ninth"] };
+            string[] ordinals = new[] { ManagedResources.Instance["First"], ManagedResources.Instance["Second"], ManagedResources.Instance["Third"], ManagedResources.Instance["Fourth"], ManagedResources.Instance["Fifth"], ManagedResources.Instance["Sixth"], ManagedResources.Instance["Seventh"], ManagedResources.Instance["Eighth"], ManagedResources.Instance["Ninth"] };
             // Only 1 to 9 have a localized word. Anything above 9 returns null. Zero or a negative
             // number gets past this test and makes set[number - 1] throw IndexOutOfRangeException.
-            if (number > set.Length) {
+            if (number > ordinals.Length) {
                 return null;
             } else {
-                return set[number - 1];
+                return ordinals[number - 1];
             }
         }
 
@@ -199,11 +199,11 @@ namespace Teltera.AdHoc {
                 using (var imageStream = new MemoryStream()) {
                     try {
                         chart.Save(imageStream);
-                        var scriptName = chartType + ".png";
+                        var imageFileName = chartType + ".png";
                         // Registers the PNG so the response server can serve it under the chart
                         // control's ID. The chart is saved before this call, so the bytes match
                         // what is shown.
-                        ResponseServer.Add(new Teltera.Controls.ImageContentGenerator(chart.ID, imageStream.ToArray(), "chart_" + scriptName, "png")
+                        ResponseServer.Add(new Teltera.Controls.ImageContentGenerator(chart.ID, imageStream.ToArray(), "chart_" + imageFileName, "png")
                         {
                             Width = Convert.ToInt32(width.Value),
                             Height = Convert.ToInt32(height.Value)
@@ -283,9 +283,9 @@ namespace Teltera.AdHoc {
             // Reserves one spreadsheet row for about every 20 pixels of scaled height, plus one.
             // For example, a height of 300 at Scale 150 gives 300 * 1.5 / 20 + 1 = 23 rows of 7
             // cells each. The chart sits in the first cell.
-            var rowHeight = (int)(Convert.ToInt32(chart.Height.Value) * heightScale / 20 + 1);
+            var rowCount = (int)(Convert.ToInt32(chart.Height.Value) * heightScale / 20 + 1);
 
-            for (var i = 0; i < rowHeight; i++) {
+            for (var i = 0; i < rowCount; i++) {
                 htmlTable.Rows.Add(new HtmlTableRow());
                 for (int j = 0; j < 7; j++)
                     htmlTable.Rows[i].Cells.Add(new HtmlTableCell());
@@ -343,9 +343,9 @@ namespace Teltera.AdHoc {
                 heightScale = 1;
             }
 
-            var rowHeight = (int)(Convert.ToInt32(chart.Height.Value) * heightScale / 20 + 1);
+            var rowCount = (int)(Convert.ToInt32(chart.Height.Value) * heightScale / 20 + 1);
 
-            for (var i = 0; i < rowHeight; i++) {
+            for (var i = 0; i < rowCount; i++) {
                 htmlTable.Rows.Add(new HtmlTableRow());
                 for (int j = 0; j < 7; j++)
                     htmlTable.Rows[i].Cells.Add(new HtmlTableCell());
@@ -377,18 +377,18 @@ namespace Teltera.AdHoc {
                 domain = domain.Substring(1);
             }
 
-            int getScopePosition = domain.LastIndexOf('@');
+            int separatorIndex = domain.LastIndexOf('@');
 
-            if (getScopePosition > -1) {
-                domain = domain.Substring(getScopePosition + 1);
+            if (separatorIndex > -1) {
+                domain = domain.Substring(separatorIndex + 1);
             }
 
             // The host ends at the first slash of either kind left after the user part is removed.
             // A port after a colon is kept, so "host.com:8080/x" gives "host.com:8080".
-            getScopePosition = domain.IndexOfAny(new[] { '\\', '/' });
+            separatorIndex = domain.IndexOfAny(new[] { '\\', '/' });
 
-            if (getScopePosition > -1) {
-                domain = domain.Substring(0, getScopePosition);
+            if (separatorIndex > -1) {
+                domain = domain.Substring(0, separatorIndex);
             }
 
             return domain;
@@ -415,7 +415,7 @@ namespace Teltera.AdHoc {
                 chart.Height = new Unit(300, UnitType.Pixel);
             }
 
-            var scriptName = chartType + ".png";
+            var imageFileName = chartType + ".png";
             using (var imageStream = new System.IO.MemoryStream()) {
                 if (table != null && report.Fields.Count > 1) {
                     table.ExtendedProperties["Sort"] = report.Fields[1].OrderType;
@@ -447,7 +447,7 @@ namespace Teltera.AdHoc {
                 return new ImageContentGenerator("NoFile", new byte[0], "NoFile", "png");
             }
 
-            return new ImageContentGenerator(imageData, "chart_" + scriptName, "png")
+            return new ImageContentGenerator(imageData, "chart_" + imageFileName, "png")
             {
                 Width = Convert.ToInt32(width.Value),
                 Height = Convert.ToInt32(height.Value)
