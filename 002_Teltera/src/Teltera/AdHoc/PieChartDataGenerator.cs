@@ -36,7 +36,7 @@ namespace Teltera.AdHoc
 			{
 				// Labels are turned into text so that later use always sees strings whatever the
 				// source column type; DBNull becomes an empty string.
-				string label = Convert.ToString((object)Labels[i]);
+				string label = Convert.ToString(Labels[i]);
 				Labels[i] = label;
 			}
 		}
