@@ -166,13 +166,13 @@ namespace Teltera.AdHoc
 			{
 				// This is reached only when neither the year nor the month check produced text.
 				// Values are rounded, so 36 hours gives TotalDays 1.5, which rounds to "2" days.
-				TimeSpan daysAgo = DateTime.Now.Subtract( reportSet.DateModified );
-				if ( daysAgo.TotalDays > 1 )
-					dateModified = string.Format( ManagedResources.Instance["DaysAgo"], Math.Round( daysAgo.TotalDays ) );
-				if ( string.IsNullOrEmpty( dateModified ) && daysAgo.TotalHours > 1 )
-					dateModified = string.Format( ManagedResources.Instance["HoursAgo"],Math.Round( daysAgo.TotalHours ) );
-				if ( string.IsNullOrEmpty( dateModified ) && daysAgo.TotalMinutes > 1 )
-					dateModified = string.Format( ManagedResources.Instance["MinutesAgo"], Math.Round( daysAgo.TotalMinutes ) );
+				TimeSpan age = DateTime.Now.Subtract( reportSet.DateModified );
+				if ( age.TotalDays > 1 )
+					dateModified = string.Format( ManagedResources.Instance["DaysAgo"], Math.Round( age.TotalDays ) );
+				if ( string.IsNullOrEmpty( dateModified ) && age.TotalHours > 1 )
+					dateModified = string.Format( ManagedResources.Instance["HoursAgo"],Math.Round( age.TotalHours ) );
+				if ( string.IsNullOrEmpty( dateModified ) && age.TotalMinutes > 1 )
+					dateModified = string.Format( ManagedResources.Instance["MinutesAgo"], Math.Round( age.TotalMinutes ) );
 			}
 			
 			// This covers under a minute, and also a DateModified in the future, because every
@@ -498,12 +498,12 @@ namespace Teltera.AdHoc
 			}
 
 			// check full name
-			string schemaTable = schema + "." + table + "." + column;
-			if (columns.ContainsKey(StringToolkit.RemoveSubstrings(schemaTable, new string[] { "[", "]" })))
+			string fullName = schema + "." + table + "." + column;
+			if (columns.ContainsKey(StringToolkit.RemoveSubstrings(fullName, new string[] { "[", "]" })))
 				return true;
 
-			schemaTable = "[" + schema + "].[" + table + "].[" + column + "]";
-			if (columns.ContainsKey(schemaTable))
+			fullName = "[" + schema + "].[" + table + "].[" + column + "]";
+			if (columns.ContainsKey(fullName))
 				return true;
 
 			string alias = "[" + table + "].[" + column + "]";
@@ -575,30 +575,30 @@ namespace Teltera.AdHoc
 			}
 
 			// get the table and column names
-			string dropSchemaTableName = schemaName;
-			string testSchemaName = table.Schema;
+			string givenSchemaName = schemaName;
+			string tableSchemaName = table.Schema;
 
 			// [test].[dbo]
 			// [test].dbo
 			// test.[dbo]
 			// test.dbo
-			int squareBracketIndex = dropSchemaTableName.IndexOf("].[");
-			int squareBracketIndexAlt = testSchemaName.IndexOf("].[");
+			int givenBracketIndex = givenSchemaName.IndexOf("].[");
+			int tableBracketIndex = tableSchemaName.IndexOf("].[");
 
 			// need to drop either drop schema to compare [test] == [test] or drop brackets to compare [test] == test
-			if (squareBracketIndex < 0 && squareBracketIndexAlt >= 0)
+			if (givenBracketIndex < 0 && tableBracketIndex >= 0)
 			{
-				testSchemaName = testSchemaName.Substring(squareBracketIndexAlt + 3);
+				tableSchemaName = tableSchemaName.Substring(tableBracketIndex + 3);
 			}
-			else if (squareBracketIndex >= 0 && squareBracketIndexAlt < 0)
+			else if (givenBracketIndex >= 0 && tableBracketIndex < 0)
 			{
-				dropSchemaTableName = dropSchemaTableName.Substring(squareBracketIndex + 3);
+				givenSchemaName = givenSchemaName.Substring(givenBracketIndex + 3);
 			}
 
 			// perform the compare
 			return string.Equals(column, columnNameOnly, StringComparison.InvariantCultureIgnoreCase)
 				&& string.Equals(table.Name, tableName, StringComparison.InvariantCultureIgnoreCase)
-				&& string.Equals(testSchemaName, dropSchemaTableName, StringComparison.InvariantCultureIgnoreCase);
+				&& string.Equals(tableSchemaName, givenSchemaName, StringComparison.InvariantCultureIgnoreCase);
 		}
 
 		/// <summary>
@@ -767,20 +767,20 @@ namespace Teltera.AdHoc
             // "[dbo].[Orders].[Id]" gives "Id".
             var columnName = fullColumnName.Substring(fullColumnName.LastIndexOf('[') + 1);
             columnName = columnName.Substring(0, columnName.Length - 1);
-            var toCheck = columnName.ToUpperInvariant();
-            string toGo = null;
+            var upperColumnName = columnName.ToUpperInvariant();
+            string destinationPage = null;
             // The first destination whose list holds the bare or the full column name, ignoring
             // case, supplies the page name. Otherwise the column name itself is used.
-            foreach (var eqws in AdHocSettings.EqualsPopupDestinations)
+            foreach (var destination in AdHocSettings.EqualsPopupDestinations)
             {
                 bool found = false;
-                if (eqws.Value != null && eqws.Value.Length > 0)
+                if (destination.Value != null && destination.Value.Length > 0)
                 {
-                    for (int i = 0; i < eqws.Value.Length; i++)
+                    for (int i = 0; i < destination.Value.Length; i++)
                     {
-                        if (eqws.Value[i].ToUpperInvariant() == toCheck || eqws.Value[i].ToUpperInvariant() == fullColumnName.ToUpperInvariant())
+                        if (destination.Value[i].ToUpperInvariant() == upperColumnName || destination.Value[i].ToUpperInvariant() == fullColumnName.ToUpperInvariant())
                         {
-                            toGo = eqws.Key;
+                            destinationPage = destination.Key;
                             found = true;
                             break;
                         }
@@ -789,18 +789,18 @@ namespace Teltera.AdHoc
                 if (found) break;
             }
 
-            columnName = toGo ?? columnName;
-            var bareName = AdHocSettings.FiltersCustomPagesPath;
+            columnName = destinationPage ?? columnName;
+            var pagesFolder = AdHocSettings.FiltersCustomPagesPath;
 
             // FiltersCustomPagesPath takes priority. Otherwise the folder of ReportDesignerUrl is
             // used with its trailing slash, so "Reports/Designer.aspx" gives "Reports/".
-            if (String.IsNullOrEmpty(bareName) && !String.IsNullOrEmpty(AdHocSettings.ReportDesignerUrl))
+            if (String.IsNullOrEmpty(pagesFolder) && !String.IsNullOrEmpty(AdHocSettings.ReportDesignerUrl))
             {
                 var lastSlash = AdHocSettings.ReportDesignerUrl.LastIndexOfAny(new[] { '/', '\\' });
-                if (lastSlash > 0) bareName = AdHocSettings.ReportDesignerUrl.Substring(0, lastSlash + 1);
+                if (lastSlash > 0) pagesFolder = AdHocSettings.ReportDesignerUrl.Substring(0, lastSlash + 1);
             }
 
-            columnName = bareName + columnName + ".aspx";
+            columnName = pagesFolder + columnName + ".aspx";
     
             // If it doesn't point to an actual file, don't include it.
             if (System.IO.File.Exists(System.IO.Path.Combine(System.Web.HttpContext.Current.Server.MapPath("~/"), columnName.Replace('/','\\'))))
@@ -842,18 +842,18 @@ namespace Teltera.AdHoc
                 return "00000000000000000000000000000000";
 
             // Unicode encoding need to be used in PC that's developed for Chinese and Japanese.
-            System.Text.Encoder enc = System.Text.Encoding.Unicode.GetEncoder();
+            System.Text.Encoder encoder = System.Text.Encoding.Unicode.GetEncoder();
             // UTF-16 uses two bytes per char, and a surrogate pair counts as two chars, so the
             // buffer always fits.
             byte[] unicodeText = new byte[str.Length * 2];
-            enc.GetBytes(str.ToCharArray(), 0, str.Length, unicodeText, 0, true);
+            encoder.GetBytes(str.ToCharArray(), 0, str.Length, unicodeText, 0, true);
 
             var cryptoServiceProvider = RequestToolkit.PickOrCreate("MD5CSP", () => new MD5CryptoServiceProvider());
-            var result = cryptoServiceProvider.ComputeHash(unicodeText);
+            var hash = cryptoServiceProvider.ComputeHash(unicodeText);
 
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < result.Length; i++)
-                sb.Append(result[i].ToString("X2"));
+            for (int i = 0; i < hash.Length; i++)
+                sb.Append(hash[i].ToString("X2"));
 
             // And return it
             return sb.ToString();
@@ -877,11 +877,11 @@ namespace Teltera.AdHoc
             // now we need to convert it to a AdHocDataTable.
             var result = new AdHocDataTable();
 
-            foreach (AdHocDataTableTitlePart subTable in tableTitle)
+            foreach (AdHocDataTableTitlePart titlePart in tableTitle)
             {
                 result.Columns.Add(new AdHocDataColumn("Field", typeof(string)));
                 result.Columns.Add(new AdHocDataColumn("Value", typeof(string)));
-                result.Rows.Add(new AdHocDataRow(new object[] { subTable.ColumnName, subTable.Title }, null));
+                result.Rows.Add(new AdHocDataRow(new object[] { titlePart.ColumnName, titlePart.Title }, null));
             }
 
             return result;
