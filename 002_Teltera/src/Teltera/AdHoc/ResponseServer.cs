@@ -1248,10 +1248,10 @@ namespace Teltera.AdHoc
             {
                 addDefaultValuesList = false;
 
-                foreach (string str in valuesList)
+                foreach (string listValue in valuesList)
                 {
-                    displayedValues.Add(str);
-                    encodedValues.Add(StringToolkit.EscapeComma(str));
+                    displayedValues.Add(listValue);
+                    encodedValues.Add(StringToolkit.EscapeComma(listValue));
                 }
             }
 
@@ -2343,8 +2343,8 @@ namespace Teltera.AdHoc
 								Log.AddVariableBaseDesc("contentGenerator", contentGenerator, true)
 								+ Log.AddStringValue("contentGenerator.InputFileName", contentGenerator.InputFileName),
 								ex);
-							var length2 = Convert.ToBase64CharArray(buffer, 0, toWrite, c, 0);
-							response.Write(c, -100, length2);
+							var charCount = Convert.ToBase64CharArray(buffer, 0, toWrite, c, 0);
+							response.Write(c, -100, charCount);
 							response.Flush();
 						}
 						length -= toWrite;
@@ -2598,17 +2598,17 @@ namespace Teltera.AdHoc
                             rsCurrent.Top = AdHocSettings.ExportLimit;
                             previewControl.ReportPreviewControl.AllowPaging = false;
                         }
-                        var lit2 = new LiteralControl(
+                        var initScript = new LiteralControl(
 							string.Format(
                                 "<script type='text/javascript' language='JavaScript'>EBC_Init('{0}', '{1}', {2}, '{3}'); {4}</script>",
                                 AdHocSettings.ResponseServerWithDelimiter, Driver.QuantityOfCallsInvalidate,
                                 AdHocSettings.SqlCommandTimeout, AdHocSettings.ResourcesProviderUniqueUrlWithDelimiter, printMode ? "window.print();" : ""));
-                        var lit3 = new LiteralControl("<style type=\"text/css\">div{direction:rtl;}tr.VisualGroup td{text-align:right !important;}</style>");
+                        var rtlStyle = new LiteralControl("<style type=\"text/css\">div{direction:rtl;}tr.VisualGroup td{text-align:right !important;}</style>");
                         var parentControls = reportonly ? Controls : GetParentControl().Controls;
                         if (AdHocSettings.Culture.TextInfo.IsRightToLeft)
-                            parentControls.Add(lit3);
+                            parentControls.Add(rtlStyle);
                         parentControls.Add(previewControl.ReportPreviewControl);
-                        parentControls.Add(lit2);
+                        parentControls.Add(initScript);
 
                         if (context != null && context.Request.Params["paging"] == "0")
                             rsCurrent.PreventPagination();
@@ -2686,11 +2686,11 @@ namespace Teltera.AdHoc
 							var rpn = Request.Params["rpn"];
 							if (rpn != null && rpn.Trim() != "")
 							{
-								var tempRs2 = new ReportSet();
-								tempRs2.ReadXml(exportRs.WriteXmlWithoutAnyChanges());
-								tempRs2.ReportFullName = exportRs.ReportFullName;
-								Utility.EnableReports(tempRs2, new[] { rpn });
-								gen = reportGen.GenerateOutput(tempRs2);
+								var partReportSet = new ReportSet();
+								partReportSet.ReadXml(exportRs.WriteXmlWithoutAnyChanges());
+								partReportSet.ReportFullName = exportRs.ReportFullName;
+								Utility.EnableReports(partReportSet, new[] { rpn });
+								gen = reportGen.GenerateOutput(partReportSet);
 								AdHocContext.CurrentReportSet = exportRs;
 							}
 							else
