@@ -308,7 +308,7 @@ namespace Teltera.AdHoc
         /// </summary>
         private static Scope GetDefaultScope(string name)
         {
-            Scope res = DefaultScope;
+            Scope scope = DefaultScope;
             PropertyInfo propertyInfo = typeof(AdHocSettings).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
             if (propertyInfo != null)
             {
@@ -316,10 +316,10 @@ namespace Teltera.AdHoc
                 if (attributes.Length != 0)
                 {
                     ScopeAttribute attribute = attributes[0] as ScopeAttribute;
-                    if (attribute != null) { res = attribute.Scope; }
+                    if (attribute != null) { scope = attribute.Scope; }
                 }
             }
-            return res;
+            return scope;
         }
 
         /// <summary>
@@ -519,9 +519,9 @@ namespace Teltera.AdHoc
         protected static object SetValueWithCookie<T>(string name, T value, Func<T, string> serializer = null)
         {
             if (serializer == null) { serializer = DefaultSerializer<T>; }
-            object res = SetValue(name, value);
+            object storedValue = SetValue(name, value);
             RequestToolkit.SetCookie(settingCookieNamePrefix + name, serializer(value), DateTime.Now.AddHours(settingCookieLifetimeHrs));
-            return res;
+            return storedValue;
         }
 
         /// <summary>
