@@ -1979,7 +1979,7 @@ namespace Teltera.Web.UI
         {
             char delimiter = (char)7;
             StringBuilder title = new StringBuilder();
-            StringBuilder title2 = new StringBuilder();
+            StringBuilder valueTitle = new StringBuilder();
             bool printPageBreak = false;
             for (int i = 0, delta = 0; i < context.Headers.Count; i++)
             {
@@ -1990,17 +1990,17 @@ namespace Teltera.Web.UI
                     string currentValue = currentTitle.FormattedValue;
                     while (currentValue.IndexOf('<') >= 0)
                     {
-                        int pos0 = currentValue.IndexOf('<');
-                        int pos1 = currentValue.IndexOf('>', pos0);
-                        if (pos1 < 0)
+                        int tagStart = currentValue.IndexOf('<');
+                        int tagEnd = currentValue.IndexOf('>', tagStart);
+                        if (tagEnd < 0)
                             break;
-                        currentValue = currentValue.Substring(0, pos0) + currentValue.Substring(pos1 + 1);
+                        currentValue = currentValue.Substring(0, tagStart) + currentValue.Substring(tagEnd + 1);
                     }
-                    title2.Append(currentValue);
+                    valueTitle.Append(currentValue);
                     if (context.Headers.Count != i + 1)
                     {
                         title.Append(titleDelimiter);
-                        title2.Append(delimiter);
+                        valueTitle.Append(delimiter);
                     }
                     else if (context.ProcessedReport.VisualGroupStyle == VisualGroupStyle.LineDelimited || context.ProcessedReport.VisualGroupStyle == VisualGroupStyle.LineDelimitedWithLabels)
                         title.Append(titleDelimiter);
@@ -2057,7 +2057,7 @@ namespace Teltera.Web.UI
                 if (context.PrevHeaders != null && (context.HasReportSetPageBreak || printPageBreak) && !pivotsSeparator)
                     context.Html += GetPageBreakRow(colspan);
                 context.Html += string.Format("<tr class='{4}' header='true' data-vg-raw-title='{0}' onclick='javascript:EBC_ExpandTable(this);'><td colspan={1} style='border:none; font-size:16px !important;{5}' {3}>{2}</td></tr>",
-                                              title2.ToString().Replace("'", "&#39;"),
+                                              valueTitle.ToString().Replace("'", "&#39;"),
                                               colspan,
                                               titleString,
                                               RenderingOptions.IsExcelRenderrer ? "class=\"xls-text\"" : "",
@@ -2469,15 +2469,15 @@ namespace Teltera.Web.UI
             {
                 rowNumber++;
                 var i = -1;
-                var val = new string[totalCols];
+                var cellTexts = new string[totalCols];
                 for (int j = separatorCount; j < totalCols; j++)
                 {
-                    val[j] = row[j].ToString();
+                    cellTexts[j] = row[j].ToString();
 
                     // determine if current group is the last group - to show "-" toggle or disable that toggle
                     if (rowNumber + 1 < context.ExecuteResult.FormattedTables[context.TableIndex].FormattedData.Rows.Count)
                     {
-                        if (j < chgAnalysisIndex && val.Length != chgAnalysisIndex && context.ExecuteResult.FormattedTables[context.TableIndex].FormattedData.Rows[rowNumber + 1][j].ToString() == val[j])
+                        if (j < chgAnalysisIndex && cellTexts.Length != chgAnalysisIndex && context.ExecuteResult.FormattedTables[context.TableIndex].FormattedData.Rows[rowNumber + 1][j].ToString() == cellTexts[j])
                         {
                             canDrillDown[j] = true;
                         }
@@ -2504,9 +2504,9 @@ namespace Teltera.Web.UI
                     bool isEmptyValue = false;
                     if (rowNumber > 0)
                     {
-                        if (j < chgAnalysisIndex && rowNumber > 0 && context.ExecuteResult.FormattedTables[context.TableIndex].FormattedData.Rows[rowNumber - 1][j].ToString() == val[j])
+                        if (j < chgAnalysisIndex && rowNumber > 0 && context.ExecuteResult.FormattedTables[context.TableIndex].FormattedData.Rows[rowNumber - 1][j].ToString() == cellTexts[j])
                         {
-                            val[j] = "";
+                            cellTexts[j] = "";
                             isEmptyValue = true;
                         }
                     }
@@ -2522,7 +2522,7 @@ namespace Teltera.Web.UI
                         }
                         if (areEquals)
                         {
-                            val[j] = "";
+                            cellTexts[j] = "";
                             isEmptyValue = true;
                         }
                     }
@@ -2530,10 +2530,10 @@ namespace Teltera.Web.UI
 
                     if (j + context.AgPivotGroupNum + 1 < headers.Count && !isEmptyValue)
                     {
-                        val[j + context.AgPivotGroupNum] = headers[j + context.AgPivotGroupNum].Title;
+                        cellTexts[j + context.AgPivotGroupNum] = headers[j + context.AgPivotGroupNum].Title;
                     }
 
-                    if (!string.IsNullOrEmpty(val[j]) && i == -1)
+                    if (!string.IsNullOrEmpty(cellTexts[j]) && i == -1)
                     {
                         i = j;
                     }
@@ -2559,7 +2559,7 @@ namespace Teltera.Web.UI
 
                     for (int j = i; j < chgAnalysisIndex; j++)
                     {
-                        context.ExpanderAvailability[j] = canDrillDown[j] && !string.IsNullOrEmpty(val[j]);
+                        context.ExpanderAvailability[j] = canDrillDown[j] && !string.IsNullOrEmpty(cellTexts[j]);
                     }
 
                     tableRow = new HtmlTableRow();
@@ -2605,7 +2605,7 @@ namespace Teltera.Web.UI
                     }
 
                     int dataPadder = separatorCount;
-                    for (int j = separatorCount; j < val.Length; j++)
+                    for (int j = separatorCount; j < cellTexts.Length; j++)
                     {
                         //write grid html cleared from groups
                         tempCell = new HtmlTableCell("td");
@@ -2617,7 +2617,7 @@ namespace Teltera.Web.UI
 
                         if (RenderingOptions.IsExcelRenderrer)
                         {
-                            var excelTags = GetExcelCellFormatAttribute("", data, val[j], ref dataPadder, 0, true, ListItemType.Item);
+                            var excelTags = GetExcelCellFormatAttribute("", data, cellTexts[j], ref dataPadder, 0, true, ListItemType.Item);
                             if (excelTags != null && string.Compare(excelTags.Item1, "class", StringComparison.OrdinalIgnoreCase) == 0 && !string.IsNullOrEmpty(excelTags.Item2))
                             {
                                 tempCell.Attributes["class"] = excelTags.Item2;
@@ -2658,7 +2658,7 @@ namespace Teltera.Web.UI
                         tempCell.Controls.Add(lp);
                         lp.CssClass = "GridLabel";
                         lp.Controls.Add(new LiteralControl("<nobr>"));
-                        if (j < chgAnalysisIndex && !string.IsNullOrEmpty(val[j]) && !RenderingOptions.IgnoreDhtml && !IsForAnyPrint)
+                        if (j < chgAnalysisIndex && !string.IsNullOrEmpty(cellTexts[j]) && !RenderingOptions.IgnoreDhtml && !IsForAnyPrint)
                         {
                             imgsChg[j] = new HtmlImage();
                             imgsChg[j].Visible = canDrillDown[j];
@@ -2685,7 +2685,7 @@ namespace Teltera.Web.UI
                         }
                         tempCell.Style["font-weight"] = j < context.ProcessedReport.Fields.Count && context.ProcessedReport.Fields[j].IsBold ? "bold" : "normal";
                         tempCell.Style["font-style"] = j < context.ProcessedReport.Fields.Count && context.ProcessedReport.Fields[j].IsItalic ? "italic" : "normal";
-                        var tempString = val[j];
+                        var tempString = cellTexts[j];
 
                         lp.Controls.Add(new LiteralControl((!RenderingOptions.IgnoreDhtml && !IsForAnyPrint ? "&nbsp;" : "") + tempString + "</nobr>"));
                     }
