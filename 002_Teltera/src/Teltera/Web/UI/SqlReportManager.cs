@@ -44,10 +44,10 @@ namespace Teltera.Web.UI
 
 		public override void DeleteReport(string reportName)
 		{
-			string str = string.Format("\r\n\t\t\t\tDELETE FROM {0}\r\n\t\t\t\tWHERE Name=@Name", this.archiveTable);
+			string sql = string.Format("\r\n\t\t\t\tDELETE FROM {0}\r\n\t\t\t\tWHERE Name=@Name", this.archiveTable);
 			// Names are trimmed as in SaveReport so a name saved with spaces can be deleted.
 			string name = reportName.Trim();
-			IDbCommand dbCommand = AdHocContext.Driver.CreateCommand(str);
+			IDbCommand dbCommand = AdHocContext.Driver.CreateCommand(sql);
 			try
 			{
 				AddParameter(dbCommand, "@Name", name);
@@ -72,8 +72,8 @@ namespace Teltera.Web.UI
 			IDbCommand dbCommand = null;
 			try
 			{
-				string str = string.Format("\r\n\t\t\t\t\t\tIF (NOT EXISTS(SELECT table_name FROM information_schema.tables WHERE table_name='{0}'))\r\n\t\t\t\t\t\tBEGIN\r\n\t\t\t\t\t\t\tCREATE TABLE {0} \r\n\t\t\t\t\t\t\t\t(\r\n\t\t\t\t\t\t\t\t\tArchivedReportID int IDENTITY(1,1),\r\n\t\t\t\t\t\t\t\t\tName nvarchar(255),\r\n\t\t\t\t\t\t\t\t\tXml ntext,\r\n\t\t\t\t\t\t\t\t\tCONSTRAINT ID_PK PRIMARY KEY (ArchivedReportID)\r\n\t\t\t\t\t\t\t\t)\r\n\t\t\t\t\t\t\tCREATE UNIQUE INDEX ARCHIVE_NAME_INDEX ON {0} (Name)\r\n\t\t\t\t\t\tEND\r\n\t\t\t\t\t", this.archiveTable);
-				dbCommand = AdHocContext.Driver.CreateCommand(str);
+				string sql = string.Format("\r\n\t\t\t\t\t\tIF (NOT EXISTS(SELECT table_name FROM information_schema.tables WHERE table_name='{0}'))\r\n\t\t\t\t\t\tBEGIN\r\n\t\t\t\t\t\t\tCREATE TABLE {0} \r\n\t\t\t\t\t\t\t\t(\r\n\t\t\t\t\t\t\t\t\tArchivedReportID int IDENTITY(1,1),\r\n\t\t\t\t\t\t\t\t\tName nvarchar(255),\r\n\t\t\t\t\t\t\t\t\tXml ntext,\r\n\t\t\t\t\t\t\t\t\tCONSTRAINT ID_PK PRIMARY KEY (ArchivedReportID)\r\n\t\t\t\t\t\t\t\t)\r\n\t\t\t\t\t\t\tCREATE UNIQUE INDEX ARCHIVE_NAME_INDEX ON {0} (Name)\r\n\t\t\t\t\t\tEND\r\n\t\t\t\t\t", this.archiveTable);
+				dbCommand = AdHocContext.Driver.CreateCommand(sql);
 				// The transaction is committed or rolled back, then the connection is always
 				// closed.
 				dbCommand.Transaction = dbCommand.Connection.BeginTransaction();
@@ -98,21 +98,21 @@ namespace Teltera.Web.UI
 		public override string[] GetArchivedReports()
 		{
 			StringCollection stringCollection = new StringCollection();
-			string str = string.Format("SELECT Name FROM {0} ORDER BY Name", this.ArchiveTable);
+			string sql = string.Format("SELECT Name FROM {0} ORDER BY Name", this.ArchiveTable);
 			IDbCommand dbCommand = null;
 			try
 			{
-				dbCommand = AdHocContext.Driver.CreateCommand(str);
+				dbCommand = AdHocContext.Driver.CreateCommand(sql);
 				IDataReader dataReader = dbCommand.ExecuteReader();
 				while (dataReader.Read())
 				{
-					string item = dataReader["Name"].ToString();
+					string name = dataReader["Name"].ToString();
 					// Empty names are left out of the list.
-					if (item == "")
+					if (name == "")
 					{
 						continue;
 					}
-					stringCollection.Add(item);
+					stringCollection.Add(name);
 				}
 			}
 			catch (Exception)
@@ -122,9 +122,9 @@ namespace Teltera.Web.UI
 			{
 				dbCommand.Connection.Close();
 			}
-			string[] strArrays = new string[stringCollection.Count];
-			stringCollection.CopyTo(strArrays, 0);
-			return strArrays;
+			string[] names = new string[stringCollection.Count];
+			stringCollection.CopyTo(names, 0);
+			return names;
 		}
 
 		/// <summary>
@@ -133,9 +133,9 @@ namespace Teltera.Web.UI
 		public int GetReportID(string reportName)
 		{
 			this.EnsureArchiveTableExists();
-			string str = string.Format("SELECT ArchivedReportID FROM {0} WHERE Name = @Name", this.archiveTable);
+			string sql = string.Format("SELECT ArchivedReportID FROM {0} WHERE Name = @Name", this.archiveTable);
 			object scalar;
-			IDbCommand dbCommand = AdHocContext.Driver.CreateCommand(str);
+			IDbCommand dbCommand = AdHocContext.Driver.CreateCommand(sql);
 			try
 			{
 				// The name is not trimmed here, unlike in save and delete, so names with outer
@@ -156,18 +156,16 @@ namespace Teltera.Web.UI
 
 		public ReportSet LoadReport(int reportId)
 		{
-			ReportSet reportSet;
 			this.EnsureArchiveTableExists();
 			// reportId is an int, so formatting it into the SQL yields only digits.
-			string str = string.Format("SELECT Xml FROM {0} WHERE ArchivedReportID = {1}", this.archiveTable, reportId);
-			object scalar = AdHocContext.Driver.GetScalar(str);
+			string sql = string.Format("SELECT Xml FROM {0} WHERE ArchivedReportID = {1}", this.archiveTable, reportId);
+			object scalar = AdHocContext.Driver.GetScalar(sql);
 			if (scalar == DBNull.Value || scalar == null)
 			{
 				return null;
 			}
-			ReportSet reportSet1 = new ReportSet();
-			reportSet1.ReadXml(scalar.ToString());
-			reportSet = reportSet1;
+			ReportSet reportSet = new ReportSet();
+			reportSet.ReadXml(scalar.ToString());
 			return reportSet;
 		}
 
@@ -183,10 +181,10 @@ namespace Teltera.Web.UI
 			this.EnsureArchiveTableExists();
 			// Updates the row with this name or inserts a new one; the unique index keeps one row
 			// per name.
-			string str = string.Format("\r\n\t\t\tIF (EXISTS (SELECT Name FROM {0} WHERE Name = @Name))\t\t\t\r\n\t\t\tBEGIN\r\n\t\t\t\tUPDATE {0} SET Xml = @Xml WHERE Name = @Name\r\n\t\t\t\t--SELECT ArchivedReportID FROM {0} WHERE Name = @Name\r\n\t\t\tEND\r\n\t\t\tELSE\r\n\t\t\tBEGIN\r\n\t\t\t\tINSERT INTO {0} (Name, Xml) VALUES (@Name, @Xml) \r\n\t\t\t\t--SELECT @@IDENTITY\r\n\t\t\tEND\r\n\t\t\t", this.archiveTable);
+			string sql = string.Format("\r\n\t\t\tIF (EXISTS (SELECT Name FROM {0} WHERE Name = @Name))\t\t\t\r\n\t\t\tBEGIN\r\n\t\t\t\tUPDATE {0} SET Xml = @Xml WHERE Name = @Name\r\n\t\t\t\t--SELECT ArchivedReportID FROM {0} WHERE Name = @Name\r\n\t\t\tEND\r\n\t\t\tELSE\r\n\t\t\tBEGIN\r\n\t\t\t\tINSERT INTO {0} (Name, Xml) VALUES (@Name, @Xml) \r\n\t\t\t\t--SELECT @@IDENTITY\r\n\t\t\tEND\r\n\t\t\t", this.archiveTable);
 			string name = reportName.Trim();
 			string xml = reportSet.WriteXml();
-			IDbCommand dbCommand = AdHocContext.Driver.CreateCommand(str);
+			IDbCommand dbCommand = AdHocContext.Driver.CreateCommand(sql);
 			try
 			{
 				AddParameter(dbCommand, "@Name", name);
