@@ -42,12 +42,12 @@ namespace Teltera.Web.UI
 
 		public override void DeleteReport(string reportName)
 		{
-			string str = this.GetFileName(reportName);
-			if (str == null)
+			string fileName = this.GetFileName(reportName);
+			if (fileName == null)
 			{
 				return;
 			}
-			File.Delete(str);
+			File.Delete(fileName);
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace Teltera.Web.UI
 		{
 			files.AddRange(dir.GetFiles("*.xml"));
 			DirectoryInfo[] directories = dir.GetDirectories();
-			for (int i = 0; i < (int)directories.Length; i++)
+			for (int i = 0; i < directories.Length; i++)
 			{
 				this.GetAllXmlFiles(directories[i], files);
 			}
@@ -72,29 +72,29 @@ namespace Teltera.Web.UI
 				if (directoryInfo.Exists)
 				{
 					string fullPath = Path.GetFullPath(directoryInfo.FullName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-					ArrayList arrayLists = new ArrayList();
-					this.GetAllXmlFiles(directoryInfo, arrayLists);
-					FileInfo[] fileInfoArray = (FileInfo[])arrayLists.ToArray(typeof(FileInfo));
-					for (int i = 0; i < (int)fileInfoArray.Length; i++)
+					ArrayList files = new ArrayList();
+					this.GetAllXmlFiles(directoryInfo, files);
+					FileInfo[] fileInfos = (FileInfo[])files.ToArray(typeof(FileInfo));
+					for (int i = 0; i < fileInfos.Length; i++)
 					{
-						FileInfo fileInfo = fileInfoArray[i];
+						FileInfo fileInfo = fileInfos[i];
 						// GetFiles with *.xml can also match longer extensions, so the extension
 						// is checked exactly.
 						if (fileInfo.Extension == ".xml")
 						{
-							string fullPath1 = Path.GetFullPath(fileInfo.FullName);
+							string filePath = Path.GetFullPath(fileInfo.FullName);
 							// The name is the path relative to the root without .xml, e.g.
 							// root\sales\q1.xml gives sales\q1; it may contain separators.
-							string str = fullPath1.Substring(fullPath.Length + 1);
-							str = StringHelper.TrimEnd(str, ".xml");
-							stringCollection.Add(str);
+							string reportName = filePath.Substring(fullPath.Length + 1);
+							reportName = StringHelper.TrimEnd(reportName, ".xml");
+							stringCollection.Add(reportName);
 						}
 					}
 				}
 			}
-			string[] strArrays = new string[stringCollection.Count];
-			stringCollection.CopyTo(strArrays, 0);
-			return strArrays;
+			string[] names = new string[stringCollection.Count];
+			stringCollection.CopyTo(names, 0);
+			return names;
 		}
 
 		/// <summary>
@@ -103,17 +103,17 @@ namespace Teltera.Web.UI
 		/// </summary>
 		private string GetFileName(string reportName)
 		{
-			string str;
+			string fileName;
 			try
 			{
 				string reportPath = this.ReportPath;
 				// An empty path means the current directory.
 				string basePath = Path.GetFullPath(reportPath.Length == 0 ? "." : reportPath);
-				str = Path.GetFullPath(Path.Combine(basePath, string.Concat(reportName, ".xml")));
+				fileName = Path.GetFullPath(Path.Combine(basePath, string.Concat(reportName, ".xml")));
 				// The trailing separator stops a sibling folder like reports2 from matching root
 				// reports.
 				string baseWithSeparator = string.Concat(basePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), Path.DirectorySeparatorChar.ToString());
-				if (!str.StartsWith(baseWithSeparator, StringComparison.OrdinalIgnoreCase))
+				if (!fileName.StartsWith(baseWithSeparator, StringComparison.OrdinalIgnoreCase))
 				{
 					return null;
 				}
@@ -122,7 +122,7 @@ namespace Teltera.Web.UI
 			{
 				return null;
 			}
-			return str;
+			return fileName;
 		}
 
 		/// <summary>
@@ -130,23 +130,21 @@ namespace Teltera.Web.UI
 		/// </summary>
 		public override ReportSet LoadReport(string reportName)
 		{
-			ReportSet reportSet;
-			string str = this.GetFileName(reportName);
-			if (str == null)
+			string fileName = this.GetFileName(reportName);
+			if (fileName == null)
 			{
 				return null;
 			}
-			FileInfo fileInfo = new FileInfo(str);
+			FileInfo fileInfo = new FileInfo(fileName);
 			if (!fileInfo.Exists)
 			{
 				return null;
 			}
 			StreamReader streamReader = fileInfo.OpenText();
-			string end = streamReader.ReadToEnd();
+			string xml = streamReader.ReadToEnd();
 			streamReader.Close();
-			ReportSet reportSet1 = new ReportSet();
-			reportSet1.ReadXml(end);
-			reportSet = reportSet1;
+			ReportSet reportSet = new ReportSet();
+			reportSet.ReadXml(xml);
 			return reportSet;
 		}
 
@@ -156,10 +154,10 @@ namespace Teltera.Web.UI
 			// The folder must exist; it is never created here, and the message names the folder
 			// and the current identity.
 			DirectoryInfo directoryInfo = new DirectoryInfo(this.ReportPath);
-			string str = string.Format(Resources.DoesNotExistSetAdHocAdHocSettingsReportsPathToTheProperPathAndGiveFullPermissionToTheForThatFolder, directoryInfo.FullName, Thread.CurrentPrincipal.Identity.Name);
+			string message = string.Format(Resources.DoesNotExistSetAdHocAdHocSettingsReportsPathToTheProperPathAndGiveFullPermissionToTheForThatFolder, directoryInfo.FullName, Thread.CurrentPrincipal.Identity.Name);
 			if (!directoryInfo.Exists)
 			{
-				throw new DirectoryNotFoundException(str);
+				throw new DirectoryNotFoundException(message);
 			}
 			string fileName = this.GetFileName(reportName);
 			// A name resolving outside the root is skipped without error.
@@ -171,8 +169,8 @@ namespace Teltera.Web.UI
 			{
 				FileInfo fileInfo = new FileInfo(fileName);
 				StreamWriter streamWriter = fileInfo.CreateText();
-				string str1 = reportSet.WriteXml();
-				streamWriter.Write(str1);
+				string xml = reportSet.WriteXml();
+				streamWriter.Write(xml);
 				streamWriter.Close();
 			}
 			catch (UnauthorizedAccessException unauthorizedAccessException)
