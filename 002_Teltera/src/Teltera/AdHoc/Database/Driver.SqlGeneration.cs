@@ -21,7 +21,7 @@ namespace Teltera.AdHoc.Database
         /// Builds a WITH block for every virtual data source in the joins and returns null when the
         /// feature is off or no join is virtual. Outputs are null whenever the return is null.
         /// </summary>
-        private string VirtualDatasourcesInjection(JoinedTableCollection jtc, out Dictionary<string, string> vdsNames, out List<IDataParameter> parameters)
+        private string VirtualDatasourcesInjection(JoinedTableCollection joinedTables, out Dictionary<string, string> vdsNames, out List<IDataParameter> parameters)
         {
             // With virtual sources disabled, every output is null and callers must treat null as
             // "no CTE".
@@ -32,29 +32,29 @@ namespace Teltera.AdHoc.Database
                 return null;
             }
 
-            string res = "";
+            string cteBlock = "";
             bool firstIteration = true;
 
             vdsNames = new Dictionary<string, string>();
             parameters = new List<IDataParameter>();
 
-            foreach (JoinedTable jt in jtc)
+            foreach (JoinedTable joinedTable in joinedTables)
             {
-                if (jt == null || jt.DbTable == null || !jt.DbTable.Virtual || string.IsNullOrEmpty(jt.DbTable.VirtualQuery))
+                if (joinedTable == null || joinedTable.DbTable == null || !joinedTable.DbTable.Virtual || string.IsNullOrEmpty(joinedTable.DbTable.VirtualQuery))
                 {
                     continue;
                 }
-                IDbCommand cmd = SerializationToolkit.DeserializeIDbCommand(jt.DbTable.VirtualQuery, this);
+                IDbCommand virtualCommand = SerializationToolkit.DeserializeIDbCommand(joinedTable.DbTable.VirtualQuery, this);
 
-                for (int i = 0; i < cmd.Parameters.Count; i++)
+                for (int i = 0; i < virtualCommand.Parameters.Count; i++)
                 {
-                    IDataParameter sp = (IDataParameter)((IList)cmd.Parameters)[i];
+                    IDataParameter sourceParameter = (IDataParameter)((IList)virtualCommand.Parameters)[i];
                     // Every parameter gets a fresh GUID-based name, so two virtual sources, or a
                     // source and the main query, never clash on the same parameter name.
                     var originalParamName = Guid.NewGuid().ToString().Replace("-", "");
-                    var newParam = CreateParameter(originalParamName, sp.Value, sp.DbType);
+                    var newParam = CreateParameter(originalParamName, sourceParameter.Value, sourceParameter.DbType);
 
-                    var originalName = sp.ParameterName;
+                    var originalName = sourceParameter.ParameterName;
                     var newName = newParam.ParameterName;
                     // When either name is empty the text is left as it was, but the new parameter
                     // is still added to the list.
@@ -72,7 +72,7 @@ namespace Teltera.AdHoc.Database
                             newName = newName.Substring(1);
                         }
 
-                        cmd.CommandText = SubstituteParameterName(cmd.CommandText, originalName, newName);
+                        virtualCommand.CommandText = SubstituteParameterName(virtualCommand.CommandText, originalName, newName);
                     }
 
                     // Parameters are collected in source order; the caller inserts them ahead of
@@ -80,31 +80,31 @@ namespace Teltera.AdHoc.Database
                     parameters.Add(newParam);
                 }
 
-                var vdsName = GetSqlName(jt.DbTable);
+                var vdsName = GetSqlName(joinedTable.DbTable);
 
                 var startCTE = false;
-                string firstSQL;
-                string secondSQL;
+                string preambleSql;
+                string bodySql;
 
                 // A virtual query may carry its own preamble (for example its own WITH
                 // definitions) before this marker; without the marker the whole text is the CTE
                 // body.
-                if (!cmd.CommandText.Contains("--%STARTSQLBODY%"))
+                if (!virtualCommand.CommandText.Contains("--%STARTSQLBODY%"))
                 {
-                    firstSQL = "";
-                    secondSQL = cmd.CommandText;
+                    preambleSql = "";
+                    bodySql = virtualCommand.CommandText;
                 }
                 else
                 {
                     // Takes everything before the marker, minus the line break ("\r\n" or a bare
                     // "\n") that ends the preamble.
-                    firstSQL = cmd.CommandText.Substring(0, cmd.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal)).TrimEnd('\r', '\n');
+                    preambleSql = virtualCommand.CommandText.Substring(0, virtualCommand.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal)).TrimEnd('\r', '\n');
                     // Skips the 16-character marker and the line break after it, so the body
                     // starts on the next line.
-                    secondSQL = cmd.CommandText.Substring(cmd.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal) + 16).TrimStart('\r', '\n');
+                    bodySql = virtualCommand.CommandText.Substring(virtualCommand.CommandText.IndexOf("--%STARTSQLBODY%", StringComparison.Ordinal) + 16).TrimStart('\r', '\n');
                 }
 
-                if (string.IsNullOrEmpty(firstSQL))
+                if (string.IsNullOrEmpty(preambleSql))
                 {
                     // Only the first source opens the WITH clause; when it has no preamble the
                     // BEGINVDS marker is written here and startCTE stops the marker being written
@@ -112,13 +112,13 @@ namespace Teltera.AdHoc.Database
                     if (firstIteration)
                     {
                         startCTE = true;
-                        res += "--%BEGINVDS%" + vdsName + "%" + Environment.NewLine + "WITH ";
+                        cteBlock += "--%BEGINVDS%" + vdsName + "%" + Environment.NewLine + "WITH ";
                     }
                     else
                     {
                         // A later source with no preamble joins the open WITH list, so the
                         // previous definition needs a trailing comma.
-                        res = AppendCommaToLastUncommentedLine(res) + Environment.NewLine;
+                        cteBlock = AppendCommaToLastUncommentedLine(cteBlock) + Environment.NewLine;
                     }
                 }
                 else
@@ -128,21 +128,21 @@ namespace Teltera.AdHoc.Database
                     // comma.
                     if (!firstIteration)
                     {
-                        if (StartsWithUncommentedWith(firstSQL))
+                        if (StartsWithUncommentedWith(preambleSql))
                         {
-                            firstSQL = RemoveFirstUncommentedWith(firstSQL);
+                            preambleSql = RemoveFirstUncommentedWith(preambleSql);
                         }
                         
-                        res = AppendCommaToLastUncommentedLine(res) + Environment.NewLine;
+                        cteBlock = AppendCommaToLastUncommentedLine(cteBlock) + Environment.NewLine;
                     }
                     // The preamble's last definition needs a comma because this source's own
                     // definition follows it in the same WITH list.
-                    firstSQL = AppendCommaToLastUncommentedLine(firstSQL) + Environment.NewLine;
+                    preambleSql = AppendCommaToLastUncommentedLine(preambleSql) + Environment.NewLine;
                 }
 
                 // Each definition is wrapped in BEGINVDS/ENDVDS comment markers named after the
                 // source, so later steps can locate and drop repeated definitions.
-                res += firstSQL + (!startCTE ? ("--%BEGINVDS%" + vdsName + "%" + Environment.NewLine) : "") + vdsName + " AS" + Environment.NewLine + "(" + secondSQL + ")" + Environment.NewLine + "--%ENDVDS%" + vdsName + "%";
+                cteBlock += preambleSql + (!startCTE ? ("--%BEGINVDS%" + vdsName + "%" + Environment.NewLine) : "") + vdsName + " AS" + Environment.NewLine + "(" + bodySql + ")" + Environment.NewLine + "--%ENDVDS%" + vdsName + "%";
 
                 // The same source may appear in several joins; only its first occurrence adds a
                 // short-name mapping.
@@ -156,7 +156,7 @@ namespace Teltera.AdHoc.Database
 
             // No virtual source produced any text; null outputs tell the caller there is nothing
             // to prepend.
-            if (string.IsNullOrEmpty(res))
+            if (string.IsNullOrEmpty(cteBlock))
             {
                 vdsNames = null;
                 parameters = null;
@@ -165,16 +165,16 @@ namespace Teltera.AdHoc.Database
 
             // The STARTSQLBODY marker ends the CTE block, so the combined text can still be split
             // into preamble and body later.
-            res += Environment.NewLine + "--%STARTSQLBODY%" + Environment.NewLine;
+            cteBlock += Environment.NewLine + "--%STARTSQLBODY%" + Environment.NewLine;
 
             // Replaces each full source name in the block with its short hashed name; the caller
             // applies the same mapping to the main query.
-            foreach (var item in vdsNames)
+            foreach (var nameMapping in vdsNames)
             {
-                res = res.Replace(item.Key, item.Value);
+                cteBlock = cteBlock.Replace(nameMapping.Key, nameMapping.Value);
             }
 
-            return RemoveDuplicates(res);
+            return RemoveDuplicates(cteBlock);
         }
 
         #region Sql generation
@@ -265,33 +265,33 @@ namespace Teltera.AdHoc.Database
                                         // The copy goes through XML so changes to it never touch
                                         // the saved detail field; the display settings come from
                                         // the report field.
-                                        Field fieldX = new Field();
-											fieldX.ReadXml(existCalcedFields[j].WriteXml());
-                                        fieldX.Description = field.Description;
-                                        fieldX.ColumnGroup = field.ColumnGroup;
-                                        fieldX.OrderType = field.OrderType;
+                                        Field calcFieldCopy = new Field();
+											calcFieldCopy.ReadXml(existCalcedFields[j].WriteXml());
+                                        calcFieldCopy.Description = field.Description;
+                                        calcFieldCopy.ColumnGroup = field.ColumnGroup;
+                                        calcFieldCopy.OrderType = field.OrderType;
                                         // A coefficient expression that already aggregates must
                                         // not be grouped as a whole, so GROUP becomes NONE.
-                                        if (!string.IsNullOrEmpty(fieldX.FormattedCoefficient) && fieldX.ExpressionHasAggregateFunction &&
-                                            fieldX.AggregateFunctionKey == StandardAggregateFunctionKey.GROUP)
+                                        if (!string.IsNullOrEmpty(calcFieldCopy.FormattedCoefficient) && calcFieldCopy.ExpressionHasAggregateFunction &&
+                                            calcFieldCopy.AggregateFunctionKey == StandardAggregateFunctionKey.GROUP)
                                         {
-                                            fieldX.AggregateFunctionKey = StandardAggregateFunctionKey.NONE;
+                                            calcFieldCopy.AggregateFunctionKey = StandardAggregateFunctionKey.NONE;
                                         }
-                                        currentReportFields.Add(fieldX);
+                                        currentReportFields.Add(calcFieldCopy);
                                         // Saved fields that come right after it and have an
                                         // operator belong to the same chained calculation; copying
                                         // stops at the first field with no operator.
                                         for (int k = j + 1; k < existCalcedFields.Count; k++)
                                         {
-                                            Field fieldKp = new Field();
-                                                fieldKp.ReadXml(existCalcedFields[k].WriteXml());
-                                            if (fieldKp.Operator == FieldOperator.None)
+                                            Field chainedField = new Field();
+                                                chainedField.ReadXml(existCalcedFields[k].WriteXml());
+                                            if (chainedField.Operator == FieldOperator.None)
                                             {
                                                 break;
                                             }
                                             else
                                             {
-                                                currentReportFields.Add(fieldKp);
+                                                currentReportFields.Add(chainedField);
                                             }
                                         }
                                     }
@@ -381,11 +381,11 @@ namespace Teltera.AdHoc.Database
                         }
                         else
                         {
-                            foreach (JoinedTable jtItem in joinedTables)
+                            foreach (JoinedTable joinedTable in joinedTables)
                             {
                                 // Only the first joined table that has the column and whose column
                                 // is in the report is used.
-                                Column dbColumn = jtItem.DbTable.Columns[item];
+                                Column dbColumn = joinedTable.DbTable.Columns[item];
                                 if (dbColumn != null && reportFieldHash.ContainsKey(dbColumn.FullName))
                                 {
                                     foundColumn = true;
@@ -500,8 +500,8 @@ namespace Teltera.AdHoc.Database
             ArrayList fieldSaveToSetBack = new ArrayList();
             foreach (Filter item in currentReportFilters)
             {
-                string strItem = (item.Value as string);
-                if (item.FieldFilter && !string.IsNullOrEmpty(strItem) && strItem != "...")
+                string filterValue = (item.Value as string);
+                if (item.FieldFilter && !string.IsNullOrEmpty(filterValue) && filterValue != "...")
                 {
                     string saveItem = item.Value as string;
                     fieldSaveToSetBack.Add(saveItem);
@@ -568,7 +568,7 @@ namespace Teltera.AdHoc.Database
             // asks for it.
             bool isDistinctFlag = report.Distinct && useDistinct && !reportSet.AutoDrillDown && !report.IsValidAnalysisGrid;
 
-            // TFS BUG ID #56962 - If DISTINCT and image/blob/binary field are selected from selected fields all together, then the report generation fails.
+            // If DISTINCT and image/blob/binary field are selected from selected fields all together, then the report generation fails.
             // This is because when generating report it will generate SELECT DISTINCT....image/blob/binary field and SQL will fail.
 			// If field list contains a binary field then either drop select distinct or throw an exception with an explanatory message.
 			var hasBinaryField = false;
@@ -655,11 +655,11 @@ namespace Teltera.AdHoc.Database
 
                 Hashtable hashtableByAddedGroupby = new Hashtable();
 
-                foreach (Field curItem in groupBy)
+                foreach (Field groupField in groupBy)
                 {
-                    if (curItem.ClearDbColumn != null && !hashtableByAddedGroupby.ContainsKey(curItem.ClearDbColumn.FullName))
+                    if (groupField.ClearDbColumn != null && !hashtableByAddedGroupby.ContainsKey(groupField.ClearDbColumn.FullName))
                     {
-                        hashtableByAddedGroupby.Add(curItem.ClearDbColumn.FullName, "");
+                        hashtableByAddedGroupby.Add(groupField.ClearDbColumn.FullName, "");
                     }
                 }
 
@@ -742,25 +742,25 @@ namespace Teltera.AdHoc.Database
 
             List<Filter> fromClauseFilters = new List<Filter>();
 
-            Filter lastO = null;
+            Filter previousFilter = null;
             {
-                int len = currentReportFilters.Count;
-                for (int i = 0; i < len; i++)
+                int filterCount = currentReportFilters.Count;
+                for (int i = 0; i < filterCount; i++)
                 {
                     Filter currentItem = currentReportFilters[i];
                     currentItem.AdditionalColumns.Clear();
-                    if (currentItem.Operator == OperatorTypes.UsePreviousOR && lastO != null)
+                    if (currentItem.Operator == OperatorTypes.UsePreviousOR && previousFilter != null)
                     {
                         string column = currentItem.Column;
                         if (!string.IsNullOrEmpty(currentItem.AliasTable))
                         {
                             column += "\u0007" + currentItem.AliasTable;
                         }
-                        lastO.AdditionalColumns.Add(column);
+                        previousFilter.AdditionalColumns.Add(column);
                     }
                     else
                     {
-                        lastO = currentItem;
+                        previousFilter = currentItem;
                     }
                 }
             }
@@ -779,67 +779,67 @@ namespace Teltera.AdHoc.Database
             // on customers with a filter that states text 'like' 'milwa%'.  We don't want any rows
             // that have null for the text of this column.
             List<Filter> allFilters = (List<Filter>)currentReportFilters.Clone();
-            JoinedTableCollection jtc = report.GetCombinedJoinedTables();
+            JoinedTableCollection combinedJoinedTables = report.GetCombinedJoinedTables();
 
             // Check for errors with the join path
-            var joinPathError2 = ReportingToolkit.GetNoJoinPathException(jtc);
+            var combinedJoinPathError = ReportingToolkit.GetNoJoinPathException(combinedJoinedTables);
 
             // If an error occurred during the join path evaluation, throw it
-            if (joinPathError2 != null)
+            if (combinedJoinPathError != null)
             {
-                throw joinPathError2;
+                throw combinedJoinPathError;
             }
 
             // Must run before the join SQL is built; its CTE text and parameters are put in front
             // of the finished query at the end.
-            var vdsSQL = VirtualDatasourcesInjection(jtc, out vdsNames, out vdsParameters);
+            var vdsSQL = VirtualDatasourcesInjection(combinedJoinedTables, out vdsNames, out vdsParameters);
 
-            Log.WriteToLog(LogArea.Database, LogCommand.AddJoinedTableCollectionData, "joinedtables", jtc, true);
+            Log.WriteToLog(LogArea.Database, LogCommand.AddJoinedTableCollectionData, "joinedtables", combinedJoinedTables, true);
 
             // Join collation is only applied for the SQL Server driver.
-            jtc.EnableJoinCollation = this is MSSQLDriver;
+            combinedJoinedTables.EnableJoinCollation = this is MSSQLDriver;
             
             // Join generation may move filters into ON conditions; these are added back as hidden
             // filters so later steps still account for them.
-            buffByTable.Append(jtc.SQL(fromClauseFilters, currentReportFilters, !string.IsNullOrEmpty(reportSet.Filters.FilterLogicValue)));
-            foreach (Filter f in fromClauseFilters)
+            buffByTable.Append(combinedJoinedTables.SQL(fromClauseFilters, currentReportFilters, !string.IsNullOrEmpty(reportSet.Filters.FilterLogicValue)));
+            foreach (Filter filter in fromClauseFilters)
             {
-                currentReportFilters.AddHidden(f);
+                currentReportFilters.AddHidden(filter);
             }
 
             // check for blank filters
             ArrayList usedFilterColumns = new ArrayList();
-            foreach (Filter f in currentReportFilters)
+            foreach (Filter filter in currentReportFilters)
             {
-                usedFilterColumns.Add(f.Column);
+                usedFilterColumns.Add(filter.Column);
             }
 
             ArrayList leftJoinedTables = new ArrayList();
-            foreach (JoinedTable jt in jtc)
+            foreach (JoinedTable joinedTable in combinedJoinedTables)
             {
-                if (jt.JoinType == JoinType.LEFT_OUTER && jt.DbRightConditionTable != null)
+                if (joinedTable.JoinType == JoinType.LEFT_OUTER && joinedTable.DbRightConditionTable != null)
                 {
-                    leftJoinedTables.Add(jt.DbTable.FullName);
+                    leftJoinedTables.Add(joinedTable.DbTable.FullName);
                 }
             }
             // check for blank filters
-            foreach (Filter f in allFilters)
+            foreach (Filter filter in allFilters)
             {
                 // if 'blank' or if the filter has been created already then skip
                 // also if the filter is fieldComparison, for example Customer.Lastname = Customer.Firstname we need to skip the blank filter check/insert.
-                if (!f.BlankSelectEquals && !usedFilterColumns.Contains(f.Column) && !f.OrIsBlank && (
-                        f.Operator != OperatorTypes.Blank || f.Not) && leftJoinedTables.Contains(f.DbColumn.Table.FullName))
+                if (!filter.BlankSelectEquals && !usedFilterColumns.Contains(filter.Column) && !filter.OrIsBlank && (
+                        filter.Operator != OperatorTypes.Blank || filter.Not) && leftJoinedTables.Contains(filter.DbColumn.Table.FullName))
                 {
                     // create a new filter on this column that excludes blank or null values
-                    Filter bf = new Filter();
-                    bf.Operator = OperatorTypes.Blank;
-                    bf.Not = true;
-                    bf.Value = null;
-                    bf.Column = f.Column;
-                    bf.AliasTable = f.AliasTable;
-                    bf.Values = f.Values;
-                    bf.CalcFieldId = f.CalcFieldId;
-                    currentReportFilters.Add(bf);
+                    Filter blankFilter = new Filter();
+                    blankFilter.Operator = OperatorTypes.Blank;
+                    blankFilter.Not = true;
+                    blankFilter.Value = null;
+                    blankFilter.Column = filter.Column;
+                    blankFilter.AliasTable = filter.AliasTable;
+                    blankFilter.Values = filter.Values;
+                    blankFilter.CalcFieldId = filter.CalcFieldId;
+                    currentReportFilters.Add(blankFilter);
                 }
             }
 
@@ -923,19 +923,19 @@ namespace Teltera.AdHoc.Database
 
             if (report.ExtraColumn != null && report.ExtraColumn.ColumnName != "" && report.ExtraColumnValue.Count > 0)
             {
-                bool firstStr = true;
-                foreach (Field fieldEc in report.ExtraColumnValue)
+                bool isFirstGroupField = true;
+                foreach (Field extraColumnField in report.ExtraColumnValue)
                 {
-                    if (fieldEc.AggregateFunction.IsGroup)
+                    if (extraColumnField.AggregateFunction.IsGroup)
                     {
                         AppendClauseOrDelimiter(buffByTable, "GROUP BY ", ref hasNotGroupSelect);
-                        if (firstStr)
+                        if (isFirstGroupField)
                         {
                             buffByTable.Append(report.ExtraColumn.SqlName);
                             buffByTable.Append(", ");
-                            firstStr = false;
+                            isFirstGroupField = false;
                         }
-                        buffByTable.Append(fieldEc.SqlName);
+                        buffByTable.Append(extraColumnField.SqlName);
                     }
                 }
             }
@@ -976,16 +976,16 @@ namespace Teltera.AdHoc.Database
                 }
             }
 
-            int itemI = 0;
+            int savedValueIndex = 0;
             // Restores the original string values of field-comparison filters in the order they
             // were saved, so the report's filters are left as they were before this call.
             foreach (Filter filterItem in currentReportFilters)
             {
-                string strItemV = filterItem.Value == null ? null : filterItem.Value.ToString();
-                if (filterItem.FieldFilter && !string.IsNullOrEmpty(strItemV) &&
-                    strItemV != "..." && fieldSaveToSetBack.Count > itemI)
+                string filterValue = filterItem.Value == null ? null : filterItem.Value.ToString();
+                if (filterItem.FieldFilter && !string.IsNullOrEmpty(filterValue) &&
+                    filterValue != "..." && fieldSaveToSetBack.Count > savedValueIndex)
                 {
-                    filterItem.Value = fieldSaveToSetBack[itemI++];
+                    filterItem.Value = fieldSaveToSetBack[savedValueIndex++];
                 }
             }
 
@@ -996,7 +996,7 @@ namespace Teltera.AdHoc.Database
             {
                 // Keeps the ORDER BY text already written, so one expression is never listed twice
                 // across the three sort sources.
-                Hashtable hashtable = new Hashtable();
+                Hashtable writtenOrderBy = new Hashtable();
                 // Generate the order by clause
                 hasNotGroupSelect = true;
 
@@ -1010,9 +1010,9 @@ namespace Teltera.AdHoc.Database
                         // Grouped columns are left out of chart ordering; ORDER BY only takes
                         // non-group columns.
                         string orderField = ((Field)reportFieldHash[dbColumn.FullName]).GetSQL(grandTotalCommand, report.TotalsFunction, false);
-                        if (!hashtable.ContainsKey(orderField))
+                        if (!writtenOrderBy.ContainsKey(orderField))
                         {
-                            hashtable.Add(orderField, true);
+                            writtenOrderBy.Add(orderField, true);
                             AppendClauseOrDelimiter(buffByTable, "ORDER BY ", ref hasNotGroupSelect);
                             buffByTable.AppendLine(orderField);
                         }
@@ -1022,12 +1022,12 @@ namespace Teltera.AdHoc.Database
                 Log.WriteToLog(LogArea.Database, LogCommand.AddFieldCollectionData, "orderBy", orderByFields, true);
                 foreach (Field orderField in orderByFields)
                 {
-                    string strOrder = orderField.GetSQL(grandTotalCommand, report.TotalsFunction, false, false, true);
-                    if (!hashtable.ContainsKey(strOrder))
+                    string orderSql = orderField.GetSQL(grandTotalCommand, report.TotalsFunction, false, false, true);
+                    if (!writtenOrderBy.ContainsKey(orderSql))
                     {
-                        hashtable.Add(strOrder, true);
+                        writtenOrderBy.Add(orderSql, true);
                         AppendClauseOrDelimiter(buffByTable, "ORDER BY ", ref hasNotGroupSelect);
-                        buffByTable.Append(strOrder);
+                        buffByTable.Append(orderSql);
                         buffByTable.Append(orderField.OrderType == OrderType.ASC ? " ASC" : orderField.OrderType == OrderType.DESC ? " DESC" : "");
                     }
                 }
@@ -1035,22 +1035,22 @@ namespace Teltera.AdHoc.Database
                 // order by for the options ('orderby') in the last dasboard
                 foreach (Column dbColumn in optSortPointedEx)
                 {
-                    bool isfound = false;
+                    bool found = false;
                     foreach (Field field in orderByFields)
                     {
                         if (field.ColumnName == dbColumn.FullName)
                         {
-                            isfound = true;
+                            found = true;
                         }
                     }
-                    if (!isfound && reportFieldHash.ContainsKey(dbColumn.FullName) &&
+                    if (!found && reportFieldHash.ContainsKey(dbColumn.FullName) &&
                         !((Field)reportFieldHash[dbColumn.FullName]).AggregateFunction.IsGroup &&
                         !((Field)reportFieldHash[dbColumn.FullName]).GroupBy)
                     {
                         string orderField = ((Field)reportFieldHash[dbColumn.FullName]).GetSQL(grandTotalCommand, report.TotalsFunction, false);
-                        if (!hashtable.ContainsKey(orderField))
+                        if (!writtenOrderBy.ContainsKey(orderField))
                         {
-                            hashtable.Add(orderField, true);
+                            writtenOrderBy.Add(orderField, true);
                             AppendClauseOrDelimiter(buffByTable, "ORDER BY ", ref hasNotGroupSelect);
                             buffByTable.AppendLine(orderField);
                         }
@@ -1075,9 +1075,9 @@ namespace Teltera.AdHoc.Database
                 if (vdsNames != null)
                 {
                     // substitute special meta view table names to their short form
-                    foreach (var kvp in vdsNames)
+                    foreach (var nameMapping in vdsNames)
                     {
-                        sql = sql.Replace(kvp.Key, kvp.Value);
+                        sql = sql.Replace(nameMapping.Key, nameMapping.Value);
                     }
                 }
 
@@ -1123,16 +1123,16 @@ namespace Teltera.AdHoc.Database
 		  {
             bool master = (!grandTotalCommand && (field.GroupBy || field.AggregateFunction.IsGroup));
             bool grouping = (grandTotalCommand && field.AggregateFunction.IsGroup);
-            bool aggr = (field.AggregateFunction is StandardAggregateFunction) && ((BaseFunctionKey) (((StandardAggregateFunction) field.AggregateFunction).FunctionKey) == StandardAggregateFunctionKey.AVG_DAYS_OLD ||
+            bool canGroup = (field.AggregateFunction is StandardAggregateFunction) && ((BaseFunctionKey) (((StandardAggregateFunction) field.AggregateFunction).FunctionKey) == StandardAggregateFunctionKey.AVG_DAYS_OLD ||
                         (BaseFunctionKey)(((StandardAggregateFunction)field.AggregateFunction).FunctionKey) == StandardAggregateFunctionKey.SUM_DAYS_OLD) ? false : true;
             
-            if ((master || grouping) && !groupBy.Contains(field) && aggr)
+            if ((master || grouping) && !groupBy.Contains(field) && canGroup)
             {
               // A field with a coefficient still marks grouping as used even though it is not
               // added to GROUP BY.
               groupingIsUsed = true;
             }
-			return (master || grouping) && !groupBy.Contains(field) && aggr && string.IsNullOrEmpty(field.Coefficient);
+			return (master || grouping) && !groupBy.Contains(field) && canGroup && string.IsNullOrEmpty(field.Coefficient);
 		}
 
         /// <summary>
@@ -1157,9 +1157,9 @@ namespace Teltera.AdHoc.Database
             var sqlGroup = field.GetExpectedValueSqlTypeGroup(true, true);
             
             bool isNumeric = SqlToolkit.IsNumericSqlTypeGroup(sqlGroup);
-            bool isCount2 = field.HasAnyOfFunctionKeys(StandardAggregateFunctionKey.COUNT, StandardAggregateFunctionKey.COUNT_DISTINCT);
+            bool isCount = field.HasAnyOfFunctionKeys(StandardAggregateFunctionKey.COUNT, StandardAggregateFunctionKey.COUNT_DISTINCT);
             // COUNT values are numeric even on text columns, so they sum as well.
-            bool isNumericFunction = isNumeric || isCount2;
+            bool isNumericFunction = isNumeric || isCount;
             if (isNumericFunction)
             {
                 field.SubtotalFunctionKey = StandardAggregateFunctionKey.SUM;
