@@ -61,11 +61,11 @@ namespace Teltera.AdHoc
 			{
 				return null;
 			}
-			byte[] numArray = new byte[manifestResourceStream.Length];
-			manifestResourceStream.Read(numArray, 0, (int)numArray.Length);
+			byte[] chartBytes = new byte[manifestResourceStream.Length];
+			manifestResourceStream.Read(chartBytes, 0, chartBytes.Length);
 			this.width = 510;
 			this.height = 310;
-			return numArray;
+			return chartBytes;
 		}
 
 		/// <summary>
@@ -75,14 +75,13 @@ namespace Teltera.AdHoc
 		public override object GenerateOutput(ReportSet reportSet)
 		{
 			reportSet = (ReportSet)base.GenerateOutput(reportSet);
-			byte[] numArray = this.GenerateImage(reportSet);
-			if (numArray == null)
+			byte[] imageBytes = this.GenerateImage(reportSet);
+			if (imageBytes == null)
 			{
 				return "0";
 			}
-			FileContentGenerator fileContentGenerator = new FileContentGenerator(Guid.NewGuid().ToString(), numArray, string.Concat("chart_", "example.png"), "image/png");
-			string str = ResponseServer.Add(fileContentGenerator);
-			return str;
+			FileContentGenerator fileContentGenerator = new FileContentGenerator(Guid.NewGuid().ToString(), imageBytes, string.Concat("chart_", "example.png"), "image/png");
+			return ResponseServer.Add(fileContentGenerator);
 		}
 	}
 }
