@@ -31,15 +31,15 @@ namespace Teltera.Web.UI
 			{
 				// Asc and Desc pick their arrow images; any other direction uses 1.gif and the
 				// arrow is hidden.
-				string str = (this.DefaultDirection == SortDirection.Asc ? string.Concat(AdHocSettings.ResponseServerWithDelimiter, "image=grid-asc.gif") : (this.DefaultDirection == SortDirection.Desc ? string.Concat(AdHocSettings.ResponseServerWithDelimiter, "image=grid-desc.gif") : string.Concat(AdHocSettings.ResponseServerWithDelimiter, "image=1.gif")));
-				string[] str1 = new string[6];
-				str1[0] = this.HeaderText;
-				str1[1] = this.SortableRowsCount.ToString();
-				str1[2] = (this.DefaultDirection == SortDirection.Asc || this.DefaultDirection == SortDirection.Desc ? "visibility:visible" : "visibility:hidden");
-				str1[3] = str;
-				str1[4] = this.DefaultDirection.ToString();
-				str1[5] = AdHocSettings.ResponseServerWithDelimiter;
-				LiteralControl literalControl = new LiteralControl(string.Format(this.HeaderTemplate, str1));
+				string arrowImageUrl = (this.DefaultDirection == SortDirection.Asc ? string.Concat(AdHocSettings.ResponseServerWithDelimiter, "image=grid-asc.gif") : (this.DefaultDirection == SortDirection.Desc ? string.Concat(AdHocSettings.ResponseServerWithDelimiter, "image=grid-desc.gif") : string.Concat(AdHocSettings.ResponseServerWithDelimiter, "image=1.gif")));
+				string[] templateArgs = new string[6];
+				templateArgs[0] = this.HeaderText;
+				templateArgs[1] = this.SortableRowsCount.ToString();
+				templateArgs[2] = (this.DefaultDirection == SortDirection.Asc || this.DefaultDirection == SortDirection.Desc ? "visibility:visible" : "visibility:hidden");
+				templateArgs[3] = arrowImageUrl;
+				templateArgs[4] = this.DefaultDirection.ToString();
+				templateArgs[5] = AdHocSettings.ResponseServerWithDelimiter;
+				LiteralControl literalControl = new LiteralControl(string.Format(this.HeaderTemplate, templateArgs));
 				cell.Controls.Add(literalControl);
 				return;
 			}
