@@ -37,7 +37,7 @@ namespace Teltera.Web.UI
 
 		protected override string FormatDataValue(object dataValue)
 		{
-			string str;
+			string cellHtml;
 			if (dataValue is byte[] || dataValue is System.Drawing.Image)
 			{
 				try
@@ -45,10 +45,10 @@ namespace Teltera.Web.UI
 					System.Drawing.Image image = dataValue as System.Drawing.Image;
 					if (image == null)
 					{
-						byte[] numArray = (byte[])dataValue;
+						byte[] imageBytes = (byte[])dataValue;
 						// The first 78 bytes of a byte array are skipped before decoding; arrays
 						// shorter than 78 throw and render empty.
-						image = System.Drawing.Image.FromStream(new MemoryStream(numArray, 78, (int)numArray.Length - 78));
+						image = System.Drawing.Image.FromStream(new MemoryStream(imageBytes, 78, imageBytes.Length - 78));
 					}
 					if (image.Width > AdHocSettings.MaxImageSize.Width || image.Height > AdHocSettings.MaxImageSize.Height)
 					{
@@ -78,21 +78,21 @@ namespace Teltera.Web.UI
 					image.Save(memoryStream, ImageFormat.Png);
 					Guid guid = Guid.NewGuid();
 					FileContentGenerator fileContentGenerator = new FileContentGenerator(guid.ToString(), memoryStream.ToArray(), "image_column.png", "image/png");
-					string str1 = ResponseServer.Add(fileContentGenerator);
-					str = string.Format("<img width={2} height={3} src=\"{0}fid={1}\"></img>", AdHocSettings.ResponseServerWithDelimiterFull, str1, image.Width, image.Height);
+					string fileId = ResponseServer.Add(fileContentGenerator);
+					cellHtml = string.Format("<img width={2} height={3} src=\"{0}fid={1}\"></img>", AdHocSettings.ResponseServerWithDelimiterFull, fileId, image.Width, image.Height);
 				}
 				catch (Exception)
 				{
 					// Any decoding or saving failure leaves the cell empty instead of failing the
 					// grid.
-					str = "";
+					cellHtml = "";
 				}
 			}
 			else
 			{
 				return "";
 			}
-			return str;
+			return cellHtml;
 		}
 
 		public override void InitializeCell(TableCell cell, int columnIndex, ListItemType itemType)
