@@ -110,7 +110,7 @@ namespace Teltera.AdHoc.Database
         /// </summary>
         private static string GetFieldTotalExpression(Field field, Report report, Driver driver)
         {
-            string field_Expression = null;
+            string totalExpression = null;
             string oldSubtotalFunctionKey = field.SubtotalFunctionKey;
             PrepareSubtotalFunction(field, report);
 
@@ -147,18 +147,18 @@ namespace Teltera.AdHoc.Database
 
                 if (isExpressionFunction)
                 {
-                    field_Expression = field.ProcessedSubtotalExpression;
+                    totalExpression = field.ProcessedSubtotalExpression;
                 }
                 else if (isNumeric || isApplicableFunction || hasCount)
                 {
                     if (hasAdditionalFields)
-                        field_Expression = field.GetSQL(true, field.ParentReport.TotalsFunction, false, false, false, true);
+                        totalExpression = field.GetSQL(true, field.ParentReport.TotalsFunction, false, false, false, true);
                     else
                     {
-                        SqlType expected_type = field.DbColumn != null ? field.DbColumn.SqlType : SqlType.Variant;
+                        SqlType expectedType = field.DbColumn != null ? field.DbColumn.SqlType : SqlType.Variant;
                         IAggregateFunction baseAggregateFunction = AdHocSettings.AggregateFunctions[field.SubtotalFunctionKey];
-                        string field_SqlSafetyDescription = field.DescriptionAsSqlNameBySafetyDescription;
-                        field_Expression = MiscToolkit.GetAggregateFunctionSql(baseAggregateFunction, field_SqlSafetyDescription, expected_type, true, driver);
+                        string sqlSafetyDescription = field.DescriptionAsSqlNameBySafetyDescription;
+                        totalExpression = MiscToolkit.GetAggregateFunctionSql(baseAggregateFunction, sqlSafetyDescription, expectedType, true, driver);
                     }
                 }
             }
@@ -166,7 +166,7 @@ namespace Teltera.AdHoc.Database
             // back before returning. This leaves the field as it was for later passes over the
             // report.
             field.SubtotalFunctionKey = oldSubtotalFunctionKey;
-            return field_Expression;
+            return totalExpression;
         }
 
         /// <summary>
@@ -215,13 +215,13 @@ namespace Teltera.AdHoc.Database
             StringBuilder totalSql = new StringBuilder("SELECT ");
             bool needComma = false, hasExpressionTotal = false;
 
-            foreach (Field rsField in report.Fields)
+            foreach (Field reportField in report.Fields)
             {
                 // Master fields are skipped unless the report uses hierarchy grouping. Only fields
                 // with no conditional operator produce a column.
-                if (!rsField.Master || (report.VisualGroupStyle == VisualGroupStyle.VGHierarchy))
+                if (!reportField.Master || (report.VisualGroupStyle == VisualGroupStyle.VGHierarchy))
                 {
-                    if (rsField.Operator == FieldOperator.None)
+                    if (reportField.Operator == FieldOperator.None)
                     {
                         hasExpressionTotal = true;
 
@@ -230,9 +230,9 @@ namespace Teltera.AdHoc.Database
                             totalSql.Append(", ");
                         }
 
-                        String totalName = rsField.SqlSafetyDescription;
+                        String totalName = reportField.SqlSafetyDescription;
 
-                        String totalExpr = GetFieldTotalExpression(rsField, report, this);
+                        String totalExpr = GetFieldTotalExpression(reportField, report, this);
                         if (string.IsNullOrEmpty(totalExpr))
                             totalExpr = report.InvertApplied && !needComma ? GenerateSqlSafetyDescription(ManagedResources.Instance["Total"]) : GetBlankKeyword();
 
@@ -244,14 +244,14 @@ namespace Teltera.AdHoc.Database
 
             if (report.ExtraColumn != null)
             {
-                foreach (Field rsField in report.Fields)
+                foreach (Field reportField in report.Fields)
                 {
-                    if (rsField.ExtraField)
+                    if (reportField.ExtraField)
                     {
                         if (needComma) totalSql.Append(", ");
 
-                        String totalName = rsField.SqlSafetyDescription;
-                        String totalExpr = GetFieldTotalExpression(rsField, report, this);
+                        String totalName = reportField.SqlSafetyDescription;
+                        String totalExpr = GetFieldTotalExpression(reportField, report, this);
                         if (string.IsNullOrEmpty(totalExpr))
                             totalExpr = GetBlankKeyword();
 
@@ -291,10 +291,10 @@ namespace Teltera.AdHoc.Database
             // added.
             if (report.VisualGroupStyle != VisualGroupStyle.VGHierarchy)
             {
-                foreach (Report.TotalsModifierGroupByColumn tc in totalsModifier.TotalsModifierGroupByColumns)
+                foreach (Report.TotalsModifierGroupByColumn groupByColumn in totalsModifier.TotalsModifierGroupByColumns)
                 {
                     totalSql.Append(firstField ? " GROUP BY " : ",");
-                    totalSql.Append(tc.Alias);
+                    totalSql.Append(groupByColumn.Alias);
                     firstField = false;
                 }
             }
@@ -303,11 +303,11 @@ namespace Teltera.AdHoc.Database
             if (report.VisualGroupStyle != VisualGroupStyle.VGHierarchy)
             {
                 var collation = !String.IsNullOrEmpty(AdHocSettings.CollationForSorting) ? (" COLLATE " + AdHocSettings.CollationForSorting) : "";
-                foreach (Report.TotalsModifierGroupByColumn tc in totalsModifier.TotalsModifierGroupByColumns)
+                foreach (Report.TotalsModifierGroupByColumn groupByColumn in totalsModifier.TotalsModifierGroupByColumns)
                 {
                     totalSql.Append(firstField ? "\nORDER BY " : ",");
-                    totalSql.Append(tc.Alias + collation);
-                    if (tc.Field.OrderType == OrderType.DESC)
+                    totalSql.Append(groupByColumn.Alias + collation);
+                    if (groupByColumn.Field.OrderType == OrderType.DESC)
                     {
                         totalSql.Append(" DESC");
                     }
@@ -322,9 +322,9 @@ namespace Teltera.AdHoc.Database
             }
             // Clears the subquery aliases that GenerateSQL set on the group-by fields, so later
             // SQL for those fields does not refer to q1.
-            foreach (Report.TotalsModifierGroupByColumn tc in totalsModifier.TotalsModifierGroupByColumns)
+            foreach (Report.TotalsModifierGroupByColumn groupByColumn in totalsModifier.TotalsModifierGroupByColumns)
             {
-                tc.Field.AliasInSubquery = null;
+                groupByColumn.Field.AliasInSubquery = null;
             }
             Log.WriteToLog(LogArea.Database, LogCommand.AddMethodExitNote, "Driver", "GenerateTotalsSQL", LogCommand.AddStringValue, "sql", sql);
         }
