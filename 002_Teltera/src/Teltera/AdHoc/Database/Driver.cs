@@ -116,7 +116,7 @@ namespace Teltera.AdHoc.Database
             {
                 Log.WriteToLog(LogArea.Database, LogCommand.AddStringValue, "GetDataTable", "special treatment for single stored procedure start");
 
-                var sProcedure = storedProceduresTables[0];
+                var storedProcedure = storedProceduresTables[0];
 
                 // Report filters take precedence. The report set filters are used only when the
                 // report has none.
@@ -178,7 +178,7 @@ namespace Teltera.AdHoc.Database
                             // Report fields are compared with procedure columns by position, so
                             // field i is matched to column i. A field beyond the procedure's last
                             // column counts as needing reordering.
-                            columnsReorderingRequired = columnsReorderingRequired || i >= sProcedure.Columns.Count || (report.Fields[i].DbColumn.FullName != sProcedure.Columns[i].FullName);
+                            columnsReorderingRequired = columnsReorderingRequired || i >= storedProcedure.Columns.Count || (report.Fields[i].DbColumn.FullName != storedProcedure.Columns[i].FullName);
                             // HashSet.Add returns false on a duplicate. A column selected twice
                             // cannot be served by direct execution, so both flags are reset and
                             // the loop stops.
@@ -213,7 +213,7 @@ namespace Teltera.AdHoc.Database
 
                 if (shortSpExec)
                 {
-                    command.CommandText = GetExecuteSpShortSql(sProcedure.SqlName, StringToolkit.RemoveFirstChar(tableFieldsString));
+                    command.CommandText = GetExecuteSpShortSql(storedProcedure.SqlName, StringToolkit.RemoveFirstChar(tableFieldsString));
                     // The direct call inlines the parameter values from tableFieldsString, which
                     // holds the last iteration's value and here the only procedure's. Existing
                     // command parameters are cleared so they do not clash with that text.
@@ -775,14 +775,14 @@ namespace Teltera.AdHoc.Database
 
         private Table InstatiateTableFromSp(StoredProcedure storedProcedure)
         {
-            var th = new Table(storedProcedure.Name, storedProcedure.Schema)
+            var spTable = new Table(storedProcedure.Name, storedProcedure.Schema)
                          {
                              Type = TableType.StoredProcedure,
                              Package = storedProcedure.Package
                          };
-            th.AssignColumns(DatabaseToolkit.GenerateColumnsFromSp(storedProcedure));
+            spTable.AssignColumns(DatabaseToolkit.GenerateColumnsFromSp(storedProcedure));
 
-            return th;
+            return spTable;
         }
 
         /// <summary>
@@ -839,36 +839,36 @@ namespace Teltera.AdHoc.Database
                         
             // get the function ID
             var sql = GetObjectIdAndTypeSql(name, isNativeFunction);
-            var ds = ExecuteDataSet(sql);
+            var objectInfo = ExecuteDataSet(sql);
             // If the full name is not found, a second lookup uses only the last name part with
             // square brackets removed. For example, "[dbo].[fn]" is retried as "fn".
-            if (ds.Tables[0].Rows.Count == 0)
+            if (objectInfo.Tables[0].Rows.Count == 0)
             {
                 string[] nameParts = name.Split('.');
                 sql = GetObjectIdAndTypeSql(StringToolkit.RemoveSubstrings(nameParts[nameParts.Length - 1], "[", "]"), isNativeFunction);
-                ds = ExecuteDataSet(sql);
-                if (ds.Tables[0].Rows.Count == 0)
+                objectInfo = ExecuteDataSet(sql);
+                if (objectInfo.Tables[0].Rows.Count == 0)
                 {
                     return new SqlObjectParameter[] { };
                 }
             }
 
-            var row = ds.Tables[0].Rows[0];
+            var objectRow = objectInfo.Tables[0].Rows[0];
 
-            if (row[1] != null && !Convert.IsDBNull(row[1]))
+            if (objectRow[1] != null && !Convert.IsDBNull(objectRow[1]))
             {
                 // Type "fn" or "function", in any case, marks a scalar function. Other types leave
                 // isScalar false.
-                if (row[1].ToString().ToLower() == "fn" || row[1].ToString().ToLower() == "function")
+                if (objectRow[1].ToString().ToLower() == "fn" || objectRow[1].ToString().ToLower() == "function")
                 {
                     isScalar = true;
                 }
             }
-            if (row[0] == null || Convert.IsDBNull(row[0]))
+            if (objectRow[0] == null || Convert.IsDBNull(objectRow[0]))
             {
                 return new SqlObjectParameter[] { };
             }
-            string objectId = row[0].ToString();
+            string objectId = objectRow[0].ToString();
             if (string.IsNullOrEmpty(objectId))
             {
                 return new SqlObjectParameter[] { };
@@ -877,14 +877,14 @@ namespace Teltera.AdHoc.Database
             // get the function metadata
             sql = GetObjectMetaSql(objectId, isNativeFunction);
            
-            var ft = GetDataTable(sql);
+            var metadataTable = GetDataTable(sql);
             var functionParameters = new List<SqlObjectParameter>();
-            foreach (DataRow row1 in ft.Rows)
+            foreach (DataRow parameterRow in metadataTable.Rows)
             {
                 var sqlObjectParameter = new SqlObjectParameter();
 
                 sqlObjectParameter.Id = -1;
-                object value = row1["ID"];
+                object value = parameterRow["ID"];
                 if (value != null && !Convert.IsDBNull(value))
                 {
                     try
@@ -901,21 +901,21 @@ namespace Teltera.AdHoc.Database
                 }
 
                 sqlObjectParameter.Name = "";
-                value = row1["Name"];
+                value = parameterRow["Name"];
                 if (value != null && !Convert.IsDBNull(value))
                 {
                     sqlObjectParameter.Name = value.ToString();
                 }
 
                 sqlObjectParameter.SqlDataType = SqlType.Unknown;
-                value = row1["SqlType"];
+                value = parameterRow["SqlType"];
                 if (value != null && !Convert.IsDBNull(value))
                 {
                     sqlObjectParameter.SqlDataType = GetSqlTypeByDbType(value.ToString());
                 }
 
                 sqlObjectParameter.IsOutput = false;
-                value = row1["Output"];
+                value = parameterRow["Output"];
                 if (value != null && !Convert.IsDBNull(value))
                 {
                     try
