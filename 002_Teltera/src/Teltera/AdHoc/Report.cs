@@ -1848,7 +1848,7 @@ namespace Teltera.AdHoc {
 			DataTableCollection grandTotalTables = new DataTableCollection();
 			AdHocDataTableTitle lastVisualGroupTitle = null;
 			AdHocDataTableTitle lastSeparatorTitle = null;
-			AdHocDataTable table2 = null;
+			AdHocDataTable groupTable = null;
 			AdHocDataTable grandTotalTable = null;
 
 			// AutoDetect if string comparison is case-sensitive.
@@ -1863,15 +1863,15 @@ namespace Teltera.AdHoc {
 
 				if (!AdHocDataTableTitle.Equals(lastVisualGroupTitle, visualGroupTitles[formattedPos], caseSensitive, isMsSqlDriver)) {
 					previousResultsNumber++;
-					if (table2 != null) {
-						tables.Add(table2);
+					if (groupTable != null) {
+						tables.Add(groupTable);
 						// Fill grandTotalTables adding at same positions as in tables
 						if (grandTotalTable != null) {
-							grandTotalTable = FormatTable(grandTotalTable, true, options, true, table2).FormattedData;
+							grandTotalTable = FormatTable(grandTotalTable, true, options, true, groupTable).FormattedData;
 							grandTotalTables.Add(grandTotalTable);
 						}
 					}
-					table2 = workTable.Clone();
+					groupTable = workTable.Clone();
 					if (hasGrandTotals) {
 						grandTotalTable = originalTable.Clone();
 						// Each new visual group takes the next grand-total row, cycling with the
@@ -1884,11 +1884,11 @@ namespace Teltera.AdHoc {
 						// removed earlier. VGHierarchy keeps those columns, so it adds no offset.
 						int staticHiddenCols = this.VisualGroupStyle != VisualGroupStyle.VGHierarchy ? dynamiclyAddedHiddenCols : 0;
 						List<AdHocDataColumn> cols = new List<AdHocDataColumn>();
-						List<AdHocDataColumn> cols2 = new List<AdHocDataColumn>();
+						List<AdHocDataColumn> grandTotalCols = new List<AdHocDataColumn>();
 						string formattingIndices = "";
-						string formattingIndices2 = "";
-						for (var colPos = 0; colPos < table2.Columns.Count; colPos++) {
-							AdHocDataColumn col = table2.Columns[colPos];
+						string grandTotalFormattingIndices = "";
+						for (var colPos = 0; colPos < groupTable.Columns.Count; colPos++) {
+							AdHocDataColumn col = groupTable.Columns[colPos];
 							AdHocDataTableTitlePart reportTitlePart = visualGroupTitles[formattedPos][0];
 							// A column belongs to this table if it is not a pivot column, or if
 							// its group label matches this table's group title part.
@@ -1896,24 +1896,24 @@ namespace Teltera.AdHoc {
 								cols.Add(col);
 								formattingIndices = formattingIndices + (colPos + staticHiddenCols).ToString() + ",";
 								if (grandTotalTable != null) {
-									cols2.Add(grandTotalTable.Columns[colPos]);
-									formattingIndices2 = formattingIndices2 + (colPos + staticHiddenCols).ToString() + ",";
+									grandTotalCols.Add(grandTotalTable.Columns[colPos]);
+									grandTotalFormattingIndices = grandTotalFormattingIndices + (colPos + staticHiddenCols).ToString() + ",";
 								}
 							}
 						}
-						table2.Columns.Clear();
-						var newCols = new AdHocDataColumnsCollection(table2, cols);
-						table2.Columns = newCols;
-						table2.ExtendedProperties["FormattingIndices"] = formattingIndices;
+						groupTable.Columns.Clear();
+						var newCols = new AdHocDataColumnsCollection(groupTable, cols);
+						groupTable.Columns = newCols;
+						groupTable.ExtendedProperties["FormattingIndices"] = formattingIndices;
 						if (grandTotalTable != null) {
-							grandTotalTable.UpdateSchema(cols2.ToArray());
-							grandTotalTable.ExtendedProperties["FormattingIndices"] = formattingIndices2;
+							grandTotalTable.UpdateSchema(grandTotalCols.ToArray());
+							grandTotalTable.ExtendedProperties["FormattingIndices"] = grandTotalFormattingIndices;
 						}
 					}
-					table2.ExtendedProperties["Titles"] = visualGroupTitles[formattedPos];
-					table2.ExtendedProperties["VisibleTitles"] = visibleTitles[formattedPos];
-					table2.ExtendedProperties["HiddenTitles"] = invisibleTitles[formattedPos];
-					table2.ExtendedProperties["SeparatorTitles"] = separatorTitles[formattedPos];
+					groupTable.ExtendedProperties["Titles"] = visualGroupTitles[formattedPos];
+					groupTable.ExtendedProperties["VisibleTitles"] = visibleTitles[formattedPos];
+					groupTable.ExtendedProperties["HiddenTitles"] = invisibleTitles[formattedPos];
+					groupTable.ExtendedProperties["SeparatorTitles"] = separatorTitles[formattedPos];
 
 					bool addNullFormattedValuesForTitles = false;
 					switch (this.VisualGroupStyle) {
@@ -1924,12 +1924,12 @@ namespace Teltera.AdHoc {
 							addNullFormattedValuesForTitles = true;
 							break;
 					}
-					table2.Name = AdHocDataTableToolkit.GetFlatTableTitle(table2, addNullFormattedValuesForTitles);
+					groupTable.Name = AdHocDataTableToolkit.GetFlatTableTitle(groupTable, addNullFormattedValuesForTitles);
 					if (this.PivotLimitExceed) {
-						if (table2.Name == null) {
-							table2.Name = "";
+						if (groupTable.Name == null) {
+							groupTable.Name = "";
 						}
-						table2.Name = table2.Name + string.Format(" (Pivot reports are limited to {0} pivot columns.)", AdHocSettings.PivotFieldLimit);
+						groupTable.Name = groupTable.Name + string.Format(" (Pivot reports are limited to {0} pivot columns.)", AdHocSettings.PivotFieldLimit);
 						this.PivotLimitExceed = false;
 					}
 					if (IsValidAnalysisGrid) {
@@ -1946,20 +1946,20 @@ namespace Teltera.AdHoc {
 							if (lastSeparatorTitle == null || !AdHocDataTableTitlePart.Equals(lastSeparatorTitle[visualGroupSeparatorTitlePos], separatorTitles[formattedPos][visualGroupSeparatorTitlePos])) break;
 						}
 						if (visualGroupSeparatorTitlePos < separatorTitles[0].Count) {
-							table2.ExtendedProperties["SplitLevel"] = visualGroupSeparatorTitlePos;
+							groupTable.ExtendedProperties["SplitLevel"] = visualGroupSeparatorTitlePos;
 						}
 						// This is the number of subtotal rows to emit above this group: one for
 						// each level that changed. For the first group, one more row is added for
 						// the overall total.
 						int rowsToAdd = visualGroupTitlesCount - visualGroupTitlePos;
 						if (lastVisualGroupTitle == null) {
-							table2.ExtendedProperties["AddedRows"] = rowsToAdd + 1;
+							groupTable.ExtendedProperties["AddedRows"] = rowsToAdd + 1;
 							AdHocDataTable table3 = formattedSortedTables[visualGroupTitlesCount];
 							if (table3 != null) {
-								table2.ImportRow(formattedSortedTables[visualGroupTitlesCount].Rows[0]);
+								groupTable.ImportRow(formattedSortedTables[visualGroupTitlesCount].Rows[0]);
 							}
 						} else {
-							table2.ExtendedProperties["AddedRows"] = rowsToAdd;
+							groupTable.ExtendedProperties["AddedRows"] = rowsToAdd;
 						}
 						for (int visualGroupTitlePos2 = visualGroupTitlePos + 1; visualGroupTitlePos2 < visualGroupTitlesCount - (extraFormattedValuesList.Count > 1 ? 1 : 0); visualGroupTitlePos2++) {
 							// Rows are imported from the deepest unchanged level up to the
@@ -1968,7 +1968,7 @@ namespace Teltera.AdHoc {
 							// leading group columns.
 							int i = visualGroupTitlesCount - visualGroupTitlePos2;
 							if (formattedSortedTables[i] != null) {
-								table2.ImportRow(formattedSortedTables[i].Rows[rowsProcessed[i]]);
+								groupTable.ImportRow(formattedSortedTables[i].Rows[rowsProcessed[i]]);
 							}
 							rowsProcessed[i]++;
 						}
@@ -1989,7 +1989,7 @@ namespace Teltera.AdHoc {
 						}
 					}
 				}
-				table2.ImportRow(row);
+				groupTable.ImportRow(row);
 				formattedPos++;
 				// With pivot groups split, the work table holds one full copy of the rows per
 				// group. Reaching a multiple of the copy length means a new group starts, so
@@ -2005,30 +2005,30 @@ namespace Teltera.AdHoc {
 					}
 				}
 			}
-			if (table2 == null) {
-				table2 = workTable.Copy();
-				table2.Name = "";
-				table2.Rows.Clear();
+			if (groupTable == null) {
+				groupTable = workTable.Copy();
+				groupTable.Name = "";
+				groupTable.Rows.Clear();
 			}
-			if (table2.Rows.Count > 0) {
+			if (groupTable.Rows.Count > 0) {
 				if (tempFormattedCellsMatch != null) {
 					// FullyPulled is set when the descriptors no longer line up with the match
 					// flags, or when a master field's last cells did not match.
-					table2.FullyPulled = !(fields.Count == tempFormattedCellsMatch.Length);
+					groupTable.FullyPulled = !(fields.Count == tempFormattedCellsMatch.Length);
 
-					for (var fieldPos = 0; fieldPos < fields.Count && !table2.FullyPulled; fieldPos++) {
+					for (var fieldPos = 0; fieldPos < fields.Count && !groupTable.FullyPulled; fieldPos++) {
 						var descriptor = fields[fieldPos] as FieldFormatDescriptor;
 						if (descriptor == null) {
-							table2.FullyPulled = true;
+							groupTable.FullyPulled = true;
 						} else if (descriptor.Field.Master && !tempFormattedCellsMatch[fieldPos]) {
-							table2.FullyPulled = true;
+							groupTable.FullyPulled = true;
 						}
 					}
 				}
-				tables.Add(table2);
+				tables.Add(groupTable);
 			}
 			if (grandTotalTable != null && grandTotalTable.Rows.Count > 0) {
-				grandTotalTable = FormatTable(grandTotalTable, true, options, true, table2).FormattedData;
+				grandTotalTable = FormatTable(grandTotalTable, true, options, true, groupTable).FormattedData;
 				grandTotalTables.Add(grandTotalTable);
 			}
 
@@ -2196,7 +2196,7 @@ namespace Teltera.AdHoc {
 				}
 			}
 			if (FieldValue) {
-				TableFormatResultCollection results2 = new TableFormatResultCollection();
+				TableFormatResultCollection dividedResults = new TableFormatResultCollection();
 				foreach (TableFormatResult result in results) {
 					var copiedFormattedData = result.FormattedData.Copy();
 					foreach (object field in result.FormatContext.FieldFormatDescriptors) {
@@ -2211,10 +2211,10 @@ namespace Teltera.AdHoc {
 						TableFormatResult r = new TableFormatResult(divided, result.FormatContext);
 						r.FormattedData.ExtendedProperties["VisibleTitles"] = result.FormattedData.ExtendedProperties["VisibleTitles"];
 						r.FieldValue = true;
-						results2.Add(r);
+						dividedResults.Add(r);
 					}
 				}
-				results = results2;
+				results = dividedResults;
 			}
 			if (LinesPerItem != 1) {
 				foreach (TableFormatResult result in results) {
@@ -2222,13 +2222,13 @@ namespace Teltera.AdHoc {
 				}
 			}
 			if (ColumnsLimit > 0) {
-				TableFormatResultCollection results2 = new TableFormatResultCollection();
+				TableFormatResultCollection limitedResults = new TableFormatResultCollection();
 				foreach (TableFormatResult result in results) {
 					foreach (AdHocDataTable limited in Utility.LimitColumns(result.FormattedData, ColumnsLimit)) {
-						results2.Add(new TableFormatResult(limited, result.FormatContext));
+						limitedResults.Add(new TableFormatResult(limited, result.FormatContext));
 					}
 				}
-				results = results2;
+				results = limitedResults;
 			}
 			results.Source = tempSortedFormatTable;
 			results.FormattedSource = rawFormattedSortedTable.FormattedData;
@@ -2387,7 +2387,7 @@ namespace Teltera.AdHoc {
 			formattedSortedTables = new AdHocDataTable[maxTitles + 1];
 			int[] pos = new int[maxTitles + 1];
 			int formattedPos;
-			AdHocDataTable table2;
+			AdHocDataTable groupTable;
 			int extra = 0;
 			// This uses the same two-cursor walk as the main loader. Removing a master column
 			// shifts the later columns left, so j is held back by one.
@@ -2403,18 +2403,18 @@ namespace Teltera.AdHoc {
 			}
 			DataTableCollection tables = new DataTableCollection();
 			AdHocDataTableTitle lastVisualGroupTitle = null;
-			table2 = null;
+			groupTable = null;
 			AdHocDataTable grandTotalTable = null;
 			formattedPos = 0;
 			foreach (AdHocDataRow row in workTable.Rows) {
 				// Object.Equals compares titles by reference unless AdHocDataTableTitle overrides
 				// Equals.
 				if (!Object.Equals(lastVisualGroupTitle, visualGroupTitles[formattedPos])) {
-					if (table2 != null) {
-						tables.Add(table2);
+					if (groupTable != null) {
+						tables.Add(groupTable);
 					}
-					table2 = workTable.Clone();
-					table2.ExtendedProperties["Titles"] = visualGroupTitles[formattedPos];
+					groupTable = workTable.Clone();
+					groupTable.ExtendedProperties["Titles"] = visualGroupTitles[formattedPos];
 					bool addNullFormattedValuesForTitles = false;
 					switch (this.VisualGroupStyle) {
 						case VisualGroupStyle.CommaDelimitedWithLabels:
@@ -2424,12 +2424,12 @@ namespace Teltera.AdHoc {
 							addNullFormattedValuesForTitles = true;
 							break;
 					}
-					table2.Name = AdHocDataTableToolkit.GetFlatTableTitle(table2, addNullFormattedValuesForTitles);
+					groupTable.Name = AdHocDataTableToolkit.GetFlatTableTitle(groupTable, addNullFormattedValuesForTitles);
 					if (this.PivotLimitExceed) {
-						if (table2.Name == null) {
-							table2.Name = "";
+						if (groupTable.Name == null) {
+							groupTable.Name = "";
 						}
-						table2.Name = table2.Name + string.Format(" (Pivot reports are limited to {0} pivot columns.)", AdHocSettings.PivotFieldLimit);
+						groupTable.Name = groupTable.Name + string.Format(" (Pivot reports are limited to {0} pivot columns.)", AdHocSettings.PivotFieldLimit);
 						this.PivotLimitExceed = false;
 					}
 					if (IsValidAnalysisGrid) {
@@ -2439,45 +2439,45 @@ namespace Teltera.AdHoc {
 						}
 
 						if (lastVisualGroupTitle == null) {
-							table2.ExtendedProperties["AddedRows"] = maxTitles - visualGroupTitlePos + 1; // Add totals as well
+							groupTable.ExtendedProperties["AddedRows"] = maxTitles - visualGroupTitlePos + 1; // Add totals as well
 						} else {
-							table2.ExtendedProperties["AddedRows"] = maxTitles - visualGroupTitlePos;
+							groupTable.ExtendedProperties["AddedRows"] = maxTitles - visualGroupTitlePos;
 						}
 						
 						AdHocDataTable tempTable = formattedSortedTables[maxTitles];
 						if (lastVisualGroupTitle == null && tempTable != null) {
-							table2.ImportRow(formattedSortedTables[maxTitles].Rows[0]);
+							groupTable.ImportRow(formattedSortedTables[maxTitles].Rows[0]);
 						}
-						for (int visualGroupTitlePos2 = maxTitles - visualGroupTitlePos - 1; visualGroupTitlePos2 >= 0; visualGroupTitlePos2--) {
-							if (formattedSortedTables[visualGroupTitlePos2] != null) {
-								table2.ImportRow(formattedSortedTables[visualGroupTitlePos2].Rows[pos[visualGroupTitlePos2]]);
+						for (int sortedTablePos = maxTitles - visualGroupTitlePos - 1; sortedTablePos >= 0; sortedTablePos--) {
+							if (formattedSortedTables[sortedTablePos] != null) {
+								groupTable.ImportRow(formattedSortedTables[sortedTablePos].Rows[pos[sortedTablePos]]);
 							}
-							pos[visualGroupTitlePos2]++;
+							pos[sortedTablePos]++;
 						}
 					}
 					lastVisualGroupTitle = visualGroupTitles[formattedPos];
 					if (this.VisualGroupStyle == VisualGroupStyle.FieldValue) {
-						AdHocDataTable table3 = new AdHocDataTable();
+						AdHocDataTable titleTable = new AdHocDataTable();
 						object[] itemArray = new object[visualGroupTitles[formattedPos].Count];
 						int itemCounter = 0;
 						foreach (AdHocDataTableTitlePart reportTitlePart in visualGroupTitles[formattedPos]) {
-							table3.Columns.Add(new AdHocDataColumn(reportTitlePart.ColumnName, typeof(string)));
+							titleTable.Columns.Add(new AdHocDataColumn(reportTitlePart.ColumnName, typeof(string)));
 							itemArray[itemCounter++] = reportTitlePart.Title;
 						}
-						table3.Rows.Add(new AdHocDataRow(itemArray, null));
-						tables.Add(Utility.Divide(table3, FieldValueColumnPairs, this));
+						titleTable.Rows.Add(new AdHocDataRow(itemArray, null));
+						tables.Add(Utility.Divide(titleTable, FieldValueColumnPairs, this));
 					}
 				}
-				table2.ImportRow(row);
+				groupTable.ImportRow(row);
 				formattedPos++;
 			}
-			if (table2 == null) {
-				table2 = workTable.Copy();
-				table2.Name = "";
-				table2.Rows.Clear();
+			if (groupTable == null) {
+				groupTable = workTable.Copy();
+				groupTable.Name = "";
+				groupTable.Rows.Clear();
 			}
-			if (table2.Rows.Count > 0) {
-				tables.Add(table2);
+			if (groupTable.Rows.Count > 0) {
+				tables.Add(groupTable);
 			}
 			DataTableCollection nextTables = tables;
 			int setCount = nextTables.Count;
@@ -2534,15 +2534,15 @@ namespace Teltera.AdHoc {
 				}
 			}
 			if (FieldValue) {
-				TableFormatResultCollection results2 = new TableFormatResultCollection();
+				TableFormatResultCollection dividedResults = new TableFormatResultCollection();
 				foreach (TableFormatResult result in results) {
 					foreach (AdHocDataTable divided in Utility.Divide(result.FormattedData, this.FieldValueColumnPairs, this)) {
 						TableFormatResult r = new TableFormatResult(divided, result.FormatContext);
 						r.FieldValue = true;
-						results2.Add(r);
+						dividedResults.Add(r);
 					}
 				}
-				results = results2;
+				results = dividedResults;
 			}
 			if (LinesPerItem != 1) {
 				foreach (TableFormatResult result in results) {
@@ -2550,13 +2550,13 @@ namespace Teltera.AdHoc {
 				}
 			}
 			if (ColumnsLimit > 0) {
-				TableFormatResultCollection results2 = new TableFormatResultCollection();
+				TableFormatResultCollection limitedResults = new TableFormatResultCollection();
 				foreach (TableFormatResult result in results) {
 					foreach (AdHocDataTable limited in Utility.LimitColumns(result.FormattedData, ColumnsLimit)) {
-						results2.Add(new TableFormatResult(limited, result.FormatContext));
+						limitedResults.Add(new TableFormatResult(limited, result.FormatContext));
 					}
 				}
-				results = results2;
+				results = limitedResults;
 			}
 			return results;
 		}
