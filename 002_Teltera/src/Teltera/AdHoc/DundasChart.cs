@@ -254,31 +254,31 @@ namespace Teltera.AdHoc
                         // check slices from smallest to largest until we reach our bottom percent limit
                         double threshold = Math.Abs(bot * total / AreaSize);
                         double otherTotal = 0;
-                        int i2 = -1;
+                        int pointIndex = -1;
                         while (true)
                         {
-                            i2++;
+                            pointIndex++;
                             // Stops once adding this slice would reach the threshold, so "Other"
                             // always stays below it. With CombineBottom 10 and slices 1, 2, 3, 94
                             // (total 100, threshold 10), 1 and 2 and 3 are merged (total 6); 94 is
                             // not. If every slice fits under the threshold, the loop stops at the
                             // end of points.
-                            if (i2 >= points.Length || otherTotal + Math.Abs(points[i2].Value) >= threshold) break;
+                            if (pointIndex >= points.Length || otherTotal + Math.Abs(points[pointIndex].Value) >= threshold) break;
 
                             // add bottom value to "Other" slice and set it to NaN so that the slice does not appear in chart
-                            otherTotal += Math.Abs(points[i2].Value);
+                            otherTotal += Math.Abs(points[pointIndex].Value);
                             // NaN hides the merged slice rather than removing it, so point indexes
                             // still line up with labels.
-                            bar.Values[points[i2].Index] = double.NaN;
+                            bar.Values[points[pointIndex].Index] = double.NaN;
 
                             // want to know if the combined slice is a summary slice or it should be identified by its label
-                            if (!string.IsNullOrEmpty(otherLabel) && otherLabel != labels[points[i2].Index])
+                            if (!string.IsNullOrEmpty(otherLabel) && otherLabel != labels[points[pointIndex].Index])
                             {
                                 otherLabelDifferent = true;
                             }
                             else
                             {
-                                otherLabel = labels[points[i2].Index];	// slice has same name as a combined slice, so use that slice's name)
+                                otherLabel = labels[points[pointIndex].Index];	// slice has same name as a combined slice, so use that slice's name)
                             }
                         }
 
@@ -288,7 +288,7 @@ namespace Teltera.AdHoc
 
                         // This holds the merged count from the last bar only. It is used below to
                         // reduce the item count checked against ChartLimit.
-                        itemCount = i2;
+                        itemCount = pointIndex;
                     }
 
                     // A single merged label that is the same across every merged slice is kept as
@@ -324,9 +324,9 @@ namespace Teltera.AdHoc
                 string[] strScaleValues = scale.Split(',');
 
                 List<string> scaleValues = new List<string>();
-                for (int i3 = 0; i3 < strScaleValues.Length; i3++)
+                for (int scaleIndex = 0; scaleIndex < strScaleValues.Length; scaleIndex++)
                 {
-                    string s = strScaleValues[i3];
+                    string s = strScaleValues[scaleIndex];
                     // A trailing "%" is allowed, so both "80%" and "80" scale to 80 percent. Only
                     // the first value that parses is used.
                     if (s.EndsWith("%"))
