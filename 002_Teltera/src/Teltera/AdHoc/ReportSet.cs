@@ -2122,21 +2122,21 @@ namespace Teltera.AdHoc
 					{
 						try
 						{
-							Report report1 = new Report(auxData);
-                            report1.ParentReportSet = this;
-							report1.ReadXml(reader, auxData);
+							Report readReport = new Report(auxData);
+                            readReport.ParentReportSet = this;
+							readReport.ReadXml(reader, auxData);
 							if (Filters != null && !string.IsNullOrEmpty(Filters.FilterLogicValue))
 							{
-								if (report1.Filters == null)
+								if (readReport.Filters == null)
 								{
-									report1.Filters = Filters;
+									readReport.Filters = Filters;
 								}
-								else if (string.IsNullOrEmpty(report1.Filters.FilterLogicValue))
+								else if (string.IsNullOrEmpty(readReport.Filters.FilterLogicValue))
 								{
-									report1.Filters.FilterLogicValue = Filters.FilterLogicValue;
+									readReport.Filters.FilterLogicValue = Filters.FilterLogicValue;
 								}
 							}
-							Reports[report1.Name] = report1;
+							Reports[readReport.Name] = readReport;
 							++numReports;
 
 						}
