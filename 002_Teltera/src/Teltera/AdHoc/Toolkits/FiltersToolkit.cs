@@ -658,10 +658,10 @@ namespace Teltera.AdHoc.Toolkits
                 }
                 else if (reportSet.Filters.Count > 0)
                 { // Use the first filter instead
-                    Filter filter1 = reportSet.Filters[0];
-                    filter1.SetIsDDFilter(true);
+                    Filter firstFilter = reportSet.Filters[0];
+                    firstFilter.SetIsDDFilter(true);
 
-                    ApplyFilterValue(filter1, ddkValue, ddkAggregate);
+                    ApplyFilterValue(firstFilter, ddkValue, ddkAggregate);
                 }
             }
 
