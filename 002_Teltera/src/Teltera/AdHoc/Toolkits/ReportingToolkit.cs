@@ -50,8 +50,8 @@ namespace Teltera.AdHoc.Toolkits
             var result = new List<Pair<string, bool>>();
             if (reports != null)
             {
-                foreach (KeyValuePair<ReportInfo, ReportSet> i1 in reports)
-                    result.Add(GetReportReadPair(i1.Key, i1.Value));
+                foreach (KeyValuePair<ReportInfo, ReportSet> pair in reports)
+                    result.Add(GetReportReadPair(pair.Key, pair.Value));
             }
             return result.ToArray();
         }
@@ -62,13 +62,13 @@ namespace Teltera.AdHoc.Toolkits
             var cats = new List<string>();
             if (reports != null)
             {
-                foreach (KeyValuePair<ReportInfo, ReportSet> i1 in reports)
+                foreach (KeyValuePair<ReportInfo, ReportSet> pair in reports)
                 {
-                    result.Add(GetReportReadPair(i1.Key, i1.Value));
+                    result.Add(GetReportReadPair(pair.Key, pair.Value));
                     // Categories come only from reports whose set is loaded, so unavailable
                     // reports add none.
-                    if (i1.Value != null && !cats.Contains(i1.Key.Category))
-                        cats.Add(i1.Key.Category);
+                    if (pair.Value != null && !cats.Contains(pair.Key.Category))
+                        cats.Add(pair.Key.Category);
                 }
                 string friendlyText = Utility.GetFriendlyRnValue(HttpContext.Current.Request);
                 if (!string.IsNullOrEmpty(friendlyText))
