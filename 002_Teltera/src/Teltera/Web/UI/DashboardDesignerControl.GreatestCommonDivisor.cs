@@ -1,14 +1,11 @@
 namespace Teltera.Web.UI {
 	partial class DashboardDesignerControl {
-		private static int NOD(int a, int b) {
-			int r = 0;
+		private static int GreatestCommonDivisor(int a, int b) {
 			while (a != 0) {
-				r = b % a;
-
-				int tmp = b % a;
+				int remainder = b % a;
 
 				b = a;
-				a = tmp;
+				a = remainder;
 			}
 			return b;
 		}
