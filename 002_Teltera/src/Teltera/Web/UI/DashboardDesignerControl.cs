@@ -158,7 +158,7 @@ namespace Teltera.Web.UI {
         }
 
         private static ReportSet SaveToReportSet() {
-            IEnumerable<DashboardItem> myReports = GetReports();
+            IEnumerable<DashboardItem> dashboardItems = GetReports();
             ReportSet reportSet = new ReportSet();
             int itemNumber = 1;
 
@@ -170,41 +170,41 @@ namespace Teltera.Web.UI {
             if (AdHocContext.CurrentReportSet != null && AdHocContext.CurrentReportSet.Owner != null) {
                 reportSet.Owner = AdHocContext.CurrentReportSet.Owner;
             }
-            int colCnt = 0;
-            bool sameCol = true;
-            Dictionary<int, int> hash = new Dictionary<int, int>();
-            int X = -1;
+            int maxColumnsInRow = 0;
+            bool singleColumn = true;
+            Dictionary<int, int> itemsPerRow = new Dictionary<int, int>();
+            int firstX = -1;
 
-            foreach (DashboardItem item in myReports) {
+            foreach (DashboardItem item in dashboardItems) {
                 if (item.ColSpan <= 1) {
-                    if (!hash.ContainsKey(item.Y))
-                        hash.Add(item.Y, 0);
-                    hash[item.Y]++;
-                    if (colCnt < hash[item.Y]) {
-                        colCnt = hash[item.Y];
-                        if (colCnt > 1) {
-                            sameCol = false;
+                    if (!itemsPerRow.ContainsKey(item.Y))
+                        itemsPerRow.Add(item.Y, 0);
+                    itemsPerRow[item.Y]++;
+                    if (maxColumnsInRow < itemsPerRow[item.Y]) {
+                        maxColumnsInRow = itemsPerRow[item.Y];
+                        if (maxColumnsInRow > 1) {
+                            singleColumn = false;
                         }
                     }
-                    if (sameCol) {
-                        if (X == -1) {
-                            X = item.X;
+                    if (singleColumn) {
+                        if (firstX == -1) {
+                            firstX = item.X;
                         }
                         else {
-                            sameCol = X == item.X;
+                            singleColumn = firstX == item.X;
                         }
                     }
                 }
             }
 
-            if (sameCol) {
-                foreach (DashboardItem item in myReports) {
+            if (singleColumn) {
+                foreach (DashboardItem item in dashboardItems) {
                     item.X = 0;
                     item.ColSpan = ColumnCount;
                 }
             }
-            foreach (var item in myReports) {
-                Report report = AdHocSettings.AdHocConfig.LoadReport(item, colCnt);
+            foreach (var item in dashboardItems) {
+                Report report = AdHocSettings.AdHocConfig.LoadReport(item, maxColumnsInRow);
                 if (report != null) {
                     if (reportSet.Reports.Contains(report.Name)) {
                         report.Name += "@" + itemNumber;
@@ -263,10 +263,10 @@ namespace Teltera.Web.UI {
                 foreach (string name in sourceReportSet.Reports) {
                     ReportNameParts parts = StringToolkit.ParseReportName(name);
                     if (!parts.IsIncorrect) {
-                        Report report1 = sourceReportSet.Reports[name];
-                        DashboardItem item = new DashboardItem(report1.Title, parts.ReportSetName, parts.PartName, report1.Top, report1.DashScrollBar);
-                        item.X = report1.Position.X;
-                        item.Y = report1.Position.Y;
+                        Report report = sourceReportSet.Reports[name];
+                        DashboardItem item = new DashboardItem(report.Title, parts.ReportSetName, parts.PartName, report.Top, report.DashScrollBar);
+                        item.X = report.Position.X;
+                        item.Y = report.Position.Y;
                         dashboardMap.Add(item);
                     }
                 }
@@ -356,16 +356,16 @@ namespace Teltera.Web.UI {
 
             HtmlTableCell cell = new HtmlTableCell();
 
-            int ccNumber = item.Y * ColumnCount + item.X;
+            int controlNumber = item.Y * ColumnCount + item.X;
 
             cell.Controls.Add(new LiteralControl("<span style=\"font-family: verdana, arial, helvetica, sans-serif; font-size: 11px;color:black;\">" + ManagedResources.Instance["Title"] + "</span><br>"));
-            cell.Controls.Add(GetTextboxControl(ccNumber.ToString(), item.Title, ""));
+            cell.Controls.Add(GetTextboxControl(controlNumber.ToString(), item.Title, ""));
 
             cell.Controls.Add(new LiteralControl("<br>"));
             cell.Controls.Add(new LiteralControl("<span style=\"font-family: verdana, arial, helvetica, sans-serif; font-size: 11px;color:black;\">" + ManagedResources.Instance["Report"] + "</span><br>"));
             cell.Controls.Add(new LiteralControl(String.Format("<nobr style=\"{0}\">", "")));
             ReportSet selectedReportSet;
-            cell.Controls.Add(GetReportsDropDownControl(ccNumber, item.ReportSetName, reports, out selectedReportSet));
+            cell.Controls.Add(GetReportsDropDownControl(controlNumber, item.ReportSetName, reports, out selectedReportSet));
             if (AdHocSettings.ShowDashboardPartViewerLinks) {
                 cell.Controls.Add(new LiteralControl(String.Format("<img src=\"{0}\" onclick=\"DD2_OpenReport(this);\" border=0 height=18 width=18>", AdHocSettings.ResourcesProviderUniqueUrlWithDelimiter + "image=link-button.gif")));
             }
@@ -373,11 +373,11 @@ namespace Teltera.Web.UI {
 
             cell.Controls.Add(new LiteralControl("<br>"));
             cell.Controls.Add(new LiteralControl("<span style=\"font-family: verdana, arial, helvetica, sans-serif; font-size: 11px;color:black;\">" + ManagedResources.Instance["Records"] + "</span><br>"));
-            cell.Controls.Add(GetRecordCountDropDownControl(ccNumber, item.RecordCount, "", item.DashboardScroll));
+            cell.Controls.Add(GetRecordCountDropDownControl(controlNumber, item.RecordCount, "", item.DashboardScroll));
 
             cell.Controls.Add(new LiteralControl("<br>"));
             cell.Controls.Add(new LiteralControl("<span style=\"font-family: verdana, arial, helvetica, sans-serif; font-size: 11px;color:black;\">" + ManagedResources.Instance["ReportPart"] + "</span><br>"));
-            cell.Controls.Add(GetReportTypeDropDownControl(ccNumber, item.ReportName, "", selectedReportSet));
+            cell.Controls.Add(GetReportTypeDropDownControl(controlNumber, item.ReportName, "", selectedReportSet));
 
             cell.VAlign = "top";
             cell.Height = "40";
@@ -441,9 +441,9 @@ namespace Teltera.Web.UI {
                     lastCategoryName = info.Category;
                 }
                 if (!String.IsNullOrEmpty(info.Name)) {
-                    string cc = reportSetName.ToLowerInvariant() == info.FullName.ToLowerInvariant() ? "selected" : "";
-                    output.AppendFormat("<option value=\"{0}\" {2} >{1}</option>", HttpUtility.HtmlEncode(info.FullName), HttpUtility.HtmlEncode(info.Name), cc);
-                    if (cc != "") {
+                    string selectedAttribute = reportSetName.ToLowerInvariant() == info.FullName.ToLowerInvariant() ? "selected" : "";
+                    output.AppendFormat("<option value=\"{0}\" {2} >{1}</option>", HttpUtility.HtmlEncode(info.FullName), HttpUtility.HtmlEncode(info.Name), selectedAttribute);
+                    if (selectedAttribute != "") {
                         selectedReportSet = pair.Value;
                     }
                 }
