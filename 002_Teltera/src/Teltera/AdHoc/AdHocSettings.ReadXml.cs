@@ -165,7 +165,7 @@ namespace Teltera.AdHoc
 					}
 					else
 					{
-						string val = reader.GetAttribute("Value");
+						string attrVal = reader.GetAttribute("Value");
 						try
 						{
 
@@ -193,11 +193,11 @@ namespace Teltera.AdHoc
 									continue;
 								}
 							}
-							ReadXMLNode(reader, attrName, val);
+							ReadXMLNode(reader, attrName, attrVal);
 						}
 						catch (Exception e)
 						{
-							Log.WriteError(Log.AddStringValues("attrName", attrName, "attrVal", val), e);
+							Log.WriteError(Log.AddStringValues("attrName", attrName, "attrVal", attrVal), e);
 							if (attrName == "LicenseKey")
 							{
 								retException = e;
@@ -206,7 +206,7 @@ namespace Teltera.AdHoc
 							// the exception and all inner exceptions, for example "Outer msg Inner
 							// msg ".
 							var displayedException = new string[2];
-							displayedException[0] = val;
+							displayedException[0] = attrVal;
 							var builder = new StringBuilder();
 							for (; e != null; e = e.InnerException)
 							{
