@@ -12,9 +12,9 @@ using Teltera.AdHoc.Toolkits;
 namespace Teltera.AdHoc
 {
     /// <summary>
-    /// The settings the rest of the engine reads and the first commit did not hold, in the
-    /// GetValue/SetValue pattern of the other AdHocSettings parts, with the defaults of the
-    /// collections (output types, formats, aggregate functions, charts).
+    /// Settings the rest of the engine reads, in the GetValue/SetValue pattern of the other
+    /// AdHocSettings parts, with the defaults of the collections (output types, formats,
+    /// aggregate functions, charts).
     /// </summary>
     public partial class AdHocSettings
     {
