@@ -4,8 +4,8 @@ using Teltera.AdHoc.Toolkits;
 namespace Teltera.AdHoc
 {
     /// <summary>
-    /// HTML-encodes plain string cells; strings that already carry report or link templates, popup
-    /// calls or the htmlcode marker pass through as markup.
+    /// HTML-encodes plain string cells; strings that start with a report or link template, or with
+    /// the popup link or htmlcode element that formatters write, pass through as markup.
     /// </summary>
     class SafetyFormatter : BaseFormatter
     {
@@ -26,8 +26,8 @@ namespace Teltera.AdHoc
             if (!String.IsNullOrEmpty(str)
                 && !AdHocReportStringTemplate.IsStartsFromTemplate(str)
                 && !AdHocLinkStringTemplate.IsStartsFromTemplate(str)
-                && !str.Contains("Modal_ShowPopupDiv(")
-                && !str.Contains("data-htmlcode=\"1\""))
+                && !str.StartsWith("<a href=\"javascript:void(0);\" onclick=\"Modal_ShowPopupDiv(")
+                && !str.StartsWith("<div data-htmlcode=\"1\""))
             {
                 // Apostrophes are also replaced so the text can sit inside single-quoted
                 // attributes.
