@@ -2292,6 +2292,7 @@ namespace Teltera.AdHoc
 			try
 			{
 				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bformatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+				bformatter.Binder = new ExposedTableBinder();
 				DeserializedExposedTable = (Teltera.AdHoc.Database.Table)bformatter.Deserialize(stream);
 			}
 			catch
@@ -2322,6 +2323,26 @@ namespace Teltera.AdHoc
 		}
 
 		internal Teltera.AdHoc.Database.Table DeserializedExposedTable;
+
+		/// <summary>
+		/// The exposed table comes from report XML, so only the types a table is made of are read:
+		/// this assembly's, primitives, strings, enums and the non-generic framework collections.
+		/// </summary>
+		private sealed class ExposedTableBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName, false);
+				Type element = type;
+				while (element != null && element.HasElementType)
+					element = element.GetElementType();
+				if (element != null && (element.Assembly == typeof(ReportSet).Assembly || element.IsPrimitive || element.IsEnum
+					|| element == typeof(string) || element == typeof(decimal) || element == typeof(DateTime)
+					|| (!element.IsGenericType && (element.Namespace == "System.Collections" || element.Namespace == "System.Collections.Specialized" || element.Namespace == "System.Globalization"))))
+					return type;
+				throw new System.Runtime.Serialization.SerializationException("Unexpected type in exposed table: " + typeName);
+			}
+		}
 
 		/// <remarks>
 		/// reports and Filters will be serialized to XML,
