@@ -434,12 +434,11 @@ namespace Teltera.AdHoc
                         {
                             // Read state
                             List<State> states = null;
-                            // The state record is read only when the country was matched. When the
-                            // country is unknown, the state name string stays unread, so each
-                            // state's city count is read at a position that is off by that string.
+                            // The state name is read in any case, so the cities that follow stay
+                            // aligned; it is looked up only when the country was matched.
+                            string[] stateAlternatesStr = (from name in fileDataAltReader.ReadString().Split(',') select name.Replace(@"|", ",")).ToArray();
                             if (country != null)
                             {
-                                string[] stateAlternatesStr = (from name in fileDataAltReader.ReadString().Split(',') select name.Replace(@"|", ",")).ToArray();
                                 states = TypeToolkit.Get(country.StatesAlt, stateAlternatesStr);
                             }
 
