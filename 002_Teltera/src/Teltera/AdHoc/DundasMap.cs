@@ -51,12 +51,11 @@ namespace Teltera.AdHoc
         }
 
         /// <summary>
-        /// These are static and shared by every request. NormalizeCountryField overwrites them with
-        /// the spelling found in the data, and CreateChildControls then renames the shared shape
-        /// keys to match.
+        /// This map's own spellings: NormalizeCountryField sets them from the data, and
+        /// CreateChildControls names this map's shapes for the two countries with them.
         /// </summary>
-        private static string _replaceUSA = "United States";
-        private static string _replaceUK = "United Kingdom";
+        private string _replaceUSA = "United States";
+        private string _replaceUK = "United Kingdom";
 
         /// <summary>
         /// Lower-case aliases. Country values are lower-cased before they are compared against
@@ -149,10 +148,10 @@ namespace Teltera.AdHoc
 
         /// <summary>
         /// Title-cases country names so they match shape keys. USA and UK aliases are left
-        /// untouched, and instead their spelling is recorded so the shared shape can be renamed to
+        /// untouched, and instead their spelling is recorded so this map's shape can be renamed to
         /// it. If several aliases appear, the last row wins.
         /// </summary>
-        private static void NormalizeCountryField(AdHocDataTable ds, int countryFieldInd)
+        private void NormalizeCountryField(AdHocDataTable ds, int countryFieldInd)
         {
             foreach (AdHocDataRow row in ds.Rows)
             {
@@ -769,18 +768,21 @@ namespace Teltera.AdHoc
             if (resCityFieldInd >= 0 && dotSizeFieldInd >= 0)
                 SumCityValues(formatResult, countryFieldInd, resStateFieldInd, resCityFieldInd, dotSizeFieldInd, resShadingFieldInd, shadingAggregateFunction, report);
 
-            // 'United States' and 'United Kingdom' have to be replaced, if we use non regular names for them in the xml file
-            using (srcMapInfo.ShapesWriteLock)
+            // 'United States' and 'United Kingdom' have to be replaced, if we use non regular names for them in the xml file.
+            // They are renamed in this map's copy of the shapes, so the shared shapes keep their names.
+            Dictionary<string, string> shapes;
+            using (srcMapInfo.ShapesReadLock)
             {
-                if (srcMapInfo.Shapes.ContainsKey("United States") && _replaceUSA != "United States")
+                shapes = new Dictionary<string, string>(srcMapInfo.Shapes);
+                if (shapes.ContainsKey("United States") && _replaceUSA != "United States")
                 {
-                    srcMapInfo.Shapes.Add(_replaceUSA, srcMapInfo.Shapes["United States"]);
-                    srcMapInfo.Shapes.Remove("United States");
+                    shapes.Add(_replaceUSA, shapes["United States"]);
+                    shapes.Remove("United States");
                 }
-                if (srcMapInfo.Shapes.ContainsKey("United Kingdom") && _replaceUK != "United Kingdom")
+                if (shapes.ContainsKey("United Kingdom") && _replaceUK != "United Kingdom")
                 {
-                    srcMapInfo.Shapes.Add(_replaceUK, srcMapInfo.Shapes["United Kingdom"]);
-                    srcMapInfo.Shapes.Remove("United Kingdom");
+                    shapes.Add(_replaceUK, shapes["United Kingdom"]);
+                    shapes.Remove("United Kingdom");
                 }
             }
 
@@ -894,9 +896,7 @@ namespace Teltera.AdHoc
 
             Dictionary<string, Borders> borders = new Dictionary<string, Borders>();
 
-            // The read lock is held across the whole loop over the shared shape dictionary.
-            using (srcMapInfo.ShapesReadLock)
-            foreach (KeyValuePair<string, string> kvp in srcMapInfo.Shapes)
+            foreach (KeyValuePair<string, string> kvp in shapes)
             {
                 Shape formatShape = new Shape();
                 formatShape.Name = kvp.Key;
