@@ -149,8 +149,7 @@ namespace Teltera.AdHoc
         /// <summary>
         /// Loads the report named in the template, caches it by name for this generator, and adds
         /// the template's first drill-down parameter as a hidden filter. It then renders it with a
-        /// new generator limited to subReportWidth. The cached report set's Filters gets another
-        /// hidden filter on each call.
+        /// new generator limited to subReportWidth, and takes the hidden filter off again.
         /// </summary>
         private void RenderSubreport(string data, PdfPCell cell, float subReportWidth)
         {
@@ -168,14 +167,16 @@ namespace Teltera.AdHoc
             }
 
             var fcol = reportSet.Filters;
+            Filter filter = null;
             if (!string.IsNullOrEmpty(reportSet.DrillDownKey))
             {
-                var filter = new Filter(reportSet.DrillDownKey);
+                filter = new Filter(reportSet.DrillDownKey);
                 filter.Value = templateData.FirstDdkParameter;
                 fcol.AddHidden(filter);
             }
 
             new ITextSharpPdfGenerator { PageWidth = subReportWidth, OutputType = this.OutputType }.RenderReportSet(null, reportSet, cell, true);
+            fcol.Remove(filter);
         }
         
         public bool MinWidth
@@ -2746,6 +2747,8 @@ namespace Teltera.AdHoc
                     // which ends with the localized "Page" text.
                     pageHeader = new HeaderFooter(headerPhrase, reportSet.ShowPageNumber);
                     pageHeader.Border = Rectangle.NO_BORDER;
+                    HeaderText = reportSet.ProcessedHeader;
+                    FooterText = reportSet.ProcessedFooter;
                     if (!string.IsNullOrEmpty(HeaderText))
                     {
                         string alignedHeaderText = HeaderText;
