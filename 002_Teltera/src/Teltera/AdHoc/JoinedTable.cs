@@ -603,9 +603,7 @@ namespace Teltera.AdHoc
 								// with no ON and no earlier tables.
 								if (!firstTime || !onSkipped || (previusTables != null && previusTables.Count > 0))
 								{
-									// When the filter list is empty, the filter is added to
-									// filters below instead of being written into the ON text.
-									if (filters.Count > 0)
+									if (filters != null)
 									{
 										string filterSql;
 										System.Collections.IList parameters;
