@@ -109,7 +109,7 @@ namespace Teltera.AdHoc
 
 				ArrayList subTotalDependent = new ArrayList();
 
-				// A Total field takes every following field up to the next Total field as subtotal
+				// A field without an operator takes the operator fields that follow it as subtotal
 				// dependents, unless AdditionalFields was already set.
 				if (f.Operator == FieldOperator.None)
 				{
@@ -133,8 +133,8 @@ namespace Teltera.AdHoc
 				bool totalsByRow = context.Totals && f.Master && context.Report.ParentReportSet != null
 					&& context.Report.VisualGroupStyle != VisualGroupStyle.VGHierarchy;
 
-				// Only Total-operator fields get a column, and not when totals run by row for a
-				// master field in a report set without hierarchy grouping; the other fields are
+				// Only fields without an operator get a column, and not when totals run by row for
+				// a master field in a report set without hierarchy grouping; the other fields are
 				// built but never added to the output.
 				if ((f.Operator != FieldOperator.None) || totalsByRow)
 					f_IsMasterVisible = false;
