@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Teltera.AdHoc.Database;
 using Teltera.Fusion;
@@ -10,10 +11,10 @@ namespace Teltera.AdHoc
     {
         /// <summary>
         /// Maps the MD5 key to the cache for one tenant set and source. Entries are added on first
-        /// use and never removed here.
+        /// use, one request at a time, and never removed here.
         /// </summary>
-        private static readonly Dictionary<string, ListReportsCache> reportListCaches =
-            new Dictionary<string, ListReportsCache>();
+        private static readonly ConcurrentDictionary<string, ListReportsCache> reportListCaches =
+            new ConcurrentDictionary<string, ListReportsCache>();
 
         internal static bool Active
         {
@@ -160,6 +161,7 @@ namespace Teltera.AdHoc
             }
             var key = GetListReportsCacheKey(savedReportsTable, tenants, currentDriver);
             ListReportsCache lrc;
+            lock (reportListCaches)
             if (!reportListCaches.TryGetValue(key, out lrc))
             {
                 lrc = new ListReportsCache(key, tenants, savedReportsTable, currentDriver);
@@ -198,6 +200,7 @@ namespace Teltera.AdHoc
             }
             var key = GetListReportsCacheKey(tenants, reportPath);
             ListReportsCache lrc;
+            lock (reportListCaches)
             if (!reportListCaches.TryGetValue(key, out lrc))
             {
                 lrc = new ListReportsCache(key, tenants, reportPath);

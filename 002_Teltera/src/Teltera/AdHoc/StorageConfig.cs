@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 using Teltera.AdHoc.Database;
@@ -41,11 +42,10 @@ namespace Teltera.AdHoc {
 		private string[] userRoles;
 		private string userTenantId;
 		/// <summary>
-		/// Plain dictionaries, not concurrent ones; concurrent requests on the same session share
-		/// them without locking.
+		/// Concurrent requests on the same session share these.
 		/// </summary>
-		private Dictionary<string, string> templates = new Dictionary<string, string>();
-		private Dictionary<string, object> customEntities = new Dictionary<string, object>();
+		private ConcurrentDictionary<string, string> templates = new ConcurrentDictionary<string, string>();
+		private ConcurrentDictionary<string, object> customEntities = new ConcurrentDictionary<string, object>();
 		/// <summary>
 		/// The visible data source arrays and set start empty, not null, so a fresh session returns
 		/// empty collections.
@@ -116,7 +116,7 @@ namespace Teltera.AdHoc {
 				userTenantId = value;
 			}
 		}
-		internal Dictionary<string, string> Templates {
+		internal ConcurrentDictionary<string, string> Templates {
 			get {
 				latestUsage = DateTime.Now;
 				return templates;
@@ -126,7 +126,7 @@ namespace Teltera.AdHoc {
 				templates = value;
 			}
 		}
-		internal Dictionary<string, object> CustomEntities {
+		internal ConcurrentDictionary<string, object> CustomEntities {
 			get {
 				latestUsage = DateTime.Now;
 				return customEntities;
