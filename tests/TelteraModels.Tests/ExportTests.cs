@@ -51,6 +51,7 @@ namespace TelteraModels.Tests
                 database = connection.Database;
                 var command = connection.CreateCommand();
                 command.CommandText = "CREATE TABLE IF NOT EXISTS tltc_shipments (ShipmentID INT PRIMARY KEY, Carrier VARCHAR(50), Weight DECIMAL(10,2));"
+                    + "CREATE TABLE IF NOT EXISTS tltc_carriers (Carrier VARCHAR(50) PRIMARY KEY, Country VARCHAR(50));"
                     + "DELETE FROM tltc_shipments; INSERT INTO tltc_shipments VALUES (@id1, @carrier1, @weight1), (@id2, @carrier2, @weight2);";
                 command.Parameters.AddWithValue("@id1", 1);
                 command.Parameters.AddWithValue("@carrier1", "Speedy");
@@ -152,6 +153,38 @@ namespace TelteraModels.Tests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        /// <summary>
+        /// The SQL export gives the report set's outer join as an inner join.
+        /// </summary>
+        [Fact]
+        public void SqlExportJoinsTheSetsTablesInner()
+        {
+            const string joinReportName = "TelteraModelsShipmentCarriers";
+            string appFolder = ReportingAppFolder();
+            PrepareReportSet(appFolder);
+            string database = new MySqlConnectionStringBuilder(ConnectionString(appFolder)).Database;
+            string path = Path.Combine(appFolder, "Reports", joinReportName + ".xml");
+            File.WriteAllText(path, "<ReportSet Title=\"Shipments\"><JoinedTables><JoinedTable Name=\"[" + database + "].[tltc_shipments]\" JoinType=\"INNER\" />"
+                + "<JoinedTable Name=\"[" + database + "].[tltc_carriers]\" JoinType=\"LEFT_OUTER\" LeftConditionColumn=\"[" + database + "].[tltc_carriers].[Carrier]\" RightConditionTable=\"[" + database + "].[tltc_shipments]\" RightConditionColumn=\"[" + database + "].[tltc_shipments].[Carrier]\" /></JoinedTables>"
+                + "<Report Name=\"Detail\"><Options /><Position X=\"0\" Y=\"0\" /><Selections><Selection ColumnName=\"[" + database + "].[tltc_shipments].[Carrier]\" Description=\"Carrier\" Visible=\"True\" /></Selections></Report></ReportSet>");
+            try
+            {
+                using (var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }))
+                {
+                    client.GetAsync(BaseUrl + "rs.aspx?clear=1").Result.Dispose();
+                    string sql = client.GetStringAsync(BaseUrl + "rs.aspx?rn=" + joinReportName + "&output=SQL").Result;
+
+                    Assert.Contains("INNER JOIN `" + database + "`.`tltc_carriers`", sql);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(Path.Combine(appFolder, "Reports", ReportName + ".xml"));
+                File.Delete(Path.Combine(appFolder, "Reports", RangesReportName + ".xml"));
             }
         }
     }

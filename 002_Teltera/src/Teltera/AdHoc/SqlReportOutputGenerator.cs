@@ -31,19 +31,6 @@ namespace Teltera.AdHoc
 
 			try
 			{
-				// The option is in effect only while the SQL text is read, and the finally block
-				// removes it even if reading throws.
-				reportSet.SetVolatileOption(StandardVolatileOption.SqlOutputGeneration, true);
-				string sql;
-				try 
-				{
-					sql = reportSet.SQL;
-				}
-				finally
-				{
-					reportSet.RemoveVolatileOption(StandardVolatileOption.SqlOutputGeneration);
-				}
-
 				// Every join is INNER while the output is built. The previous join types are
 				// restored in the finally block, even on failure.
 				var lastJoins = new JoinType[reportSet.JoinedTables.Count];
@@ -55,6 +42,19 @@ namespace Teltera.AdHoc
 
 				try
 				{
+					// The option is in effect only while the SQL text is read, and the finally block
+					// removes it even if reading throws.
+					reportSet.SetVolatileOption(StandardVolatileOption.SqlOutputGeneration, true);
+					string sql;
+					try 
+					{
+						sql = reportSet.SQL;
+					}
+					finally
+					{
+						reportSet.RemoveVolatileOption(StandardVolatileOption.SqlOutputGeneration);
+					}
+
 					// Null or empty SQL produces the "report not found" text instead of an empty
 					// file.
 					if (sql == null || sql == "")
