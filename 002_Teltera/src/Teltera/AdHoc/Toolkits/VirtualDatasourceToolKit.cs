@@ -28,6 +28,10 @@ namespace Teltera.AdHoc.Toolkits
             {
                 return;
             }
+            // Removing the entry before the dependencies are refreshed ends the recursion, also
+            // for reports that join each other, and keeps each data source from being refreshed
+            // twice in one pass.
+            vdsReports.Remove(vdsName);
 
             // Dependencies are refreshed first, so the tables this report joins are current before
             // its own table is saved and rebuilt.
@@ -43,9 +47,6 @@ namespace Teltera.AdHoc.Toolkits
             }
 
             config.SaveReportSetInternal(kvp.Key, kvp.Value);
-            // Removing the entry before the schema update ends the recursion and keeps each data
-            // source from being refreshed twice in one pass.
-            vdsReports.Remove(vdsName);
 
             // Remove and Add happen under one write lock, so readers never see the name missing
             // between the two steps.
