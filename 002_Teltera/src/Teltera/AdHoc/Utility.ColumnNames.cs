@@ -876,11 +876,11 @@ namespace Teltera.AdHoc
 
             // now we need to convert it to a AdHocDataTable.
             var result = new AdHocDataTable();
+            result.Columns.Add(new AdHocDataColumn("Field", typeof(string)));
+            result.Columns.Add(new AdHocDataColumn("Value", typeof(string)));
 
             foreach (AdHocDataTableTitlePart titlePart in tableTitle)
             {
-                result.Columns.Add(new AdHocDataColumn("Field", typeof(string)));
-                result.Columns.Add(new AdHocDataColumn("Value", typeof(string)));
                 result.Rows.Add(new AdHocDataRow(new object[] { titlePart.ColumnName, titlePart.Title }, null));
             }
 
