@@ -118,6 +118,10 @@ namespace Teltera.Tests
 
                 var missing = XDocument.Parse(await client.GetStringAsync("ReportRenderer.asmx/ExportReportSet?reportName=NoSuchReport&output=CSV"));
                 Assert.Equal("", missing.Root.Value);
+
+                var notFound = XDocument.Parse(await client.GetStringAsync("ReportRenderer.asmx/RenderReportSet?reportName=NoSuchReport"));
+                var filtered = XDocument.Parse(await client.GetStringAsync("ReportRenderer.asmx/RenderReportSetWithFilters?reportName=NoSuchReport&filters=%5B%5D"));
+                Assert.Equal(notFound.Root.Value, filtered.Root.Value);
             }
         }
 

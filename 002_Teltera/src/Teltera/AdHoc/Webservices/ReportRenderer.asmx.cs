@@ -47,6 +47,10 @@ namespace Teltera.AdHoc.Webservices
             ReportService.FilterJson[] rFilters = serializer.Deserialize<ReportService.FilterJson[]>(filters);
 
             ReportSet reportSet = AdHocSettings.AdHocConfig.LoadFilteredReportSet(reportName);
+            if (reportSet == null)
+            {
+                return ManagedResources.Instance["js_ReportNotFound"];
+            }
             int i = 0;
             foreach (Filter filter in reportSet.Filters)
             {
