@@ -257,7 +257,7 @@ func = 'func=' + aras.browserHelper.getUserPasswordViaWinAuth.toString(); eval(f
                 }
             }
             context.Trace.Write("Aras.LogonHooks.WindowsAuth", "domain_name=" + domain_name + " domain_user=" + domain_user);
-            if ((new System.Text.RegularExpressions.Regex(GetCfg("denied_domain_users"), System.Text.RegularExpressions.RegexOptions.IgnoreCase)).IsMatch(domain_user))
+            if ("" != GetCfg("denied_domain_users") && (new System.Text.RegularExpressions.Regex(GetCfg("denied_domain_users"), System.Text.RegularExpressions.RegexOptions.IgnoreCase)).IsMatch(domain_user))
             {
                 context.Trace.Write("Aras.LogonHooks.WindowsAuth", "not allowed domain user access");
                 login_username = "Denied user " + var_value;

@@ -141,5 +141,15 @@ namespace Client.Tests
 			Assert.Equal("Denied direct joe", denied.Client_config("login_username", null));
 			Assert.Equal("true", denied.Client_config("login_hide_password", null));
 		}
+
+		/// <summary>
+		/// A domain user logs on when no denied_domain_users pattern is set.
+		/// </summary>
+		[Fact]
+		public void DomainUserLogsOnWithoutADeniedList()
+		{
+			const string logon = "<ClientLogon logon_user_server_variable=\"QUERY_STRING\" logon_user_domain_delimiter=\"|\" allowed_domain_names=\"^corp$\" allowed_domain_users=\".\" />";
+			Assert.Equal("joe", Hook("corp|joe", logon).Client_config("login_username", null));
+		}
 	}
 }
