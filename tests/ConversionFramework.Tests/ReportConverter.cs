@@ -12,16 +12,22 @@ namespace ConversionFramework.TestConverter
 	/// </summary>
 	public class ReportConverter : IConverter
 	{
+		string folder;
+
 		public IList<FileConversionResult> Convert(ConversionContext context)
 		{
+			folder = context.ConversionTempFolder;
 			var file = new Innovator(context.Connection).getItemById("File", context.ConversionTask.FileID);
 			var status = (file == null ? "(no file)" : file.getProperty("filename")) + "|" + Directory.Exists(context.ConversionTempFolder)
 				+ "|" + Path.GetFileName(context.ConversionTempFolder) + "|" + context.ConversionTask.UserData;
 			return new List<FileConversionResult> { new FileConversionResult(context.ConversionTask.FileID, status) };
 		}
 
+		/// <summary>Like a converter that holds its files until disposed, it still writes into the sandbox folder here.</summary>
 		public void Dispose()
 		{
+			if (folder != null)
+				File.WriteAllText(Path.Combine(folder, "disposed.log"), "");
 		}
 	}
 }

@@ -80,10 +80,10 @@ namespace Aras.ConversionFramework.ConversionServer
                     if (!tempFolder.StartsWith(tempRoot.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                         throw new ArgumentException("Task ID does not name a folder inside the temp folder.", "taskAML");
 
-                    // The sandbox is disposed before the converter, so the folder is deleted while
-                    // the converter may still hold it.
-                    using (IConverter converter = ConverterCreator.Create(task.Rule.ConverterType.Name))
+                    // The converter is disposed before the sandbox, so it lets go of its files
+                    // before the folder is deleted.
                     using (new SandboxFolder(tempFolder))
+                    using (IConverter converter = ConverterCreator.Create(task.Rule.ConverterType.Name))
                     {
                         ConversionContext context = new ConversionContext(innServerConn, task, tempFolder);
                         // The results are copied into a list before the sandbox is disposed, so a
