@@ -136,7 +136,7 @@ namespace Teltera.AdHoc
 				// "x?css=a" becomes server plus "css=a". With no '?', the whole URL is kept.
 				url=AdHocSettings.ResponseServerWithDelimiter + url.Substring(url.IndexOf('?') + 1);
 				urls.Add(url);
-				return match.Groups[1].Value + "src='cid:" + url + "' " + match.Groups[3].Value;
+				return match.Groups[1].Value + "src='cid:" + HashingToolkit.GetLiteralHash(url) + "' " + match.Groups[3].Value;
 			});
 		}
 	}

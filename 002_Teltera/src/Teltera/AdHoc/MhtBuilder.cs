@@ -81,7 +81,8 @@ namespace Teltera.AdHoc
 			AppendLine("Content-Type: " + Utility.GetMIMEType(type));
 			AppendLine("Content-Transfer-Encoding: BASE64");
 			AppendLine();
-			builder.Append(GetBase64DataPart(url));
+			// A data URL carries its own base64 body; any other URL is downloaded by the loader.
+			builder.Append(url.Contains(";base64,") ? GetBase64DataPart(url) : loader.Load(url));
 			AppendLine();
 		}
 
