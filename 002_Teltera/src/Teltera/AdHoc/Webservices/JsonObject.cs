@@ -59,9 +59,9 @@ namespace Teltera.AdHoc.Webservices
 			if (value == null)
 				return default(T);
 
-			// There is no numeric widening: an int stored under a key read as double yields 0, not
-			// the number. Only values already of type T pass this check.
-			if (!typeof(T).IsInstanceOfType (value))
+			// Only values already of type T pass this check, and whole or decimal numbers read as
+			// double or float, which the serializer gives for numbers without an exponent.
+			if (!typeof(T).IsInstanceOfType (value) && !((typeof(T) == typeof(double) || typeof(T) == typeof(float)) && (value is int || value is long || value is decimal)))
 				return default(T);
 
 			return (T) Convert.ChangeType (value, typeof(T));
