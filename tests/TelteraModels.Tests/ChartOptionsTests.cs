@@ -62,5 +62,21 @@ namespace TelteraModels.Tests
             Assert.True(drawing.Wait(20000), "the gauge was not drawn within 20 seconds");
             Assert.NotNull(drawing.Result);
         }
+
+        /// <summary>
+        /// An absolute highlight band lies on the logarithmic scale: on a 1 to 1000 gauge, 10 is
+        /// one decade in, not 10 pixels in.
+        /// </summary>
+        [Fact]
+        public void LogarithmicGaugeBandStartsAtItsValueOnTheScale()
+        {
+            string attrs;
+            var gauge = (System.Drawing.Bitmap)new Teltera.AdHoc.Gauge.LogarithmicGaugeDrawer().GetGauge(1000, 1, 1000, "Logarithmic", 1000, false,
+                new Teltera.AdHoc.FieldHighlightInfo { HighlightDescription = "10 to 1000: Red" }, out attrs, new System.Collections.Hashtable());
+
+            // The bar begins 24 pixels in, and a decade is 205 / 3 pixels wide.
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), gauge.GetPixel(24 + 180, 25).ToArgb());
+            Assert.NotEqual(System.Drawing.Color.Red.ToArgb(), gauge.GetPixel(24 + 30, 25).ToArgb());
+        }
     }
 }

@@ -22,9 +22,9 @@ namespace Teltera.AdHoc.Gauge
         /// <summary>
         /// Builds ordered, non-overlapping colour bands covering min to max from the highlight
         /// settings. Missing, empty or unparsable settings return an empty array, which the caller
-        /// replaces with a default gradient.
+        /// replaces with a default gradient. Absolute bounds are data values, placed by toPosition.
         /// </summary>
-        private ColorInterval[] PrepareColorIntervals(double min, double max, FieldHighlightInfo color)
+        private ColorInterval[] PrepareColorIntervals(double min, double max, FieldHighlightInfo color, Func<double, double> toPosition)
         {
             List<ColorInterval> intervals = new List<ColorInterval>();
 
@@ -54,17 +54,17 @@ namespace Teltera.AdHoc.Gauge
 
                 if (descriptor != null && descriptor.Minimum.HasValue && descriptor.Maximum.HasValue)
                 {
-                    interval.StartValue = descriptor.Minimum.Value;
+                    interval.StartValue = toPosition(descriptor.Minimum.Value);
                     if (descriptor.Minimum.Type == NumberType.Relative)
                     {
                         // Relative bounds are fractions of the range: with min 0, max 200 and
                         // 0.25, the bound is 50.
-                        interval.StartValue = min + interval.StartValue * (max - min);
+                        interval.StartValue = min + descriptor.Minimum.Value * (max - min);
                     }
-                    interval.FinishValue = descriptor.Maximum.Value;
+                    interval.FinishValue = toPosition(descriptor.Maximum.Value);
                     if (descriptor.Maximum.Type == NumberType.Relative)
                     {
-                        interval.FinishValue = min + interval.FinishValue * (max - min);
+                        interval.FinishValue = min + descriptor.Maximum.Value * (max - min);
                     }
                     interval.StartColor = descriptor.Color;
                     interval.FinishColor = descriptor.Color;
@@ -265,8 +265,14 @@ namespace Teltera.AdHoc.Gauge
                     }
                     Rectangle rect;
 
-                    // preparing color intervals
-                    ColorInterval[] intervals = PrepareColorIntervals(0, (isNegative ? 2 : 1) * gaugeWidth, color);
+                    // preparing color intervals; an absolute bound is measured on the log scale
+                    // like the bar, and placed from the same edge or centre as a bar of that value
+                    Func<double, double> toPosition = bound =>
+                    {
+                        double boundWidth = Math.Max(0, separatorWidth * (Math.Log(Math.Abs(bound), 10) - Math.Log(min, 10)));
+                        return onlyNegative ? gaugeWidth - boundWidth : isNegative ? gaugeWidth + (bound < 0 ? -boundWidth : boundWidth) : boundWidth;
+                    };
+                    ColorInterval[] intervals = PrepareColorIntervals(0, (isNegative ? 2 : 1) * gaugeWidth, color, toPosition);
 
                     // if no color intervals are specified draw a default interval
                     if(intervals.Length == 0)
