@@ -268,7 +268,9 @@ namespace Teltera.Etl
           string typedef;
           for(int i=0; i < ers.Fields.Count;i++)
           {
-              ((Field)ers.Fields[i]).Name = ((TextBox)this.FindControl("header" + i.ToString())).Text; 
+              // An unchecked include box leaves the name empty, and a field without a name is not
+              // created in the table.
+              ((Field)ers.Fields[i]).Name = ((CheckBox)this.FindControl("Col" + i.ToString())).Checked ? ((TextBox)this.FindControl("header" + i.ToString())).Text : ""; 
               
               typedef = ((DropDownList)this.FindControl("type" + i.ToString())).SelectedValue;
               if (typedef.Contains("nvarchar"))
