@@ -127,11 +127,12 @@ namespace Teltera.Fusion
             {
                 case "System.String":
                     return "NVARCHAR(" + ((columnSize == -1) ? "MAX" : columnSize.ToString()) + ")";
-                // Decimal is mapped by scale first: any fractional digits give REAL, otherwise
-                // precision up to 10 gives INT and anything wider gives BIGINT.
+                // Decimal is mapped by scale first: any fractional digits give DECIMAL of that
+                // precision and scale, otherwise precision up to 10 gives INT and anything wider
+                // gives BIGINT.
                 case "System.Decimal":
                     if (numericScale > 0)
-                        return "REAL";
+                        return "DECIMAL(" + numericPrecision + "," + numericScale + ")";
                     if (numericPrecision <= 10)
                         return "INT";
                     return "BIGINT";
@@ -158,9 +159,9 @@ namespace Teltera.Fusion
 
         private static string SqlGetType(DataColumn column)
         {
-            // Precision 10 and scale 2 are fixed here rather than taken from the column, so every
-            // Decimal column falls into the scale > 0 branch and becomes REAL.
-            return SqlGetType(column.DataType, column.MaxLength, 10, 2);
+            // A DataColumn carries no precision or scale, so every Decimal column gets precision 38
+            // with 10 fractional digits: whole parts up to 28 digits are kept exactly.
+            return SqlGetType(column.DataType, column.MaxLength, 38, 10);
         }
 
         private static string QuoteName(string name)
