@@ -183,7 +183,8 @@ namespace Teltera.AdHoc
 													: new DivisionByZerro());
 					}
 
-					if (format is DoNothingFormat)
+					// A calculated field has no database column, so it has no time type to format.
+					if (format is DoNothingFormat && f.DbColumn != null)
 						AddCultureFormatIfTime(f, fmtCollection);
 
 					if (!string.IsNullOrEmpty(f.DrillDownStyle) && !string.IsNullOrEmpty(f.TargetReport) && !summaryLine)
