@@ -430,7 +430,7 @@ namespace Teltera.AdHoc
                     // Hidden descriptors are only skipped in normal grid layout. itemIndex still
                     // moves forward so that Row and isNumeric stay in step with the descriptor
                     // index.
-                    if ((!fieldValue) && (!report.Invert) && (!ffd.UserVisible))
+                    if (!useBasicsFuncions && (!fieldValue) && (!report.Invert) && (!ffd.UserVisible))
                     {
                         // To skip the 'grp sort' field dispalyed in the dataset result set.
                         itemIndex++;
@@ -1024,7 +1024,7 @@ namespace Teltera.AdHoc
                 for (int i = 0; i < itemsCount; i++)
                 {                    
                     FieldFormatDescriptor ffd = useBasicsFuncions ? null : (FieldFormatDescriptor)FieldFormatDescriptors[i];
-                    if ((!fieldValue) && (!report.Invert) && (!ffd.UserVisible))
+                    if (!useBasicsFuncions && (!fieldValue) && (!report.Invert) && (!ffd.UserVisible))
                     {
                         // To skip the 'grp sort' field dispalyed in the dataset result set.
                         itemIndex++;
