@@ -382,10 +382,10 @@ namespace Aras.PDFTron
 
     /// <summary>
     /// Builds the page-image cache key from the file id, page, angle and optional layers. For
-    /// example, fileId "A1", page "2", angle "1" and no layers give "A1Page2Angle1". The key does
-    /// not include dpi, so a cached image is reused whatever dpi is requested.
+    /// example, fileId "A1", page "2", angle "1" and no layers give "A1Page2Angle1". A given dpi
+    /// is added as well, so an image is only reused at the dpi it was rendered at.
     /// </summary>
-    private string GetHttpRuntimeCacheKey(string page, string angle, string layers)
+    private string GetHttpRuntimeCacheKey(string page, string angle, string layers, string dpi = null)
     {
       string key = GetQueryParameter(fileIdParameter);
       key += "Page" + page;
@@ -393,6 +393,10 @@ namespace Aras.PDFTron
       if (!string.IsNullOrWhiteSpace(layers))
       {
         key += "Layers" + layers;
+      }
+      if (!string.IsNullOrWhiteSpace(dpi))
+      {
+        key += "Dpi" + dpi;
       }
       return key;
     }
@@ -613,6 +617,7 @@ namespace Aras.PDFTron
       Rect rect = null;
       PDFDoc pdfDoc = null;
       MemoryStream ms = null;
+      System.Drawing.Bitmap bitMap = null;
       try
       {
         byte[] fileData = GetDocAsByteArray();
@@ -627,7 +632,7 @@ namespace Aras.PDFTron
             ms = new MemoryStream();
             ms.Write(fileData, 0, fileData.Length);
             string extention = System.IO.Path.GetExtension(GetQueryParameter("fileName"));
-            System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(ms);
+            bitMap = new System.Drawing.Bitmap(ms);
             // Converts pixels to PDF points at 72 per inch. For example, 1700 px at 200 dpi gives
             // 1700 / 200 * 72 = 612 pt.
             var width = bitMap.Width / bitMap.HorizontalResolution * 72.0f;
@@ -672,6 +677,10 @@ namespace Aras.PDFTron
       }
       finally
       {
+        if (bitMap != null)
+        {
+          bitMap.Dispose();
+        }
         if (ms != null)
         {
           ms.Dispose();
@@ -698,7 +707,7 @@ namespace Aras.PDFTron
       Context ctx = null;
       try
       {
-        string key = GetHttpRuntimeCacheKey(page, angle, layers);
+        string key = GetHttpRuntimeCacheKey(page, angle, layers, dpi);
         byte[] imgData = null;
         if (!string.IsNullOrWhiteSpace(key))
         {
@@ -784,9 +793,9 @@ namespace Aras.PDFTron
         }
         else
         {
-          ms = new MemoryStream();
-          ms.Write(imgData, 0, imgData.Length);
-          bitMap = new System.Drawing.Bitmap(ms);
+          // The bitmap reads from its stream for as long as it lives, so this stream is not
+          // disposed here.
+          bitMap = new System.Drawing.Bitmap(new MemoryStream(imgData));
         }
 
         return bitMap;
@@ -860,15 +869,19 @@ namespace Aras.PDFTron
 
             var cloneRect = new System.Drawing.RectangleF(x, y, w, h);
             var format = finalBitMap.PixelFormat;
-            finalBitMap = finalBitMap.Clone(cloneRect, format);
+            var croppedBitMap = finalBitMap.Clone(cloneRect, format);
+            finalBitMap.Dispose();
+            finalBitMap = croppedBitMap;
 
             if (!string.IsNullOrWhiteSpace(zoom))
             {
               var zoomValue = System.Convert.ToDouble(zoom, CultureInfo.CurrentCulture) / 100;
               // Scales the crop back to the view size. A 100 px wide crop at zoom 200 becomes 200
               // px wide.
-              finalBitMap = new System.Drawing.Bitmap(finalBitMap, (int)Math.Round(finalBitMap.Width * zoomValue),
+              var zoomedBitMap = new System.Drawing.Bitmap(finalBitMap, (int)Math.Round(finalBitMap.Width * zoomValue),
                 (int)Math.Round(finalBitMap.Height * zoomValue));
+              finalBitMap.Dispose();
+              finalBitMap = zoomedBitMap;
             }
           }
         }
